@@ -1,0 +1,11 @@
+namespace Galvira.EBICS
+{
+
+    /// <summary>
+    /// Lists pending orders that still await signatures.
+    /// </summary>
+    public class EbicsOrderHVU : EbicsOrderHVList
+    {
+        public EbicsOrderHVU() : base("HVU") { }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Galvira.FinTS
+{
+   /// <summary>
+   /// Later members number on from 1, so GraduatedInterestRate is 2 and SteppedInterest is 3.
+   /// </summary>
+   public enum FinAcctDetailsInterestRateType
+   {
+      FixedInterestRate    = 1,
+      GraduatedInterestRate,
+      SteppedInterest
+   }
+}

@@ -1,0 +1,12 @@
+namespace Galvira.FinTS
+{
+   /// <summary>
+   /// Null (0) means no state yet.
+   /// </summary>
+   public enum FinDialogState
+   {
+      Null           = 0,
+      Idle              ,
+      Online
+   }
+}

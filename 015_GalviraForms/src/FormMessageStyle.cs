@@ -1,0 +1,15 @@
+namespace Galvira.Forms
+{
+	/// <summary>
+	/// Styles for form messages; None is the default value.
+	/// </summary>
+	public enum FormMessageStyle
+	{
+		None,
+		Branding,
+		Success,
+		Info,
+		Warn,
+		Error,
+	}
+}

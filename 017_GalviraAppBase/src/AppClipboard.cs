@@ -1,0 +1,27 @@
+using System;
+
+/////////////////////////////////////////////////////////////////////////////
+
+namespace Galvira.AppBase
+{
+	/////////////////////////////////////////////////////////////////////////
+	// AppClipboard
+
+	public abstract class  AppClipboard
+	{
+		/////////////////////////////////////////////////////////////////////////
+		// AppClipboard Methods
+
+		public bool IsEmpty
+		{
+			get
+			{
+				return String.IsNullOrEmpty(GetText());
+			}
+		}
+
+		public abstract string GetText();
+
+		public abstract bool SetText(string sText);
+	}
+}

@@ -1,0 +1,70 @@
+using Foundation;
+using AppKit;
+
+namespace Galvira.AppBase
+{
+	/// <summary>
+	/// Color roles a theme supplies; views ask for a role rather than a fixed color, so switching
+	/// themes recolors them.
+	/// </summary>
+	public enum AppThemeColors
+	{
+		/// <summary>
+		/// Null is the default value of the enum, so an unset field maps to no color rather than to
+		/// a real role.
+		/// </summary>
+		Null,
+		ShinyColorBranding,
+		ShinyColorBrandingText,
+		ShinyColorBrandingAccent,
+		ShinyColorBrandingAccentText,
+		ShinyColorBackground,
+		ShinyColorBackgroundEmpty,
+		ShinyColorBackgroundToolbar,
+		ShinyColorBackgroundTabbar,
+		ShinyColorBackgroundMenu,
+		ShinyColorBackgroundSelected,
+		ShinyColorBackgroundPanel,
+		ShinyColorBackgroundCard,
+		ShinyColorTextPrimary,
+		ShinyColorTextSecondary,
+		ShinyColorTextTertiary,
+		ShinyColorTextMinusAmount,
+		ShinyColorTextPlusAmount,
+		ShinyColorAlternateRow,
+		ShinyColorDivider,
+		ShinyColorIconSuccess,
+		ShinyColorIconInfo,
+		ShinyColorIconWarn,
+		ShinyColorIconError,
+		ShinyColorInverseBackground,
+		ShinyColorInverseText,
+		/// <summary>
+		/// Message colors come in back/text pairs per severity; both halves of a pair should be set
+		/// together.
+		/// </summary>
+		ShinyMessageBrandingBackColor,
+		ShinyMessageBrandingTextColor,
+		ShinyMessageSuccessBackColor,
+		ShinyMessageSuccessTextColor,
+		ShinyMessageInfoBackColor,
+		ShinyMessageInfoTextColor,
+		ShinyMessageWarnBackColor,
+		ShinyMessageWarnTextColor,
+		ShinyMessageErrorBackColor,
+		ShinyMessageErrorTextColor,
+	}
+
+	public enum AppThemeFonts
+	{
+		/// <summary>
+		/// Default value; means no font style chosen.
+		/// </summary>
+		Null,
+		ShinyFontNormal,
+		ShinyFontHeadingPrimary,
+		ShinyFontHeadingSecondary,
+		ShinyFontBanner,
+		ShinyFontFinePrint,
+	}
+}

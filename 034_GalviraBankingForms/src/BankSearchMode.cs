@@ -1,0 +1,10 @@
+namespace Galvira.BankingForms
+{
+    public enum BankSearchMode
+    {
+        BIC,
+        EBICS,
+        FinTS,
+        BLZ
+    }
+}

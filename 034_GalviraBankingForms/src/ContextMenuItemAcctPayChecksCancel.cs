@@ -1,0 +1,40 @@
+using Galvira.FinModel;
+using Galvira.Forms;
+
+namespace Galvira.BankingForms
+{
+  public class ContextMenuItemAcctPayChecksCancel : ContextMenuItemGenericBase<AcctPayCheck>
+  {
+    public const string MENUITEMID = "ContextMenuItemAcctPayChecksCancel";
+
+    public ContextMenuItemAcctPayChecksCancel(IBankingFormHost aOwnerFormHost)
+      : base(MENUITEMID, aOwnerFormHost)
+    {
+      Name        = Txt.Get("ContextMenuItemAcctPayChecksCancel_Title");
+      OpensDialog = true;
+    }
+
+    /// <summary>
+    /// Cancelling needs an active pay check on an account that supports the AcctPayCheckCancel
+    /// order.
+    /// </summary>
+    protected override bool OnGetEnabledState(AcctPayCheck aObject)
+    {
+      return (aObject.State == AcctPayCheckState.Active &&
+              aObject.Acct.SupportsOrder(OutboxOrderType.AcctPayCheckCancel));
+    }
+
+    protected override void OnActivated(AcctPayCheck aObject)
+    {
+      // The item does nothing while a banking operation is already running. Cancelling goes
+      // through SignPayCheck with the cancel order type.
+      if (Banking.InProgress(OwnerFormHost))
+      {
+        return;
+      }
+
+      Payments aPayments = new Payments((IBankingFormHost)OwnerFormHost);
+      aPayments.SignPayCheck(aObject, OutboxOrderType.AcctPayCheckCancel);
+    }
+  }
+}

@@ -1,0 +1,75 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+using Galvira.Forms;
+using Galvira.AppBase;
+using Galvira.FinModel;
+using Galvira.ComponentModel;
+using Galvira.Sepa;
+
+namespace Galvira.BankingForms
+{
+   /// <summary>
+   /// Settings page with a single checkbox for the dark theme; the text added in OnFormCreate tells
+   /// the user the change takes effect only after closing the wallet.
+   /// </summary>
+   public class SettingsThemePanel : BankingPanelImpl
+   {
+      //===================================================================
+      // Definitions
+      //===================================================================
+      private FormCheckBoxComponent m_aDarkThemeCheckBox;
+
+      //===================================================================
+      // Construction
+      //===================================================================
+      public SettingsThemePanel( Model aModel )
+         : base( aModel )
+      {
+         FormIconName = ICONNAME_PREFSTHEME;
+         FormTitle = Txt.Get( "SettingsThemePanel_Title" );
+      }
+
+      //===================================================================
+      // From FormPanelImpl
+      //===================================================================
+      protected override void OnFormCreate()
+      {
+         base.AddSmallText( Txt.Get( "SettingsThemePanel_BodyText" ) );
+         m_aDarkThemeCheckBox = AddCheckBoxComponent( null,
+           Txt.Get( "SettingsThemePanel_DarkThemeCheckBox" ) );
+         base.AddSmallText( Txt.Get( "SettingsThemePanel_CloseWalletForEffect" ) );
+      }
+
+      //--------------------------------------------------------------------
+      protected override void OnFormFillIn( object aObject )
+      {
+         m_aDarkThemeCheckBox.Checked = DarkTheme;
+      }
+
+      //--------------------------------------------------------------------
+      protected override void OnFormReadOut( object aObject )
+      {
+         DarkTheme = m_aDarkThemeCheckBox.Checked;
+      }
+
+      //===================================================================
+      // Implementation
+      //===================================================================
+      private bool DarkTheme
+      {
+         // Dark theme is stored inverted as the light theme setting, so true here writes false
+         // there.
+         get
+         {
+            return !AppTheme<Color>.Singleton.LightThemeSetting;
+         }
+         set
+         {
+            AppTheme<Color>.Singleton.LightThemeSetting = !value;
+         }
+      }
+
+   }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Resources;
+using System.Reflection;
+
+namespace Galvira.BankingForms
+{
+    internal sealed class Txt
+    {
+        private const string  PLATFORM    = "Win32";
+        private const string  BASENAME    = "Galvira.BankingForms";
+        private const string  RESOURCE    = "Text";
+
+        private static ResourceManager  g_aSharedTextResource;
+        private static ResourceManager  g_aPlatformTextResource;
+
+        static Txt()
+        {
+            Assembly  aAssembly;
+
+            aAssembly = Assembly.GetExecutingAssembly();
+
+            g_aSharedTextResource = new ResourceManager(BASENAME + "." + RESOURCE, aAssembly);
+            // Base name becomes "Galvira.BankingForms.Win32.Text".
+            g_aPlatformTextResource = new ResourceManager(BASENAME + "." + PLATFORM + "." + RESOURCE, aAssembly);
+        }
+
+        public static string Get(string sResName)
+        {
+            // Null or empty keys yield null, not the key.
+            if (String.IsNullOrEmpty(sResName)) return null;
+
+            return TryGet(sResName) ?? sResName;        //! Fallback just returns key
+        }
+
+        public static string TryGet(string sResName)
+        {
+            if (String.IsNullOrEmpty(sResName)) return null;
+
+            // Platform wording wins; shared text is consulted only when the platform set has no
+            // entry for the key.
+            return g_aPlatformTextResource.GetString(sResName) ??
+                    g_aSharedTextResource.GetString(sResName);
+        }
+
+        public static string Format(string sResName, params object[] vaParams)
+        {
+            // A null or empty key gives String.Format a null format, which throws
+            // ArgumentNullException.
+            return String.Format(Txt.Get(sResName), vaParams);
+        }
+    }
+}

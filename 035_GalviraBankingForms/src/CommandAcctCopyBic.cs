@@ -1,0 +1,26 @@
+using AppKit;
+using Foundation;
+using Galvira.FinModel;
+using Galvira.Forms;
+using Galvira.ObjectModel;
+using Galvira.Secure;
+using Galvira.Mac.Extensions;
+using CoreGraphics;
+
+namespace Galvira.BankingForms
+{
+    //======================================================================
+    class CommandAcctCopyBic : CommandAcctBase
+    {
+        /// <summary>
+        /// Copies the BIC of the selected account via the context menu item.
+        /// </summary>
+        public const string COMMANDID = "CommandAcctCopyBic";
+
+        //------------------------------------------------------------------
+        public CommandAcctCopyBic(IFormHost aFormHost)
+            : base(CommandAcctCopyBic.COMMANDID, new ContextMenuItemHomeCopyBIC(aFormHost))
+        {
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Foundation;
+using AppKit;
+using Galvira.FinModel;
+using Galvira.Forms;
+using Galvira.ObjectModel;
+using Galvira.Secure;
+using Galvira.Mac.Extensions;
+using CoreGraphics;
+
+namespace Galvira.BankingForms
+{
+    //======================================================================
+    class CommandAcctDeleteGroup : CommandAcctBase
+    {
+        /// <summary>
+        /// Breaks up the selected group through the group break menu item.
+        /// </summary>
+        public const string COMMANDID = "CommandAcctDeleteGroup";
+
+        //------------------------------------------------------------------
+        public CommandAcctDeleteGroup(IBankingFormHost aFormHost)
+            : base(CommandAcctDeleteGroup.COMMANDID, new ContextMenuItemHomeGroupBreak(aFormHost))
+        {
+        }
+    }
+}

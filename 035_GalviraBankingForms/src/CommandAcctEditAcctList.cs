@@ -1,0 +1,25 @@
+using AppKit;
+using Foundation;
+using Galvira.FinModel;
+using Galvira.Forms;
+using Galvira.ObjectModel;
+using Galvira.Mac.Extensions;
+using CoreGraphics;
+
+namespace Galvira.BankingForms
+{
+    //======================================================================
+    public class CommandAcctEditAcctList : CommandAcctBase
+    {
+        /// <summary>
+        /// Takes the main window rather than a form host because the account list item needs it.
+        /// </summary>
+        public const string COMMANDID = "CommandAcctEditAcctList";
+
+        //------------------------------------------------------------------
+        public CommandAcctEditAcctList(IMainWindow aMainWindow)
+            : base(CommandAcctEditAcctList.COMMANDID, new Galvira.BankingForms.ContextMenuItemHomeAccountList(aMainWindow))
+        {
+        }
+    }
+}

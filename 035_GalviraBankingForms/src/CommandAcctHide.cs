@@ -1,0 +1,26 @@
+using AppKit;
+using Foundation;
+using Galvira.FinModel;
+using Galvira.Forms;
+using Galvira.ObjectModel;
+using Galvira.Secure;
+using Galvira.Mac.Extensions;
+using CoreGraphics;
+
+namespace Galvira.BankingForms
+{
+    //======================================================================
+    class CommandAcctHide : CommandAcctBase
+    {
+        /// <summary>
+        /// Hides the selected account through the context menu item.
+        /// </summary>
+        public const string COMMANDID = "CommandAcctHide";
+
+        //------------------------------------------------------------------
+        public CommandAcctHide(IBankingFormHost aFormHost)
+            : base(CommandAcctHide.COMMANDID, new ContextMenuItemHomeHide(aFormHost))
+        {
+        }
+    }
+}

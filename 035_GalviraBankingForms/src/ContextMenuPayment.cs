@@ -1,0 +1,118 @@
+using Galvira.FinModel;
+using Galvira.Forms;
+
+
+namespace Galvira.BankingForms
+{
+
+   public class ContextMenuPayment : ContextMenu
+   {
+
+      private const string MENUID = "ContextMenuPayment";
+
+      public ContextMenuPayment(IBankingFormHost aOwnerFormHost) :
+         base(MENUID, aOwnerFormHost)
+      {
+
+         IconName = "ToolNewOrder";
+         // The submenu shows CaptionAccessText rather than Name.
+         Name = null;
+         CaptionAccessText = Txt.Get("ContextMenuPayment_Title");
+
+         if (ModelOEM.NoPayees == false)
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.PAYEE);
+         }
+
+         if (ModelOEM.NoPayers == false)
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.PAYER);
+         }
+
+         // The manual booking items appear only when offline bookings are allowed.
+         if (ModelOEM.NoOffline == false)
+         {
+            AddDivider();
+
+            AddMenuItem(new ContextMenuItemBookingCash(aOwnerFormHost));
+            AddMenuItem(new ContextMenuItemBookingBank(aOwnerFormHost));
+            AddMenuItem(new ContextMenuItemBookingCreditCard(aOwnerFormHost));
+         }
+
+
+         // The dividers are added even when the group before them is empty, so neighbouring
+         // dividers can follow each other.
+         AddDivider();
+
+         bool fHaveAcctPaymts = (ModelOEM.NoAcctPaymts == false);
+         bool fHaveAcctStos = (ModelOEM.NoAcctStos == false);
+
+         if (fHaveAcctPaymts)
+         {
+            AddMenuItem(new ContextMenuItemPaymtExpense(aOwnerFormHost));
+            AddMenuItem(new ContextMenuItemPaymtIncome(aOwnerFormHost));
+         }
+
+         if (fHaveAcctStos)
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.STOEXPENSE);
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.STOINCOME);
+         }
+
+
+         AddDivider();
+
+         // These checks decide whether an item is added to the menu at all; the items then check
+         // support again when their enabled state is refreshed.
+         if (ModelOEM.SupportsOrder(OutboxOrderType.SepaRemitt))
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.REMITTSHINY);
+         }
+
+         if (ModelOEM.SupportsOrder(OutboxOrderType.RemittClearing))
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.REMITTINSTPAYMT);
+         }
+
+
+         AddDivider();
+
+         if (ModelOEM.SupportsOrder(OutboxOrderType.SepaRemitt))
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.SEPAREMITT);
+         }
+
+         if (ModelOEM.SupportsOrder(OutboxOrderType.SepaMultRemitt))
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.SETUPSTANDINGORDER);
+         }
+
+         // The direct debit items need both the direct debit switch and support for their own
+         // order type.
+         if (ModelOEM.NoDirDeb == false)
+         {
+
+            if (ModelOEM.SupportsOrder(OutboxOrderType.SepaDirDeb))
+            {
+               _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.SEPADIRDEB);
+            }
+
+            if (ModelOEM.SupportsOrder(OutboxOrderType.SepaMultDirDeb))
+            {
+               _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.SETUPSTANDINGDIRDEB);
+            }
+         }
+
+         if (ModelOEM.SupportsOrder(OutboxOrderType.InternalRemitt))
+         {
+            _AddMenuItem(aOwnerFormHost, ContextMenuItemPaymentType.INTREMITT);
+         }
+      }
+
+      private void _AddMenuItem(IBankingFormHost aOwnerFormHost, ContextMenuItemPaymentType nType)
+      {
+
+         AddMenuItem(new ContextMenuItemPayment(aOwnerFormHost, nType));
+      }
+   }
+}

@@ -1,0 +1,90 @@
+#region Using directives
+
+
+#if MIG
+using VisualStudio.Mac.Framework;
+#elif MONOMAC
+using MonoMac.Foundation;
+#else
+using Foundation;
+#endif
+
+using Galvira.Forms;
+using Galvira.FinModel;
+
+#endregion
+
+namespace Galvira.BankingForms
+{
+	public class MenuAcct : CommandStrip
+	{
+		public const string COMMANDSTRIPID = "MenuAcct";
+		
+		public static CommandInfo ProduceCommand(CommandCollection vOwnerCollection, IMainWindow aMainWindow, string sCommandId)
+		{
+			CommandInfo vCommand = vOwnerCollection.Get(sCommandId);
+			if (vCommand != null)
+				return vCommand; // is already registered, use original menu item (otherwise L&F problems with Mac!)
+			
+			switch (sCommandId)
+			{
+				case "AcctNew":
+					vCommand = new CommandAcctNew(aMainWindow);
+					break;
+				case "CommandOnlineContactsNewFinTS":
+					vCommand = new CommandOnlineContactsNewFinTS(aMainWindow);
+					break;
+				case "CommandOnlineContactsNewEbics":
+					vCommand = new CommandOnlineContactsNewEbics(aMainWindow);
+					break;
+				case "CommandAcctCopyIban":
+					vCommand = new CommandAcctCopyIban(aMainWindow);
+					break;
+				case "CommandAcctCopyBic":
+					vCommand = new CommandAcctCopyBic(aMainWindow);
+					break;
+				case "CommandAcctRefresh":
+					vCommand = new CommandAcctRefresh(aMainWindow);
+					break;
+				case "CommandAcctReplenish":
+					vCommand = new CommandAcctReplenish(aMainWindow);
+					break;
+				case "CommandAcctInfo":
+					vCommand = new CommandAcctInfo(aMainWindow);
+					break;
+				case "CommandAcctDetails":
+					vCommand = new CommandAcctDetails(aMainWindow);
+					break;
+				case "CommandAcctSettings":
+					vCommand = new CommandAcctSettings(aMainWindow);
+					break;
+				case "CommandAcctBalance":
+					vCommand = new CommandAcctBalance(aMainWindow);
+					break;
+				case "CommandAcctAddGroup":
+					vCommand = new CommandAcctAddGroup(aMainWindow);
+					break;
+				case "CommandAcctEditGroup":
+					vCommand = new CommandAcctEditGroup(aMainWindow);
+					break;
+				case "CommandAcctDeleteGroup":
+					vCommand = new CommandAcctDeleteGroup(aMainWindow);
+					break;
+				case "CommandAcctEditAcctList":
+					vCommand = new CommandAcctEditAcctList(aMainWindow);
+					break;
+				case "CommandAcctHide":
+					vCommand = new CommandAcctHide(aMainWindow);
+					break;
+				case "CommandAcctDelete":
+					vCommand = new CommandAcctDelete(aMainWindow);
+					break;
+			}
+			
+			if (vCommand != null)
+				vOwnerCollection.Add(vCommand); // add only once to command collection
+				
+			return vCommand;
+		}
+	}
+}

@@ -1,0 +1,2 @@
+using Galvira.FinCore;
+using Galvira.FinModel;

@@ -1,0 +1,6 @@
+using Galvira.FinCore;
+using Galvira.FinModel;
+
+namespace Galvira.FinModel
+{
+}

@@ -1,0 +1,16 @@
+using Galvira.FinAccess;
+using Galvira.FinCore;
+
+namespace Galvira.FinModel
+{
+    /// <summary>
+    /// None marks a totals row that has no expander.
+    /// </summary>
+    public enum CategoryTotalsItemExpanderType
+    {
+        None,
+        Expand,
+        Collapse,
+    }
+
+}

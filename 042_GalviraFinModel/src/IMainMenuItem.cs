@@ -1,0 +1,13 @@
+using Galvira.FinCore;
+
+namespace Galvira.FinModel
+{
+    public interface IMainMenuItem : IMenuItem
+    {
+        /// <summary>
+        /// Execute returns whether the command was carried out.
+        /// </summary>
+        bool Enabled { get; }
+        bool Execute();
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Galvira.Banking
+{
+	/// <summary>
+	/// Reorders an account list in which each group row is followed by its account rows, so a group
+	/// and its accounts move together.
+	/// </summary>
+	public class AcctListReorderer : ListboxReorderer<AcctChoiceListRow>
+	{
+		private Action m_fnApplyChanges;
+
+		public AcctListReorderer(ListBox aListBox, Action fnApplyChanges = null) : base(aListBox)
+		{
+			m_fnApplyChanges = fnApplyChanges;
+		}
+
+		public override void MoveTo(int nTargetIndex)
+		{
+			// Only the single ListBox selection is used here; the multi-selection captured at
+			// mouse press is replaced below.
+			int nSrcIndex = ListBox.SelectedIndex;
+			if (nSrcIndex == nTargetIndex || nSrcIndex == -1)
+				return;
+
+			AcctChoiceListRow m = Items[nSrcIndex];
+			FinModel.AcctChoice s = _AcctChoiceAt(nSrcIndex);
+			FinModel.AcctChoice t = _AcctChoiceAt(nTargetIndex);
+			if (s.ChoiceType == FinModel.AcctChoiceType.Account)
+			{
+				if (t.ChoiceType == FinModel.AcctChoiceType.Account)
+				{
+					SelectedItems.Clear();
+					SelectedItems.Add(m);
+					base.MoveTo(nTargetIndex);
+					_ApplyChanges();
+					return;
+				}
+				
+				Items.Remove(m);
+				if (nSrcIndex < nTargetIndex)
+				{
+					// When an account is dropped on a group row, it goes to the end of that
+					// group's block of account rows.
+					Items.Insert(nTargetIndex + (t as FinModel.AcctGroup).Count, m);
+				}
+				else
+				{
+					nTargetIndex += (t as FinModel.AcctGroup).Count + 1;
+					// When the account already belongs to the target group, its removal shortens
+					// the block by one row, so the index moves back by one.
+					if (m.GroupOID == t.OID)
+						nTargetIndex--;
+					Items.Insert(nTargetIndex, m);
+				}
+				ListBox.SelectedItem = m;
+				_ApplyChanges();
+				return;
+			}
+
+			FinModel.AcctGroup aNewGroup = null;
+			if (t.ChoiceType == FinModel.AcctChoiceType.Group)
+			{
+				aNewGroup = t as FinModel.AcctGroup;
+			}
+			else
+			{
+				aNewGroup = (t as FinModel.Acct).Group;
+			}
+
+			// An account without a group counts as belonging to the first group of the model.
+			if (aNewGroup == null)
+				aNewGroup = FinModel.ModelSession.Singleton.Model.Groups.GetGroups()[0];
+			if (aNewGroup == s)
+				return;
+
+			int nNewRowIndex = _GetRowIndex(aNewGroup);
+			// A group moving up lands at the new group's row; a group moving down lands after that
+			// group's last account, so blocks never interleave.
+			if (nSrcIndex > nNewRowIndex)
+				nTargetIndex = nNewRowIndex;
+			else
+				nTargetIndex = nNewRowIndex + aNewGroup.Count;
+			
+			// The whole block, the group row plus its accounts, becomes the selection, so the base
+			// class moves it in one step.
+			_SelectGroup(s as FinModel.AcctGroup);
+			base.MoveTo(nTargetIndex);
+			_ApplyChanges();
+		}
+		
+		private FinModel.AcctChoice _AcctChoiceAt(int nIndex)
+		{
+			return Items[nIndex].Choice;
+		}
+
+		private void _ApplyChanges()
+		{
+			if (m_fnApplyChanges != null)
+				m_fnApplyChanges();
+		}
+		
+		private int _GetRowIndex(FinModel.AcctChoice aChoice)
+		{
+			int i = 0;
+			foreach (AcctChoiceListRow m in Items)
+			{
+				if (m.Choice == aChoice)
+					return i;
+				i++;
+			}
+			return -1;
+		}
+		
+		private void _SelectGroup(FinModel.AcctChoice aGroup)
+		{
+			SelectedItems.Clear();
+			foreach (AcctChoiceListRow m in Items)
+			{
+				if (m.Choice == aGroup || m.GroupOID == aGroup.OID)
+					SelectedItems.Add(m);
+			}
+		}
+	}
+}
