@@ -432,6 +432,76 @@ namespace Galvira.Tests
 			}
 		}
 
+		class TouchListView : TelvolixListView
+		{
+			public void Key(Keys nKey) { OnKeyDown(new KeyEventArgs(nKey)); }
+			public void Tap(int x, int y)
+			{
+				OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+				OnClick(EventArgs.Empty);
+				OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+			}
+		}
+
+		[Fact]
+		public void ListViewStretchesItsCellsScrollsForMoreItemsAndSelectsByKeyAndTap()
+		{
+			// The list scales through Windows CE's coredll (stubs/WindowsCE, 96 dpi, no system metrics).
+			using (Form aForm = new Form())
+			using (TouchListView aList = new TouchListView())
+			{
+				aList.Bounds = new Rectangle(0, 0, 200, 100);
+				aList.MinItemHeight = 40;
+				aForm.Controls.Add(aList);
+				aForm.Show();
+				TelvolixListViewCell aName = new TelvolixListViewCell(50, ContentAlignment.TopLeft, TelvolixListViewCellFlags.None);
+				TelvolixListViewCell aAmount = new TelvolixListViewCell(60, ContentAlignment.TopRight, TelvolixListViewCellFlags.AutoStretch);
+				aList.AddCell(aName);
+				aList.AddCell(aAmount);
+				aList.SetupComplete();
+
+				var vItems = aList.BeginUpdate();
+				for (int n = 0; n < 5; n++)
+				{
+					TelvolixListViewItem aItem = aList.CreateItem();
+					aItem[0].Text = "Item " + n;
+					aItem[1].Text = n + ",00";
+					vItems.Add(aItem);
+				}
+				aList.EndUpdate();
+
+				// Five rows of 40 pixels don't fit into 100: the scroll bar (13 pixels) takes the right edge,
+				// and the stretching cell gets what the first one leaves.
+				ScrollBar aScrollBar = Assert.IsAssignableFrom<ScrollBar>(aList.Controls[0]);
+				Assert.True(aScrollBar.Visible);
+				Assert.Equal(50, aAmount.Left);
+				Assert.Equal(200 - 13 + 1 - 50, aAmount.Width);
+
+				// The last item scrolls into view; there is nothing after it.
+				int nNextFails = 0, nActivated = 0, nCellClicked = -1;
+				aList.SelectNextFail += (s, e) => nNextFails++;
+				aList.ItemActivate += (s, e) => nActivated++;
+				aList.CellClick += (s, e) => nCellClicked = e.CellIndex;
+				aList.Key(Keys.Right);
+				Assert.Equal(4, aList.SelectedIndex);
+				Assert.Equal(3, aList.TopItem);
+				aList.Key(Keys.Down);
+				Assert.Equal(1, nNextFails);
+				aList.Key(Keys.Up);
+				aList.Key(Keys.Enter);
+				Assert.Equal(3, aList.SelectedIndex);
+				Assert.Equal(1, nActivated);
+
+				// A tap on the second visible row's stretching cell selects that item and reports the cell;
+				// no handler marks the click handled, so the item is activated too.
+				aList.Tap(120, 45);
+				Assert.Equal(4, aList.SelectedIndex);
+				Assert.Equal(1, nCellClicked);
+				Assert.Equal(2, nActivated);
+				Assert.Equal("Item 4", aList.SelectedItem[0].Text);
+			}
+		}
+
 		class KeyTextBox : TelvolixTextBox
 		{
 			public bool Press(char ch)
@@ -453,8 +523,19 @@ namespace Galvira.Tests
 
 				aTextBox.Charset = "0123456789";
 				Assert.False(aTextBox.Press('7'));
-				// Control characters such as backspace pass whatever the charset.
+				// Others are refused with a beep (Windows CE's coredll: stubs/WindowsCE); control
+				// characters such as backspace pass whatever the charset.
+				Assert.True(aTextBox.Press('x'));
 				Assert.False(aTextBox.Press('\b'));
+
+				// A forced case converts the character before the charset check; each case style
+				// replaces the other in the edit control's window style.
+				aTextBox.Charset = "ABC";
+				aTextBox.Style = TelvolixTextBoxStyle.UpperCase;
+				Assert.False(aTextBox.Press('a'));
+				aTextBox.Style = TelvolixTextBoxStyle.LowerCase;
+				Assert.True(aTextBox.Press('A'));
+				Assert.Equal((int)TelvolixTextBoxStyle.LowerCase, aTextBox.HWnd.GetWindowStyle() & 0x2018);
 			}
 			using (TelvolixTextBox aPlain = new TelvolixTextBox(false))
 			{
