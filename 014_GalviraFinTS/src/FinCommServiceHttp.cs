@@ -241,7 +241,7 @@ namespace Galvira.FinTS
          {
             aDialog.TraceLine(System.Diagnostics.TraceLevel.Error, "---- Exception");
             aDialog.TraceLine(System.Diagnostics.TraceLevel.Error, xHttpException.ToString());
-            throw new FinCommServiceException(FinCommServiceExceptionCode.ProtocolError, Txt.GetExceptionText(xHttpException, null), xHttpException);
+            throw new FinCommServiceException(FinCommServiceExceptionCode.ProtocolError, Galvira.Txt.GetExceptionText(xHttpException, null), xHttpException);
          }
          finally
          {
