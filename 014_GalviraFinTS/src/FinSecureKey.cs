@@ -118,17 +118,7 @@ namespace Galvira.FinTS
 			if (nOpMode == FinOperationMode.PKCS1)
 			{
 				if (vbData.Length > nLen - 11) throw new FinSecurityException(FinSecurityExceptionCode.BadSessionKey);
-				vbBlock = new byte[nLen];
-				vbBlock[1] = 2;
-				byte[] vbRandom = new byte[nLen - vbData.Length - 3];
-				System.Security.Cryptography.RandomNumberGenerator aRng = System.Security.Cryptography.RandomNumberGenerator.Create();
-				for (int i = 0; i < vbRandom.Length; i++)
-				{
-					byte[] vb = new byte[1];
-					do { aRng.GetBytes(vb); } while (vb[0] == 0);
-					vbBlock[2 + i] = vb[0];
-				}
-				Buffer.BlockCopy(vbData, 0, vbBlock, nLen - vbData.Length, vbData.Length);
+				vbBlock = CryKeyExchangePKCS.EncodeMessage(vbData, nLen);
 			}
 			else
 			{
@@ -145,12 +135,8 @@ namespace Galvira.FinTS
 			byte[] vbBlock = nnPlain.ToBytes(nLen);
 			if (nOpMode == FinOperationMode.PKCS1)
 			{
-				if (vbBlock[0] != 0 || vbBlock[1] != 2) throw new FinSecurityException(FinSecurityExceptionCode.BadSessionKey);
-				int i = 2;
-				while (i < vbBlock.Length && vbBlock[i] != 0) i++;
-				if (i >= vbBlock.Length) throw new FinSecurityException(FinSecurityExceptionCode.BadSessionKey);
-				byte[] vb = new byte[vbBlock.Length - i - 1];
-				Buffer.BlockCopy(vbBlock, i + 1, vb, 0, vb.Length);
+				byte[] vb = CryKeyExchangePKCS.DecodeMessage(vbBlock);
+				if (vb == null) throw new FinSecurityException(FinSecurityExceptionCode.BadSessionKey);
 				return vb;
 			}
 			// Zero padding: the session key is the last nKeyLength bytes.
