@@ -6,8 +6,8 @@ namespace Galvira.FinTS
 {
 	/// <summary>
 	/// Reads the verification of payee out of the bank's payment status report (pain.002 of the
-	/// VoP opt-in): the group status and one VopTransactionResult per transaction, with the name,
-	/// IBAN and amount of the matching transaction of the request (pain.001) where known.
+	/// VoP opt-in): the group status and one VopTransactionResult per transaction (Sepa's
+	/// GetVopTransactionResult, with the matching transaction of the request, pain.001, where known).
 	/// </summary>
 	public static class VopPaymentStatusReport
 	{
@@ -29,24 +29,10 @@ namespace Galvira.FinTS
 				for (int t = 0; t < aOrgnlPmtInf.OriginalTransactionInformations.Count; t++, nTransaction++)
 				{
 					SepaOriginalTransactionInformation aTx = aOrgnlPmtInf.OriginalTransactionInformations[t];
-					VopTransactionResult aTxResult = new VopTransactionResult(VopStatusCodeExtensions.FromString(aTx.TransactionStatus), aTx.OriginalEndToEndId)
-					{
-						OriginalCreditorName = aTx.Creditor?.Name,
-						OriginalCreditorAccountIBAN = aTx.CreditorAccountIBAN,
-						OriginalAmount = aTx.Amount,
-						OriginalPaymentInformationIndex = p,
-						OriginalTransactionInformationIndex = t,
-						OriginalTransactionIndex = nTransaction,
-					};
-					if (aTx.StatusReasonInformations.Count > 0)
-						aTxResult.NotApplicableReasonText = aTx.StatusReasonInformations[0].AdditionalInformation;
-
-					SepaCreditTransferTransactionInformation aRequestTx = _FindTransaction(aRequest, aTx.OriginalEndToEndId);
-					if (aRequestTx != null)
-					{
-						if (aTxResult.OriginalCreditorName == null) aTxResult.OriginalCreditorName = aRequestTx.Creditor.Name;
-						if (aTxResult.OriginalAmount == 0) aTxResult.OriginalAmount = aRequestTx.Amount;
-					}
+					VopTransactionResult aTxResult = aTx.GetVopTransactionResult(_FindTransaction(aRequest, aTx.OriginalEndToEndId));
+					aTxResult.OriginalPaymentInformationIndex = p;
+					aTxResult.OriginalTransactionInformationIndex = t;
+					aTxResult.OriginalTransactionIndex = nTransaction;
 					aResult.TransactionResults.Add(aTxResult);
 				}
 			}
