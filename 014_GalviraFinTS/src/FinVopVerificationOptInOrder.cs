@@ -179,7 +179,8 @@ namespace Galvira.FinTS
 					if (m_aVerificationResult.StatusCode == VopStatusCode.NotApplicable)
 					{
 						// Reason text is only attached for NotApplicable, and only when it is
-						// non-empty; it is then always filed under the Miscellaneous code.
+						// non-empty; it is then always filed under the Undefined code (Sepa's
+						// VopNotApplicableReasonCode has no Miscellaneous).
 						if (!String.IsNullOrEmpty(m_aVerificationResult.ReasonNotApplicable))
 						{
 							transactionResult.NotApplicableReasonCode = VopNotApplicableReasonCode.Undefined;
