@@ -11,12 +11,9 @@ namespace Galvira.FinTS
       FixedTermDeposit  = 20,
       Depot             = 30,
       OnlineBrokerage   = 31,
-      Loan              = 40,
       CreditCard        = 50,
       FundDepot         = 60,
-      BuildingSaving    = 70,
       InsuranceAccount  = 80,
-      LifeInsurance     = 81,
-      Other             = 90
+      LifeInsurance     = 81
    }
 }

@@ -7,6 +7,5 @@ namespace Galvira.FinTS
 	public static class FinAcctUsage
 	{
 		public const int DefinedAccounts = 0;
-		public const int NoStatement = 1;
 	}
 }

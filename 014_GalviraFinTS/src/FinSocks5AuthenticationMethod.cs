@@ -5,8 +5,6 @@ namespace Galvira.FinTS
 	/// </summary>
 	public enum FinSocks5AuthenticationMethod : byte
 	{
-		NoAuthentication = 0x00,
-		UsernamePassword = 0x02,
-		NoAcceptableMethods = 0xFF
+		UsernamePassword = 0x02
 	}
 }

@@ -7,7 +7,6 @@ namespace Galvira.FinTS
 	public static class FinTanMediaNameRequirement
 	{
 		public const int NotApplicable = 0;
-		public const int Optional = 1;
 		public const int RequiredMutable = 2;
 	}
 }
