@@ -8,11 +8,7 @@ namespace Galvira.Stubs.EbicsServer
 {
 	using System;
 	using System.Collections.Generic;
-	using System.IO;
-	using System.Net;
-	using System.Net.Sockets;
 	using System.Security.Cryptography;
-	using System.Threading;
 	using System.Xml;
 	using Galvira.EBICS;
 
@@ -26,8 +22,7 @@ namespace Galvira.Stubs.EbicsServer
 		private readonly Dictionary<string, EbicsBankTransaction> m_vTransactions = new Dictionary<string, EbicsBankTransaction>();
 		private readonly Dictionary<string, Queue<byte[]>> m_vDownloads = new Dictionary<string, Queue<byte[]>>();
 		private readonly List<EbicsBankUpload> m_vUploads = new List<EbicsBankUpload>();
-		private TcpListener m_aListener;
-		private Thread m_aThread;
+		private LoopbackHttpServer m_aServer;
 		private int m_nOrderCounter;
 
 		//------------------------------------------------------------------------------------
@@ -61,20 +56,15 @@ namespace Galvira.Stubs.EbicsServer
 		/// <summary>Listens on a free port of 127.0.0.1.</summary>
 		public void Start()
 		{
-			m_aListener = new TcpListener(IPAddress.Loopback, 0);
-			m_aListener.Start();
-			int nPort = ((IPEndPoint)m_aListener.LocalEndpoint).Port;
+			m_aServer = new LoopbackHttpServer(_Answer);
 			// The client takes plain HTTP only for localhost (EbicsUtil.IsValidHostURL); it is the loopback address.
-			Url = "http://localhost:" + nPort + "/ebics/";
-			m_aThread = new Thread(_Run) { IsBackground = true, Name = "EbicsBankServer" };
-			m_aThread.Start();
+			Url = "http://localhost:" + m_aServer.Port + "/ebics/";
 		}
 
 		public void Dispose()
 		{
-			TcpListener aListener = m_aListener;
-			m_aListener = null;
-			aListener?.Stop();
+			m_aServer?.Dispose();
+			m_aServer = null;
 		}
 
 		//------------------------------------------------------------------------------------
@@ -125,90 +115,18 @@ namespace Galvira.Stubs.EbicsServer
 		}
 
 		//------------------------------------------------------------------------------------
-		// A plain HTTP/1.1 server (one POST a connection): System.Net.HttpListener asks for the ANSI code
-		// page, which the code page provider that EbicsUtil registers cannot give under Mono.
-		private void _Run()
+		// One POST of an EBICS request document (the loopback server of stubs/LoopbackHttp: System.Net.HttpListener
+		// asks for the ANSI code page, which the code page provider that EbicsUtil registers cannot give under Mono).
+		private LoopbackHttpResponse _Answer(LoopbackHttpRequest aRequest)
 		{
-			for (;;)
+			try
 			{
-				TcpListener aListener = m_aListener;
-				if (aListener == null) return;
-				TcpClient aClient;
-				try
-				{
-					aClient = aListener.AcceptTcpClient();
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				ThreadPool.QueueUserWorkItem(_ => _Serve(aClient));
+				XmlDocument xmlResponse = Handle(EbicsUtil.BytesToXml(aRequest.Body));
+				return new LoopbackHttpResponse { ContentType = "text/xml; charset=UTF-8", Body = EbicsUtil.XmlToBytes(xmlResponse) };
 			}
-		}
-
-		private void _Serve(TcpClient aClient)
-		{
-			using (aClient)
-			using (NetworkStream aStream = aClient.GetStream())
+			catch (Exception x)
 			{
-				string sStatus = "200 OK";
-				byte[] vbBody;
-				try
-				{
-					byte[] vbRequest = _ReadRequest(aStream);
-					XmlDocument xmlResponse = Handle(EbicsUtil.BytesToXml(vbRequest));
-					vbBody = EbicsUtil.XmlToBytes(xmlResponse);
-				}
-				catch (Exception x)
-				{
-					sStatus = "400 Bad Request";
-					vbBody = System.Text.Encoding.UTF8.GetBytes(x.Message);
-				}
-				string sHead = "HTTP/1.1 " + sStatus + "\r\nContent-Type: text/xml; charset=UTF-8\r\nContent-Length: "
-					+ vbBody.Length + "\r\nConnection: close\r\n\r\n";
-				byte[] vbHead = System.Text.Encoding.ASCII.GetBytes(sHead);
-				aStream.Write(vbHead, 0, vbHead.Length);
-				aStream.Write(vbBody, 0, vbBody.Length);
-				aStream.Flush();
-			}
-		}
-
-		// The body of one request (headers up to the empty line, then Content-Length bytes).
-		private static byte[] _ReadRequest(Stream aStream)
-		{
-			int nContentLength = -1;
-			for (;;)
-			{
-				string sLine = _ReadLine(aStream);
-				if (sLine == null) throw new IOException("Connection closed");
-				if (sLine.Length == 0) break;
-				int nColon = sLine.IndexOf(':');
-				if (nColon > 0 && string.Equals(sLine.Substring(0, nColon).Trim(), "Content-Length", StringComparison.OrdinalIgnoreCase))
-				{
-					nContentLength = int.Parse(sLine.Substring(nColon + 1).Trim());
-				}
-			}
-			if (nContentLength < 0) throw new IOException("Content-Length missing");
-			byte[] vbBody = new byte[nContentLength];
-			int nRead = 0;
-			while (nRead < nContentLength)
-			{
-				int n = aStream.Read(vbBody, nRead, nContentLength - nRead);
-				if (n <= 0) throw new IOException("Connection closed");
-				nRead += n;
-			}
-			return vbBody;
-		}
-
-		private static string _ReadLine(Stream aStream)
-		{
-			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			for (;;)
-			{
-				int b = aStream.ReadByte();
-				if (b < 0) return sb.Length > 0 ? sb.ToString() : null;
-				if (b == '\n') return sb.ToString().TrimEnd('\r');
-				sb.Append((char)b);
+				return LoopbackHttpResponse.Text(400, "text/xml; charset=UTF-8", x.Message);
 			}
 		}
 
