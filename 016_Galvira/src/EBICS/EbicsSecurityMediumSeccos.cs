@@ -124,7 +124,7 @@ namespace Galvira.EBICS
 		/// <date>2011-12-27</date>
 		public EbicsSecurityMediumType SecurityMediumType
 		{
-			// Reported as StarCos even though this class is named after SECCOS.
+			// Reported as SmartCard, the type of every card medium.
 			get { return EbicsSecurityMediumType.SmartCard; }
 		}
 
@@ -218,7 +218,7 @@ namespace Galvira.EBICS
 		{
 			if (sOldPIN == null || sNewPIN == null)
 				throw new ArgumentNullException();
-			// Only allowed in the Ready state; after Authenticate the state is Authenticated and
+			// Only allowed in the Selected state; after Authenticate the state is Authenticated and
 			// this throws.
 			if (m_nState != EbicsSecurityMediumState.Selected)
 				throw new InvalidOperationException();
@@ -272,7 +272,7 @@ namespace Galvira.EBICS
 				throw new ArgumentNullException();
 			if (sSecurityMediaID == string.Empty)
 				throw new ArgumentException();
-			// Select works only once per New state; Release must be called before selecting a
+			// Select works only once per Null state; Release must be called before selecting a
 			// different card.
 			if (m_nState != EbicsSecurityMediumState.Null)
 				throw new InvalidOperationException();
@@ -307,7 +307,7 @@ namespace Galvira.EBICS
 						string sTokenID = CardHex.FromByteArray(aSigApi.EFID);  // note: EFID is 4 bytes
 						if (sTokenID == sSecurityMediaID)
 						{
-							// Transition from New state to Ready state.
+							// Transition from Null state to Selected state.
 							m_aSigApi = aSigApi;
 							// The connected API object is kept open for all later operations and
 							// is only released in Release.
@@ -331,7 +331,7 @@ namespace Galvira.EBICS
 			}
 			finally
 			{
-				// The context is released only when no card was selected; while Ready it stays
+				// The context is released only when no card was selected; while Selected it stays
 				// open, because the kept card handle depends on it.
 				if (m_nState != EbicsSecurityMediumState.Selected)
 				{
@@ -363,7 +363,7 @@ namespace Galvira.EBICS
 				// A null PIN asks for entry on the reader's own PIN pad and gives -9 if the reader
 				// has none.
 				fAuthenticated = _VerifyCsaPassword(sPIN);
-                // Only a successful check moves the state to Authenticated; a failure stays Ready
+                // Only a successful check moves the state to Authenticated; a failure stays Selected
                 // so another try is possible.
                 if (fAuthenticated)
 					m_nState = EbicsSecurityMediumState.Authenticated;
@@ -395,7 +395,7 @@ namespace Galvira.EBICS
 				m_aSigApi = null;
 			}
 
-			// Transition to the New state.
+			// Transition to the Null state.
 			m_nState = EbicsSecurityMediumState.Null;
 
 			// No more a selected token.
@@ -589,7 +589,7 @@ namespace Galvira.EBICS
 		/// <date>2018-02-25</date>
 		public bool ChangeSignaturePasswordSecure()
         {
-			// Like ChangePINSecure this needs Ready, so it must be called before Authenticate.
+			// Like ChangePINSecure this needs Selected, so it must be called before Authenticate.
 			if (m_nState != EbicsSecurityMediumState.Selected)
 				throw new InvalidOperationException();
 			m_nLastSW = m_aSigApi.ZkaChangeSignaturePinSecure();
