@@ -50,7 +50,7 @@ namespace Galvira.EBICS.Admin
 
             var fSuccess = (nError == EbicsSecurityMediumErrorCode.Success);
             if (nError != EbicsSecurityMediumErrorCode.Success) {
-                // The message text is built for the External medium type regardless of the
+                // The message text is built for the File medium type regardless of the
                 // contact's own medium.
                 var sMessage = EbicsSecurityMediumError.GetErrorText(EbicsSecurityMediumType.File, null, nError);
                 EbicsMessageBox.ShowError(aOwnerWindow, sCaptionText, sMessage, MessageBoxButtons.OK);
