@@ -64,7 +64,7 @@ namespace Galvira.EBICS.Admin
 			m_sDefaultBKI = "BKI";
 			m_sDefaultHAC = aContact.SpoolerOrderTypeHAC != null ? aContact.SpoolerOrderTypeHAC : "HAC";
 
-			// A BLZ security medium disables the spooler; the combo boxes stay unfilled in this
+			// A smart card medium disables the spooler; the combo boxes stay unfilled in this
 			// case, so their SelectedIndex stays -1 and ReadOut adds no actions.
 			if (aContact.SecurityMediumType == EbicsSecurityMediumType.SmartCard)
 			{
