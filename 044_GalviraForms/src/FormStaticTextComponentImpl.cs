@@ -41,12 +41,6 @@ namespace Galvira.Forms
 			m_aTextBlock.Foreground = aBrush;
 		}
 
-		public void SetTextAlignment(FormTextAlignment nAlignment)
-		{
-			m_aTextBlock.TextAlignment = (nAlignment == FormTextAlignment.Center) ? TextAlignment.Center
-				: (nAlignment == FormTextAlignment.Right) ? TextAlignment.Right : TextAlignment.Left;
-		}
-
 		protected override void OnLabelChanged(System.EventArgs e)
 		{
 			m_aTextBlock.Text = Label ?? string.Empty;
