@@ -83,8 +83,6 @@ namespace Galvira.Forms
 			{
 				if (aCommandInfo is Command aCommand)
 					aCommand.RefreshEnabledState(aContext);
-				else if (aCommandInfo is CommandStrip aCommandStrip)
-					aCommandStrip.RefreshEnabledState(aContext);
 			}
 		}
 
