@@ -26,13 +26,7 @@ namespace Galvira.Forms
 		public CommandStrip(string sID, CommandCollection vOwnerCollection, IFormHost aOwnerFormHost)
 			: this(sID, aOwnerFormHost)
 		{
-			OwnerCollection = vOwnerCollection;
 		}
-
-		/// <summary>
-		/// The collection that owns the strip's commands, if the strip was given one.
-		/// </summary>
-		public CommandCollection OwnerCollection { get; }
 
 		public int Count
 		{
