@@ -54,6 +54,16 @@ namespace Galvira.Forms
 		}
 
 		/// <summary>
+		/// Returns the first entry with the shortcut key, or null.
+		/// </summary>
+		public CommandInfo FindShortcutKey(CommandShortcutKey nShortcutKey)
+		{
+			foreach (CommandInfo aCommandInfo in m_vItems)
+				if (aCommandInfo != null && aCommandInfo.ShortcutKeys == nShortcutKey) return aCommandInfo;
+			return null;
+		}
+
+		/// <summary>
 		/// The entries whose IDs are not listed, in order; dividers are kept.
 		/// </summary>
 		public CommandInfo[] GetFilteredCommands(string[] vsHiddenIDs)
