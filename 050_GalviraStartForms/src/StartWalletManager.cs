@@ -602,7 +602,7 @@ namespace Galvira.StartForms
             {
                 if(e.Error != null)
                 {
-                    ((IFormMessageBox)m_aFormHost).ShowAlert(null, Txt.GetExceptionText(e.Error));
+                    ((IFormMessageBox)m_aFormHost).ShowAlert(null, Galvira.Txt.GetExceptionText(e.Error));
                 }
             }
         }

@@ -60,17 +60,6 @@ internal sealed partial class Txt {
       return String.Format(Get(sResName), vaParams);
    }
 
-   /// <summary>
-   /// Returns the messages of an exception and its inner exceptions, one a line.
-   /// </summary>
-   public static string GetExceptionText(Exception x) {
-      string sText = null;
-      for (Exception xx = x; xx != null; xx = xx.InnerException) {
-         sText = (sText == null) ? xx.Message : sText + Environment.NewLine + xx.Message;
-      }
-      return sText;
-   }
-
 } // end of Txt class
 
 // ===============================================================
