@@ -10,14 +10,13 @@ namespace Galvira.StartForms
 	/// </summary>
 	public class StartChangePasswordPanel : FormPanelImpl
 	{
-		private WalletManager         m_aWalletManager;
 		private FormPasswordComponent m_aOldPasswordComponent;
 		private FormPasswordComponent m_aNewPasswordComponent;
 		private FormPasswordComponent m_aConfirmPasswordComponent;
 
 		public StartChangePasswordPanel(WalletManager aWalletManager)
 		{
-			m_aWalletManager = aWalletManager;
+			// The wallet manager's password rating is static; the argument is what the callers pass.
 		}
 
 		protected override void OnFormCreate()
