@@ -3,19 +3,16 @@
 // of Galvira.Cloud.CloudWebDAV - PROPFIND with Depth 1 on the folder (a multistatus listing of its files
 // with getetag, getlastmodified, getcontentlength), PUT of a file (stored, new ETag, 201/204), GET of a file
 // (404 when absent) and DELETE of a file. Every request must carry the user's Basic credentials, else 401
-// with a Basic challenge. It speaks HTTP/1.1 over a plain TcpListener (one request a connection): Mono's
-// HttpListener fails once the CodePages encoding provider (registered by Galvira.Interweb) is in the process.
+// with a Basic challenge. It answers over the stand-ins' common LoopbackHttpServer (stubs/LoopbackHttp: a plain
+// TcpListener, one request a connection; Mono's HttpListener fails once the CodePages encoding provider, registered
+// by Galvira.Interweb, is in the process).
 namespace Galvira.Stubs.CloudStore
 {
 	using System;
 	using System.Collections.Generic;
 	using System.Globalization;
-	using System.IO;
-	using System.Net;
-	using System.Net.Sockets;
 	using System.Security;
 	using System.Text;
-	using System.Threading;
 
 	//----------------------------------------------------------------------------------------
 	public sealed class CloudStoreServer : IDisposable
@@ -24,8 +21,7 @@ namespace Galvira.Stubs.CloudStore
 
 		private readonly object m_aLock = new object();
 		private readonly string m_sAuthorization;
-		private readonly TcpListener m_aListener;
-		private readonly Thread m_aThread;
+		private readonly LoopbackHttpServer m_aServer;
 		private readonly Dictionary<string, StoredFile> m_vFiles = new Dictionary<string, StoredFile>();
 		private int m_nNextETag = 1;
 
@@ -40,14 +36,8 @@ namespace Galvira.Stubs.CloudStore
 		public CloudStoreServer(string sUserName, string sPassword)
 		{
 			m_sAuthorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(sUserName + ":" + sPassword));
-
-			m_aListener = new TcpListener(IPAddress.Loopback, 0);
-			m_aListener.Start();
-			int nPort = ((IPEndPoint)m_aListener.LocalEndpoint).Port;
-
-			Url = "http://127.0.0.1:" + nPort + FOLDER;
-			m_aThread = new Thread(_Serve) { IsBackground = true, Name = "CloudStoreServer" };
-			m_aThread.Start();
+			m_aServer = new LoopbackHttpServer(_Answer);
+			Url = m_aServer.BaseUrl + FOLDER;
 		}
 
 		public string Url { get; private set; }
@@ -64,113 +54,33 @@ namespace Galvira.Stubs.CloudStore
 
 		public void Dispose()
 		{
-			m_aListener.Stop();
+			m_aServer.Dispose();
 		}
 
 		//----------------------------------------------------------------------------------------
-		private void _Serve()
+		private LoopbackHttpResponse _Answer(LoopbackHttpRequest aRequest)
 		{
-			while (true)
+			if (aRequest.Header("Authorization") != m_sAuthorization)
 			{
-				TcpClient aClient;
-				try { aClient = m_aListener.AcceptTcpClient(); }
-				catch (SocketException) { return; }
-				catch (ObjectDisposedException) { return; }
-				catch (InvalidOperationException) { return; }
-				ThreadPool.QueueUserWorkItem(_ => _Answer(aClient));
-			}
-		}
-
-		private sealed class Request
-		{
-			public string Method;
-			public string Path;
-			public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			public byte[] Body;
-		}
-
-		private static string _ReadLine(Stream aStream)
-		{
-			var aLine = new StringBuilder();
-			int nByte;
-			while ((nByte = aStream.ReadByte()) >= 0 && nByte != '\n')
-			{
-				if (nByte != '\r') aLine.Append((char)nByte);
-			}
-			return (nByte < 0 && aLine.Length == 0) ? null : aLine.ToString();
-		}
-
-		private static Request _ReadRequest(Stream aStream)
-		{
-			string sRequestLine = _ReadLine(aStream);
-			if (string.IsNullOrEmpty(sRequestLine)) return null;
-			string[] vsParts = sRequestLine.Split(' ');
-			var aRequest = new Request { Method = vsParts[0], Path = new Uri("http://127.0.0.1" + vsParts[1]).AbsolutePath };
-
-			string sLine;
-			while (!string.IsNullOrEmpty(sLine = _ReadLine(aStream)))
-			{
-				int nColon = sLine.IndexOf(':');
-				if (nColon > 0) aRequest.Headers[sLine.Substring(0, nColon).Trim()] = sLine.Substring(nColon + 1).Trim();
-			}
-
-			string sLength;
-			int nLength = aRequest.Headers.TryGetValue("Content-Length", out sLength) ? int.Parse(sLength, CultureInfo.InvariantCulture) : 0;
-			aRequest.Body = new byte[nLength];
-			for (int nRead = 0; nRead < nLength; )
-			{
-				int n = aStream.Read(aRequest.Body, nRead, nLength - nRead);
-				if (n <= 0) break;
-				nRead += n;
-			}
-			return aRequest;
-		}
-
-		private void _Answer(TcpClient aClient)
-		{
-			using (aClient)
-			using (NetworkStream aStream = aClient.GetStream())
-			{
-				try
-				{
-					Request aRequest = _ReadRequest(aStream);
-					if (aRequest == null) return;
-					_Answer(aRequest, aStream);
-				}
-				catch (Exception)
-				{
-					try { _Send(aStream, 500, null, null, null); } catch { }
-				}
-			}
-		}
-
-		private void _Answer(Request aRequest, Stream aStream)
-		{
-			string sAuthorization;
-			if (!aRequest.Headers.TryGetValue("Authorization", out sAuthorization) || sAuthorization != m_sAuthorization)
-			{
-				_Send(aStream, 401, null, null, "WWW-Authenticate: Basic realm=\"CloudStore\"");
-				return;
+				return _Response(401, null, null, "WWW-Authenticate", "Basic realm=\"CloudStore\"");
 			}
 
 			string sPath = Uri.UnescapeDataString(aRequest.Path);
 			if (!sPath.StartsWith(FOLDER, StringComparison.Ordinal))
 			{
-				_Send(aStream, 404, null, null, null);
-				return;
+				return _Response(404, null, null, null, null);
 			}
 			string sFileName = sPath.Substring(FOLDER.Length);
 
 			switch (aRequest.Method)
 			{
 				case "PROPFIND":
-					if (sFileName.Length != 0) { _Send(aStream, 404, null, null, null); return; }
-					_Send(aStream, 207, "application/xml; charset=utf-8", _Listing(), null);
-					return;
+					if (sFileName.Length != 0) return _Response(404, null, null, null, null);
+					return _Response(207, "application/xml; charset=utf-8", _Listing(), null, null);
 
 				case "PUT":
 				{
-					if (sFileName.Length == 0 || sFileName.Contains("/")) { _Send(aStream, 409, null, null, null); return; }
+					if (sFileName.Length == 0 || sFileName.Contains("/")) return _Response(409, null, null, null, null);
 					bool fNew;
 					string sETag;
 					lock (m_aLock)
@@ -179,8 +89,7 @@ namespace Galvira.Stubs.CloudStore
 						sETag = "\"" + (m_nNextETag++).ToString(CultureInfo.InvariantCulture) + "\"";
 						m_vFiles[sFileName] = new StoredFile { Data = aRequest.Body, ETag = sETag, Modified = DateTime.UtcNow };
 					}
-					_Send(aStream, fNew ? 201 : 204, null, null, "ETag: " + sETag);
-					return;
+					return _Response(fNew ? 201 : 204, null, null, "ETag", sETag);
 				}
 
 				case "GET":
@@ -190,9 +99,8 @@ namespace Galvira.Stubs.CloudStore
 					{
 						m_vFiles.TryGetValue(sFileName, out aFile);
 					}
-					if (aFile == null) { _Send(aStream, 404, null, null, null); return; }
-					_Send(aStream, 200, "application/octet-stream", aFile.Data, "ETag: " + aFile.ETag);
-					return;
+					if (aFile == null) return _Response(404, null, null, null, null);
+					return _Response(200, "application/octet-stream", aFile.Data, "ETag", aFile.ETag);
 				}
 
 				case "DELETE":
@@ -202,13 +110,11 @@ namespace Galvira.Stubs.CloudStore
 					{
 						fRemoved = m_vFiles.Remove(sFileName);
 					}
-					_Send(aStream, fRemoved ? 204 : 404, null, null, null);
-					return;
+					return _Response(fRemoved ? 204 : 404, null, null, null, null);
 				}
 
 				default:
-					_Send(aStream, 405, null, null, null);
-					return;
+					return _Response(405, null, null, null, null);
 			}
 		}
 
@@ -234,36 +140,11 @@ namespace Galvira.Stubs.CloudStore
 			return Encoding.UTF8.GetBytes(aXml.ToString());
 		}
 
-		private static void _Send(Stream aStream, int nStatus, string sContentType, byte[] vbBody, string sExtraHeader)
+		private static LoopbackHttpResponse _Response(int nStatus, string sContentType, byte[] vbBody, string sHeaderName, string sHeaderValue)
 		{
-			vbBody = vbBody ?? new byte[0];
-			var aHead = new StringBuilder();
-			aHead.Append("HTTP/1.1 " + nStatus.ToString(CultureInfo.InvariantCulture) + " " + _Reason(nStatus) + "\r\n");
-			aHead.Append("Date: " + DateTime.UtcNow.ToString("R", CultureInfo.InvariantCulture) + "\r\n");
-			if (sContentType != null) aHead.Append("Content-Type: " + sContentType + "\r\n");
-			if (sExtraHeader != null) aHead.Append(sExtraHeader + "\r\n");
-			aHead.Append("Content-Length: " + vbBody.Length.ToString(CultureInfo.InvariantCulture) + "\r\n");
-			aHead.Append("Connection: close\r\n\r\n");
-			byte[] vbHead = Encoding.ASCII.GetBytes(aHead.ToString());
-			aStream.Write(vbHead, 0, vbHead.Length);
-			aStream.Write(vbBody, 0, vbBody.Length);
-			aStream.Flush();
-		}
-
-		private static string _Reason(int nStatus)
-		{
-			switch (nStatus)
-			{
-				case 200: return "OK";
-				case 201: return "Created";
-				case 204: return "No Content";
-				case 207: return "Multi-Status";
-				case 401: return "Unauthorized";
-				case 404: return "Not Found";
-				case 405: return "Method Not Allowed";
-				case 409: return "Conflict";
-				default: return "Internal Server Error";
-			}
+			var aResponse = new LoopbackHttpResponse { Status = nStatus, ContentType = sContentType ?? "text/plain", Body = vbBody ?? new byte[0] };
+			if (sHeaderName != null) aResponse.Headers.Add(new KeyValuePair<string, string>(sHeaderName, sHeaderValue));
+			return aResponse;
 		}
 	}
 }
