@@ -26,13 +26,7 @@ namespace Galvira.Forms
 		public CommandStrip(string sID, CommandCollection vOwnerCollection, IFormHost aOwnerFormHost)
 			: this(sID, aOwnerFormHost)
 		{
-			OwnerCollection = vOwnerCollection;
 		}
-
-		/// <summary>
-		/// The collection that owns the strip's commands, if the strip was given one.
-		/// </summary>
-		public CommandCollection OwnerCollection { get; }
 
 		public int Count
 		{
@@ -60,6 +54,16 @@ namespace Galvira.Forms
 		}
 
 		/// <summary>
+		/// Returns the first entry with the shortcut key, or null.
+		/// </summary>
+		public CommandInfo FindShortcutKey(CommandShortcutKey nShortcutKey)
+		{
+			foreach (CommandInfo aCommandInfo in m_vItems)
+				if (aCommandInfo != null && aCommandInfo.ShortcutKeys == nShortcutKey) return aCommandInfo;
+			return null;
+		}
+
+		/// <summary>
 		/// The entries whose IDs are not listed, in order; dividers are kept.
 		/// </summary>
 		public CommandInfo[] GetFilteredCommands(string[] vsHiddenIDs)
@@ -83,8 +87,6 @@ namespace Galvira.Forms
 			{
 				if (aCommandInfo is Command aCommand)
 					aCommand.RefreshEnabledState(aContext);
-				else if (aCommandInfo is CommandStrip aCommandStrip)
-					aCommandStrip.RefreshEnabledState(aContext);
 			}
 		}
 
