@@ -52,7 +52,7 @@ namespace Galvira.Scraper
 					{
 						decimal dValue = ScraperUtil.ParseValue( sBalanceStr, ScraperDecimalFormat.German );
 						// The header balance has no date of its own, so today's date is used.
-						m_aHeaderBalance = new SepaBalance( dValue, "EUR", DateTime.Today, SepaBalanceType.ClosingBooked ); // "closingBalance"
+						m_aHeaderBalance = new SepaBalance( dValue, "EUR", DateTime.Today, SepaBalanceType.CLBD ); // "closingBalance"
 					}
 				}
 				else
@@ -116,7 +116,7 @@ namespace Galvira.Scraper
 			if( m_aBalance == null )
 			{
 				// Take "closingBalance" from the first row:
-				m_aBalance = new SepaBalance( dBalance, "EUR", tBookingDate, SepaBalanceType.ClosingBooked );
+				m_aBalance = new SepaBalance( dBalance, "EUR", tBookingDate, SepaBalanceType.CLBD );
 			}
 
 			// Parse statement entry:

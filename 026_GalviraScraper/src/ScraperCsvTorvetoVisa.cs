@@ -205,7 +205,7 @@ namespace Galvira.Scraper
 			decimal dValue = ScraperUtil.ParseValue( sValueStr, ScraperDecimalFormat.US );
 			DateTime tDate = ScraperUtil.ParseDate( sBalanceDate, "DMY" );
 
-			return new SepaBalance( dValue, sCurrency, tDate, SepaBalanceType.ClosingBooked ); // "closingBalance"
+			return new SepaBalance( dValue, sCurrency, tDate, SepaBalanceType.CLBD ); // "closingBalance"
 		}
 	}
 }

@@ -122,12 +122,12 @@ namespace Galvira.Scraper
 			if( !String.IsNullOrEmpty( sCreditValue ) )
 			{
 				aEntry.Amount.Amount = ScraperUtil.ParseValue( sCreditValue, ScraperDecimalFormat.German );
-				aEntry.Amount.CreditDebitIndicator = SepaCreditDebitIndicator.Credit;
+				aEntry.Amount.CreditDebitIndicator = SepaCreditDebitIndicator.CRDT;
 			}
 			else
 			{
 				aEntry.Amount.Amount = ScraperUtil.ParseValue( sDebitValue, ScraperDecimalFormat.German );
-				aEntry.Amount.CreditDebitIndicator = SepaCreditDebitIndicator.Debit;
+				aEntry.Amount.CreditDebitIndicator = SepaCreditDebitIndicator.DBIT;
 			}
 
 			aEntry.Amount.Currency = "EUR";

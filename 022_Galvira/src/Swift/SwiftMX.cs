@@ -418,7 +418,7 @@ namespace Galvira.Swift
     static void _ConvertBalance(SwiftBalance aSwiftBalance, SepaBalance aBal)
     {
       aBal.Amount.Amount = aSwiftBalance.Amount;
-      aBal.Amount.CreditDebitIndicator = aSwiftBalance.IsDebit ? SepaCreditDebitIndicator.Debit : SepaCreditDebitIndicator.Credit;
+      aBal.Amount.CreditDebitIndicator = aSwiftBalance.IsDebit ? SepaCreditDebitIndicator.DBIT : SepaCreditDebitIndicator.CRDT;
       aBal.Amount.Currency = aSwiftBalance.Currency;
       aBal.Date = aSwiftBalance.Date.ToDateTime();
     }
@@ -430,7 +430,7 @@ namespace Galvira.Swift
     {
       aEntry.Amount.Amount = aSwiftLine.Value;
       aEntry.Amount.Currency = sAcctCurrencyCode;
-      aEntry.Amount.CreditDebitIndicator = aSwiftLine.IsDebit ? SepaCreditDebitIndicator.Debit : SepaCreditDebitIndicator.Credit;
+      aEntry.Amount.CreditDebitIndicator = aSwiftLine.IsDebit ? SepaCreditDebitIndicator.DBIT : SepaCreditDebitIndicator.CRDT;
 
       aEntry.ReversalIndicator = aSwiftLine.IsReversal;
 
