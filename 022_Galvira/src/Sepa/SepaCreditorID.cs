@@ -51,11 +51,7 @@ namespace Galvira.Sepa
 			foreach (char ch in sCreditorID)
 				if (!((ch >= '0' && ch <= '9') || (ch >= 'A' && ch <= 'Z')))
 					return false;
-			string sCheck = sCreditorID.Substring(7) + sCreditorID.Substring(0, 4);
-			int nRest = 0;
-			foreach (char ch in sCheck)
-				nRest = ch <= '9' ? (nRest * 10 + (ch - '0')) % 97 : (nRest * 100 + (ch - 'A' + 10)) % 97;
-			return nRest == 1;
+			return SepaIBAN.Mod97(sCreditorID.Substring(7) + sCreditorID.Substring(0, 4)) == 1;
 		}
 
 		/// <summary>The identifier for display (captured, upper case); text that holds none is given back as it is.</summary>

@@ -91,7 +91,7 @@ namespace Galvira.Sepa
 			SepaIBANSpec aSpec = SepaIBANSpec.Find(sIBAN.Substring(0, 2));
 			if (aSpec != null && aSpec.Length != sIBAN.Length)
 				return false;
-			return _Mod97(sIBAN.Substring(4) + sIBAN.Substring(0, 4)) == 1;
+			return Mod97(sIBAN.Substring(4) + sIBAN.Substring(0, 4)) == 1;
 		}
 
 		/// <summary>The IBAN in groups of four ("DE89 3704 0044 ..."); null when it is no valid IBAN.</summary>
@@ -132,7 +132,7 @@ namespace Galvira.Sepa
 			string sBban = aSpec != null
 				? sBankCode.PadLeft(aSpec.BankCodeLength, '0') + sAcctNo.PadLeft(aSpec.AcctNoLength, '0')
 				: sBankCode + sAcctNo;
-			int nCheck = 98 - _Mod97(sBban + sCountryCode + "00");
+			int nCheck = 98 - Mod97(sBban + sCountryCode + "00");
 			return sCountryCode + nCheck.ToString("00") + sBban;
 		}
 
@@ -147,7 +147,7 @@ namespace Galvira.Sepa
 		}
 
 		/// <summary>The remainder modulo 97 of the number that the text gives with A=10 ... Z=35.</summary>
-		private static int _Mod97(string s)
+		internal static int Mod97(string s)
 		{
 			int nRest = 0;
 			foreach (char ch in s)
