@@ -21,18 +21,15 @@ namespace Galvira.AuthUI
 
 		// Names other parts use (FinModel, BankingForms): the same bits under their names,
 		// and bits for what the dialog is told besides.
-		SecretVisible = VisibleInput,
 		Visible = VisibleInput,
 		ShowNumericOSK = NumericInput,
 		SaveSecret = SaveOption,
 		ShowSave = SaveOption,
 		ShowSavePin = SaveOption,
 		Savable = SaveOption,
-		UserNameEditable = EditableUserName,
 		EditUserName = EditableUserName,
 		Editable = EditableUserName,
 		UsernamePrompt = EditableUserName,
-		UserNameHidden = HiddenUserName,
 		Secret = 0x0002,
 		Modal = 0x0008,
 		ShowUserName = 0x0020,
@@ -44,7 +41,6 @@ namespace Galvira.AuthUI
 		ShowCli = 0x0800,
 		ReadOnlyUserName = 0x4000,
 		DoNotStoreUserName = 0x8000,
-		ChangeRequested = 0x10000,
 		EditUrl = 0x20000
 	}
 
