@@ -104,25 +104,12 @@ namespace Galvira.Sepa
 		{
 			if (aXmlReader == null || aMessageInfo == null)
 				throw new ArgumentNullException();
-			Clear();
 			if (!aXmlReader.IsStartElement(m_sTagName, aMessageInfo.XmlNamespace))
-				return;
-			if (aXmlReader.IsEmptyElement)
 			{
-				aXmlReader.Skip();
+				Clear();
 				return;
 			}
-			aXmlReader.ReadStartElement();
-			OnReadXml(aXmlReader, aMessageInfo);
-			// Elements this class does not know are skipped up to the end tag.
-			while (aXmlReader.NodeType != XmlNodeType.EndElement && !aXmlReader.EOF)
-			{
-				if (aXmlReader.NodeType == XmlNodeType.Element)
-					aXmlReader.Skip();
-				else
-					aXmlReader.Read();
-			}
-			aXmlReader.ReadEndElement();
+			ReadXmlAs(aXmlReader, aMessageInfo);
 		}
 
 		/// <summary>
@@ -139,6 +126,7 @@ namespace Galvira.Sepa
 			}
 			aXmlReader.ReadStartElement();
 			OnReadXml(aXmlReader, aMessageInfo);
+			// Elements this class does not know are skipped up to the end tag.
 			while (aXmlReader.NodeType != XmlNodeType.EndElement && !aXmlReader.EOF)
 			{
 				if (aXmlReader.NodeType == XmlNodeType.Element)
