@@ -52,9 +52,7 @@ namespace Galvira.Sepa
 		public SepaInstructionForCreditorAgents InstructionForCreditorAgentCollection => m_vInstrForCdtrAgt;
 		/// <summary>InstrForDbtrAgt: free text for the debtor's bank.</summary>
 		public string InstructionForDebtorAgent { get; set; }
-		/// <summary>Regulatory reportings (RgltryRptg, at most 10).</summary>
-		public IList<SepaRegulatoryReporting> RegulatoryReportings => m_vRegulatoryReportings;
-
+		/// <summary>Adds a regulatory reporting (RgltryRptg, at most 10).</summary>
 		public void AddRegulatoryReporting(SepaRegulatoryReporting aReporting)
 		{
 			if (aReporting == null)
