@@ -34,7 +34,6 @@ namespace Galvira.Sepa.VerificationOfPayee
 			return (nCode == VopStatusCode.Undefined) ? null : Txt.Get("VopStatusCode_Caption_" + nCode);
 		}
 
-		/// <exception cref="ArgumentException">No verification-of-payee status code.</exception>
 		/// <summary>The status text with the creditor name the bank gave (FinModel's payee and pay-check icons).</summary>
 		public static string GetDescription(this VopStatusCode nCode, string sCreditorName)
 		{
@@ -44,6 +43,7 @@ namespace Galvira.Sepa.VerificationOfPayee
 			return (String.IsNullOrEmpty(sCreditorName) ? s : s + " (" + sCreditorName + ")");
 		}
 
+		/// <exception cref="ArgumentException">No verification-of-payee status code.</exception>
 		public static VopStatusCode FromString(string sCode)
 		{
 			switch (sCode)
