@@ -367,8 +367,8 @@ namespace Galvira.Scraper
                         }
                         DateTime tValuta = ScraperUtil.ParseDate(sValuta, "DMY");
 
-                        // The amount is created with a CRDT constraint and its sign is taken from
-                        // the parsed text, so debits rely on a leading minus.
+                        // The amount is created with a mandatory credit/debit indicator, which SetValue
+                        // takes from the sign of the parsed text, so debits rely on a leading minus.
                         Sepa.SepaAmount amt = new Sepa.SepaAmount(
                             @"Amt", 
                             Sepa.SepaAmountCreditDebitIndicatorConstraint.Mandatory, 
