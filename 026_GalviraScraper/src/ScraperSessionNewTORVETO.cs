@@ -286,7 +286,7 @@ namespace Galvira.Scraper
             SepaBalance aClosingBalance = aAccountTORVETO.ClosingBalance.Clone();
             aStmt.Balances.Add(aClosingBalance);
 
-            // Other and ReadOnlyCard are both served by the card endpoints. This matches the split
+            // Other and SUPA_CreditCard (the read-only card) are both served by the card endpoints. This matches the split
             // in _FindAccount and OnDownloadDocumentList.
             if (aAccountTORVETO.AccountType == SepaAccountType.Other ||
                 aAccountTORVETO.AccountType == SepaAccountType.SUPA_CreditCard)

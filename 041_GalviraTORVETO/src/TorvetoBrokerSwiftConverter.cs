@@ -77,7 +77,7 @@ namespace Galvira.TORVETO {
             SwiftQuantityType eQuantityType = SwiftQuantityType.Undefined;
             _ConvertInstrument(aInstrument, aHolding.Security);
 
-            // Pieces map to units (ISOU) and currency nominal maps to face amount (FAMT); for face
+            // Pieces map to units (UNIT) and currency nominal maps to face amount (FAMT); for face
             // amount the denomination currency is also recorded.
             switch (aInstrument.Unit) {
                 case TorvetoBrokerAmountUnit.Pieces:
