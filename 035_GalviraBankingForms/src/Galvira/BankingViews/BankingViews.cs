@@ -308,7 +308,7 @@ namespace Galvira.BankingViews
 
 			// Send and receive is offered when the contact supports either download or statements.
 			// Request support alone does not count.
-			const OnlineContactAcctFileSupport kSupportedFlags = OnlineContactAcctFileSupport.Request | OnlineContactAcctFileSupport.Current;
+			const OnlineContactAcctFileSupport kSupportedFlags = OnlineContactAcctFileSupport.Directory | OnlineContactAcctFileSupport.Current;
 
 			return (nSupport & kSupportedFlags) != 0;
 			}
