@@ -53,11 +53,6 @@ namespace Galvira.BankingViews
         }
 
 
-        public AcctChoice AcctChoice
-        {
-            get { return m_aAcctChoice; }
-        }
-
         /// <summary>
         /// The accounts of the choice that support this view.
         /// </summary>
