@@ -64,5 +64,34 @@ namespace Galvira.BankingForms
             // ArgumentNullException.
             return String.Format(Txt.Get(sResName), vaParams);
         }
+
+        /// <summary>
+        /// Text keys as constants (Txt.R.Key is the key "Key"), as the panels name them.
+        /// </summary>
+        internal static class R
+        {
+            public const string Banking_InProgress                            = "Banking_InProgress";
+            public const string Banking_CannotCreateCreateIniLetter           = "Banking_CannotCreateCreateIniLetter";
+            public const string Banking_FailedToCreateIniLetter               = "Banking_FailedToCreateIniLetter";
+            public const string Banking_IniLetterFileName                     = "Banking_IniLetterFileName";
+            public const string Payments_KeyManagement_ConfirmKeyBlockFinTS   = "Payments_KeyManagement_ConfirmKeyBlockFinTS";
+            public const string Payments_KeyManagement_ConfirmKeyBlockEBICS   = "Payments_KeyManagement_ConfirmKeyBlockEBICS";
+            public const string Payments_KeyManagement_ConfirmKeyBlock        = "Payments_KeyManagement_ConfirmKeyBlock";
+            public const string Payments_KeyManagement_ConfirmKeyChangeFinTS  = "Payments_KeyManagement_ConfirmKeyChangeFinTS";
+            public const string Payments_KeyManagement_ConfirmKeyChangeEBICS  = "Payments_KeyManagement_ConfirmKeyChangeEBICS";
+            public const string Payments_KeyManagement_ConfirmKeyChange       = "Payments_KeyManagement_ConfirmKeyChange";
+            public const string Payments_KeyManagement_ConfirmKeyUpgradeFinTS = "Payments_KeyManagement_ConfirmKeyUpgradeFinTS";
+            public const string Payments_KeyManagement_ConfirmKeyUpgradeEBICS = "Payments_KeyManagement_ConfirmKeyUpgradeEBICS";
+            public const string Payments_KeyManagement_ConfirmKeyUpgrade      = "Payments_KeyManagement_ConfirmKeyUpgrade";
+            public const string CommandAcctAddGroup_Name                      = "CommandAcctAddGroup_Name";
+            public const string CommandAcctNew_Name                           = "CommandAcctNew_Name";
+            public const string NewEbicsStartPanel_Heading                    = "NewEbicsStartPanel_Heading";
+            public const string NewEbicsStartPanel_NewKeysPrimaryText         = "NewEbicsStartPanel_NewKeysPrimaryText";
+            public const string NewEbicsStartPanel_NewKeysSecondaryText       = "NewEbicsStartPanel_NewKeysSecondaryText";
+            public const string NewEbicsStartPanel_ImportKeysPrimaryText      = "NewEbicsStartPanel_ImportKeysPrimaryText";
+            public const string NewEbicsStartPanel_ImportKeysSecondaryText    = "NewEbicsStartPanel_ImportKeysSecondaryText";
+            public const string NewEbicsStartPanel_SmartCardPrimaryText       = "NewEbicsStartPanel_SmartCardPrimaryText";
+            public const string NewEbicsStartPanel_SmartCardSecondaryText     = "NewEbicsStartPanel_SmartCardSecondaryText";
+        }
     }
 }

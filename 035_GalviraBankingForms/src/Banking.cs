@@ -92,7 +92,7 @@ namespace Galvira.BankingForms
         {
             if (ModelSession.Singleton.BankingInProgress)
             {
-                aFormHost.ShowAlert(null, Txt.Get("Banking_InProgress"));
+                aFormHost.ShowAlert(null, Txt.Get(Txt.R.Banking_InProgress));
                 return true;
             }
             return false;
@@ -310,20 +310,20 @@ namespace Galvira.BankingForms
             // Contacts that cannot produce a letter get an info message instead of an empty PDF.
             if (!aContact.CanCreateIniLetter)
             {
-                aFormHost.ShowInfo(aContact.ContactName, Txt.Get("Banking_CannotCreateCreateIniLetter"));
+                aFormHost.ShowInfo(aContact.ContactName, Txt.Get(Txt.R.Banking_CannotCreateCreateIniLetter));
                 return;
             }
 
             ReportDocument vReport = aContact.CreateIniLetter();
             if (vReport == null)
             {
-                aFormHost.ShowInfo(aContact.ContactName, Txt.Get("Banking_FailedToCreateIniLetter"));
+                aFormHost.ShowInfo(aContact.ContactName, Txt.Get(Txt.R.Banking_FailedToCreateIniLetter));
                 return;
             }
 
             // The file name is fixed per language, so each call overwrites the previous letter in
             // the temp folder.
-            var vPDFPath = Path.Combine(Path.GetTempPath(), Txt.Get("Banking_IniLetterFileName") + ".pdf");
+            var vPDFPath = Path.Combine(Path.GetTempPath(), Txt.Get(Txt.R.Banking_IniLetterFileName) + ".pdf");
             vReport.WritePDF(ReportPageFormat.DefaultPortraitA4, vPDFPath);
 
             aFormHost.ShowPDF(vPDFPath);
@@ -345,13 +345,13 @@ namespace Galvira.BankingForms
             switch (aContact.Protocol)
             {
                 case OnlineContactProtocol.FinTS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyBlockFinTS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyBlockFinTS);
                     break;
                 case OnlineContactProtocol.EBICS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyBlockEBICS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyBlockEBICS);
                     break;
                 default:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyBlock");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyBlock);
                     break;
 
             }
@@ -369,13 +369,13 @@ namespace Galvira.BankingForms
             switch (aContact.Protocol)
             {
                 case OnlineContactProtocol.FinTS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyChangeFinTS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyChangeFinTS);
                     break;
                 case OnlineContactProtocol.EBICS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyChangeEBICS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyChangeEBICS);
                     break;
                 default:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyChange");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyChange);
                     break;
 
             }
@@ -393,13 +393,13 @@ namespace Galvira.BankingForms
             switch (aContact.Protocol)
             {
                 case OnlineContactProtocol.FinTS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyUpgradeFinTS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyUpgradeFinTS);
                     break;
                 case OnlineContactProtocol.EBICS:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyUpgradeEBICS");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyUpgradeEBICS);
                     break;
                 default:
-                    sConfirm = Txt.Get("Payments_KeyManagement_ConfirmKeyUpgrade");
+                    sConfirm = Txt.Get(Txt.R.Payments_KeyManagement_ConfirmKeyUpgrade);
                     break;
 
             }

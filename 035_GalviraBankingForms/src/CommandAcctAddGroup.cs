@@ -14,7 +14,7 @@ namespace Galvira.BankingForms
             : base(COMMANDID, aFormHost)
         {
             IconName = "ToolGroupAdd";
-            Name = Txt.Get("CommandAcctAddGroup_Name");
+            Name = Txt.Get(Txt.R.CommandAcctAddGroup_Name);
             this.OpensDialog = true;
         }
 

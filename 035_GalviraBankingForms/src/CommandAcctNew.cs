@@ -13,7 +13,7 @@ namespace Galvira.BankingForms
         public CommandAcctNew(IMainWindow aMainWindow)
             : base(COMMANDID, aMainWindow)
         {
-            Name = Txt.Get("CommandAcctNew_Name");
+            Name = Txt.Get(Txt.R.CommandAcctNew_Name);
             IconName = "ToolAcctAdd";
             this.OpensDialog = true;
         }

@@ -20,26 +20,26 @@ namespace Galvira.BankingForms
         /// </summary>
         protected override void OnFormCreate()
         {
-            AddHeader(Txt.Get("NewEbicsStartPanel_Heading"));
+            AddHeader(Txt.Get(Txt.R.NewEbicsStartPanel_Heading));
 
             m_aNewKeysButton = AddActionButtonComponent();
             m_aNewKeysButton.IconName = "ToolAdd";
-            m_aNewKeysButton.PrimaryText = Txt.Get("NewEbicsStartPanel_NewKeysPrimaryText");
-            m_aNewKeysButton.SecondaryText = Txt.Get("NewEbicsStartPanel_NewKeysSecondaryText");
+            m_aNewKeysButton.PrimaryText = Txt.Get(Txt.R.NewEbicsStartPanel_NewKeysPrimaryText);
+            m_aNewKeysButton.SecondaryText = Txt.Get(Txt.R.NewEbicsStartPanel_NewKeysSecondaryText);
             m_aNewKeysButton.Style = FormMessageStyle.Branding;
             m_aNewKeysButton.Click += this.NewKeysButton_Click;
 
             m_aImportKeysButton = AddActionButtonComponent();
             m_aImportKeysButton.IconName = "ToolContactKeyFileAdd";
-            m_aImportKeysButton.PrimaryText = Txt.Get("NewEbicsStartPanel_ImportKeysPrimaryText");
-            m_aImportKeysButton.SecondaryText = Txt.Get("NewEbicsStartPanel_ImportKeysSecondaryText");
+            m_aImportKeysButton.PrimaryText = Txt.Get(Txt.R.NewEbicsStartPanel_ImportKeysPrimaryText);
+            m_aImportKeysButton.SecondaryText = Txt.Get(Txt.R.NewEbicsStartPanel_ImportKeysSecondaryText);
             m_aImportKeysButton.Style = FormMessageStyle.Default;
             m_aImportKeysButton.Click += this.ImportKeysButton_Click;
 
             m_aSmartCardButton = AddActionButtonComponent();
             m_aSmartCardButton.IconName = "ToolContactCardAdd";
-            m_aSmartCardButton.PrimaryText = Txt.Get("NewEbicsStartPanel_SmartCardPrimaryText");
-            m_aSmartCardButton.SecondaryText = Txt.Get("NewEbicsStartPanel_SmartCardSecondaryText");
+            m_aSmartCardButton.PrimaryText = Txt.Get(Txt.R.NewEbicsStartPanel_SmartCardPrimaryText);
+            m_aSmartCardButton.SecondaryText = Txt.Get(Txt.R.NewEbicsStartPanel_SmartCardSecondaryText);
             m_aSmartCardButton.Style = FormMessageStyle.Default;
             m_aSmartCardButton.Click += this.SmartCardButton_Click;
 
