@@ -6,10 +6,10 @@ using Galvira.Printing;
 
 namespace Galvira.BankingViews
 {
-	/// <summary>
-	/// The category tree of the model as a list view (the Galvira.BankingViews counterpart of
-	/// FinModel's CategoriesView, with the new-category command's NewCategory).
-	/// </summary>
+    /// <summary>
+    /// The category tree of the model as a list view (the Galvira.BankingViews counterpart of
+    /// FinModel's CategoriesView, with the new-category command's NewCategory).
+    /// </summary>
     public class CategoriesView : ModelObjectView<Category>
     {
         private Categories m_vCategories;
