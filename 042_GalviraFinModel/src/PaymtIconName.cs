@@ -108,7 +108,30 @@ namespace Galvira.FinModel
 
                     case ICONNAME_PAYEE:
                          return PaymtIcon.Payee;
-                    // (PayeeAuto, Payer, PayerB2B, Doc*, Invoice, Acct: not in the built PaymtIcon)
+
+                    case ICONNAME_PAYEEAUTO:
+                         return PaymtIcon.PayeeAuto;
+
+                    case ICONNAME_PAYERB2B:
+                         return PaymtIcon.PayerB2B;
+
+                    case ICONNAME_PAYER:
+                         return PaymtIcon.Payer;
+
+                    case ICONNAME_DOC:
+                         return PaymtIcon.Doc;
+
+                    case ICONNAME_DOCREQUEST:
+                         return PaymtIcon.DocRequest;
+
+                    case ICONNAME_DOCEMPTY:
+                         return PaymtIcon.DocEmpty;
+
+                    case ICONNAME_INVOICE:
+                         return PaymtIcon.Invoice;
+
+                    case ICONNAME_ACCT:
+                         return PaymtIcon.Acct;
 
                     default:
                          return PaymtIcon.Null;
@@ -178,6 +201,30 @@ namespace Galvira.FinModel
 
                     case PaymtIcon.Payee:
                          return ICONNAME_PAYEE;
+
+                    case PaymtIcon.PayeeAuto:
+                         return ICONNAME_PAYEEAUTO;
+
+                    case PaymtIcon.Payer:
+                         return ICONNAME_PAYER;
+
+                    case PaymtIcon.PayerB2B:
+                         return ICONNAME_PAYERB2B;
+
+                    case PaymtIcon.Doc:
+                         return ICONNAME_DOC;
+
+                    case PaymtIcon.DocRequest:
+                         return ICONNAME_DOCREQUEST;
+
+                    case PaymtIcon.DocEmpty:
+                         return ICONNAME_DOCEMPTY;
+
+                    case PaymtIcon.Invoice:
+                         return ICONNAME_INVOICE;
+
+                    case PaymtIcon.Acct:
+                         return ICONNAME_ACCT;
 
                     default: return null;
                     }
