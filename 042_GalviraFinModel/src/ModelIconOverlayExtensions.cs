@@ -90,7 +90,7 @@ namespace Galvira.FinModel
 		/// </summary>
 		public static AppThemeColors GetOverlayColor(this ModelIconOverlay nIconOverlay)
 		{
-			// Unlisted overlays fall back to AppThemeColors.None rather than null, unlike the name
+			// Unlisted overlays fall back to AppThemeColors.Null rather than null, unlike the name
 			// lookups.
 			AppThemeColors nColor = AppThemeColors.Null;
 
