@@ -8,15 +8,10 @@ namespace Galvira.FinModel
 	/// </summary>
 	public class AcctTaxExemptions : ModelCollection
 	{
-		private readonly Acct m_aAcct;
-
 		internal AcctTaxExemptions(Model aModel, Acct aAcct)
 			: base(aModel, aAcct)
 		{
-			m_aAcct = aAcct;
 		}
-
-		public Acct Acct => m_aAcct;
 
 		protected override ModelObject OnLoadObject(PersistBinData aBinData)
 		{

@@ -56,8 +56,6 @@ namespace Galvira.FinModel
 		// Properties
 		//---------------------------------------------------------------------
 
-		public string BaseCurrencyCode => m_sBaseCurrencyCode;
-
 		public string TargetCurrencyCode
 		{
 			get { return m_sTargetCurrencyCode; }
@@ -140,11 +138,6 @@ namespace Galvira.FinModel
 		public decimal ConvertToTargetCurrency(decimal nValue)
 		{
 			return nValue * m_nQuoteRate;
-		}
-
-		public decimal ConvertToBaseCurrency(decimal nValue)
-		{
-			return m_nQuoteRate == 0 ? 0 : nValue / m_nQuoteRate;
 		}
 
 
