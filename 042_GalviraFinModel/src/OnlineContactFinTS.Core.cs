@@ -218,8 +218,8 @@ namespace Galvira.FinModel
 		/// </summary>
 		public bool PreferMT940
 		{
-			get { return m_aFinContact["PreferMT940"] == "1"; }
-			set { m_aFinContact["PreferMT940"] = value ? "1" : null; SetDirty(); }
+			get { return m_aFinContact[ATTR_PREFERMT940] == "1"; }
+			set { m_aFinContact[ATTR_PREFERMT940] = value ? "1" : null; SetDirty(); }
 		}
 
 		/// <summary>
@@ -228,8 +228,8 @@ namespace Galvira.FinModel
 		/// </summary>
 		public bool HvbDistOrder
 		{
-			get { return m_aFinContact["HvbDistOrder"] == "1"; }
-			set { m_aFinContact["HvbDistOrder"] = value ? "1" : null; SetDirty(); }
+			get { return m_aFinContact[ATTR_HVBDISTORDER] == "1"; }
+			set { m_aFinContact[ATTR_HVBDISTORDER] = value ? "1" : null; SetDirty(); }
 		}
 
 		/// <summary>The FinTS version of the contact (300 = 3.0).</summary>
