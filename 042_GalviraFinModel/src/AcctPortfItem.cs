@@ -1165,11 +1165,11 @@ namespace Galvira.FinModel
                 case "PriceCurrent":
                 case "ValueCurrent":
                 case "ValueEuroCurrent":
-                    // Colored only when the gain can be computed. A gain of zero or more maps to
-                    // Debit, and a loss maps to Credit.
+                    // Colored only when the gain can be computed. A gain of zero or more shows
+                    // green, and a loss red.
                     if (CanCalculateRevenue())
                     {
-                        nColor = (Revenue >= 0 ) ? TableTextColor.NegativeRed : TableTextColor.PositiveGreen;
+                        nColor = (Revenue >= 0 ) ? TableTextColor.PositiveGreen : TableTextColor.NegativeRed;
                     }
                     break;
                 default:
