@@ -794,7 +794,7 @@ namespace Galvira.FinModel
             // These options let partial, empty or dual-account-ID data still be read instead of
             // failing.
             SwiftReader aReader =
-                new SwiftReader(aSwiftStream, SwiftOptions.MaxTolerance | SwiftOptions.MaxTolerance | SwiftOptions.MaxTolerance);
+                new SwiftReader(aSwiftStream, SwiftOptions.MaxTolerance);
             
             m_aStmtReader = new SwiftStatementReader(aReader, 940);
 
