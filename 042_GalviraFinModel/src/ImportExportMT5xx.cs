@@ -27,15 +27,15 @@ public class ImportExportMT5xx : ImportExport
 
 	protected static void ConvertOrderDetails(Swift.SecuritiesMarkets.SecuritiesOrderDetails aOrderDetails, AcctPortfTxn aModelTxn)
 	{
-		// A buy order becomes Deliver and a sell order Receive; any other indicator leaves the
+		// A buy order becomes Receive and a sell order Deliver; any other indicator leaves the
 		// direction unchanged.
 		switch ( aOrderDetails.BuySellIndicator )
 		{
 		case Swift.SecuritiesMarkets.SecuritiesBuySellIndicator.BUYI:
-			aModelTxn.TransactionDirection = Swift.SecuritiesMarkets.SecuritiesReceiveDeliverIndicator.DELI;
+			aModelTxn.TransactionDirection = Swift.SecuritiesMarkets.SecuritiesReceiveDeliverIndicator.RECE;
 			break;
         case Swift.SecuritiesMarkets.SecuritiesBuySellIndicator.SELL:
-			aModelTxn.TransactionDirection = Swift.SecuritiesMarkets.SecuritiesReceiveDeliverIndicator.RECE;
+			aModelTxn.TransactionDirection = Swift.SecuritiesMarkets.SecuritiesReceiveDeliverIndicator.DELI;
 			break;
         }
 
