@@ -197,7 +197,7 @@ public class ImportExportMT535 : ImportExportMT5xx
 	{
 		// Lenient reading: loose line endings and data, folded items, and other message types in
 		// the stream are skipped.
-		var aSwiftReader = new SwiftReader(aReader, SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance);
+		var aSwiftReader = new SwiftReader(aReader, SwiftOptions.MaxTolerance);
 		vPortfItems = ImportStream(aSwiftReader, aAcct);
 		return ImportExportResult.Success;
 	}
