@@ -80,7 +80,7 @@ public class ImportExportMT536 : ImportExportMT5xx
 		var aSwiftMessage = new Swift.SecuritiesMarkets.SecuritiesStatementOfTransactions();
 		// Only the first message in the stream is parsed, so a file holding several MT-536
 		// messages yields only the first statement.
-		var aSwiftReader = new SwiftReader(aReader, SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance|SwiftOptions.MaxTolerance);
+		var aSwiftReader = new SwiftReader(aReader, SwiftOptions.MaxTolerance);
 
 		aSwiftMessage.Parse(aSwiftReader);
 

@@ -434,8 +434,7 @@ namespace Galvira.FinModel {
                     // holdings are used.
                     if (aPortfList.SwiftMessageType == 535 && aPortfList.PortfSecuritiesListBuffer != null) {
                         using (Stream aStream = aPortfList.PortfSecuritiesListBuffer.OpenRead()) {
-                            SwiftReader aReader = new SwiftReader(aStream, SwiftOptions.MaxTolerance
-                                | SwiftOptions.MaxTolerance | SwiftOptions.MaxTolerance);
+                            SwiftReader aReader = new SwiftReader(aStream, SwiftOptions.MaxTolerance);
                             vaItems = ImportExportMT535.ImportStream(aReader, aAcct);
                         }
                     } else {
@@ -593,9 +592,7 @@ namespace Galvira.FinModel {
         private void _ParseSwift(FinByteBuffer aBuffer, SecuritiesMessage aMessage) {
             using (Stream aStrm = aBuffer.OpenRead()) {
                 SwiftReader aReader = new SwiftReader(
-                    aStrm, SwiftOptions.MaxTolerance
-                        | SwiftOptions.MaxTolerance
-                        | SwiftOptions.MaxTolerance);
+                    aStrm, SwiftOptions.MaxTolerance);
                 aMessage.Parse(aReader);
             }
         }
