@@ -369,7 +369,7 @@ namespace Galvira.FinModel
             {
                 // Lookup by IBAN is limited to giro and savings accounts. When both -AcctIBAN and
                 // -AcctNo are given, the IBAN wins and the other is ignored.
-                aAcct = m_aModel.Accts.FindAcct(sAcctIBAN, sCurrency, null, AcctTypes.Bank | AcctTypes.Bank);
+                aAcct = m_aModel.Accts.FindAcct(sAcctIBAN, sCurrency, null, AcctTypes.Bank);
                 if (aAcct == null)
                 {
                     Console.WriteLine(Txt.Format("ModelConsole_NoAcctWithIBAN", sAcctIBAN));
