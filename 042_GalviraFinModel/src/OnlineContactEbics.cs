@@ -1265,8 +1265,6 @@ namespace Galvira.FinModel
 				case EbicsErrorClass.Note:
 					nIcon = OnlineDocketIcon.Info;
 					break;
-
-					break;
 				}
 			return nIcon;
 
