@@ -322,10 +322,6 @@ public sealed class AcctPaymts : PaymtsCollection
 		}
 
 		/// <summary>
-		/// Scans every payment, in any state; which ones count is decided by IsDue for the given
-		/// day.
-		/// </summary>
-		/// <summary>
 		/// The number of visible payments due today (the payments view's status line).
 		/// </summary>
 		public int TotalCountDue
@@ -345,6 +341,10 @@ public sealed class AcctPaymts : PaymtsCollection
 			}
 		}
 
+		/// <summary>
+		/// Scans every payment, in any state; which ones count is decided by IsDue for the given
+		/// day.
+		/// </summary>
 		public decimal TotalAmountDue (DateTime tDueDate)
 		{
 			decimal		nAmount = 0;
