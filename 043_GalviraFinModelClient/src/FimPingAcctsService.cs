@@ -57,7 +57,7 @@ namespace Galvira.FinModelClient {
 		/// Only these order types cause a ping.
 		/// </summary>
 		private static readonly OutboxOrderType[] g_vPingOrderTypes = new OutboxOrderType[] {
-			OutboxOrderType.AcctStmtRequest
+			OutboxOrderType.C52, OutboxOrderType.C53
 		};
 
 		/// <summary>For pinging.</summary>

@@ -81,7 +81,7 @@ namespace Galvira.FinModelClient
 
                 if (aContact != null && !iban.IsNull
                     && aContact.IsApproved
-                    && aAcct.SupportsOrder(OutboxOrderType.AcctStmtRequest))
+                    && aAcct.SupportsOrder(OutboxOrderType.PORT1))
                 {
                     vIbans.Add(iban);
                 }

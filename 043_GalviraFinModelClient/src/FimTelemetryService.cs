@@ -140,9 +140,9 @@ namespace Galvira.FinModelClient
             if (!FimServiceConfig.TelemetryEnabled)
                 return;
 
-            // Uploads happen only when no flags are set or all of them are set. Any
+            // Uploads happen only when no flags are set or the ResetTime bit is among them. Any
             // other flag combination skips the upload.
-            if ((nFlags != OnlineSendReceiveFlags.None) && (nFlags != OnlineSendReceiveFlags.All))
+            if ((nFlags != OnlineSendReceiveFlags.None) && !((nFlags & OnlineSendReceiveFlags.ResetTime) != 0))
                 return;
 
             if (FimServiceConfig.TelemetryEnabled)
