@@ -129,7 +129,7 @@ namespace Galvira.FinModelClient
 					//  }
 
 					var jsAcct = new JsonObject();
-					Galvira.FinModel.SupaConverter.AcctToJson(aAcct, jsAcct);
+					SupaConverter.AcctToJson(aAcct, jsAcct);
 
 					var jsRequest = new JsonObject();
 					var sUserToken = m_aConfig.UserToken;
@@ -480,7 +480,7 @@ namespace Galvira.FinModelClient
 					{
 						var jsItem = new JsonObject();
 
-						Galvira.FinModel.SupaConverter.StmtEntryToJson(aEntry, jsItem);
+						SupaConverter.StmtEntryToJson(aEntry, jsItem);
 
 						jsEntries.Add(jsItem);
 					}
@@ -503,7 +503,7 @@ namespace Galvira.FinModelClient
 					foreach (var aEntry in vEntries)
 					{
 						var aValues = aCsvFile.CreateValues();
-						Galvira.FinModel.SupaConverter.StmtEntryToCsv(aEntry, aValues);
+						SupaConverter.StmtEntryToCsv(aEntry, aValues);
 						aCsvFile.WriteLine(aValues);
 					}
 
