@@ -1,5 +1,4 @@
 using System;
-using Galvira.World;
 using System.Globalization;
 using Galvira.Swift;
 
@@ -209,7 +208,7 @@ namespace Galvira.FinModel
 
 			// A zero value is left out of the disclosure rather than shown as an amount.
 			if ( m_nDueValue != 0.0M )
-				aDisclosure.SetValue(m_nDueValue, WorldInfo.GetCurrencyDecimals(m_aAcct.CurrencyCode), WorldInfo.GetCurrencySymbol(m_aAcct.CurrencyCode));
+				aDisclosure.SetValue(m_nDueValue, m_aAcct.CurrencyDecimals, Model.RegionInfo.GetCurrencySymbol(m_aAcct.Currency));
 
 			aDisclosure.AcctName = m_aAcct.AcctDisplayName;
 

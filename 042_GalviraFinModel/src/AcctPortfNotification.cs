@@ -17,9 +17,9 @@ namespace Galvira.FinModel
 
 		// event handling
 
-		protected override void OnDismissed()
+		protected override void OnDismissed( System.EventArgs aArgs )
 			{
-			base.OnDismissed();
+			base.OnDismissed(aArgs);
 
 			AcctPortfItem aPortfItem = (AcctPortfItem)this.Context;
 
