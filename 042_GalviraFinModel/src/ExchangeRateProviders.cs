@@ -4,13 +4,13 @@ using System.Collections.Generic;
 namespace Galvira.FinModel
 {
 	/// <summary>
-	/// The exchange rate providers the send/receive run asks: those of g_vProviders that the OEM
-	/// settings name (ModelOEM.ExchangeRateProviders; all when it names none). No provider class is
-	/// in the first commit, so the list is empty and no rates are downloaded.
+	/// The exchange rate providers that the exchange-rates script and the send/receive run ask: those
+	/// of g_vProviders that the OEM settings name (ModelOEM.ExchangeRateProviders; all when it names
+	/// none). The one provider is the ECB's euro reference rates (ExchangeRateProviderECB).
 	/// </summary>
 	public static class ExchangeRateProviders
 	{
-		private static readonly IExchangeRateProvider[] g_vProviders = new IExchangeRateProvider[0];
+		private static readonly IExchangeRateProvider[] g_vProviders = { new ExchangeRateProviderECB() };
 
 		public static IExchangeRateProvider[] AllProviders
 		{
