@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Xml;
 using Galvira.AppBase;
 using Galvira.Interweb;
+using Galvira.World;
 
 namespace Galvira.FinModel
 {
@@ -21,12 +22,6 @@ namespace Galvira.FinModel
 		private const string URL = "https://www.ecb.europa.eu/stats/eurofxref/eurofxref-daily.xml";
 		private const string XMLNS_EUROFXREF = "http://www.ecb.int/vocabulary/2002-08-01/eurofxref";
 
-		// The currencies the reference rates quote.
-		private static readonly string[] g_vsCurrencyCodes = {
-			"USD", "JPY", "BGN", "CZK", "DKK", "GBP", "HUF", "PLN", "RON", "SEK", "CHF", "ISK", "NOK", "TRY",
-			"AUD", "BRL", "CAD", "CNY", "HKD", "IDR", "ILS", "INR", "KRW", "MXN", "MYR", "NZD", "PHP", "SGD",
-			"THB", "ZAR" };
-
 
 		// IExchangeRateProvider
 		//---------------------------------------------------------------------
@@ -35,7 +30,9 @@ namespace Galvira.FinModel
 
 		public bool SupportsCurrency(string sCurrencyCode)
 		{
-			return Array.IndexOf(g_vsCurrencyCodes, sCurrencyCode) >= 0;
+			// The currencies that the reference rates quote are those the currency table marks ECB.
+			WorldCurrencyInfo aCurrency = WorldInfo.FindCurrency(sCurrencyCode);
+			return aCurrency != null && aCurrency.CurrencyType.HasFlag(WorldCurrencyTypes.ECB);
 		}
 
 		public ExchangeRate[] Download(OnlineScript aScript, Model aModel)

@@ -50,6 +50,9 @@ namespace Galvira.Tests
 			Assert.Equal(1.0823m, Model.ExchangeRates.FindRate("USD").QuoteRate);
 			Assert.Equal(new DateTime(2026, 3, 13), Model.ExchangeRates.FindRate("CHF").QuoteDateTime);
 			Assert.Equal(100m * 0.9412m / 1.0823m, Model.ExchangeRates.Convert("USD", "CHF", 100m));
+			// The send/receive run asks the provider only for the currencies that the reference rates quote
+			Assert.NotEmpty(ExchangeRateProviders.FindProviders(new[] { "EUR", "USD" }));
+			Assert.Empty(ExchangeRateProviders.FindProviders(new[] { "EUR", "XAU" }));
 		}
 
 		[Fact]
