@@ -17,11 +17,5 @@ namespace Galvira.EBICS
 		public EbicsException(string sMessage, Exception aInnerException) : base(sMessage, aInnerException)
 		{
 		}
-
-		/// <summary>The bank's technical return code, where the error is one (EbicsTechnicalException).</summary>
-		public EbicsReturnCode TechnicalReturnCode
-		{
-			get { return null; }
-		}
 	}
 }

@@ -46,12 +46,6 @@ namespace Galvira.Scraper
             return _AllScrapers().SelectMany(s => s.AllProductInfos).Where(p => p.ProductType == nProductType).ToArray();
         }
 
-        /// <summary>The scraper of the class name (without the "Scraper" prefix, e.g. "ValnoRia"); null when there is none.</summary>
-        public static IScraper FindScraper(string sClassName)
-        {
-            return _AllScrapers().FirstOrDefault(s => s.ClassName == sClassName);
-        }
-
         /// <summary>The products that match the account (JSON as ScraperJson writes it), best scraper first.</summary>
         public static ScraperProductInfo[] FindScrapers(JsonObject jsAcct)
         {

@@ -35,16 +35,6 @@ namespace Galvira.FinModel
 		/// </summary>
 		public bool Balance => (Flags & AcctSummaryFlags.Balance) != 0;
 
-		/// <summary>
-		/// The item warns (AcctSummaryFlags.Warning), e.g. an overdraft limit exceeded.
-		/// </summary>
-		public bool Important => (Flags & AcctSummaryFlags.Warning) != 0;
-
-		/// <summary>
-		/// The date as shown; empty when the item has none.
-		/// </summary>
-		public string DateString => Date > DateTime.MinValue ? Date.ToShortDateString() : string.Empty;
-
 		public override string ToString()
 		{
 			return Label;

@@ -10,7 +10,6 @@ namespace Galvira.Telvolix {
         // fields
         private System.Drawing.Icon m_aIcon = null;
         private System.Windows.Forms.BorderStyle m_nBorderStyle = BorderStyle.None;
-        private Color m_tImageColor = Color.Empty;
 
         public TelvolixIconBox() {
             // Make it unselectable
@@ -21,17 +20,6 @@ namespace Galvira.Telvolix {
             get { return m_aIcon; }
             set {
                 m_aIcon = value;
-                this.Invalidate();
-            }
-        }
-
-        /// <summary>
-        /// When set, the icon is drawn as a mask in this colour (see TelvolixGraphics.DrawMaskImage).
-        /// </summary>
-        public Color ImageColor {
-            get { return m_tImageColor; }
-            set {
-                m_tImageColor = value;
                 this.Invalidate();
             }
         }
@@ -54,16 +42,8 @@ namespace Galvira.Telvolix {
                 // Centring uses integer division, so an odd leftover pixel goes to the right and
                 // bottom; an icon larger than the control gets a negative origin and is clipped
                 // evenly.
-                if (m_tImageColor.IsEmpty) {
                 aGr.DrawIcon(m_aIcon,
                     (nWid - m_aIcon.Width) / 2, (nHt - m_aIcon.Height) / 2);
-                }
-                else {
-                    using (Bitmap aBitmap = m_aIcon.ToBitmap()) {
-                        TelvolixGraphics.DrawMaskImage(aGr, aBitmap, m_tImageColor,
-                            (nWid - m_aIcon.Width) / 2, (nHt - m_aIcon.Height) / 2);
-                    }
-                }
             }
 
             // Draw border

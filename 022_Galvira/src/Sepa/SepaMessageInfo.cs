@@ -9,8 +9,6 @@ namespace Galvira.Sepa
 	/// </summary>
 	public sealed class SepaMessageInfo
 	{
-		private const string ISO_NAMESPACE_PREFIX = "urn:iso:std:iso:20022:tech:xsd:";
-
 		private readonly SepaMessageType m_nMessageType;
 		private readonly int m_nVersion;
 		private readonly string m_sXmlNamespace;
@@ -50,8 +48,6 @@ namespace Galvira.Sepa
 
 		/// <summary>"pain.001.001.09" etc.</summary>
 		public string PainIdentifier => PainIdentifierOf(m_sXmlNamespace);
-
-		public string MessageName => SepaMessageName.GetMessageName(m_nMessageType);
 
 		public override string ToString() => PainIdentifier;
 
