@@ -1,5 +1,6 @@
 // Stand-in servers' common part (tests only): a small HTTP/1.1 server on 127.0.0.1 with its own threads (no
-// thread pool, no HttpListener), one request a connection. The stand-ins in stubs/ give it their handler.
+// thread pool, no HttpListener), one request a connection. The stand-ins in stubs/ and the HTTP client tests give it
+// their handler.
 namespace Galvira.Stubs
 {
 	using System;
@@ -11,7 +12,7 @@ namespace Galvira.Stubs
 	using System.Threading;
 
 	//----------------------------------------------------------------------------------------
-	public sealed class LoopbackHttpRequest
+	internal sealed class LoopbackHttpRequest
 	{
 		public string Method;
 		public string Path;
@@ -35,7 +36,7 @@ namespace Galvira.Stubs
 	}
 
 	//----------------------------------------------------------------------------------------
-	public sealed class LoopbackHttpResponse
+	internal sealed class LoopbackHttpResponse
 	{
 		public int Status = 200;
 		public string ContentType = "text/html; charset=utf-8";
@@ -49,7 +50,7 @@ namespace Galvira.Stubs
 	}
 
 	//----------------------------------------------------------------------------------------
-	public sealed class LoopbackHttpServer : IDisposable
+	internal sealed class LoopbackHttpServer : IDisposable
 	{
 		private readonly TcpListener m_aListener;
 		private readonly Func<LoopbackHttpRequest, LoopbackHttpResponse> m_fnHandler;

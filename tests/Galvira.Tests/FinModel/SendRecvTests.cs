@@ -36,33 +36,12 @@ namespace Galvira.Tests
 
 		private Model Model => m_aConsole.Model;
 
-		/// <summary>Sends the message as FinDialog.InternalExecuteMessage does and evaluates the answer.</summary>
-		private static void _Exchange(FinDialog aDialog, FinMessage aMessage)
-		{
-			FinCommServiceHttp aComm = new FinCommServiceHttp();
-			aComm.Connect(aDialog.Contact.CommAddress, null, aDialog.Contact.CreateFilter());
-			FinMessageBuffer aResp = aComm.SendReceive(aDialog, aMessage.GenerateReqMsgBuf(aDialog));
-			aComm.Disconnect();
-			aMessage.ParseRespMsgBuf(aDialog, aResp);
-			aMessage.EvaluateMessageResult(aDialog);
-		}
-
 		/// <summary>The contact's bank and user parameters, as the first dialog (HKIDN, HKVVB) gets them.</summary>
 		private static FinBanking _Synchronise(FinContact aContact)
 		{
 			FinBanking aDialog = new FinBanking(aContact, new FinCredentialManager(PIN));
-			FinSegment aHKIDN = new FinSegment("HKIDN", 2);
-			aHKIDN.SetStringElement(2, 1, aContact.CountryCode);
-			aHKIDN.SetStringElement(2, 2, aContact.BankCode);
-			aHKIDN.SetStringElement(3, 1, aContact.UserID);
-			aHKIDN.SetStringElement(4, 1, "0");
-			aHKIDN.SetIntegerElement(5, 1, 1);
-			FinMessage aMessage = new FinMessage(aContact.FinTSVersion);
-			aMessage.AddOrder(new FinOrder(aHKIDN, null));
-			FinProcPreparationOrder aVVB = FinProcPreparationOrder.Build(aDialog, aContact.BPDVersion, aContact.UPDVersion);
-			aMessage.AddOrder(aVVB);
-			aMessage.Sign(aContact, FinSignerRole.SignerIsIssuer, 999, PIN, null);
-			_Exchange(aDialog, aMessage);
+			FinMessage aMessage;
+			FinProcPreparationOrder aVVB = FinTSJobTests._Init(aDialog, PIN, out aMessage);
 			Assert.True(aMessage.Success, aMessage.BuildStatusText(true));
 			aVVB.SetExecuted(aDialog);
 			aContact.SecurityFunction = 942;
@@ -111,7 +90,7 @@ namespace Galvira.Tests
 			FinMessage aMessage = new FinMessage(aFinContact.FinTSVersion);
 			aMessage.AddOrder(aOrder);
 			aMessage.Sign(aFinContact, FinSignerRole.SignerIsIssuer, aFinContact.SecurityFunction, PIN, null);
-			_Exchange(aDialog, aMessage);
+			FinTSJobTests._Exchange(aDialog, aMessage);
 			aOrder.SetExecuted(aDialog);
 			Assert.True(aOrder.Success, aMessage.BuildStatusText(true));
 

@@ -29,7 +29,7 @@ namespace Galvira.Tests
 		}
 
 		/// <summary>Sends the message as FinDialog.InternalExecuteMessage does and evaluates the answer.</summary>
-		private static void _Exchange(FinDialog aDialog, FinMessage aMessage)
+		internal static void _Exchange(FinDialog aDialog, FinMessage aMessage)
 		{
 			FinCommServiceHttp aComm = new FinCommServiceHttp();
 			aComm.Connect(aDialog.Contact.CommAddress, null, aDialog.Contact.CreateFilter());
@@ -40,7 +40,7 @@ namespace Galvira.Tests
 		}
 
 		/// <summary>The first message of a standard dialog: HKIDN and HKVVB, signed with the PIN.</summary>
-		private static FinProcPreparationOrder _Init(FinDialog aDialog, string sPin, out FinMessage aMessage)
+		internal static FinProcPreparationOrder _Init(FinDialog aDialog, string sPin, out FinMessage aMessage)
 		{
 			FinContact aContact = aDialog.Contact;
 			FinSegment aHKIDN = new FinSegment("HKIDN", 2);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using Galvira.Interweb;
+using Galvira.Stubs;
 using Xunit;
 
 namespace Galvira.Tests
@@ -12,8 +14,8 @@ namespace Galvira.Tests
 		{
 			var aProfile = new HttpOAuthProfile();
 			aProfile.ClientIdentifier = "galvira-test";
-			aProfile.AuthorizationEndpoint = sBaseUrl + "authorize";
-			aProfile.TokenEndpoint = sBaseUrl + "token";
+			aProfile.AuthorizationEndpoint = sBaseUrl + "/authorize";
+			aProfile.TokenEndpoint = sBaseUrl + "/token";
 			aProfile.RedirectUri = "http://127.0.0.1/callback";
 			aProfile.Scope = "accounts";
 			aProfile.PKCE = true;
@@ -24,9 +26,10 @@ namespace Galvira.Tests
 		[Fact]
 		public void CodeExchangeStoresTokensAndSignsLaterRequests()
 		{
-			using (var aServer = new LoopbackHttpServer(r => r.PathAndQuery == "/token"
-				? (200, "application/json", "{\"access_token\":\"AT-1\",\"refresh_token\":\"RT-1\",\"id_token\":\"ID-1\"}")
-				: (200, "text/plain", "data")))
+			var vRequests = new List<LoopbackHttpRequest>();
+			using (var aServer = new LoopbackHttpServer(r => { vRequests.Add(r); return r.Path == "/token"
+				? LoopbackHttpResponse.Text(200, "application/json", "{\"access_token\":\"AT-1\",\"refresh_token\":\"RT-1\",\"id_token\":\"ID-1\"}")
+				: LoopbackHttpResponse.Text(200, "text/plain", "data"); }))
 			using (var aHttpClient = new HttpClient())
 			{
 				var aStorage = new HttpOAuthTokenStorage();
@@ -46,7 +49,7 @@ namespace Galvira.Tests
 				aStorage.AuthorizationCode = "CODE-1";
 				Assert.True(aOAuth.RequestAccessToken());
 
-				var aForm = new UrlQueryParams(Encoding.UTF8.GetString(aServer.Requests[0].Body));
+				var aForm = new UrlQueryParams(vRequests[0].BodyText);
 				Assert.Equal("CODE-1", aForm["code"].Value);
 				Assert.Equal("authorization_code", aForm["grant_type"].Value);
 				Assert.Equal(aStorage.CodeVerifier, aForm["code_verifier"].Value);
@@ -57,15 +60,16 @@ namespace Galvira.Tests
 				Assert.Null(aStorage.AuthorizationCode);
 				Assert.Equal(1, nChanged);
 
-				aHttpClient.HttpGet(aServer.BaseUrl + "accounts");
-				Assert.Equal("Bearer AT-1", aServer.Requests[1].Headers["Authorization"]);
+				aHttpClient.HttpGet(aServer.BaseUrl + "/accounts");
+				Assert.Equal("Bearer AT-1", vRequests[1].Header("Authorization"));
 			}
 		}
 
 		[Fact]
 		public void RejectedRefreshDeletesTheStoredTokens()
 		{
-			using (var aServer = new LoopbackHttpServer(r => (400, "application/json", "{\"error\":\"invalid_grant\"}")))
+			var vRequests = new List<LoopbackHttpRequest>();
+			using (var aServer = new LoopbackHttpServer(r => { vRequests.Add(r); return LoopbackHttpResponse.Text(400, "application/json", "{\"error\":\"invalid_grant\"}"); }))
 			using (var aHttpClient = new HttpClient())
 			{
 				var aStorage = new HttpOAuthTokenStorage { AccessToken = "AT-old", RefreshToken = "RT-old" };
@@ -75,7 +79,7 @@ namespace Galvira.Tests
 
 				Assert.True(aOAuth.RefreshAccessToken());
 
-				var aForm = new UrlQueryParams(Encoding.UTF8.GetString(aServer.Requests[0].Body));
+				var aForm = new UrlQueryParams(vRequests[0].BodyText);
 				Assert.Equal("refresh_token", aForm["grant_type"].Value);
 				Assert.Equal("RT-old", aForm["refresh_token"].Value);
 				Assert.Null(aStorage.AccessToken);
