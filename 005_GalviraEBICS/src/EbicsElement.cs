@@ -44,6 +44,18 @@ namespace Galvira.EBICS
 			ParseXml(EbicsUtil.StreamToXml(aStream).DocumentElement, nVersion);
 		}
 
+		public void Save(string sFilePath, EbicsVersion nVersion)
+		{
+			using (Stream aStream = File.Create(sFilePath))
+				Save(aStream, nVersion);
+		}
+
+		public void Load(string sFilePath, EbicsVersion nVersion)
+		{
+			using (Stream aStream = File.OpenRead(sFilePath))
+				Load(aStream, nVersion);
+		}
+
 		//------------------------------------------------------------------------------------
 		protected static bool IsNotEmpty(string s)
 		{

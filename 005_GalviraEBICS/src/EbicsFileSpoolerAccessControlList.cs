@@ -50,27 +50,6 @@ namespace Galvira.EBICS
 		}
 
 		//------------------------------------------------------------------------------------
-		public void Save(string sFilePath, EbicsVersion nVersion)
-		{
-			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.AppendChild(BuildXml(xmlDocument, nVersion));
-			using (Stream aStream = File.Create(sFilePath))
-			{
-				EbicsUtil.XmlToStream(xmlDocument, aStream);
-			}
-		}
-
-		public void Load(string sFilePath, EbicsVersion nVersion)
-		{
-			XmlDocument xmlDocument;
-			using (Stream aStream = File.OpenRead(sFilePath))
-			{
-				xmlDocument = EbicsUtil.StreamToXml(aStream);
-			}
-			ParseXml(xmlDocument.DocumentElement, nVersion);
-		}
-
-		//------------------------------------------------------------------------------------
 		public override XmlElement BuildXml(XmlDocument xmlDocument, EbicsVersion nVersion)
 		{
 			XmlElement xmlRoot = xmlDocument.CreateElement(ROOTTAG, EbicsVersionConverter.GetEbicsNamespace(nVersion));

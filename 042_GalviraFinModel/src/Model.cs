@@ -2302,7 +2302,7 @@ public partial class Model : IModelSubject
         try
         {
             EbicsXmlContainer aContainer = new EbicsXmlContainer(null, null);
-            using (Stream aStream = File.OpenRead(sFilename)) aContainer.Load(aStream, EbicsVersion.H004);
+            aContainer.Load(sFilename, EbicsVersion.H004);
 
             vDocuments = new List<SepaDocument>();
             foreach (EbicsXmlContainerMessage aMessage in aContainer)
@@ -2490,7 +2490,7 @@ public partial class Model : IModelSubject
         // Service center identification of initiating party:
         if (nContainerType == OnlineContactEbicsContainerType.ServiceCenter)
         {
-            SepaOtherId aOtherId = ((SepaPaymentInitiation)aSepaDocument.Message).InitiatingParty.OtherIdentifications.AddIdentification(sContainerServiceCenterId);
+            SepaOtherId aOtherId = ((SepaPaymentInitiation)aSepaDocument.Message).InitiatingParty.OtherIdentification;
             aOtherId.Identification = sContainerServiceCenterId;
             // The service center ID is written into the initiating party with scheme "SRZ" and
             // issuer "DK".
@@ -2504,7 +2504,7 @@ public partial class Model : IModelSubject
             EbicsXmlContainer aContainer = new EbicsXmlContainer(null, null);
             aContainer.AddMessage(new EbicsDataBuffer(vData), null, null);
             aContainer.SenderId = "ANON";
-            using (Stream aStream = File.Create(sFileName)) aContainer.Save(aStream, EbicsVersion.H004);
+            aContainer.Save(sFileName, EbicsVersion.H004);
         }
         else
         {

@@ -1385,7 +1385,7 @@ namespace Galvira.FinModel
 			// uploaded data.
 			if (ContainerType == OnlineContactEbicsContainerType.ServiceCenter)
 			{
-				SepaOtherId aOtherId = aPain.InitiatingParty.OtherIdentifications.AddIdentification(ServiceCenterId);
+				SepaOtherId aOtherId = aPain.InitiatingParty.OtherIdentification;
 				aOtherId.Identification = ServiceCenterId;
 				aOtherId.SchemeNameProprietary = "SRZ";
 				aOtherId.Issuer = "DK";

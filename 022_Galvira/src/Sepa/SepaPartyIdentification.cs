@@ -45,6 +45,17 @@ namespace Galvira.Sepa
 
 		public SepaOtherIds OtherIdentifications => m_vOtherIds;
 
+		/// <summary>The party's first other id; an empty one is added when there is none.</summary>
+		public SepaOtherId OtherIdentification
+		{
+			get
+			{
+				if (m_vOtherIds.Count == 0)
+					m_vOtherIds.Add(new SepaOtherId(true));
+				return m_vOtherIds[0];
+			}
+		}
+
 		/// <summary>BIC of an organisation (OrgId/AnyBIC).</summary>
 		public SepaBIC BIC
 		{
