@@ -45,13 +45,18 @@ namespace Galvira.Sepa
 
 		public SepaOtherIds OtherIdentifications => m_vOtherIds;
 
-		/// <summary>The party's first other id; an empty one is added when there is none.</summary>
+		/// <summary>
+		/// The party's first other id; an empty one is added when there is none (an organisation's id,
+		/// OrgId/Othr, unless the party is already a private person).
+		/// </summary>
 		public SepaOtherId OtherIdentification
 		{
 			get
 			{
 				if (m_vOtherIds.Count == 0)
 					m_vOtherIds.Add(new SepaOtherId(true));
+				if (m_nChoice == Choice.None)
+					m_nChoice = Choice.OrgId;
 				return m_vOtherIds[0];
 			}
 		}

@@ -59,6 +59,9 @@ namespace Galvira.Tests
 		{
 			var aPain = new SepaCreditTransferPaymentInitiation { MessageIdentification = "MSG-1", CreationDateTime = new DateTime(2024, 3, 1, 10, 0, 0) };
 			aPain.InitiatingParty.Name = "Max Muster";
+			// as Model.ExportSepaFile names a service center
+			aPain.InitiatingParty.OtherIdentification.Identification = "SRZ4711";
+			aPain.InitiatingParty.OtherIdentification.SchemeNameProprietary = "SRZ";
 			var aPmtInf = (SepaCreditTransferPaymentInformation)aPain.NewPaymentInformation();
 			aPmtInf.PaymentInformationIdentification = "PMT-1";
 			aPmtInf.ServiceLevelCode = "SEPA";
@@ -86,6 +89,8 @@ namespace Galvira.Tests
 			var aReadPain = (SepaCreditTransferPaymentInitiation)aRead.Message;
 			Assert.Equal("MSG-1", aReadPain.MessageIdentification);
 			Assert.Equal(1234.56m, aReadPain.ControlSum);
+			Assert.Equal(SepaPartyIdentification.Choice.OrgId, aReadPain.InitiatingParty.PartyChoice);
+			Assert.Equal("SRZ4711", aReadPain.InitiatingParty.OtherIdentifications[0].Identification);
 			var aReadPmtInf = (SepaCreditTransferPaymentInformation)aReadPain.PaymentInformations[0];
 			Assert.Equal(new DateTime(2024, 3, 4), aReadPmtInf.RequestedExecutionDate);
 			Assert.Equal(IBAN, aReadPmtInf.DebtorAccountIBAN.IBAN);
