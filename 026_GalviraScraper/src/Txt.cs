@@ -56,7 +56,7 @@ internal sealed class Txt
 
 
   //==============================================================
-  // Merged from the second Txt (namespace Galvira, QRCoder/Framework4/_0Methods/QRCoder.cs):
+  // As the second Txt (namespace Galvira, QRCoder/Framework4/_0Methods/QRCoder.cs) has them:
     /// <summary>
     /// Trim excess white space from text string, and shorten to max length, if not null.
     /// </summary>
