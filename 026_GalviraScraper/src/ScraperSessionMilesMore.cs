@@ -35,15 +35,15 @@ namespace Galvira.Scraper
             {
                 // Pages are stored as Base64 of their UTF-8 bytes, matching OnSave. This keeps raw
                 // HTML, with its quotes and control characters, as a plain JSON string.
-                m_sLastHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String((string)js["m_sLastHtmlPage"]));
+                m_sLastHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String(js["m_sLastHtmlPage"]));
             }
             if (js.HasOwnProperty("m_sAcctHtmlPage"))
             {
-                m_sAcctHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String((string)js["m_sAcctHtmlPage"]));
+                m_sAcctHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String(js["m_sAcctHtmlPage"]));
             }
             if (js.HasOwnProperty("m_sHomeHtmlPage"))
             {
-                m_sHomeHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String((string)js["m_sHomeHtmlPage"]));
+                m_sHomeHtmlPage = Encoding.UTF8.GetString(Convert.FromBase64String(js["m_sHomeHtmlPage"]));
             }
         }
 
@@ -78,8 +78,8 @@ namespace Galvira.Scraper
             m_sHomeHtmlPage = null;
             vAccts = null;
 
-            string sUserId = (string)jsCredential[CREDENTIAL_USERID];
-            string sPassword = (string)jsCredential[CREDENTIAL_PASSWORD];
+            string sUserId = jsCredential[CREDENTIAL_USERID];
+            string sPassword = jsCredential[CREDENTIAL_PASSWORD];
             if (string.IsNullOrEmpty(sUserId) || string.IsNullOrEmpty(sPassword))
                 return ScraperResult.Failure;
 
@@ -397,7 +397,7 @@ namespace Galvira.Scraper
             m_sLastHtmlPage = HttpGet(sUrl);
 
             // find the document by date
-            var desiredDate = JsonDate.Parse((string)jsDoc["CreDt"]);
+            var desiredDate = JsonDate.Parse(jsDoc["CreDt"]);
             sUrl = null;
             string sTable = ScraperHelper.ScrapeElement(m_sLastHtmlPage, "table", "data-abx-widget", "table");
             string sTableBody = ScraperHelper.ScrapeElement(sTable, "tbody");

@@ -1,5 +1,6 @@
 using System;
 
+using Galvira.FormsBase;
 using Galvira.Forms;
 using Galvira.AppBase;
 using Galvira.FinModel;

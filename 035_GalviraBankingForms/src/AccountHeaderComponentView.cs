@@ -3,6 +3,7 @@ using AppKit;
 using CoreGraphics;
 using Galvira.AppBase;
 using Galvira.FinModel;
+using Galvira.FinClient;
 using Galvira.Forms;
 using Foundation;
 

@@ -5,6 +5,7 @@ using Galvira.AppBase;
 using Galvira.EBICS;
 using Galvira.FinModel;
 using Galvira.Forms;
+using Galvira.ObjectModel;
 using Galvira.BluetoothHHD.Mac;
 using Galvira.Sepa;
 using Galvira.Mac.Extensions;

@@ -10,7 +10,7 @@ public class CommandRemittSwiss : CommandRemittBase
 
   public const string COMMANDID = "REMITTSWISS";
 
-  public CommandRemittSwiss(IBankingFormHost aFormHost) : base(aFormHost, COMMANDID, RemittTool.RemittQR) {
+  public CommandRemittSwiss(IBankingFormHost aFormHost) : base(aFormHost, COMMANDID, RemittTool.Swiss) {
   }
 
   /// <summary>

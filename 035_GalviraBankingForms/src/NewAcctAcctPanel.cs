@@ -4,6 +4,7 @@ using CoreGraphics;
 using Foundation;
 using Galvira.AppBase;
 using Galvira.FinModel;
+using Galvira.FinClient;
 using Galvira.Forms;
 using Galvira.World;
 using Galvira.Cloud;

@@ -1,5 +1,6 @@
 using Galvira.Forms;
 using Galvira.FinModel;
+using Galvira.ES;
 
 namespace Galvira.BankingForms
 {

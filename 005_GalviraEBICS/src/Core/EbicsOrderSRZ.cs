@@ -26,7 +26,7 @@ namespace Galvira.EBICS.Core {
             if(vSepaDocs.Length == 0)
                 throw new ArgumentException(nameof(vSepaDocs));
             
-            EbicsService service = EbicsServiceMap.Default.CreateService(sOrderType);
+            EbicsService service = EbicsServiceMap.CreateService(sOrderType);
             // Only SVC-container services for pain.001 or pain.008 are accepted; an unmapped order
             // type yields null and is rejected here too.
             if(service == null || service.ContainerType != "SVC" || (service.MsgName != "pain.001" && service.MsgName != "pain.008"))

@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 
 using Galvira.FinTS;
+using Galvira.FinTS.Banking;
 using Galvira.FinTS.Forms;
 
 namespace Galvira.FinTS.Admin {

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Galvira.FinTS;
+using Galvira.FinTS.Banking;
 using Galvira.FinTS.Forms;
 
 namespace Galvira.FinTS.Admin {

@@ -10,6 +10,7 @@ using System.Windows.Interop;
 using Galvira.FinModel;
 using Galvira.BankingForms;
 using Galvira.Sepa;
+using Galvira.SubFS;
 
 namespace Galvira.Banking
 {
