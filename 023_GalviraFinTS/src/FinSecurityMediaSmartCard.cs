@@ -631,7 +631,7 @@ namespace Galvira.FinTS
 
 		// Returns null if not found.
 		// Throws FinSecurityException
-		// nKeyType: PrivateUser, PublicUser, PublicBank, PrivateBank
+		// nKeyType: a User* or Bank* key type
 		// nKeyNumber: 999 = wildcard
 		// nKeyVersion: 999 = wildcard
 		// Use Card property to access SCard

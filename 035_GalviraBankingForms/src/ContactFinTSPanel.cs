@@ -85,7 +85,7 @@ namespace Galvira.BankingForms
 				_AddSyncTanGeneratorTool();
 			}
 			
-			// PinVoid and File add the same password tool; SmartCard does not.
+			// None and KeyFile add the same password tool; SmartCard does not.
 			if (m_nSecMediaType == OnlineContactSecurityMediaType.None || m_nSecMediaType == OnlineContactSecurityMediaType.KeyFile)
 			{
 				AddChangePasswordTool();

@@ -2074,7 +2074,7 @@ public partial class Model : IModelSubject
             {
                 foreach (var sOEMBankCode in vOEMBankCodes)
                 {
-                    // An OEM bank code counts as used when a Camt account with the German account
+                    // An OEM bank code counts as used when a bank account with the German account
                     // number "9999999999" exists under that code.
                     if (this.Accts.FindAcct("DE", "9999999999", sOEMBankCode, null, null, AcctTypes.Bank) != null)
                         return true;

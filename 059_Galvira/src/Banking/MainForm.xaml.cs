@@ -587,7 +587,7 @@ namespace Galvira.Banking
             return;
          }
 
-         // Report views are flags within AllReportID and open as a tab of the home/account view
+         // Account views are flags within AllAcctViews and open as a tab of the home/account view
          // instead of a tab set of their own.
          if ((nViewID & ViewID.AllAcctViews) != 0)
          {
@@ -761,8 +761,8 @@ namespace Galvira.Banking
 
       internal void NavigateAcct(AcctChoice aAcctChoice = null, ViewID nViewID = ViewID.None)
       {
-         // With no explicit view, the report view already selected is kept. Masking with
-         // AllReportID yields None when the current tab is not a report.
+         // With no explicit view, the account view already selected is kept. Masking with
+         // AllAcctViews yields None when the current tab is not an account view.
          if (nViewID == ViewID.None)
          {
             nViewID = m_aWiewTab.SelectedViewID & ViewID.AllAcctViews;
