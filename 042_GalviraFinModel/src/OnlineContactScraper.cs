@@ -102,7 +102,8 @@ namespace Galvira.FinModel
 
 		public IScraperSession ScraperSession => m_aScraperSession;
 
-		public string ScraperClassName => m_aScraperContact?.ScraperName;
+		/// <summary>The scraper's class name as its products name it (ScraperContactFirstData: "FirstData").</summary>
+		public string ScraperClassName => m_aScraperContact?.GetType().Name.Replace("ScraperContact", "");
 
 		/// <summary>
 		/// Records the scraper contact's class and assembly, so that the factory can make it again.
