@@ -100,7 +100,12 @@ namespace Galvira.FinModel
 			set { SetAttribute(ATTR_APIKEY, value); }
 		}
 
-		public IScraperSession ScraperSession => m_aScraperSession;
+		/// <summary>The logged-in session (OnConnect sets it; a subclass that logs in its own way may).</summary>
+		public IScraperSession ScraperSession
+		{
+			get { return m_aScraperSession; }
+			protected set { m_aScraperSession = value; }
+		}
 
 		/// <summary>The scraper's class name as its products name it (ScraperContactFirstData: "FirstData").</summary>
 		public string ScraperClassName => m_aScraperContact?.GetType().Name.Replace("ScraperContact", "");
@@ -219,6 +224,20 @@ namespace Galvira.FinModel
 			return SupportsAccount(aAcct);
 		}
 
+		/// <summary>Balances, where the scraper reads them for the account.</summary>
+		public override bool SupportsBalance(Acct aAcct)
+		{
+			return SupportsAccount(aAcct) && (m_aScraperContact.Capabilities & ScraperCapabilities.ImplementsBalance) != 0;
+		}
+
+		/// <summary>A document list, where the scraper reads documents for the account; each listed one is then downloaded.</summary>
+		public override OnlineContactAcctFileSupport SupportsFiles(Acct aAcct)
+		{
+			if (SupportsAccount(aAcct) && (m_aScraperContact.Capabilities & ScraperCapabilities.ImplementsDocuments) != 0)
+				return OnlineContactAcctFileSupport.Directory;
+			return OnlineContactAcctFileSupport.None;
+		}
+
 		//---------------------------------------------------------------------------- session
 
 		/// <summary>
@@ -286,6 +305,94 @@ namespace Galvira.FinModel
 			SepaBankToCustomerMessage aMessage = aCamtDoc?.Message as SepaBankToCustomerMessage;
 			if (aMessage != null)
 				aBookedBalance = Model.ConvertCamt053(aMessage, vEntries, aAcct, tFromDate, tToDate);
+			return OnlineContactResult.SuccessContinue;
+		}
+
+		/// <summary>
+		/// The first balance the session gives for the account (its current one) as the account's
+		/// online balance.
+		/// </summary>
+		protected override OnlineContactResult OnDownloadBalance(Acct aAcct, out OnlineContactBalance aBalance)
+		{
+			aBalance = null;
+
+			IScraperSessionAccountInformation aSession = m_aScraperSession as IScraperSessionAccountInformation;
+			if (aSession == null)
+				return OnlineContactResult.NotSupportedContinue;
+
+			SepaBalance[] vBalances;
+			ScraperResult aResult = aSession.DownloadBalances(out vBalances, ConvertAcct(aAcct));
+			if (!aResult.IsSuccess)
+			{
+				Script.DocketAppend(OnlineDocketIcon.Error, aResult.DisplayText ?? aResult.Code.ToString());
+				return OnlineContactResult.ErrorContinue;
+			}
+			if (vBalances == null || vBalances.Length == 0)
+				return OnlineContactResult.SuccessContinue;
+
+			SepaBalance aSepaBalance = vBalances[0];
+			aBalance = new OnlineContactBalance();
+			aBalance.CurrentBalance = new SwiftBalance(aSepaBalance.Amount.Value, aSepaBalance.Amount.Currency, new SwiftDate(aSepaBalance.Date));
+			return OnlineContactResult.SuccessContinue;
+		}
+
+		/// <summary>
+		/// The session's document list since MaxDocumentDays, each document (a file record as
+		/// SupaConverter reads it) as a file of the account that waits for its download.
+		/// </summary>
+		protected override OnlineContactResult OnDownloadFileDirectory(Acct aAcct, out AcctFile[] vFiles)
+		{
+			vFiles = null;
+
+			IScraperSessionDocuments aSession = m_aScraperSession as IScraperSessionDocuments;
+			if (aSession == null)
+				return OnlineContactResult.NotSupportedContinue;
+
+			JsonArray jsDocList;
+			ScraperResult aResult = aSession.DownloadDocumentList(out jsDocList, ConvertAcct(aAcct), DateTime.Today.AddDays(-aSession.MaxDocumentDays));
+			if (!aResult.IsSuccess)
+			{
+				Script.DocketAppend(OnlineDocketIcon.Error, aResult.DisplayText ?? aResult.Code.ToString());
+				return OnlineContactResult.ErrorContinue;
+			}
+
+			List<AcctFile> vList = new List<AcctFile>();
+			foreach (JsonObject jsDoc in jsDocList)
+			{
+				AcctFile aFile = new AcctFile(aAcct, AcctFileType.Unknown);
+				SupaConverter.JsonToFile(jsDoc, aFile);
+				aFile.Status = AcctFileStatus.DownloadPending;
+				vList.Add(aFile);
+			}
+			vFiles = vList.ToArray();
+			return OnlineContactResult.SuccessContinue;
+		}
+
+		/// <summary>
+		/// The PDF of a listed document, as the session downloads it for the file's record (the
+		/// record also gives the answer's type, date, title and acknowledgement).
+		/// </summary>
+		protected override OnlineContactResult OnDownloadFile(AcctFile aFileRequest, out AcctFile aFileResponse)
+		{
+			aFileResponse = null;
+
+			IScraperSessionDocuments aSession = m_aScraperSession as IScraperSessionDocuments;
+			if (aSession == null)
+				return OnlineContactResult.NotSupportedContinue;
+
+			JsonObject jsDoc = new JsonObject();
+			SupaConverter.FileToJson(aFileRequest, jsDoc);
+			byte[] vbPDF;
+			ScraperResult aResult = aSession.DownloadDocument(out vbPDF, ConvertAcct(aFileRequest.Acct), jsDoc);
+			if (!aResult.IsSuccess)
+			{
+				Script.DocketAppend(OnlineDocketIcon.Error, aResult.DisplayText ?? aResult.Code.ToString());
+				return OnlineContactResult.ErrorContinue;
+			}
+
+			aFileResponse = new AcctFile(aFileRequest.Acct, AcctFileType.Unknown);
+			SupaConverter.JsonToFile(jsDoc, aFileResponse);
+			aFileResponse.PrimeData(vbPDF);
 			return OnlineContactResult.SuccessContinue;
 		}
 	}
