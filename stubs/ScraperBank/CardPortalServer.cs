@@ -2,8 +2,10 @@
 // with the pages Galvira.Scraper's FirstData session reads - the login form (/Login), the login check
 // (/Login-Check: session cookie, or the error cell on wrong credentials), the card list (/Karten-Liste:
 // card number, currency, amount owed, balance date, the issuer's card ID), the transaction search
-// (/TRX-Alle, /TRX-Suche, POST /TRX-Liste: the card's bookings between fromDate and toDate) and logout.
-// Cards and bookings are held in memory; pages after login need the session cookie.
+// (/TRX-Alle, /TRX-Suche, POST /TRX-Liste: the card's bookings between fromDate and toDate), the statement
+// list (/Statements-Alle: each statement's ID, date, card, done once fetched), the statement PDF
+// (/Statements-Details-yyyyMMdd?buTrxID=: the card's bookings up to the statement date and their total)
+// and logout. Cards, bookings and statements are held in memory; pages after login need the session cookie.
 namespace Galvira.Stubs.ScraperBank
 {
 	using System;
@@ -23,6 +25,13 @@ namespace Galvira.Stubs.ScraperBank
 			public DateTime BalanceDate;
 		}
 
+		private sealed class Statement
+		{
+			public string DocID, CardID;
+			public DateTime Date;
+			public bool Fetched;
+		}
+
 		private sealed class Booking
 		{
 			public string CardID, Description, Currency;
@@ -35,6 +44,7 @@ namespace Galvira.Stubs.ScraperBank
 		private readonly LoopbackHttpServer m_aServer;
 		private readonly List<Card> m_vCards = new List<Card>();
 		private readonly List<Booking> m_vBookings = new List<Booking>();
+		private readonly List<Statement> m_vStatements = new List<Statement>();
 		private readonly HashSet<string> m_vSessions = new HashSet<string>();
 		private int m_nNextId = 7001;
 
@@ -73,6 +83,16 @@ namespace Galvira.Stubs.ScraperBank
 					CardID = aCard.CardID, Description = sDescription, Currency = aCard.Currency,
 					ValueDate = tValueDate, BookingDate = tBookingDate, Amount = nAmount,
 				});
+			}
+		}
+
+		/// <summary>Issues a statement of the card on the date; its PDF sums the card's bookings up to that date.</summary>
+		public void AddStatement(string sCardNumber, DateTime tDate)
+		{
+			lock (m_aLock)
+			{
+				Card aCard = _FindCard(sCardNumber);
+				m_vStatements.Add(new Statement { DocID = "S" + (m_nNextId++).ToString(CultureInfo.InvariantCulture), CardID = aCard.CardID, Date = tDate.Date });
 			}
 		}
 
@@ -123,6 +143,14 @@ namespace Galvira.Stubs.ScraperBank
 				return _Page("<form name=\"search\" method=\"post\" action=\"/TRX-Liste\"></form>");
 			if (aRequest.Method == "POST" && sPath == "/TRX-Liste")
 				return _Page(_Bookings(aRequest.Form()));
+			if (aRequest.Method == "GET" && sPath == "/Statements-Alle")
+				return _Page(_StatementList());
+			if (aRequest.Method == "GET" && sPath.StartsWith("/Statements-Details-"))
+			{
+				byte[] vbPDF = _StatementPdf(sPath.Substring(20), aRequest.Query.ContainsKey("buTrxID") ? aRequest.Query["buTrxID"] : null);
+				if (vbPDF != null)
+					return new LoopbackHttpResponse { ContentType = "application/pdf", Body = vbPDF };
+			}
 
 			return LoopbackHttpResponse.Text(404, "text/html; charset=utf-8", "<html><body>Not found</body></html>");
 		}
@@ -190,6 +218,82 @@ namespace Galvira.Stubs.ScraperBank
 			}
 			sb.Append("</table>");
 			return sb.ToString();
+		}
+
+		private string _StatementList()
+		{
+			// The work table's fourth row holds the list; its rows: 0 select (selectRow2 with the
+			// statement ID and its date + card ID), 2 date, 3 card, 10 done or open.
+			var sb = new StringBuilder("<table class=\"work\"><tr><td>Kartenabrechnungen</td></tr><tr><td>&nbsp</td></tr><tr><td>&nbsp</td></tr><tr><td><table>");
+			sb.Append("<tr><th>Auswahl</th><th>Datum</th><th>Karte</th></tr>");
+			lock (m_aLock)
+			{
+				foreach (Statement aStmt in m_vStatements.OrderByDescending(t => t.Date))
+				{
+					Card aCard = m_vCards.First(c => c.CardID == aStmt.CardID);
+					string[] vCells = Enumerable.Repeat("&nbsp", 11).ToArray();
+					vCells[0] = "<input type=\"radio\" name=\"stmt\" onclick=\"selectRow2(this, 0, 0, '" + aStmt.DocID + "', '"
+						+ aStmt.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + aStmt.CardID + "')\">";
+					vCells[2] = aStmt.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+					vCells[3] = aCard.MaskedNumber;
+					vCells[10] = "<img src=\"/img/status.gif\" alt=\"" + (aStmt.Fetched ? "Erledigt" : "Offen") + "\">";
+					sb.Append("<tr>");
+					foreach (string sCell in vCells) sb.Append("<td>").Append(sCell).Append("</td>");
+					sb.Append("</tr>");
+				}
+			}
+			sb.Append("</table></td></tr></table>");
+			return sb.ToString();
+		}
+
+		/// <summary>The statement's PDF (one page of text), or null when no statement has the ID and date.</summary>
+		private byte[] _StatementPdf(string sDate, string sDocID)
+		{
+			var vLines = new List<string>();
+			lock (m_aLock)
+			{
+				Statement aStmt = m_vStatements.FirstOrDefault(t => t.DocID == sDocID && t.Date.ToString("yyyyMMdd", CultureInfo.InvariantCulture) == sDate);
+				if (aStmt == null)
+					return null;
+				aStmt.Fetched = true;
+				Card aCard = m_vCards.First(c => c.CardID == aStmt.CardID);
+				vLines.Add("Kartenabrechnung vom " + aStmt.Date.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture));
+				vLines.Add("Karte " + aCard.MaskedNumber);
+				decimal nTotal = 0m;
+				foreach (Booking aBooking in m_vBookings.Where(b => b.CardID == aCard.CardID && b.BookingDate <= aStmt.Date).OrderBy(b => b.BookingDate))
+				{
+					vLines.Add(aBooking.BookingDate.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture) + "  " + aBooking.Description + "  " + _German(aBooking.Amount));
+					nTotal += aBooking.Amount;
+				}
+				vLines.Add("Saldo " + _German(nTotal) + " " + aCard.Currency);
+			}
+
+			// A PDF of catalog, page tree, page, font and content stream, with its cross-reference table.
+			var sbText = new StringBuilder("BT /F1 11 Tf 50 800 Td 14 TL");
+			foreach (string sLine in vLines)
+				sbText.Append(" (").Append(sLine.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '");
+			sbText.Append(" ET");
+			string[] vObjects =
+			{
+				"<< /Type /Catalog /Pages 2 0 R >>",
+				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+				"<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding /WinAnsiEncoding >>",
+				"<< /Length " + Encoding.GetEncoding(1252).GetByteCount(sbText.ToString()) + " >>\nstream\n" + sbText + "\nendstream",
+			};
+			var sbPdf = new StringBuilder("%PDF-1.4\n");
+			var vOffsets = new List<int>();
+			for (int i = 0; i < vObjects.Length; i++)
+			{
+				vOffsets.Add(Encoding.GetEncoding(1252).GetByteCount(sbPdf.ToString()));
+				sbPdf.Append(i + 1).Append(" 0 obj\n").Append(vObjects[i]).Append("\nendobj\n");
+			}
+			int nXref = Encoding.GetEncoding(1252).GetByteCount(sbPdf.ToString());
+			sbPdf.Append("xref\n0 ").Append(vObjects.Length + 1).Append("\n0000000000 65535 f \n");
+			foreach (int nOffset in vOffsets)
+				sbPdf.Append(nOffset.ToString("D10", CultureInfo.InvariantCulture)).Append(" 00000 n \n");
+			sbPdf.Append("trailer\n<< /Size ").Append(vObjects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(nXref).Append("\n%%EOF\n");
+			return Encoding.GetEncoding(1252).GetBytes(sbPdf.ToString());
 		}
 
 		private static string _German(decimal nAmount)
