@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using Galvira.FinModel;
 using Galvira.Json;
 using Galvira.Scraper;
 using Galvira.Sepa;
@@ -63,6 +67,73 @@ namespace Galvira.Tests
 
 					aSession.OnLogout();
 				}
+			}
+		}
+
+		/// <summary>
+		/// The wallet's card contact, connected behind the scraper licence check: its session logs in
+		/// with OnLogin, the step the session's Login takes after the check, and is kept in the
+		/// logged-in state Login leaves it in; the contact then holds it as its OnConnect does.
+		/// </summary>
+		sealed class CardContact : OnlineContactScraper
+		{
+			public CardContact(Model aModel, IScraperContact aScraperContact)
+				: base(aModel, new OnlineContactData(aModel), aScraperContact) { }
+
+			protected override bool OnConnect(IList<Acct> vAcctList)
+			{
+				var aSession = (ScraperSession)ScraperContact.CreateSession();
+				SepaAccount[] vAccts;
+				if (!aSession.OnLogin(out vAccts, _Credential("kunde42", "geheim")).IsSuccess)
+					return false;
+				JsonObject js = aSession.Save();
+				js["m_nState"] = (int)ScraperSessionState.LoggedIn;
+				aSession.Load(js);
+				ScraperSession = aSession;
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// Send/receive of a scraped card account (the console's script on its unattended docket):
+		/// the portal's balance becomes the account's online balance, its statement a file of the account.
+		/// </summary>
+		[Fact]
+		public void SendRecvBringsTheCardBalanceAndStatementIntoTheWallet()
+		{
+			const string CARD = "5232420410001234"; // a FirstData product's card number
+			DateTime tToday = DateTime.Today;
+			using (var aPortal = new CardPortalServer("kunde42", "geheim"))
+			using (var aConsole = FinModelTestConsole.Open(FinModelTestConsole.NewFolder()))
+			{
+				aPortal.AddCard(CARD, "EUR", 312.45m, tToday.AddDays(-1));
+				aPortal.AddBooking(CARD, tToday.AddDays(-9), tToday.AddDays(-8), "Hotel Seeblick", 280.00m);
+				aPortal.AddBooking(CARD, tToday.AddDays(-4), tToday.AddDays(-3), "Buchhandlung", 32.45m);
+				aPortal.AddStatement(CARD, tToday.AddDays(-2));
+
+				Model aModel = aConsole.Model;
+				var aContact = new CardContact(aModel, new ScraperContactFirstData { LoginURL = aPortal.LoginUrl }) { ContactName = "Karte" };
+				Assert.True(aModel.Contacts.AddContact(aContact));
+				Acct aAcct = new Acct(aModel, AcctTypes.CreditCard) { AcctNo = CARD, CurrencyCode = "EUR", CountryCode = "DE", AcctName = "Kreditkarte" };
+				aModel.Accts.Add(aAcct);
+				aAcct.Contact = aContact;
+
+				OnlineScript aScript = OnlineScript.CreateSendReceiveAcctsScript(aModel, new[] { aAcct }, OnlineSendReceiveFlags.Balances | OnlineSendReceiveFlags.Files);
+				new OnlineDocketUnattended().RunScript(aScript, null);
+				aScript.AwaitScript();
+
+				Assert.Equal(-312.45m, aAcct.OnlineBalanceValue);
+				Assert.Equal(tToday.AddDays(-1), aAcct.OnlineBalanceDate);
+				AcctFile aFile = aAcct.Files.GetFiles().Single();
+				Assert.Equal(AcctFileType.StmtPDF, aFile.FileType);
+				Assert.Equal(AcctFileStatus.Contained, aFile.Status);
+				Assert.Equal(tToday.AddDays(-2), aFile.FileDate);
+				var aPdf = new MemoryStream();
+				Assert.True(AcctFiles.ExportFile(aFile, aPdf));
+				string sPdf = Encoding.GetEncoding(1252).GetString(aPdf.ToArray());
+				Assert.StartsWith("%PDF", sPdf);
+				Assert.Contains("(Saldo 312,45 EUR)", sPdf);
+				aConsole.Close();
 			}
 		}
 
