@@ -20,14 +20,10 @@ namespace Galvira.Tests
 			string sSchemas = Path.Combine(Galvira.AppBase.App.Singleton.AppPath, "PaymtSchemas.xml");
 			if (!File.Exists(sSchemas))
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PaymtSchemas.xml"), sSchemas);
-			// And the bank list container (its data is not in the first commit): an empty one.
+			// And the bank list container that the program ships (empty: it holds no country's list).
 			string sFinBanks = Path.Combine(Galvira.AppBase.App.Singleton.AppPath, Galvira.FinBanks.BankInfoService.FILENAME);
 			if (!File.Exists(sFinBanks))
-			{
-				using (var aSubFile = new Galvira.SubFileSystem.SubFile())
-					aSubFile.Create(sFinBanks, 4 * 1024, Galvira.FinBanks.BankInfoService.FILENAME, Guid.NewGuid(),
-						Galvira.SubFileSystem.SubFileSecurityFlags.None, Galvira.SubFileSystem.SubFileCipher.AES256);
-			}
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Galvira.FinBanks.BankInfoService.FILENAME), sFinBanks);
 			string sFolder = Path.Combine(Path.GetTempPath(), "GalviraFinModel-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(sFolder);
 			return sFolder;
