@@ -110,6 +110,11 @@ public class HttpClientNet : IHttpClientImpl
                 aInterwebRequest.SetResponseData(vResponseStream, nTimeout, vWebResponse.ContentType);
             }
         }
+        catch (WebException vTimeoutEx)
+        {
+            if (vTimeoutEx.Status == WebExceptionStatus.Timeout) vWebRequest.Abort();
+            throw;
+        }
         finally
         {
             if (vWebResponse != null) vWebResponse.Close();
