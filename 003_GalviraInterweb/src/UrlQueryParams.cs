@@ -43,12 +43,9 @@ public class UrlQueryParams : ICollection
       // Remove leading '?' if one exists.
       sQuery = sQuery.Substring(1);
 
-      // Undo any escaping.
-      string sUnescapedQuery = Uri.UnescapeDataString(sQuery);
-
-      // Parse query params into this collection.
+      // Parse query params into this collection. Escaping is undone per parameter after splitting.
       // Consider '+' as a space since Uri.EscapeDataString does not do that for us.
-      _ParseQuery(sUnescapedQuery,true);
+      _ParseQuery(sQuery,true);
     }
   }
 
