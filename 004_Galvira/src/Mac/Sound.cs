@@ -22,7 +22,8 @@ namespace Galvira.Mac
 
 				// A null run loop lets AudioToolbox call the completion on its default run loop.
 				CoreFoundation.CFRunLoop aRunLoop = null;
-				g_aSound.AddSystemSoundCompletion( _SoundCompletion, aRunLoop );
+				AudioToolbox.SystemSound aSound = g_aSound;
+				g_aSound.AddSystemSoundCompletion( () => _SoundCompletion( aSound ), aRunLoop );
 
 				g_aSound.PlaySystemSound();
 			}
@@ -34,17 +35,27 @@ namespace Galvira.Mac
 		/// </summary>
 		private static void _SoundCompletion()
 		{
-			if ( g_aSound != null )
+			_SoundCompletion( g_aSound );
+		}
+
+		/// <summary>
+		/// Frees the given sound after playback; errors while closing are ignored, and the reference
+		/// is cleared when it still holds this sound.
+		/// </summary>
+		private static void _SoundCompletion(AudioToolbox.SystemSound aSound)
+		{
+			if ( aSound != null )
 			{
 				try
 				{
-					g_aSound.RemoveSystemSoundCompletion();
-					g_aSound.Close();
+					aSound.RemoveSystemSoundCompletion();
+					aSound.Close();
 				}
 				catch
 				{
 				}
-				g_aSound = null;
+				if ( g_aSound == aSound )
+					g_aSound = null;
 			}
 		}
 	}
