@@ -228,6 +228,7 @@ public class EbicsAccountInfo : EbicsElement
 			m_sIBAN = __Augment(m_sIBAN, aAccountInfo.m_sIBAN);
 			m_sBankCode = __Augment(m_sBankCode, aAccountInfo.m_sBankCode);
 			m_sBankCodeRole = __Augment(m_sBankCodeRole, aAccountInfo.m_sBankCodeRole);
+			m_sBIC = __Augment(m_sBIC, aAccountInfo.m_sBIC);
 			m_sAcctHolder = __Augment(m_sAcctHolder, aAccountInfo.m_sAcctHolder);
 			m_sAcctHolderRole = __Augment(m_sAcctHolderRole, aAccountInfo.m_sAcctHolderRole);
 		}
