@@ -202,9 +202,10 @@ namespace Galvira.EBICS
 				return BuildFileName(tDate, sOrderType, aAccountInfo, sSequenceID, vsAdditionalInfo, sSuffix);
 			}
 			// Without caller-supplied info, the message identification is used instead, keeping
-			// names unique within a day.
+			// names unique within a day. Characters a file name cannot hold (a SEPA ID may contain
+			// "/") become "-".
 			if (vsAdditionalInfo == null)
-				vsAdditionalInfo = new string[] { aDocument.Message.MessageIdentification };
+				vsAdditionalInfo = new string[] { _ToFileNamePart(aDocument.Message.MessageIdentification) };
 			return BuildFileName(tDate, sOrderType, vsAdditionalInfo, sSuffix);
 		}
 
@@ -227,6 +228,14 @@ namespace Galvira.EBICS
 				// without an account.
 				if (aAccount == null)
 					throw new ArgumentException("If a sequence ID is given, an account must be specified, too.");
+			}
+			if (vsAdditionalInfo != null)
+			{
+				foreach (var sAdditionalInfo in vsAdditionalInfo)
+				{
+					if (sAdditionalInfo != null && _HasInvalidFileNameChars(sAdditionalInfo))
+						throw new ArgumentException("AdditionalInfo contains invalid characters!", nameof(vsAdditionalInfo));
+				}
 			}
 			if (sSuffix == null)
 				throw new ArgumentNullException(nameof(sSuffix));
@@ -556,6 +565,17 @@ namespace Galvira.EBICS
 		private static bool _HasInvalidFileNameChars(string s)
 		{
 			return s.IndexOfAny(g_vchInvalidFileNameChars) >= 0 || s.IndexOfAny(g_vchInvalidPathChars) >= 0;
+		}
+
+		private static string _ToFileNamePart(string s)
+		{
+			if (s == null)
+				return null;
+			foreach (char ch in g_vchInvalidFileNameChars)
+				s = s.Replace(ch, '-');
+			foreach (char ch in g_vchInvalidPathChars)
+				s = s.Replace(ch, '-');
+			return s;
 		}
 
 		private static bool _TryParseDateExact(string sDate, out DateTime tDate)
