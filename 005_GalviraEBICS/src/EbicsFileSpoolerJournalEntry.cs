@@ -155,7 +155,7 @@ namespace Galvira.EBICS
 
             // The timestamp becomes the time of the last adopted entry, replacing the transfer
             // time copied from the result.
-            m_tTimestamp = DateTime.UtcNow;
+            m_tTimestamp = aProtocolEntry.TimeStamp;
 
             return true;
         }
