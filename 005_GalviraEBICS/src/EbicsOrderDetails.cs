@@ -503,7 +503,7 @@ namespace Galvira.EBICS
                                 nState = EbicsParseDisplayFileState.Title;
                                 continue;  /*loop*/
                             }
-                            break;
+                            continue;  /*loop*/
 
                         case EbicsParseDisplayFileState.Title:
                             break;
