@@ -63,8 +63,9 @@ namespace Galvira.EBICS {
 					m_nState = State.New;
 				}
 
-				// Every line, the header included, is kept in the entry's full text.
-				m_sbEntry.AppendLine(sLine);
+				// Every line of an open entry, the header included, is kept in the entry's full text.
+				if (m_aEntry != null)
+					m_sbEntry.AppendLine(sLine);
 
 				switch (m_nState) {
 					case State.Null:
