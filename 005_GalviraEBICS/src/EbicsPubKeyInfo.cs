@@ -231,12 +231,13 @@ namespace Galvira.EBICS
             cert.PublicKey = cryRSA;
             cert.SubjectName = csn;
 
-		    // If the parameter is set to 0 a fixed validity period is used,
+		    // If the parameter is set to 0 a fixed validity period is used (starting no later than today),
             // else it's valid from today until the validity period has expired.
 
 		    if (nValidityYears == 0)
 		    {
-		        cert.NotValidBefore = new DateTime(2026, 7, 1, 0, 0, 0, DateTimeKind.Utc);
+		        DateTime tFixedStart = new DateTime(2026, 7, 1, 0, 0, 0, DateTimeKind.Utc);
+		        cert.NotValidBefore = DateTime.UtcNow.Date < tFixedStart ? DateTime.UtcNow.Date : tFixedStart;
 		        cert.NotValidAfter  = new DateTime(2060, 12, 31, 0, 0, 0, DateTimeKind.Utc);
             }
 		    else
