@@ -328,7 +328,7 @@ namespace Galvira.EBICS {
 
                     // "AdditionalOrderInfo" is new
                     if (nVersion >= EbicsVersion.H005)
-                        EbicsUtil.AppendElement(xmlStatic, "AdditionalOrderInfo", sNsEbics, m_sAdditionalOrderInfo);
+                        EbicsUtil.AppendElement(xmlOrderDetails, "AdditionalOrderInfo", sNsEbics, m_sAdditionalOrderInfo);
                 }
 
                 // "BankPubKeyDigests" - Element is only used, when the public keys of the bank are unknown
