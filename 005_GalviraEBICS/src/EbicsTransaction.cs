@@ -645,7 +645,8 @@ namespace Galvira.EBICS
                 if (!aResponse.VerifyAuthSignature(m_aContact.BankAuthenticationPubKey))
                 {
                     m_nTransactionState = EbicsTransactionState.None;
-                    return false;
+                    throw new EbicsException(
+                            "AuthSignature of response could not be verified.");
                 }
             }
             else if (m_nTransactionState == EbicsTransactionState.InitialisationRequest
