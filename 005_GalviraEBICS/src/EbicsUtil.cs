@@ -536,7 +536,7 @@ namespace Galvira.EBICS
 
 			//== Return UTC time, in order to grant that the server does not change the time
 
-			return tTimestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff") + "Z";
+			return tTimestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture) + "Z";
 		}
 
         /// <summary>Constructs a general message for the tachnical and/or business return code, 
