@@ -101,6 +101,7 @@ namespace Galvira.EBICS
                 case "pain.001.": return "MsgPain001";
                 case "pain.008.": return "MsgPain008";
                 case "pain.002.": return "MsgPain002";
+                case "pain.007.": return "MsgPain007";
             }
 
             return null;
