@@ -60,13 +60,20 @@ namespace Galvira.EBICS.Admin
         }
 
         /// <summary>
-        /// Host, user and partner IDs are checked after trimming; each must be 1 to 35 characters,
-        /// and the URL must pass IsValidHostURL.
+        /// The contact name must be set and unique among the other contacts. Host, user and partner
+        /// IDs are checked after trimming; each must be 1 to 35 characters, and the URL must pass
+        /// IsValidHostURL.
         /// </summary>
         public override bool IsAcceptable
 		{
 			get {
 				if (string.IsNullOrEmpty(m_aContactNameTextBox.Text.Trim())) {
+					return false;
+				}
+				// Queried on every edit, so a clash only keeps OK disabled; no message is shown here.
+				Guid tContactGuid;
+				Guid.TryParse(m_aContactGuidTextBox.Text, out tContactGuid);
+				if (!_IsUniqueContactName(tContactGuid, m_aContactNameTextBox.Text.Trim())) {
 					return false;
 				}
                 var sHostID = m_aHostIDTextBox.Text.Trim();
@@ -108,8 +115,8 @@ namespace Galvira.EBICS.Admin
 			var sUserID = m_aUserIDTextBox.Text.Trim();
 			var sPartnerID = m_aPartnerIDTextBox.Text.Trim();
 
-            // On a duplicate name, an error is shown and nothing on the contact is changed. The
-            // form still closes from this method's view, because ReadOut returns no result.
+            // IsAcceptable keeps OK disabled on a duplicate name; should one still get here, an
+            // error is shown and nothing on the contact is changed.
             if (!_IsUniqueContactName(aContact.ContactGuid, sContactName)) {
                 MsgBox.ShowError("EbicsContactForm_DupeContactName");
                 return;
