@@ -245,11 +245,17 @@ private void ExecuteSpoolerCommandLink_Click(object sender, EventArgs e)
 	var aProgressForm = 
 		EbicsAdmin.ShowProgressForm(ParentForm, Txt.Get("EbicsSpoolerTaskSettingsPanel_ExecutingSpooler"));
 	// Execute runs on the UI thread; the panel stays disabled and the wait cursor shown until it
-	// returns. If it throws, the progress form is not closed and the panel is not re-enabled.
-	aSpooler.Execute();
-	aProgressForm.Close();
-	Cursor = Cursors.Default;
-	Enabled = true;
+	// returns. If it throws, the progress form is still closed and the panel re-enabled.
+	try
+	{
+		aSpooler.Execute();
+	}
+	finally
+	{
+		aProgressForm.Close();
+		Cursor = Cursors.Default;
+		Enabled = true;
+	}
 }
 #endregion
 #region Implementation
