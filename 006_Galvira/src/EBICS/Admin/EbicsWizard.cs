@@ -323,7 +323,7 @@ namespace Galvira.EBICS.Admin
 				// Prefer H004 when the server lists it; otherwise take the highest listed version
 				// not above H005. If the server returns no list, or no entry is at or below H005,
 				// the offer stays H004.
-				if( m_vVersionInfos != null && Array.IndexOf(m_vVersionInfos, eOffer) < 0 ) {
+				if( m_vVersionInfos != null && !m_vVersionInfos.Any(v => v.ProtocolVersion == eOffer) ) {
 					// The sort orders the array in place, so the order of VersionInfos seen by
 					// later panels is also changed. The downward scan relies on this ascending
 					// order to meet the highest usable version first.
