@@ -41,6 +41,7 @@ namespace Galvira.EBICS.Admin {
             m_aHostCountryComboBox.DataSource = EbicsCountry.GetAllEbicsCountries();
             m_aHostCountryComboBox.ValueMember = "CountryCode";
             m_aHostCountryComboBox.DisplayMember = "CountryName";
+            m_aHostCountryComboBox.SelectionChangeCommitted += new EventHandler(HostCountryComboBox_SelectionChangeCommitted);
 
             this.AddSpace(8);
             m_aTestCommandLink = this.AddCommandLink(m_aBulletImage, Txt.Get("EbicsWizardHostInfo_TestHeading"), Txt.Get("EbicsWizardHostInfo_TestBodyText"));
@@ -172,6 +173,11 @@ namespace Galvira.EBICS.Admin {
         }
 
         private void HostURLTextBox_TextChanged(object sender, EventArgs e) {
+            m_fHaveTestedHostInfo = false;
+            _UpdateNextButton();
+        }
+
+        private void HostCountryComboBox_SelectionChangeCommitted(object sender, EventArgs e) {
             m_fHaveTestedHostInfo = false;
             _UpdateNextButton();
         }
