@@ -174,10 +174,8 @@ namespace Galvira.Crypto
    CryDataObject aTBSObj = aList[0];
    CryDataObject aSignatureObj = aList[2];
 
-   // Compute certificate hash
+   // Get TBS block for certificate hash
    byte[] vbTBS = aTBSObj.Generate(CryDataObjectEncoding.BER);
-   CrySHA256 aSHA256 = new CrySHA256();
-   cert.m_vbCertificateHash = aSHA256.Hash(vbTBS);
 
    // Get signature value
    cert.m_vbSignatureValue = aSignatureObj.Value;
@@ -222,6 +220,9 @@ namespace Galvira.Crypto
     cert.SignatureAlgorithm = CryCertificateSignatureAlgorithm.SHA224WithRSAEncryption;
    else
     throw new System.NotSupportedException(String.Format("Signature algorithm {0} not supported!", aObjectID));
+
+   // Compute certificate hash
+   cert.m_vbCertificateHash = cert._ComputeHash(vbTBS);
 
    cert.IssuerName = new CryCertificateName(aIssuerNameObj);
 
@@ -370,8 +371,7 @@ namespace Galvira.Crypto
    byte[] vbTBS = aTBSObj.Generate(CryDataObjectEncoding.BER);
 
    // Compute hash
-   CrySHA256 aSHA256 = new CrySHA256();
-   m_vbCertificateHash = aSHA256.Hash(vbTBS);
+   m_vbCertificateHash = _ComputeHash(vbTBS);
 
    // Sign hash
    m_vbSignatureValue = aAuthoritySigner.SignHash(m_vbCertificateHash, _GetDigestAlgorithm());
@@ -567,6 +567,16 @@ namespace Galvira.Crypto
    }
 
    return eDigestAlg;
+  }
+
+
+  /// <summary>
+  /// Compute hash with the digest of this signature algorithm.
+  /// </summary>
+  private byte[] _ComputeHash(byte[] vbData)
+  {
+   CryDigest aDigest = CryDigestFactory.Create(_GetDigestAlgorithm());
+   return aDigest.Hash(vbData);
   }
 
 
