@@ -31,7 +31,7 @@ namespace Galvira.Crypto
         /// Bytes in the current block, 0 to 63; reset by _ClearBuf.
         /// </summary>
         private int m_nBufGauge;    // Input block fill position
-        private int m_nTotalBytes;
+        private long m_nTotalBytes;
 
         /// <summary>
         /// Constructor
