@@ -117,18 +117,23 @@ namespace Galvira.Crypto
                 return false;
             }
 
-            // The 8 bytes from Length-29 to Length-22 are skipped, as they hold the random bytes
-            // when the hash is 20 bytes long. The last 21 bytes are the hash and 0xBC.
+            // The 8 bytes after the 0x01 delimiter are skipped, as they hold the random bytes.
+            // The bytes after them are the hash and 0xBC.
+            int nDelim = 2;
+            while (nDelim < vbEncodedHash.Length && vbEncodedHash[nDelim] == 0)
+            {
+                nDelim++;
+            }
             return CryUtil.CompareBytes(vbEncodedHash,
                                         0,
                                         vbVerify,
                                         0,
-                                        vbEncodedHash.Length - 29)
+                                        nDelim + 1)
                    && CryUtil.CompareBytes(vbEncodedHash,
-                                           vbEncodedHash.Length - 21,
+                                           nDelim + 9,
                                            vbVerify,
-                                           vbVerify.Length - 21,
-                                           21);
+                                           nDelim + 9,
+                                           vbEncodedHash.Length - nDelim - 9);
         }
     }
 }
