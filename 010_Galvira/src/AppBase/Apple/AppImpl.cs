@@ -102,7 +102,7 @@ namespace Galvira.AppBase.Apple
         protected override Version GetAppVersion()
             {
             var vNumberPart = new Version(((NSString)NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"]).ToString());
-            return new Version(vNumberPart.Major, vNumberPart.Minor, vNumberPart.Build, this.AppBuildNumber);
+            return new Version(vNumberPart.Major, vNumberPart.Minor, Math.Max(vNumberPart.Build, 0), this.AppBuildNumber);
             }
 
 
