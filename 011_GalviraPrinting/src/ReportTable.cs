@@ -180,6 +180,7 @@ namespace Galvira.Printing
 
 				// Print table
 
+				int nFirstRowOnPage = this.m_nCurrentRow;
 				while (this.m_nCurrentRow < this.m_aTable.Rows.Count)
 				{
 					ReportTableRow aTableRow = this.m_aTable.Rows[this.m_nCurrentRow];
@@ -190,6 +191,12 @@ namespace Galvira.Printing
 					if (fContentDidNotFit)
 					{
 						this.SetHasMore(true);
+						// No row fitted on this page: return 0 so that on an empty page the
+						// creator drops the table, not loop forever.
+						if (this.m_nCurrentRow == nFirstRowOnPage)
+						{
+							return 0f;
+						}
 						break;
 					}
 
