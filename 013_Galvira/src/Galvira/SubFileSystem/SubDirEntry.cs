@@ -182,7 +182,8 @@ namespace Galvira.SubFileSystem
 
                 // Stale handles to this directory must fail from now on, not reach clusters that
                 // are about to be freed.
-                m_aDir.FlagAsDeleted();
+                if (m_aDir != null)
+                    m_aDir.FlagAsDeleted();
                 m_aDir = null;
             }
 
