@@ -33,7 +33,7 @@ namespace Galvira.SubFileSystem
         private const int                           SUBDIRENTRY_OFFSET_NAME = 10;
 
         /// <summary>
-        /// 54 bytes of name; longer names are cut off when written.
+        /// 54 bytes of name; longer names are refused.
         /// </summary>
         private const int                           SUBDIRENTRY_LENGTH_NAME = 64 - (4 + 4 + 1 + 1);
         private const int                           SUBDIRENTRY_LENGTH_DIRENTRY = 4 + 4 + 1 + 1 + SUBDIRENTRY_LENGTH_NAME;   // = 64 bytes
@@ -134,6 +134,9 @@ namespace Galvira.SubFileSystem
     internal
         SubDirEntry AllocEntry (string sName, SubDirEntryFlags nFlags)
         {
+            if (sName != null && Encoding.UTF8.GetByteCount(sName) > SUBDIRENTRY_LENGTH_NAME)
+                throw new SubFileException(SubFileExceptionCode.Unknown);
+
             foreach (SubDirEntry aEntry in m_vaDirEntries)
             {
                 // Slots with chain -1 are already taken even though they have no data.
@@ -187,8 +190,8 @@ namespace Galvira.SubFileSystem
             if (aEntry.Name != null)
             {
                 byte[] vbNameBytes = Encoding.UTF8.GetBytes(aEntry.Name);
-                // Cutting at the byte limit may split a multi-byte UTF-8 character, which then
-                // decodes differently on reading.
+                // AllocEntry refuses new names above the byte limit; only a name read back from an
+                // older container, cut there, can still reach it and is cut again the same way.
                 int nLength = Math.Min(vbNameBytes.Length, SUBDIRENTRY_LENGTH_NAME);
 
                 m_vbPageBytes[nOffset + 9] = (byte)nLength;
