@@ -329,7 +329,7 @@ public SubFileResult Open (String sPassword)
         if (!m_fEmptyPassword)
         {
             // upgrade bad/low passiterations
-            if (m_aHeader.PassIterations < DEFAULT_PASSITERATIONS)
+            if (m_aHeader.PassIterations < DEFAULT_PASSITERATIONS && m_aSelectedFile.CanWrite)
             {
                 m_aHeader.ChangePassword (sPassword, DEFAULT_PASSITERATIONS, m_tDeviceGuid, m_aHeader.SecurityFlags);
                 _WriteHeader();
