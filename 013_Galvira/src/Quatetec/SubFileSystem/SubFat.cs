@@ -215,7 +215,7 @@ namespace Quatetec.SubFileSystem
 		{
 			try
 			{
-				int nSize = (1 + nNewClusterCount) * m_nClusterSize;
+				long nSize = (long)(1 + nNewClusterCount) * m_nClusterSize;
 				m_aFileStream.Seek(0, System.IO.SeekOrigin.Begin);
 				m_aFileStream.SetLength(nSize);
 				m_nClusterCount = nNewClusterCount;
