@@ -313,6 +313,8 @@ namespace Quatetec.SubFileSystem
                     m_aSelectedFile.Flush();
                     m_fEmptyPassword = sPassword == "";
                 }
+                else
+                    return nPassResult;
             }
             finally
             {
