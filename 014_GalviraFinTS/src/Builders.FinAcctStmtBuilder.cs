@@ -155,11 +155,10 @@ namespace Galvira.FinTS
 			if (sScrollRef != null)
 				aSegment.SetStringElement(nGD, 1, sScrollRef);
 			nGD++;
-			// The ID slot exists only from version 6 and is filled only when no statement number
-			// was given.
+			// The ID slot exists only from version 6 and is filled whenever an ID was given.
 			if (aSegment.Version >= 6)
 			{
-				if (nStmtNo == 0 && !string.IsNullOrEmpty(sStmtID))
+				if (!string.IsNullOrEmpty(sStmtID))
 					aSegment.SetStringElement(nGD, 1, sStmtID);
 				nGD++;
 			}
