@@ -421,8 +421,8 @@ namespace Galvira.FinTS
 			}
 
 			// An all-digit account number of 11 to 19 characters is taken as a credit card, even
-			// for accounts with movement queries. AcctNo is dereferenced without a null check.
-			if (m_aAcct.AcctNo.Length > 10 && m_aAcct.AcctNo.Length <= 19
+			// for accounts with movement queries. A missing AcctNo is skipped.
+			if (m_aAcct.AcctNo != null && m_aAcct.AcctNo.Length > 10 && m_aAcct.AcctNo.Length <= 19
 				&& FinUtil.IsDigits(m_aAcct.AcctNo))
 			{
 				return (int)FinAcctType.CreditCard;
