@@ -72,7 +72,7 @@ namespace Galvira.FinTS
             // are taken after this call.
             _Ensure(value);
             // Padding with zeros
-            for (int i=m_nLength; i<value;++i) m_vbBytes[i] = 0;
+            for (int i=m_nLength; i<value;++i) m_vbBytes[m_nOffset + i] = 0;
         }
         m_nLength = value;        
       }
@@ -134,8 +134,8 @@ namespace Galvira.FinTS
     {
       if (nInitialCapacity < 0) throw new ArgumentOutOfRangeException();
       m_nCapacity = nInitialCapacity;
-      // With zero capacity the array stays null until the first append reallocates it.
-      if (m_nCapacity > 0) m_vbBytes = new byte[m_nCapacity];
+      // With zero capacity the array is empty until the first append reallocates it.
+      m_vbBytes = new byte[m_nCapacity];
     }
 
     /// <summary>
