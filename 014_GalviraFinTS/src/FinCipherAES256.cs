@@ -20,7 +20,7 @@ namespace Galvira.FinTS
          for (int x = 1; x < nLength; x++)
          {
             // Walks backwards from the last byte, skipping zeros. The first nonzero byte ends the
-            // scan, and its distance from the end is returned.
+            // scan; its distance from the end is returned if it is 0x80, otherwise 0.
             byte b = vbData[nOffset + nLength - x];
             if (b == 0x80)
             {
@@ -29,7 +29,7 @@ namespace Galvira.FinTS
             else if (b != 0)
             {
                // wrong padding
-               return x;
+               return 0;
             }
          }
 
