@@ -206,16 +206,16 @@ namespace Galvira.FinTS
 
          try
          {
-            // Blocks on the async call. Failures then arrive as exceptions wrapping the underlying
-            // error, and are handled by the catch blocks below.
-            HttpResponseMessage aResponse = g_aHttpClient.SendAsync(aRequest).Result;
+            // Blocks on the async call. Failures then arrive as the underlying exception, unwrapped,
+            // and are handled by the catch blocks below.
+            HttpResponseMessage aResponse = g_aHttpClient.SendAsync(aRequest).GetAwaiter().GetResult();
 
             // verify OK status
             if (!aResponse.IsSuccessStatusCode)
                throw new FinCommServiceException(FinCommServiceExceptionCode.ProtocolError, Txt.Format("FinCommServiceHttp_HTTPError", (int)aResponse.StatusCode, aResponse.ReasonPhrase));
 
             // read response into MIME message body
-            aResponseStream = aResponse.Content.ReadAsStreamAsync().Result;
+            aResponseStream = aResponse.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
             
             if (m_aFilter != null)
                aResponseStream = m_aFilter.InputFilter(aResponseStream);
