@@ -527,7 +527,12 @@ namespace Galvira.FinTS {
         public FinAuthenticateResult SelectSecurityMedia() {
             var nResult = FinAuthenticateResult.Success;
 
-            if (m_nSecurityMediaType != FinSecurityMediaType.None) nResult = SelectSecurityMedia(m_sSecurityMediaID);
+            if (m_nSecurityMediaType != FinSecurityMediaType.None) {
+                IFinSecurityMedia aSecurityMedia = SecurityMedia;
+                if (aSecurityMedia.State == FinSecurityMediaState.None || aSecurityMedia.State == FinSecurityMediaState.Error) {
+                    nResult = aSecurityMedia.Select(m_sSecurityMediaID);
+                }
+            }
 
             return nResult;
         }
