@@ -363,9 +363,9 @@ namespace Galvira.FinTS
             {
                 if (aSecurityMedia.State != FinSecurityMediaState.Authenticated)
                 {
-                    if (!string.IsNullOrEmpty(m_sPin))
+                    if (!string.IsNullOrEmpty(sPin))
                     {
-                        m_aContact.Authenticate(m_sPin);
+                        m_aContact.Authenticate(sPin);
                         m_sPin = sPin;
                     }
                     else
@@ -800,6 +800,7 @@ namespace Galvira.FinTS
             {
                 _EnsureCommServiceConnected();
 
+                m_nMsgNo += 1;
                 FinMessageBuffer aMessageBuffer
                     = new FinMessageBuffer(m_nFinTSVersion
                             , m_sDialogID, m_nMsgNo, 0);
