@@ -42,10 +42,11 @@ namespace Galvira.FinTS
 				{
 					// Checked again inside the lock because the last handler may unsubscribe
 					// between the outer check and taking the lock.
-					if (MonitorTraceEvent != null)
+					FinMonitorTraceEventHandler aHandler = MonitorTraceEvent;
+					if (aHandler != null)
 					{
 						FinMonitorTraceEventArgs aEventArgs = new FinMonitorTraceEventArgs(aDialog, sTraceText);
-						MonitorTraceEvent(this, aEventArgs);
+						aHandler(this, aEventArgs);
 					}
 				} // end: lock
 			}
