@@ -250,9 +250,10 @@ namespace Galvira.FinTS
             // root name is returned and not checked against RootTag.
             aXmlReader.MoveToContent();
             string sRootTag = aXmlReader.LocalName;
+            bool fEmptyRoot = aXmlReader.IsEmptyElement;
             aXmlReader.ReadStartElement();
             ReadXml(aXmlReader);
-            aXmlReader.ReadEndElement();
+            if (!fEmptyRoot) aXmlReader.ReadEndElement();
             return sRootTag;
         }
 
