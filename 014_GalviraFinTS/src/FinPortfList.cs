@@ -76,8 +76,8 @@ namespace Galvira.FinTS
                 {
                     case  1:
                     case  2:
-                    case  4: nFormat = 571; break;
                     case  3:
+                    case  4: nFormat = 571; break;
                     case  5:
                     case  6: nFormat = 535; break;
                 }
