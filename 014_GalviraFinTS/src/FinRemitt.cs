@@ -59,7 +59,7 @@ namespace Galvira.FinTS
 		{
 			OrderingCustAcct = aOrderingCustAcct;
 			PayeePayerAcct = aPayeePayerAcct;
-			PayeePayerName1 = sPayeePayerName;
+			PayeePayerName = sPayeePayerName;
 			Amount = aAmount;
 			TextKey = sTextKey;
 		}
