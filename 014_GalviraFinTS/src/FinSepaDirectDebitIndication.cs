@@ -99,7 +99,7 @@ namespace Galvira.FinTS
 
 			set
 			{
-				if (!m_tAmount.IsNull && m_tAmount.Value <= 0)
+				if (!value.IsNull && value.Value <= 0)
 					throw new ArgumentException();		// must be > 0
 
 				m_tAmount = value;
