@@ -602,7 +602,7 @@ namespace Galvira.FinTS
 
           if ( nBatchBooking != SepaTriState.Default )
           {
-            bool fSingleBooking = nBatchBooking == SepaTriState.True;
+            bool fSingleBooking = nBatchBooking != SepaTriState.True;
             aSegment.SetBoolElement( nDeg, 1, fSingleBooking );
           }
         }
