@@ -1084,8 +1084,8 @@ FinServiceResult _SendOrderForIndexedTan(FinOrder aOrder)
 
 		m_aChallengeInfo = aTan.ChallengeInfo;
 
-		// Only a successful step that yields a challenge returns NeedTan. Every other outcome of
-		// this method, including success without a challenge, returns Error.
+		// Step 1 sends only the HKTAN with the order hash, not the order itself, so only a
+		// successful step that yields a challenge returns NeedTan; every other outcome returns Error.
 		if (aTan.Success && m_aChallengeInfo != null)
 			return FinServiceResult.NeedTan;
 		}
@@ -1104,8 +1104,11 @@ FinServiceResult _SendOrderForIndexedTan(FinOrder aOrder)
 
 		_AppendMessageResponse(aMessage);
 
-		if (aMessage.Success && m_aChallengeInfo != null)
-			return FinServiceResult.NeedTan;
+		// The order goes out with the HKTAN here, so a success without a challenge means the
+		// bank has executed it.
+		if (aMessage.Success)
+			return (m_aChallengeInfo != null)
+				? FinServiceResult.NeedTan : FinServiceResult.Success;
 		}
 	else
 		{
