@@ -84,7 +84,7 @@ namespace Galvira.FinTS
 			get { return m_nPaymtSkippedNo; }
 			set
 			{
-				if (m_nPaymtSkippedNo < 0 || m_nPaymtSkippedNo > 99)
+				if (value < 0 || value > 99)
 					throw new ArgumentOutOfRangeException ();
 				m_nPaymtSkippedNo = value;
 			}
