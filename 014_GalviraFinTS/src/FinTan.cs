@@ -40,7 +40,7 @@ namespace Galvira.FinTS
 				// HKTAN Step 4:
 				// 3945 (Bestätigung des Überweisungsempfängers erforderlich),
 
-				if (m_nTanProcessStep == FinTanProcessStep.Step4 && StatusContainsCode(0x0F59))
+				if (m_nTanProcessStep == FinTanProcessStep.Step4 && StatusContainsCode(0x0F69))
 					return FinDialogResultCode.NeedConfirmationOfPayee;
 
 				// HKTAN Step 3 or 4:
