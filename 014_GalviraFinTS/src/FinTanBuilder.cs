@@ -482,9 +482,9 @@ namespace Galvira.FinTS
 		{
 			int nSegmentVersion = aHKTAN.Version;
 			int nBaseDEG = 1;
-			if (nSegmentVersion == 5)
+			if (nSegmentVersion >= 5)
 			{
-				// In version 5 the order's visualization parameters fill consecutive slots. Null
+				// From version 5 on the order's visualization parameters fill consecutive slots. Null
 				// entries are left empty but still take up a position.
 				FinDataElement[] vOrderParams = aAssocOrder.GetOrderVisualizationParameters();
 				foreach (FinDataElement aParamElement in vOrderParams)
