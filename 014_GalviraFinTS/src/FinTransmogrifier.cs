@@ -213,10 +213,9 @@ namespace Galvira.FinTS
                     {
                         throw new FinTransmogrifierException(FinTransmogrifierExceptionCode.BadSyntax);
                     }
-                    // GetElementsByTagName matches descendants at any depth, not only direct
-                    // children, so the count includes same-named elements nested deeper in the
-                    // order.
-                    XmlNodeList xmlNodeList = xmlData.GetElementsByTagName(sTag);
+                    // Only direct children are matched, so same-named elements nested deeper in
+                    // the order are not counted here.
+                    List<XmlElement> xmlNodeList = _GetChildElements(xmlData, sTag);
                     int nMin = _GetIntAttr(xmlChildSyntax, "m", 1);
                     int nMax = _GetIntAttr(xmlChildSyntax, "n", 1);
 
@@ -239,10 +238,10 @@ namespace Galvira.FinTS
                         // increment the pointer
                         if (xmlChildSyntax.Name != "gdg")
                         {
-                            // Directly under the segment each child is a whole group, so the next
-                            // one starts a new group at element 1; inside a group it is the next
-                            // element.
-                            if (xmlSyntax.Name == "seg")
+                            // Directly under the segment (or a gdg placed there) each child is a
+                            // whole group, so the next one starts a new group at element 1; inside
+                            // a group it is the next element.
+                            if (xmlSyntax.Name == "seg" || (xmlSyntax.Name == "gdg" && xmlSyntax.ParentNode.Name == "seg"))
                             {
                                 nDEG++;
                                 nGD = 1;
@@ -256,18 +255,19 @@ namespace Galvira.FinTS
 
                     // An absent optional child still occupies its position, so the counters move
                     // on and later elements keep their numbers. A "gdg" child that is absent
-                    // advances by only one position here, however many elements it defines.
+                    // advances by as many positions as its definition has child nodes.
                     if (xmlNodeList.Count == 0)
                     {
                         // increment the pointer
-                        if (xmlSyntax.Name == "seg")
+                        int nSpan = (xmlChildSyntax.Name == "gdg") ? xmlChildSyntax.ChildNodes.Count : 1;
+                        if (xmlSyntax.Name == "seg" || (xmlSyntax.Name == "gdg" && xmlSyntax.ParentNode.Name == "seg"))
                         {
-                            nDEG++;
+                            nDEG += nSpan;
                             nGD = 1;
                         }
                         else
                         {
-                            nGD++;
+                            nGD += nSpan;
                         }
                     }
                 }
@@ -536,6 +536,20 @@ namespace Galvira.FinTS
             {
                 return null;
             }
+        }
+
+        // -------------------------------------------------------------------------
+        private List<XmlElement> _GetChildElements(XmlElement xmlParent, string sName)
+        {
+            List<XmlElement> aList = new List<XmlElement>();
+            foreach (XmlNode xmlNode in xmlParent.ChildNodes)
+            {
+                if (xmlNode is XmlElement && xmlNode.Name == sName)
+                {
+                    aList.Add((XmlElement)xmlNode);
+                }
+            }
+            return aList;
         }
 
         // -------------------------------------------------------------------------
