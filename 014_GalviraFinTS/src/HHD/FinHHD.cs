@@ -139,9 +139,9 @@ namespace Galvira.FinTS.HHD
 				throw new InvalidOperationException();
 			}
 
-			// The 6 data bytes are offsets 7 to 12. Offsets 13 and 14 are zero, and Le is at 15
+			// The 8 data bytes are offsets 7 to 14. Offsets 13 and 14 are zero, and Le is at 15
 			// and 16, for 17 bytes in all.
-			const int iSessionDataLength = 6;
+			const int iSessionDataLength = 8;
 
 			const int iLenSessionData = iSessionDataLength;
 
