@@ -682,7 +682,10 @@ namespace Galvira.FinTS.Online
 			{
 				nResult = _InitBankKeys(aContact);
 				if(nResult != FinOnlineBankingResult.Success)
+				{
+					_DisposeDialog();
 					return nResult;
+				}
 
 				aContact.ActivateBankKeys();
 			}
@@ -750,7 +753,8 @@ namespace Galvira.FinTS.Online
 					// Änderungen der Anmeldeinformationen ?
 					if(aInitMsg.NewUserID != null || aInitMsg.NewDefaultCustID != null)
 					{
-						aContact.UserID = aInitMsg.NewUserID;
+						if(aInitMsg.NewUserID != null)
+							aContact.UserID = aInitMsg.NewUserID;
 						aContact.DefaultCustID = aInitMsg.NewDefaultCustID;
 						continue;
 					}
