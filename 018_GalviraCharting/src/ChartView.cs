@@ -134,14 +134,14 @@ namespace Galvira.Charting
 
 		public SKRect GetChartRect()
 		{
-			// SKRect takes left, top, right, bottom. Width and height minus twice the padding land
+			// SKRect takes left, top, right, bottom. Width and height minus the padding land
 			// in the right and bottom slots. Example: width 300, padding 10 at scale 2 gives left
-			// 20 and right 560.
+			// 20 and right 580.
 			SKRect aChartRect = new SKRect(
 				m_aChartScaleDip.ScaleFromDip((float)m_nHPADDING),
 				m_aChartScaleDip.ScaleFromDip((float)m_nVPADDING),
-				m_aChartScaleDip.ScaleFromDip((float)Bounds.Width - 2 * (float)m_nHPADDING),
-				m_aChartScaleDip.ScaleFromDip((float)Bounds.Height - 2 * (float)m_nVPADDING)
+				m_aChartScaleDip.ScaleFromDip((float)Bounds.Width - (float)m_nHPADDING),
+				m_aChartScaleDip.ScaleFromDip((float)Bounds.Height - (float)m_nVPADDING)
 			);
 			return aChartRect;
 		}
