@@ -306,14 +306,14 @@ namespace Galvira.Csv
 				throw new ArgumentException();
 			if ( String.IsNullOrEmpty(sDate) )
 				return DateTime.MinValue;
-			// Replace month names by their numbers ("März" -> "03."):
+			// Replace month names by their numbers ("März" -> ".03."):
 			foreach ( Month vMonthName in g_vMonthNames )
 			{	// Replace only whole words, and ignore case: E.g. "march" -> "03."
-				// Word boundaries keep "Mar" from matching inside other words, and the trailing
-				// dot in MonthNumber turns "15 März 2024" into "15 03. 2024", which squeezes to
+				// Word boundaries keep "Mar" from matching inside other words, and the dots around
+				// the number turn "15 März 2024" into "15 .03. 2024", which squeezes to
 				// "15.03.2024".
 				String sPattern = @"\b" + Regex.Escape(vMonthName.MonthName) + @"\b"; // "\bMar\b"
-				sDate = Regex.Replace(sDate, sPattern, vMonthName.MonthNumber, RegexOptions.IgnoreCase);
+				sDate = Regex.Replace(sDate, sPattern, "." + vMonthName.MonthNumber, RegexOptions.IgnoreCase);
 			}
 			// Eat all (groups of) whitespaces in the first 8 characters of the string.
 			sDate = _SqueezeDate(sDate);
@@ -345,10 +345,10 @@ namespace Galvira.Csv
 					i_MM = 1;
 					i_DD = 2;
 				}
-				// The "." between groups matches any single character, so dot, slash, dash or
-				// another single delimiter all split the three numbers, e.g. "15.03.2024" or
-				// "15/03/24".
-				vMatches = new Regex(@"^(\d{1,4}).(\d{1,4}).(\d{1,4})").Matches(sDate);
+				// The "\D{1,2}" between groups matches one or two non-digit characters, so dot,
+				// slash, dash or another delimiter all split the three numbers, e.g. "15.03.2024"
+				// or "15/03/24". A leading dot from a replaced month name is skipped.
+				vMatches = new Regex(@"^\.?(\d{1,4})\D{1,2}(\d{1,4})\D{1,2}(\d{1,4})").Matches(sDate);
 			}
 			if ( vMatches.Count != 1 )
 				throw new FormatException("Invalid " + sOrder + " date format: " + sDate);
