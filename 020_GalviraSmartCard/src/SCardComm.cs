@@ -218,8 +218,8 @@ namespace Galvira.SmartCard
 		/// </summary>
 		public bool IsConnected
 		{
-			// This is based on the reader name alone; Reconnect can clear the name while the card
-			// handle stays.
+			// This is based on the reader name alone; Reconnect clears the name together with the
+			// card handle.
 			get { return (m_sConnectedReader != null); }
 		}
 
@@ -374,9 +374,13 @@ namespace Galvira.SmartCard
 
 			if (dwResult == WinSCard.SCARD_W_REMOVED_CARD)
 			{
-				// Only the reader name is cleared and m_hCard is kept, so IsConnected reports
-				// false.
+				// The handle is released and the session state cleared, so IsConnected reports
+				// false and Connect can be called again.
+				WinSCard.SCardDisconnect(m_hCard, (uint) SCardDisposition.LeaveCard);
+				m_hCard = NULL;
+				m_dwActiveProtocol = WinSCard.SCARD_PROTOCOL_UNDEFINED;
 				m_sConnectedReader = null;
+				_ResetCachedAttributes();
 				return false;
 			}
 
