@@ -33,8 +33,8 @@ namespace Galvira.AppBase
 			if (nResult != SubFileResult.Success)
 				throw new Exception("ImageLibrary " + sFileName + " not found!");
 
-			// This reuses the result of Select and does not check what Open returns.
-			m_aCardImagesFile.Open("");
+			// This checks the result of Open.
+			nResult = m_aCardImagesFile.Open("");
 			if (nResult != SubFileResult.Success)
 				throw new Exception("ImageLibrary " + sFileName + " could not be opened!");
 
