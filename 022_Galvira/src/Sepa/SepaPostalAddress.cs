@@ -444,9 +444,8 @@ namespace Galvira.Sepa
             m_sCtry = SepaUtil.ReadElementString( aXmlReader, "Ctry", aMessageInfo.XmlNamespace );
 
             var vsAdrLines = new List<string>();
-            // IsStartElement with a local name only does not check the namespace, unlike the reads
-            // above that pass the message namespace.
-            while( aXmlReader.IsStartElement( "AdrLine" ) )
+            // IsStartElement checks the message namespace too, like the reads above.
+            while( aXmlReader.IsStartElement( "AdrLine", aMessageInfo.XmlNamespace ) )
             {
                 var sAdrLine = SepaUtil.ReadElementString( aXmlReader, "AdrLine", aMessageInfo.XmlNamespace );
                 vsAdrLines.Add( sAdrLine );
