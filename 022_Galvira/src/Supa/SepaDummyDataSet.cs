@@ -107,7 +107,7 @@ namespace Galvira.Supa
 				if (_IsBatch(aSupaEntry, out string sBatchID))
 				{
 					// implemented batch id only for dummy data. for undummied data ids are completely arbitrary
-					string sEntryID = _CreateEntryID(sBatchID, aSepaEntry.BookingDate);
+					string sEntryID = _CreateEntryID(sBatchID, tDate);
 					aSepaEntry.AdditionalInformationMessageIdentification = sEntryID;
 
 					aSepaEntry.AdditionalInformationMessageNameIdentification = AdditionalInformationMessageNameIdentification;
