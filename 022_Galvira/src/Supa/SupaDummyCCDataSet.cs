@@ -229,6 +229,7 @@ namespace Galvira.Supa
 			if (jsonEntry.HasOwnProperty(sName))
 			{
 				JsonValue rValue = jsonEntry[sName];
+				bool bInherited = false;
 
 				foreach (JsonObject jsonBatchEntry in jsonBatchEntries)
 				{
@@ -236,9 +237,11 @@ namespace Galvira.Supa
 					{
 						jsonBatchEntry[sName] = rValue;
 
-						return true;
+						bInherited = true;
 					}
 				}
+
+				return bInherited;
 			}
 
 			return false;
