@@ -149,11 +149,11 @@ namespace Galvira.Supa
 		}
 
 		/// <summary>
-		/// Copies the value only to the first item lacking the property, then stops; later items
-		/// keep their own or none.
+		/// Copies the value to every item lacking the property; items that have it keep their own.
 		/// </summary>
 		private static bool _InheritProperty(JsonObject jsonEntry, JsonArray jsonBatchEntries, string sName)
 		{
+			bool fInherited = false;
 			if (jsonEntry.HasOwnProperty(sName))
 			{
 				var jsonValue = (JsonValue)jsonEntry[sName];
@@ -162,11 +162,11 @@ namespace Galvira.Supa
 					if (!jsonBatchEntry.HasOwnProperty(sName))
 					{
 						jsonBatchEntry[sName] = jsonValue;
-						return true;
+						fInherited = true;
 					}
 				}
 			}
-			return false;
+			return fInherited;
 		}
 
 		/// <summary>
@@ -245,11 +245,11 @@ namespace Galvira.Supa
 		internal static SupaDummyCCDataTemplate FromStream(Stream aStream, BatchMode nBatchMode = BatchMode.Ignore)
 		{
 			if (aStream == null) throw new ArgumentNullException(nameof(aStream));
-			// The nBatchMode argument is not passed on; Ignore is used here.
-			return Create(JsonValue.Load(aStream), BatchMode.Ignore);
+			// The nBatchMode argument is passed on to Create.
+			return Create(JsonValue.Load(aStream), nBatchMode);
 		}
 
-		internal static SupaDummyCCDataTemplate FromManifestResourceStream(string sName, BatchMode nBatchMode = BatchMode.Ignore) => FromManifestResourceStream(Assembly.GetExecutingAssembly(), sName, BatchMode.Ignore);
+		internal static SupaDummyCCDataTemplate FromManifestResourceStream(string sName, BatchMode nBatchMode = BatchMode.Ignore) => FromManifestResourceStream(Assembly.GetExecutingAssembly(), sName, nBatchMode);
 
 		internal static SupaDummyCCDataTemplate FromManifestResourceStream(Assembly aAssembly, string sName, BatchMode nBatchMode = BatchMode.Ignore)
 		{
@@ -257,7 +257,7 @@ namespace Galvira.Supa
 
 			using (var aStream = aAssembly.GetManifestResourceStream(sName))
 			{
-				return FromStream(aStream, BatchMode.Ignore);
+				return FromStream(aStream, nBatchMode);
 			}
 		}
 	}
