@@ -195,7 +195,7 @@ namespace Galvira.Supa
                 lRecords.Add(aRec);
             }
 
-            if (nTotalAmount != nExpectedTotal)
+            if (nExpectedDay != 0 && nTotalAmount != nExpectedTotal)
                 throw new Exception($"Expected a total of {nExpectedTotal}, but got {nTotalAmount}!");
 
             return lRecords.ToArray();
