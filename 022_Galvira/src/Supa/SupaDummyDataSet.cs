@@ -132,6 +132,7 @@ namespace Galvira.Supa
 
 		private static bool _InheritProperty(JsonObject jsonEntry, JsonArray jsonBatchEntries, string sName)
 		{
+			bool bInherited = false;
 			if (jsonEntry.HasOwnProperty(sName))
 			{
 				var jsonValue = (JsonValue)jsonEntry[sName];
@@ -140,11 +141,11 @@ namespace Galvira.Supa
 					if (!jsonBatchEntry.HasOwnProperty(sName))
 					{
 						jsonBatchEntry[sName] = jsonValue;
-						return true;
+						bInherited = true;
 					}
 				}
 			}
-			return false;
+			return bInherited;
 		}
 
 		private static bool _CalcEntryAmount(SupaRecord aEntry, IEnumerable<SupaRecord> vBatchEntries)
