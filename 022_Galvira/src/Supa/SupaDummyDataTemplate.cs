@@ -16,10 +16,10 @@ namespace Galvira.Supa
         /// </summary>
         readonly JsonObject[] m_vEntries;
         /// <summary>
-        /// Maps each _BatchID to the items of its batch. Named batches are cloned per entry, so two
-        /// entries naming the same batch never share item objects.
+        /// Maps each entry with a batch to the items of its batch. Named batches are cloned per
+        /// entry, so two entries naming the same batch never share item objects.
         /// </summary>
-        readonly Dictionary<string, JsonObject[]> m_vBatches;
+        readonly Dictionary<JsonObject, JsonObject[]> m_vBatches;
 
         internal SupaDummyDataTemplate(JsonValue jsonRoot)
         {
@@ -44,15 +44,13 @@ namespace Galvira.Supa
                 throw new ArgumentNullException(nameof(jsonEntry));
             }
             bool bIsEntry = m_vEntries.Contains(jsonEntry);
-            string sBatchID = (string)jsonEntry["_BatchID"];
-            // Returns null when the entry has no _BatchID or the ID is not a known key. It does
-            // not check whether the entry belongs to this template.
-            return (sBatchID != null && m_vBatches.TryGetValue(sBatchID, out var vBatchEntries)) ? vBatchEntries : null;
+            // Returns null when the entry is not one of this template's entries with a batch.
+            return m_vBatches.TryGetValue(jsonEntry, out var vBatchEntries) ? vBatchEntries : null;
         }
 
-        static (JsonObject[], Dictionary<string, JsonObject[]>) _CreateEntries(JsonArray jsonEntries, JsonObject jsonBatches = null)
+        static (JsonObject[], Dictionary<JsonObject, JsonObject[]>) _CreateEntries(JsonArray jsonEntries, JsonObject jsonBatches = null)
         {
-            var dicBatches = new Dictionary<string, JsonObject[]>();
+            var dicBatches = new Dictionary<JsonObject, JsonObject[]>();
             foreach (JsonObject jsonItem in jsonEntries)
             {
                 // _Batch is either a string naming a section under "batches" or an inline value
@@ -82,12 +80,12 @@ namespace Galvira.Supa
                 string sBatchID = (string)jsonItem["_BatchID"];
                 if (sBatchID == null)
                 {
-                    // A named batch keys on its name, so two entries naming the same batch without
-                    // their own _BatchID share one key. The last one processed wins the dictionary
-                    // slot. Inline batches get a fresh GUID on every load.
+                    // A named batch uses its name, so two entries naming the same batch without
+                    // their own _BatchID share one ID; their items are kept per entry below.
+                    // Inline batches get a fresh GUID on every load.
                     sBatchID = sBatchName ?? _CreateBatchID();
-                    // This mutates the parsed input, so the entry later carries the ID that
-                    // TryGetBatches looks up.
+                    // This mutates the parsed input, so the entry later carries the ID that the
+                    // generator builds its entry IDs from.
                     jsonItem["_BatchID"] = sBatchID;
                 }
                 JsonArray jArrBatchEntries = _GetEntriesArray(jsonBatch, out var _) ?? throw new ArgumentException("missing batch entries array");
@@ -97,8 +95,7 @@ namespace Galvira.Supa
                     jArrBatchEntries = (JsonArray)jArrBatchEntries.Clone();
                 }
                 SyncProperties(jsonItem, jArrBatchEntries);
-                // A duplicate _BatchID overwrites the earlier batch silently.
-                dicBatches[sBatchID] = jArrBatchEntries.ToArray<JsonObject>();
+                dicBatches[jsonItem] = jArrBatchEntries.ToArray<JsonObject>();
             }
             return (jsonEntries.ToArray<JsonObject>(), dicBatches);
         }
@@ -113,8 +110,9 @@ namespace Galvira.Supa
 
         static bool _InheritProperty(JsonObject jsonEntry, JsonArray jsonBatchEntries, string sName)
         {
-            // Only the first batch item lacking the property receives it, because the method
-            // returns at once. Items that already have it are skipped.
+            // Every batch item lacking the property receives it. Items that already have it are
+            // skipped.
+            bool bInherited = false;
             if (jsonEntry.HasOwnProperty(sName))
             {
                 JsonValue jsonVal = jsonEntry[sName];
@@ -124,10 +122,10 @@ namespace Galvira.Supa
                         continue;
                     }
                     jsonItem[sName] = jsonVal;
-                    return true;
+                    bInherited = true;
                 }
             }
-            return false;
+            return bInherited;
         }
 
         static bool _CalcEntryAmount(JsonObject jsonEntry, JsonArray vBatchEntries)
