@@ -179,11 +179,22 @@ public class SecuritiesHoldingsFinancialInstrument : SecuritiesFinancialInstrume
         }
 
         // Runs last so it can use a price derived above; it fills in a missing balance as amount
-        // over price, rounded to three places.
+        // over price (a percentage price as a share of face amount), rounded to three places.
         if ((m_aBalance.Value == 0) && (m_aHoldingAmount.Value != 0) && (this.Price.Amount != 0))
         {
-            System.Diagnostics.Trace.WriteLine("Overriding Balance from HoldingAmount!");
-            m_aBalance.Value = Math.Round(m_aHoldingAmount.Value / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
+            if (this.Price.TypeCode == "PRCT")
+            {
+                if (m_aHoldingAmount.CurrencyCode == m_aHoldingsNarrative.DenominationCurrencyCode)
+                {
+                    System.Diagnostics.Trace.WriteLine("Overriding Balance from HoldingAmount!");
+                    m_aBalance.Value = Math.Round(m_aHoldingAmount.Value * 100 / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
+                }
+            }
+            else
+            {
+                System.Diagnostics.Trace.WriteLine("Overriding Balance from HoldingAmount!");
+                m_aBalance.Value = Math.Round(m_aHoldingAmount.Value / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
+            }
         }
     }
 
