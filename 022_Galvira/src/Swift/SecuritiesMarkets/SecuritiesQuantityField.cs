@@ -35,9 +35,8 @@ namespace Galvira.Swift.SecuritiesMarkets
 		protected override void OnClear()
 		{
 			m_nQuantityType = SwiftQuantityType.Undefined;
-			// Clearing sets the amount to zero instead of null, so a cleared field is not empty
-			// and passes the amount check; only the type check then fails.
-			m_nAmount = decimal.Zero;
+			// Clearing resets the amount to unset, so a cleared field is empty.
+			m_nAmount = null;
 		}
 
 		protected override string OnGenerateFieldContent(string sTag, string sQualifier)
