@@ -204,7 +204,7 @@ namespace Galvira.Swift
 				nResult = this.AccountIdentification.CompareTo(aBundle.AccountIdentification);
 
 			if (nResult == 0)
-				nResult = this.CreationDate.CompareTo(aBundle.CreationDate.Date);
+				nResult = this.CreationDate.Date.CompareTo(aBundle.CreationDate.Date);
 
 			if (nResult == 0)
 				nResult = this.StatementNumber - aBundle.StatementNumber;
