@@ -119,13 +119,13 @@ namespace Galvira.Swift
 
 			if (sAcctId.StartsWith("//AT"))
 			{
-				// This branch expects the form "//AT<bank>/<acct>/<ccy>". With fewer than two
-				// slashes after the prefix, indexing v throws IndexOutOfRangeException.
+				// This branch expects the form "//AT<bank>/<acct>/<ccy>", the currency part being
+				// optional. With no slash after the prefix, indexing v throws IndexOutOfRangeException.
 				string[] v = sAcctId.Substring(4).Split('/');
 
 				m_sBankCode = v[0];
 				m_sAcctNo = v[1];
-				m_sCurrency = v[2];
+				m_sCurrency = v.Length > 2 ? v[2] : null;
 
 				m_sIBAN = new SepaIBAN("AT", m_sBankCode, m_sAcctNo).IBAN;
 				return;
