@@ -152,7 +152,10 @@ namespace Galvira.Swift
 			if (nDecimalPlaces > 0)		// be tolerant about any values 
 			{
 				while (nDecimalPlaces > nActualDecimalPlaces)		// pad with trailing zeros
+				{
 					vcValue[--nPos] = '0';
+					nDecimalPlaces--;
+				}
 			}
 
 			while (nActualDecimalPlaces > 0)
