@@ -50,8 +50,7 @@ namespace Galvira.Swift
 
         /// <summary>
         /// Reads blocks until nMaxBytes are consumed or a block reads nothing; returns bytes
-        /// consumed. Each block is given the full nMaxBytes, not the remaining count, so the total
-        /// can exceed the limit.
+        /// consumed. Each block is given the remaining count, so the total stays within the limit.
         /// </summary>
         public int Read(Stream aInputStream, int nMaxBytes)
         {
@@ -66,14 +65,13 @@ namespace Galvira.Swift
             while (nBytesLeft > 0)
             {
                 SwiftBlock aBlock = new SwiftBlock();
-                int nBytesRead = aBlock.Read(aInputStream, nMaxBytes);
+                int nBytesRead = aBlock.Read(aInputStream, nBytesLeft);
                 if (nBytesRead == 0)
                     break;
 
                 m_vBlocks.Add(aBlock);
 
-                // A block larger than the remaining budget drives nBytesLeft negative and ends the
-                // loop; the return value then exceeds nMaxBytes.
+                // Each block is limited to the remaining budget; the loop ends when it is used up.
                 nBytesLeft -= nBytesRead;
             }
 
