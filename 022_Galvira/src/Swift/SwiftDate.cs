@@ -315,6 +315,10 @@ namespace Galvira.Swift
         nDay          = _GetDigitPair(sStringDate, i);
         i            += 2;
       }
+      else
+      {
+        nDay          = 1;
+      }
 
       // Zero months or days pass this check. The constructor then rejects them unless every field
       // is zero.
