@@ -499,9 +499,9 @@ namespace Galvira.Swift
             // ControlAsBlank.
             if (nch == '\r')
             {
-                do
-                    nch = this.m_aTextReader.Read();    // get rid of CrCrLf (>= Win95)
-                while (nch == '\r');
+                while (this.m_aTextReader.Peek() == '\r')
+                    this.m_aTextReader.Read();    // get rid of CrCrLf (>= Win95)
+                nch = this.m_aTextReader.Peek();
                 if (nch == -1)
                     return nch;
 
@@ -515,7 +515,11 @@ namespace Galvira.Swift
                     else
                         this._Throw(SwiftExceptionCode.MalformedCRLF);
                 }
-                this.m_nLine++;
+                else
+                {
+                    this.m_aTextReader.Read();
+                    this.m_nLine++;
+                }
             }
             else if (nch == '\n')
             {
