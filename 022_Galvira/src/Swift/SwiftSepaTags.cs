@@ -28,7 +28,7 @@ namespace Galvira.Swift
                 // A tag that starts a line lies at offset 0 and does not count. Only when some
                 // line has a tag in the middle are all lines joined without separators, so that
                 // tags and values broken across line ends are rebuilt.
-                if (_FindSepaTag(sLine, 0) > 0)
+                if (_FindSepaTag(sLine, 1) > 0)
                 {
                     bAllInitial = false;
                     break;
