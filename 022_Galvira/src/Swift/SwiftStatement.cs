@@ -139,18 +139,19 @@ namespace Galvira.Swift
             if (this.m_aOpeningBalance != null && this.m_aClosingBalance != null)
             {
                 // The first line added to a statement with an undated opening balance sets both
-                // dates. It also sets the closing balance to this line's amount, with no
-                // credit/debit sign and without adding it to the opening value.
+                // dates. The closing balance starts from the opening value, and the line's amount
+                // is then booked into it below.
                 if (this.m_aOpeningBalance.Date.IsNull)
                 {
                     this.m_aOpeningBalance.Date = aStatementLine.EntryDate;
                     this.m_aClosingBalance.Date = aStatementLine.EntryDate;
                     this.m_aClosingBalance.Currency = aStatementLine.Currency;
-                    this.m_aClosingBalance.DecValue = aStatementLine.Amount.Value;
+                    this.m_aClosingBalance.DecValue = this.m_aOpeningBalance.DecValue;
                 }
                 // A line dated before the opening balance moves the opening date back and reverses
                 // the line's effect. For example, an opening balance of 100 and an earlier debit
-                // of 30 give 130. A line dated between the two balances changes neither.
+                // of 30 give 130. Any other line is booked into the closing balance, which moves
+                // its date forward only for a line dated on or after it.
                 if (aStatementLine.EntryDate < this.m_aOpeningBalance.Date)
                 {
                     this.m_aOpeningBalance.Date = aStatementLine.EntryDate;
@@ -159,9 +160,10 @@ namespace Galvira.Swift
                     else
                         this.m_aOpeningBalance.Sub(aStatementLine.Amount.Value);
                 }
-                else if (aStatementLine.EntryDate >= this.m_aClosingBalance.Date)
+                else
                 {
-                    this.m_aClosingBalance.Date = aStatementLine.EntryDate;
+                    if (aStatementLine.EntryDate >= this.m_aClosingBalance.Date)
+                        this.m_aClosingBalance.Date = aStatementLine.EntryDate;
                     if (aStatementLine.IsDebit)
                         this.m_aClosingBalance.Sub(aStatementLine.Amount.Value);
                     else
