@@ -853,9 +853,9 @@ namespace Galvira.Swift
                 }
             }
 
-            // The whole purpose text goes behind one SVWZ+ tag, joined without separators, then
-            // tags are added in a fixed order.
-            __AddSepaTag ("SVWZ+", m_aPaymtPurpose.Join (""));
+            // The parsed SEPA purpose text, or else the whole purpose text joined without
+            // separators, goes behind one SVWZ+ tag, then tags are added in a fixed order.
+            __AddSepaTag ("SVWZ+", m_sSepaPaymtPurpose ?? m_aPaymtPurpose.Join (""));
             __AddSepaTag ("EREF+", m_sEndToEndId);
             __AddSepaTag ("MREF+", m_sMandateId);
             __AddSepaTag ("CRED+", m_sCreditorId);
