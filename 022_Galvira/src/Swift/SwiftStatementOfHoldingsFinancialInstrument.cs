@@ -589,12 +589,12 @@ namespace Galvira.Swift
 		internal string NumberOfDaysAccruedString
 		{
 			get {
-				// Pads to three digits, so 7 gives "007" and -7 gives "F007". Values of 1000 or
+				// Pads to three digits, so 7 gives "007" and -7 gives "N007". Values of 1000 or
 				// more come out longer than three digits.
 				if (m_nNumberOfDaysAccrued >= 0)
 					return m_nNumberOfDaysAccrued.ToString().PadLeft(3, '0');
 				else
-					return "F" + (-m_nNumberOfDaysAccrued).ToString().PadLeft(3, '0');
+					return "N" + (-m_nNumberOfDaysAccrued).ToString().PadLeft(3, '0');
 			}
 		}
 
@@ -1233,7 +1233,7 @@ namespace Galvira.Swift
 			string sAmount = aField.Subfield(ref nPos, 15, SwiftCharsets.Decimal, SwiftSubfieldFlags.EndsAtCrLf);
 
 			// Update accrued interest.
-			m_nNumberOfDaysAccrued = int.Parse(sDays);
+			m_nNumberOfDaysAccrued = sDays == null ? 0 : int.Parse(sDays);
 			m_sAccruedInterestCurrency = sCurrency;
 			m_dAccruedInterestAmount = SwiftAmt.TryParse(sAmount);
 
@@ -1260,8 +1260,8 @@ namespace Galvira.Swift
 			bool fNegative = false;
 			int nPos = 0;
 
-			// A leading 'N' marks a negative day count. The writer uses 'F' instead, so written
-			// output does not read back with its sign.
+			// A leading 'N' marks a negative day count. The writer uses the same prefix, so written
+			// output reads back with its sign.
 			if (f99[0] == 'N') { fNegative = true; nPos++; }
 
 			string sDays = aField.Subfield(ref nPos, 3, SwiftCharsets.Numeric, SwiftSubfieldFlags.None);
@@ -1780,7 +1780,7 @@ namespace Galvira.Swift
 			if (m_dSignedQuantity == 0 && m_dHoldingValue != 0 && m_dPrice != 0)
 			{
 				// Rounded to 3 places like the derived prices.
-				m_dSignedQuantity = Math.Round(m_dHoldingValue / m_dPrice, 3, MidpointRounding.AwayFromZero);
+				m_dSignedQuantity = Math.Round((m_nPriceType == SwiftPriceType.PRCT ? m_dHoldingValue * 100 : m_dHoldingValue) / m_dPrice, 3, MidpointRounding.AwayFromZero);
 			}
 		}
 		
