@@ -86,6 +86,7 @@ namespace Galvira.Swift
             SwiftStatementOfHoldingsMT535ReaderState.B_16S,          SwiftStatementOfHoldingsMT535ReaderState.EndOfStream,           //	-1		-1
             SwiftStatementOfHoldingsMT535ReaderState.B_16S,          SwiftStatementOfHoldingsMT535ReaderState.C_16R,                 //	16R		ADDINFO
             SwiftStatementOfHoldingsMT535ReaderState.B_16S,          SwiftStatementOfHoldingsMT535ReaderState.B_16S,                 //	16S		FIN
+            SwiftStatementOfHoldingsMT535ReaderState.B_16S,          SwiftStatementOfHoldingsMT535ReaderState.A_16S,                 //	16R		SUBSAFE
             SwiftStatementOfHoldingsMT535ReaderState.C_16R,          SwiftStatementOfHoldingsMT535ReaderState.C_19A,                 //	19A
             SwiftStatementOfHoldingsMT535ReaderState.C_19A,          SwiftStatementOfHoldingsMT535ReaderState.C_16S,                 //	16S		ADDINFO
 	        SwiftStatementOfHoldingsMT535ReaderState.C_16S,          SwiftStatementOfHoldingsMT535ReaderState.A_16R,                 //	16R		GENL
