@@ -100,10 +100,11 @@ if (aSwiftField.FieldType == SwiftFieldType.Null)
 if (m_aTextWriter == null)
     throw new ObjectDisposedException("SwiftWriter");
 
-// write CRLF, but only if option NoLeadingCRLF is off or this is not the first CRLF:
-if (m_fNoLeadingCRLF)
+// write CRLF, but only if option NoLeadingCRLF is off or this is not the first CRLF
+// (a sequence leaves this to its own fields):
+if (m_fNoLeadingCRLF && aSwiftField.FieldType != SwiftFieldType.Sequence)
     m_fNoLeadingCRLF = false;
-else
+else if (aSwiftField.FieldType != SwiftFieldType.Sequence)
     m_aTextWriter.WriteLine();
     
 // end-of-text marker:
@@ -115,7 +116,7 @@ if (aSwiftField.FieldType == SwiftFieldType.EndOfText)
 
 if (aSwiftField.FieldType == SwiftFieldType.Sequence)
     {
-    // The sequence writes its own fields, and the line break written above comes before its 16R
+    // The sequence writes its own fields, and its 16R field writes the line break before its 16R
     // line.
     _WriteSequence((SwiftFieldSequence) aSwiftField);
     return;
