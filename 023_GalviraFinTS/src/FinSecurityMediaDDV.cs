@@ -250,6 +250,7 @@ namespace Galvira.FinTS
             // increment SignatureID and write it
             aKey.SignatureID++;
             _WriteSeq((int)aKey.SignatureID);
+            m_nSignatureID = (int)aKey.SignatureID;
             return vbSignature;
         }
 
