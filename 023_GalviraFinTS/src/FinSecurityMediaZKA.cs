@@ -613,7 +613,8 @@ namespace Galvira.FinTS
 				byte[] vbDefaultCustID = this.CardEncoding.GetBytes(sDefaultCustID);
 				aUserDO.List.Add(0xC9, vbDefaultCustID);
 			}
-			byte[] vbUserKeyData = new byte[12];
+			int nSigKeyNumber = aContact.GetInteger("ZKA_SigKeyNumber", -1);
+			byte[] vbUserKeyData = new byte[(nSigKeyNumber >= 0) ? 18 : 12];
 			int nAutKeyNumber = aContact.GetInteger("ZKA_AutKeyNumber", aContact.SecurityProcVersion);
 			int nAutKeyVersion = aContact.GetInteger("ZKA_AutKeyVersion", 1);
 			int nCipKeyNumber = aContact.GetInteger("ZKA_CipKeyNumber", aContact.SecurityProcVersion);
@@ -622,6 +623,12 @@ namespace Galvira.FinTS
 			InsertInteger(vbUserKeyData, 3, 3, nAutKeyVersion);
 			InsertInteger(vbUserKeyData, 6, 3, nCipKeyNumber);
 			InsertInteger(vbUserKeyData, 9, 3, nCipKeyVersion);
+			if (nSigKeyNumber >= 0)
+			{
+				// Optional signature key entry.
+				InsertInteger(vbUserKeyData, 12, 3, nSigKeyNumber);
+				InsertInteger(vbUserKeyData, 15, 3, aContact.GetInteger("ZKA_SigKeyVersion", 1));
+			}
 			// The defaults are stored back so the contact matches what is written to the card.
 			aContact.SetInteger("ZKA_AutKeyNumber", nAutKeyNumber);
 			aContact.SetInteger("ZKA_AutKeyVersion", nAutKeyVersion);
