@@ -24,7 +24,7 @@ namespace Galvira.FinTS.HHD
             : base()
         {
             m_aCardResourceManager = FinSecurityMediaSmartCard.GetCardResourceManager();
-            m_aUISyncContext = SynchronizationContext.Current;
+            m_aUISyncContext = SynchronizationContext.Current ?? new SynchronizationContext();
         }
 
         public override void Dispose()
@@ -87,8 +87,8 @@ namespace Galvira.FinTS.HHD
                 }
 
                 // The context is captured in the constructor, so replies reach the thread that
-                // created this object; if that thread had no context, this is null and the post
-                // throws.
+                // created this object; if that thread had no context, replies are delivered on a
+                // thread-pool thread.
                 m_aUISyncContext.Post((r) =>
                 {
                     ReceiveAPDU(nSW, vbResponseData);
