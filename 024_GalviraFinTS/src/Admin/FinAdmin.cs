@@ -737,10 +737,11 @@ public class FinAdmin
             try
             {
                 Uri uri = new Uri(sCommAddress);
-                if (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                if (uri.Scheme == Uri.UriSchemeHttps ||
+                    (uri.Scheme == Uri.UriSchemeHttp && (uri.Host == "localhost" || uri.Host == "127.0.0.1")))
                 {
-                    // Only an http or https address parsed by Uri counts as PIN/TAN. A malformed
-                    // URL throws into the catch and yields None.
+                    // Only an https address parsed by Uri counts as PIN/TAN, or plain http to
+                    // localhost or 127.0.0.1. A malformed URL throws into the catch and yields None.
                     nCommServiceDetect = FinCommService.Https;
                 }
             }
