@@ -137,12 +137,18 @@ namespace Galvira.FinTS.Forms
 				m_aProfileLabel.Visible = false;
 				m_aProfileSubLabel.Visible = false;
 				m_aProfileComboBox.Visible = false;
+				m_aScaLabel.Visible = true;
+				m_aScaSubLabel.Visible = true;
+				m_aScaCheckBox.Visible = true;
 				m_aScaCheckBox.Checked = aWizard.Contact.RequestSCA;
 			}
 			else {
 				m_aScaLabel.Visible = false;
 				m_aScaSubLabel.Visible = false;
 				m_aScaCheckBox.Visible = false;
+				m_aProfileLabel.Visible = true;
+				m_aProfileSubLabel.Visible = true;
+				m_aProfileComboBox.Visible = true;
 				_FillInSecProcs(aWizard, nVersion);
 			}
 
