@@ -488,8 +488,9 @@ namespace Galvira.FinTS.Forms
 				}
 
 				m_aChipTanUSBButton.Visible = m_aChipTanUSB.IsSupported;
-				// This handler is added on every call with an HHD challenge, so reusing the form
-				// for another challenge attaches it again.
+				// Any earlier attachment is removed first, so reusing the form for another
+				// challenge leaves the handler attached once.
+				m_aChipTanUSBButton.Click -= ChipTanUSBButton_Click;
 				m_aChipTanUSBButton.Click += ChipTanUSBButton_Click;
 
 				// The helper is positioned and shown from OnLoad, so it must be assigned before
