@@ -218,13 +218,26 @@ namespace Galvira.FinTS.Forms
 				m_aResult = new FinDialogResult(aException);
 			}
 
-			if (m_aResult.IsSuccess == false)
+			try
 			{
-				m_aDocket.Append(null, (int)m_aResult.Code, m_aResult.ErrorText);
-			}
+				if ((m_aResult != null) && (m_aResult.IsSuccess == false))
+				{
+					m_aDocket.Append(null, (int)m_aResult.Code, m_aResult.ErrorText);
+				}
 
-			m_aBanking.TermDialog();
-			m_fThreadActive = false;
+				m_aBanking.TermDialog();
+			}
+			catch (Exception aException)
+			{
+				if ((m_aResult == null) || m_aResult.IsSuccess)
+				{
+					m_aResult = new FinDialogResult(aException);
+				}
+			}
+			finally
+			{
+				m_fThreadActive = false;
+			}
 		}
 	}
 }
