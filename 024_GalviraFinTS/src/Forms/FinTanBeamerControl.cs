@@ -179,7 +179,8 @@ namespace Galvira.FinTS.Forms
 			// The next interval counts from the end of this repaint.
 			m_aTimer.Stop();
 
-			m_aSequencer.NextPattern();
+			if( m_aSequencer != null )
+				m_aSequencer.NextPattern();
 			_UpdatePaintBuffer();
 			// Refresh paints synchronously, so each pattern is shown before the timer restarts.
 			this.Refresh();
