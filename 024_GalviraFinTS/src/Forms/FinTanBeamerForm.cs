@@ -261,9 +261,11 @@ namespace Galvira.FinTS.Forms
 		private void _UpdateTanBeamer( int nSize )
 		{
 			int nMinSize = 80;
-			// The larger panel dimension allows for either orientation, with 8 px padding on each
-			// side. For example, with a 380×320 panel the limit is 364.
-			int nMaxSize = Math.Max( m_aTanBeamerPanel.Width - 16, m_aTanBeamerPanel.Height - 16 );
+			// The panel dimension along the current orientation limits the size, with 8 px padding on each
+			// side. For example, with a 380×320 panel the limit is 364 horizontally and 304 vertically.
+			int nMaxSize = ( m_aTanBeamer.Style == FinTanBeamerStyle.VerticalRightHanded ||
+				m_aTanBeamer.Style == FinTanBeamerStyle.VerticalLeftHanded ) ?
+				m_aTanBeamerPanel.Height - 16 : m_aTanBeamerPanel.Width - 16;
 
 			if( nSize > nMaxSize )
 				nSize = nMaxSize;
