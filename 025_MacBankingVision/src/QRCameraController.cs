@@ -278,8 +278,8 @@ namespace MacBanking.Vision
 
 		private void _StartCapture(AVCaptureDevice aDevice)
 		{
-			// The session is built only once. A later call with a different device reuses the
-			// inputs and outputs already added.
+			// The session is built only once. A later call replaces the device input and reuses
+			// the outputs already added.
 			if (m_aCaptureSession == null)
 			{
 				m_aCaptureSession = new AVCaptureSession();
@@ -308,6 +308,12 @@ namespace MacBanking.Vision
 				}
 				else
 					m_aCaptureSession = null;
+			}
+			else if (aDevice != null)
+			{
+				foreach (var aOldInput in m_aCaptureSession.Inputs)
+					m_aCaptureSession.RemoveInput(aOldInput);
+				m_aCaptureSession.AddInput(AVCaptureDeviceInput.FromDevice(aDevice));
 			}
 			// Skips starting when the session could not be built for a null device.
 			if (m_aCaptureSession != null)
