@@ -55,12 +55,9 @@ namespace MacBanking.Vision
 
                     if (sResults.Count > 0)
                     {
-                        // The found result is completed on the main queue, while the no-match
-                        // result is completed straight away on the worker.
-                        DispatchQueue.MainQueue.DispatchAsync(() =>
-                        {
-                            aTaskCompletion.SetResult(sResults[0]);
-                        });
+                        // Both the found and the no-match result are completed straight away on
+                        // the worker.
+                        aTaskCompletion.SetResult(sResults[0]);
                     }
                     else
                     {
@@ -71,16 +68,18 @@ namespace MacBanking.Vision
                 VNImageRequestHandler aHandler =
                     new(aImage.CGImage, new NSDictionary());
 
-                // Perform runs the request synchronously, so the completion handler above has run
-                // by the time it returns.
-                aHandler.Perform(new VNRequest[] { aRequest },
-                    out _);
+                // Perform runs the request synchronously, so on success the completion handler
+                // above has run by the time it returns.
+                if (!aHandler.Perform(new VNRequest[] { aRequest },
+                    out _))
+                {
+                    aTaskCompletion.TrySetResult(null);
+                }
             }).ContinueWith(
                 aTask => aTaskCompletion.TrySetResult(null),
                 TaskContinuationOptions.OnlyOnFaulted);
 
-            // Wait blocks the caller. If the caller is the main thread and a code was found, the
-            // main-queue dispatch above cannot run while it waits.
+            // Wait blocks the caller until the worker has completed the result.
             aTaskCompletion.Task.Wait();
             return aTaskCompletion.Task.Result;
         }
