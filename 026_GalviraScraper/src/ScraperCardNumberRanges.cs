@@ -83,15 +83,17 @@ namespace Galvira.Scraper
                     return true;
             }
 
-            // Ranges compare the whole card number as one value, so a bound must have as many
-            // digits as the full card numbers. A 6-digit bound never matches a 16-digit number.
+            // Ranges compare the leading digits of the card number, as many as the upper bound
+            // has, so a 6-digit bound matches the BIN of a 16-digit number.
             if (m_vNumericRanges.Length > 0 && SepaUtil.IsNumeric(sCreditCardNo))
             {
-                // A number longer than UInt64 allows, about 20 digits, makes this Parse throw.
-                UInt64 nValue = UInt64.Parse(sCreditCardNo);
-
                 foreach (ScraperCardNumberRange tRange in m_vNumericRanges)
                 {
+                    int nDigits = tRange.ToCardNo.ToString().Length;
+                    string sHead = sCreditCardNo.Length > nDigits ? sCreditCardNo.Substring(0, nDigits) : sCreditCardNo;
+                    // A number longer than UInt64 allows, about 20 digits, makes this Parse throw.
+                    UInt64 nValue = UInt64.Parse(sHead);
+
                     if (nValue >= tRange.FromCardNo && nValue <= tRange.ToCardNo) return true;
                 }
             }
