@@ -52,31 +52,30 @@ namespace Galvira.Scraper
         }
 
         /// <summary>
-        /// The token setters below do not call SetDirty, so a change to them alone leaves IsDirty
-        /// unchanged.
+        /// The token setters below call SetDirty, so a change to them marks the contact dirty.
         /// </summary>
         public string RefreshToken
         {
             get { return m_sRefreshToken; }
-            set { m_sRefreshToken = value; }
+            set { m_sRefreshToken = value; SetDirty(); }
         }
 
         public string AccessToken
         {
             get { return m_sAccessToken; }
-            set { m_sAccessToken = value; }
+            set { m_sAccessToken = value; SetDirty(); }
         }
 
         public DateTime AccessTokenExpires
         {
             get { return m_tAccessTokenExpires; }
-            set { m_tAccessTokenExpires = value; }
+            set { m_tAccessTokenExpires = value; SetDirty(); }
         }
 
         public string SrpUserId
         {
             get { return m_sSrpUserId; }
-            set { m_sSrpUserId = value; }
+            set { m_sSrpUserId = value; SetDirty(); }
         }
 
         /// <summary>
