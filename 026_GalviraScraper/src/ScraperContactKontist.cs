@@ -25,8 +25,8 @@ namespace Galvira.Scraper
 		}
 
 		/// <summary>
-		/// Unlike the other stored values, setting the refresh token does not call SetDirty, so a
-		/// new token is only persisted when something else marks the profile dirty.
+		/// Like the other stored values, setting the refresh token calls SetDirty, so a
+		/// new token is persisted.
 		/// </summary>
 		public string RefreshToken
 		{
@@ -37,6 +37,7 @@ namespace Galvira.Scraper
 			set
 			{
 				m_sRefreshToken = value;
+				SetDirty();
 			}
 		}
 		
