@@ -213,19 +213,23 @@ namespace Galvira.Scraper {
 
 		/// <summary>
 		/// Drops every leading character that is not numeric, such as a sign or symbol in front of
-		/// the digits, so the result no longer carries a leading sign.
+		/// the digits, keeping a single leading minus if one was present.
 		/// </summary>
 		private static string _RemoveExcessSign(
 			string		input)
 		{
 			int ix = 0;
+			bool bNegative = false;
 			for (; ix < input.Length; ix++) {
 				if (SepaUtil.IsNumeric(input[ix])) {
 					break ;
 				}
+				if (input[ix] == '-') {
+					bNegative = true;
+				}
 			}
 			if (ix > 0) {
-				return input.Substring(ix);
+				return (bNegative ? "-" : "") + input.Substring(ix);
 			}
 			return input;
 		}
