@@ -30,6 +30,7 @@ namespace Galvira.Scraper
 			m_sColDebitValue = null;
 			m_sColCreditValue = null;
 			m_sColBalance = null;
+			m_nHeaderIdx = int.MinValue;
 		}
 
 		/************************************************************************/
@@ -64,8 +65,8 @@ namespace Galvira.Scraper
 						break;
 					}
 				}
-				// m_nHeaderIdx is never reset in ResetCsv, so once a header language is found it
-				// stays selected for later files on the same instance.
+				// m_nHeaderIdx is reset in ResetCsv, so a header language found for one file is
+				// not kept for later files on the same instance.
 				if ( m_nHeaderIdx != int.MinValue )
 				{
 					// Found it
