@@ -144,8 +144,8 @@ namespace Galvira.Scraper
 			{
 				if (IsNull)
 					return null;
-				// Only the raw range is decoded here; HtmlText decodes a second time after
-				// stripping tags.
+				// Only the raw range is decoded here; HtmlText strips tags from the raw range and
+				// then decodes once.
 				return ScraperHtmlUtil.HtmlDecode(m_sHtml.Substring(m_nOffset, m_nLength));
 			}
 		}
@@ -158,7 +158,7 @@ namespace Galvira.Scraper
 		{	
 			get
 			{
-				string s = HtmlRange;
+				string s = (IsNull ? null : m_sHtml.Substring(m_nOffset, m_nLength));
 				if (!string.IsNullOrEmpty(s))
 				{
 					s = ScraperHtmlUtil.StripHtmlTags(s);
@@ -413,9 +413,8 @@ namespace Galvira.Scraper
 
 				nMaxCount--;
 
-				// With no end tag found this becomes EndOffset and the loop ends after one
-				// element.
-				nSearchOffset = nEndOfTag;
+				// With no end tag found the search resumes just after the start tag.
+				nSearchOffset = (nEndActualParent < EndOffset ? nEndOfTag : nEndTag);
 			}
 					 
 			return aRanges.ToArray();
@@ -516,6 +515,8 @@ namespace Galvira.Scraper
 		/// <returns>Form's action (i.e. posting URL), or null if no matching form was found.</returns>
 		public string ScrapeFormAction(string sFormName, string sNameAttribute = "name")
 		{
+			if (sFormName == null)
+				sNameAttribute = null;
 			return ScrapeAttribute("form", sFormName, sNameAttribute, "action");			
 		}
 
@@ -717,9 +718,9 @@ namespace Galvira.Scraper
 
 		private static Regex _BuildElementTagRegex(string sTag)
 		{
-			// The tag name is inserted unescaped into the pattern, and a prefix matches longer
-			// names too, so "a" also matches tags like "abbr".
-			return new Regex("<" + sTag + @"\s*([^>]*)>", RegexOptions.IgnoreCase);
+			// The tag name is inserted unescaped into the pattern; it must not run on into a
+			// longer name, so "a" does not match tags like "abbr".
+			return new Regex("<" + sTag + @"(?![\w-])\s*([^>]*)>", RegexOptions.IgnoreCase);
 		}
 
 		/// <summary>
@@ -915,7 +916,8 @@ namespace Galvira.Scraper
 							{
 								// Not a match and no value.
 								sbName.Length = 0;
-								nState = State.STARTNAME;
+								sbName.Append(c);
+								nState = State.COLLECTNAME;
 							}
 						}
 						// Break and continue collecting.
