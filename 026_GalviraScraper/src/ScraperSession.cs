@@ -830,7 +830,8 @@ namespace Galvira.Scraper
                 // Validate the result.
                 if (vbPDF == null)
                 {
-                    aResult = new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSession_ErrorDocumentNotFound"), null);
+                    if (aResult.IsSuccess)
+                        aResult = new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSession_ErrorDocumentNotFound"), null);
                 }
                 else if (  vbPDF.Length < 4 
                             || vbPDF[0] != 0x25 // %
