@@ -693,13 +693,13 @@ namespace Galvira.Scraper
             {
                 nResCounter++;
 
-                JsonObject jsReservations = __GetResvervations(staccount.Id, tFromBookingDate, tToBookingDate, nReservationPgNumber);
+                JsonObject jsReservations = __GetResvervations(staccount.Id, tFromBookingDate, tToBookingDate, nReservationPgNumber + 1);
                 if (jsReservations == null)
                 {
                     return ScraperResult.Failure;
                 }
 
-                SepaStatementEntry[] vResTrans = this._ParseTransactions(jsReservations, true, out nReservationPgNumber, out nReservationPgNumber);
+                SepaStatementEntry[] vResTrans = this._ParseTransactions(jsReservations, true, out nReservationPgNumber, out nReservationPgCount);
 
                 vEntries.AddRange(vResTrans);
             }
@@ -712,13 +712,13 @@ namespace Galvira.Scraper
             {
                 nCounter++;
 
-                JsonObject jsTransactions = __GetTransactions(staccount.Id, tFromBookingDate, tToBookingDate, nPgNumber);
+                JsonObject jsTransactions = __GetTransactions(staccount.Id, tFromBookingDate, tToBookingDate, nPgNumber + 1);
                 if (jsTransactions == null)
                 {
                     return ScraperResult.Failure;
                 }
 
-                SepaStatementEntry[] vTrans = this._ParseTransactions(jsTransactions, false, out nPgNumber, out nPgNumber);
+                SepaStatementEntry[] vTrans = this._ParseTransactions(jsTransactions, false, out nPgNumber, out nPgTotal);
 
                 vEntries.AddRange(vTrans);
             }
