@@ -183,13 +183,13 @@ namespace Galvira.Scraper
 			// is the password.
 			String sLoginSend = "7|0|7|https://mein.advanziakonto.com/advanzia-deposit/deposit/|" + m_sDepositPolicy + 
 					"|ict.advanzia.client.deposit.rpc.DepositService|sendLogin|ict.advanzia.shared.deposit.Login/3313873894|" + 
-					m_sLoginName + "|" + m_sPassword + "|1|2|3|4|1|5|5|6|0|0|0|0|0|0|0|7|";
+					_EscapeRpc(m_sLoginName) + "|" + _EscapeRpc(m_sPassword) + "|1|2|3|4|1|5|5|6|0|0|0|0|0|0|0|7|";
 					
 			TraceLine(TraceLevel.Info, "---Login---");
 			StringBuilder sbTrace = new StringBuilder(sLoginSend);
 			// Replace masks every occurrence of the password text in the trace, including any
 			// other field that happens to equal it.
-			sbTrace.Replace(m_sPassword, "XXX");
+			sbTrace.Replace(_EscapeRpc(m_sPassword), "XXX");
 			TraceLine(TraceLevel.Info, sbTrace.ToString());
 				
 			String sLoginResp = HttpPost("https://mein.advanziakonto.com/advanzia-deposit/deposit/depositService", "text/x-gwt-rpc", sLoginSend, "UTF-8", vHeaders);
@@ -363,6 +363,14 @@ namespace Galvira.Scraper
 		private static bool _IsOK(String sResponse)
 		{
 			return sResponse.StartsWith("//OK[");
+		}
+
+		/// <summary>
+		/// Escapes a value for the GWT-RPC string table: backslash first, then the field separator.
+		/// </summary>
+		private static String _EscapeRpc(String sValue)
+		{
+			return sValue.Replace("\\", "\\\\").Replace("|", "\\!");
 		}
 		
 		private static String _GetPermutation(String sDepositNocache)
