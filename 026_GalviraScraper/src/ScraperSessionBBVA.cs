@@ -77,7 +77,7 @@ namespace Galvira.Scraper
 				sResult = _GetUrl($"https://de-mobi.bbva.com/financial-overview/v1/financial-overview?customer.id={m_sUserID}&showSicav=false&showPending=true");
 				JsonObject jsFinancialOverview = JsonObject.Parse(sResult);
 
-				JsonValue tData = jsFinancialOverview["data"];
+				JsonValue tData = jsFinancialOverview?["data"];
 
 				bRelog = tData == null;
 				ThrowOnHttpError = true;
@@ -135,10 +135,11 @@ namespace Galvira.Scraper
 
 			AcceptHeader = "application/json; charset=UTF-8";
 			// This request runs on both paths, so the account list is always rebuilt from fresh
-			// data. Accounts are appended to m_vBBVAAccounts, which may already hold accounts
-			// restored in OnLoad.
+			// data. Any accounts in m_vBBVAAccounts, such as those restored in OnLoad, are
+			// replaced.
 			sResult = _GetUrl($"https://de-mobi.bbva.com/financial-overview/v1/financial-overview?customer.id={m_sUserID}&showSicav=false&showPending=true");
 			JsonObject jsFinancialOverview1 = JsonObject.Parse(sResult);
+			m_vBBVAAccounts = new List<Account>();
 
 			foreach (JsonObject jsContract in jsFinancialOverview1["data.contracts"] as JsonArray ?? new JsonArray())
 			{
@@ -353,6 +354,8 @@ namespace Galvira.Scraper
 			{
 				tLogout.SetRequestHeader(h.Name, h.Value);
 			}
+
+			HttpSendRequest(tLogout, false);
 		}
 
 		private SepaAccount _CovertToSepaAccount(Account aBBVAAcct)
@@ -404,7 +407,7 @@ namespace Galvira.Scraper
 		{
 			List<SepaStatementEntry> vEntries = new List<SepaStatementEntry>();
 
-			foreach (JsonObject aTransaction in aResult["accountTransactions"] as JsonArray)
+			foreach (JsonObject aTransaction in aResult["accountTransactions"] as JsonArray ?? new JsonArray())
 			{
 				SepaTransactionDetails aDetail = new SepaTransactionDetails();
 				SepaStatementEntry aEntry = SepaStatementEntry.CreateEntry(aDetail);
@@ -610,18 +613,18 @@ namespace Galvira.Scraper
 				aBBVAAcct.OtherId = (string)aObject["OtherId"];
 
 				// Balance and AvailableBalance are written as numbers by ToJson, possibly as NaN.
-				// A missing or blank value keeps the NaN default. Parsing uses the current
+				// A missing or blank value keeps the NaN default. Parsing uses the invariant
 				// culture.
 				string jsBalance = aObject.GetIfNotEmpty("Balance");
 				if (!string.IsNullOrWhiteSpace(jsBalance))
 				{
-					aBBVAAcct.Balance = double.Parse(jsBalance);
+					aBBVAAcct.Balance = double.Parse(jsBalance, System.Globalization.CultureInfo.InvariantCulture);
 				}
 
 				string jsAvailableBalance = aObject.GetIfNotEmpty("AvailableBalance");
 				if (!string.IsNullOrWhiteSpace(jsAvailableBalance))
 				{
-					aBBVAAcct.AvailableBalance = double.Parse(jsAvailableBalance);
+					aBBVAAcct.AvailableBalance = double.Parse(jsAvailableBalance, System.Globalization.CultureInfo.InvariantCulture);
 				}
 
 				aBBVAAcct.Currency = (string)aObject["Currency"];
