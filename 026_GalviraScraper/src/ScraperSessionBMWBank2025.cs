@@ -123,10 +123,10 @@ namespace Galvira.Scraper
 				m_sViewState = _GetViewState(aLoginPage);
 
 				m_nAsyncDecoupledWaitState = AsyncDecoupledWaitState.Waiting;
-				// The worker clicks the hidden confirm button once, 10 s after the prompt is
-				// returned; its response is handled in OnHttpSendRequestCompleted, which moves the
-				// state to Completed or Failed, so until then OnContinueLogin keeps answering
-				// Waiting.
+				// The worker clicks the hidden confirm button 10 s after the prompt is returned;
+				// its response is handled in OnHttpSendRequestCompleted, which clicks again while
+				// still pending or moves the state to Completed or Failed, so until then
+				// OnContinueLogin keeps answering Waiting.
 				m_aAsyncDecoupledResult = null;
 				ThreadPool.QueueUserWorkItem(delegate(Object aUnused) {
 					Thread.Sleep(10000);
@@ -180,8 +180,8 @@ namespace Galvira.Scraper
 		}
 
 		/// <summary>
-		/// Called under the lock while Waiting; every path leaves the state Failed or Completed, so
-		/// exactly one response ends the wait. Any parse error, including a missing "changes"
+		/// Called under the lock while Waiting; every path except a still-pending confirm button
+		/// leaves the state Failed or Completed, so one such response ends the wait. Any parse error, including a missing "changes"
 		/// element, becomes a Failed result through the catch.
 		/// </summary>
 		private void _ProcessPushTanResponse(HttpRequest aRequest)
@@ -235,10 +235,18 @@ namespace Galvira.Scraper
 					}
 				}
 
-				// Only "btnConfirmed1" counts as an approved login; "btnConfirmed2", the
-				// still-visible confirm button or no status update at all all end as Failed.
+				// Only "btnConfirmed1" counts as an approved login; the still-visible confirm
+				// button keeps Waiting and clicks again later; "btnConfirmed2" or no status
+				// update at all end as Failed.
 				switch (sButtonPressed)
 				{
+					case "btnConfirm2FA":
+						ThreadPool.QueueUserWorkItem(delegate(Object aUnused) {
+							Thread.Sleep(10000);
+							this._ClickHiddenButtonConfirm2FA();
+						});
+						break;
+
 					case "btnConfirmed1":
 						m_aAsyncDecoupledResult = ScraperResult.Success;
 						m_nAsyncDecoupledWaitState = AsyncDecoupledWaitState.Completed;
@@ -449,6 +457,9 @@ namespace Galvira.Scraper
 
 			ScraperPage aStatementPage;
 			{
+				ScraperPage aOverviewPage = this._GetHtmlPage(aScraperAccount.UrlAccountOverview);
+				m_sViewState = _GetViewState(aOverviewPage);
+
 				UrlQueryParams vParams = new UrlQueryParams();
 				vParams.Add("contentForm", "contentForm");
 				vParams.Add("javax.faces.ViewState", m_sViewState);
