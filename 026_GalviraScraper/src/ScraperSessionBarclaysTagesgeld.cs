@@ -450,7 +450,7 @@ namespace Galvira.Scraper
                 }
                 // The date is the second word of the date text, for example "Datum 01.02.2023 x"
                 // gives "01.02.2023", parsed as day, month, year.
-                DateTime daDate = ScraperUtil.ParseDate(_GetBeforeSpace(_GetAfterSpace(eDate.HtmlText)), "DMY");
+                DateTime daDate = ScraperUtil.ParseDate(_GetBeforeSpace(_GetAfterSpace(eDate.HtmlText.Trim()) + " "), "DMY");
                 // As with bookings, postbox items are taken to be newest first. Items after the
                 // first one dated before tFromDate are never listed.
                 if (daDate < tFromDate)
