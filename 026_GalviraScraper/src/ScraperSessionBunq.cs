@@ -126,7 +126,12 @@ namespace Galvira.Scraper
                 {
                     // This call goes out before any installation token exists, so it carries
                     // neither an authentication header nor a signature.
-                    _SendRequest(out jvResponse, "POST", null, "sandbox-user", ScraperResultCode.LoginFailure);
+                    ScraperResult eSandboxResult = _SendRequest(out jvResponse, "POST", null, "sandbox-user", ScraperResultCode.LoginFailure);
+                    if (!eSandboxResult.IsSuccess)
+                    {
+                        _Clean();
+                        return eSandboxResult;
+                    }
 
                     sApiKey = (string)jvResponse[0]["ApiKey"]["api_key"];
                 }
