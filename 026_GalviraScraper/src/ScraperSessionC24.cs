@@ -180,7 +180,7 @@ namespace Galvira.Scraper
             {
                 _AddAcctToList(jsAccount, alAccts);
             }
-            foreach (JsonObject jsAccount in jsPockets)
+            foreach (JsonObject jsAccount in jsPockets ?? new JsonArray())
             {
                 _AddPocketToList(jsAccount, alAccts);
                 // Appends the pocket objects to the stored account array, so that
@@ -241,13 +241,13 @@ namespace Galvira.Scraper
                     sBalance = jsAccount.GetIfNotEmpty("available_balance");
                     if (sBalance != null)
                     {
-                        // Available balance is prelimanary + available.
+                        // Available balance is available less the prelimanary hold.
 
                         nValue = ScraperUtil.ParseValue(sBalance, ScraperDecimalFormat.US);
 
-                        // Uses the same adjustment as the booked balance. With available_balance
-                        // "80.00" and hold_balance "25.00", the available balance becomes 105.00.
-                        nValue += nPrelim;
+                        // Takes the hold off the available amount. With available_balance
+                        // "80.00" and hold_balance "25.00", the available balance becomes 55.00.
+                        nValue -= nPrelim;
 
                         SepaBalance tAvail = new SepaBalance(nValue, CURRENCY, DateTime.Today, SepaBalanceType.InterimAvailable);
 
