@@ -168,9 +168,17 @@ namespace Galvira.Scraper
       m_sTanFormAction = null;
       m_vTanFormParams = null;
 
-      _ScrapeAllCardData();
+      if (sSubmit == null) {
+        return ScraperResult.Failure;
+      }
 
-      return ScraperResult.Success;
+      ScraperPage aSubmitPage = new ScraperPage(sSubmit);
+      string sTanError = aSubmitPage.ScrapeElementByClassname("td", "bad", ScraperElementPart.InnerHtml).HtmlText;
+      if (sTanError != null && sTanError.Length > 10) {
+        return new ScraperResult(ScraperResultCode.LoginFailure, sTanError, sSubmit);
+      }
+
+      return _ScrapeAllCardData();
     }
 
     /// <inheritdoc/>
