@@ -412,10 +412,14 @@ namespace Galvira.Scraper
         return ScraperResult.NotSupported;
       }
 
-      vaBalances                    = new SepaBalance[1];
       // This is the booked balance stored at login, time-stamped now. It is not refreshed from the
-      // server. A balance missing from the response was stored as double.MinValue, and casting
-      // that to decimal would overflow.
+      // server. A balance missing from the response was stored as double.MinValue and is not
+      // reported.
+      if (iAcct.Balance == double.MinValue)
+      {
+        return ScraperResult.NotSupported;
+      }
+      vaBalances                    = new SepaBalance[1];
       vaBalances[0]                 = new SepaBalance((decimal)iAcct.Balance, iAcct.BalanceCurrency, DateTime.Now, SepaBalanceType.InterimAvailable);
       return ScraperResult.Success;
     }
