@@ -218,11 +218,11 @@ namespace Galvira.Scraper
             vaBalances[0] = new SepaBalance(mOpenDebit, sCurrency, dtDate, SepaBalanceType.UnbilledTotal);
             if (!string.IsNullOrEmpty(sAvailable))
             {
-                // The credit line is stored as available credit minus open debit. For example,
-                // with 1.500,00 available and 250,00 open, the credit line is 1.250,00. When no
+                // The credit line is stored as available credit plus open debit. For example,
+                // with 1.500,00 available and 250,00 open, the credit line is 1.750,00. When no
                 // "Aktuell verfügbar" value is found, this step is skipped, so no zero-based
                 // credit line is ever written.
-                vaBalances[0].CreditLineAmount.Amount = mAvailable - mOpenDebit;
+                vaBalances[0].CreditLineAmount.Amount = mAvailable + mOpenDebit;
                 vaBalances[0].CreditLineAmount.Currency = sCurrency;
             }
             return ScraperResult.Success;
