@@ -228,6 +228,7 @@ namespace Galvira.Scraper
         // failed login.
         if (!string.IsNullOrEmpty(m_sChallengeType) == false)
         {
+          m_sMfaToken = null;
           string sErrorDesc = (string)jsResponse["error_description"];
           string sUserMessage = this._GetErrorUserMessage(jsResponse);
 
@@ -306,6 +307,7 @@ namespace Galvira.Scraper
         }
         else
         {
+          m_sMfaToken = null;
           string sUserMessage = this._GetErrorUserMessage(jsResponse);
 
           return new ScraperResult(ScraperResultCode.LoginFailure, sUserMessage ?? sErrorDesc, sResponseText);
@@ -314,6 +316,7 @@ namespace Galvira.Scraper
 
       // The bearer token is also set again before each download, because those calls may run in a
       // later session that only restored the token in OnLoad.
+      m_sMfaToken = null;
       this.SetBearerAuthentication(m_sAccessToken);
 
       // Get main account.
@@ -505,6 +508,7 @@ namespace Galvira.Scraper
     public override void OnLogout()
     {
       m_sAccessToken = null;
+      m_sMfaToken = null;
       m_vN26Accounts = null;
     }
 
