@@ -53,7 +53,7 @@ namespace Galvira.Scraper
 
 			// write back session authentication data
 			m_sBrandName   = js.GetIfNotEmpty("m_sBrandName");
-			m_sClientID    = js.GetIfNotEmpty("m_sClientID");
+			m_sClientID    = js.GetIfNotEmpty("m_sClientID") ?? m_sClientID;
 			m_sDeviceID    = js.GetIfNotEmpty("m_sDeviceID");
 			m_sAccessToken = js.GetIfNotEmpty("m_sAccessToken");
 			m_sRefreshToken= js.GetIfNotEmpty("m_sRefreshToken");
