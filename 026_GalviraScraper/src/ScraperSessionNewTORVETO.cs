@@ -251,6 +251,7 @@ namespace Galvira.Scraper
                             cardDetails.SetIfNotEmpty("CardProductName", aAccountTORVETO.ProductName);
                         }
                         m_vAccounts.Add(aAccountTORVETO);
+                        alAccounts.Add(__ConvertAccount(aAccountTORVETO));
                     }
                 }
             }
