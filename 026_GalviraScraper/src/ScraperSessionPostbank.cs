@@ -825,12 +825,14 @@ namespace Galvira.Scraper
             {
                 aStmt.Account = aAcct;
                 SepaBalance[] vaBalances; 
-                // The balance result replaces the statement result, so a missing balance turns the
+                // The balance result replaces a successful statement result, so a missing balance turns the
                 // whole download into a failure even when transactions were read.
-                aResult = OnDownloadBalances(out vaBalances, aAcct);
+                ScraperResult aBalanceResult = OnDownloadBalances(out vaBalances, aAcct);
 
-                if (aResult.IsSuccess)
+                if (aBalanceResult.IsSuccess)
                     aStmt.Balances.Add(vaBalances[0]);
+                if (aResult.IsSuccess)
+                    aResult = aBalanceResult;
             }
             return aResult;
         }
@@ -1377,16 +1379,16 @@ namespace Galvira.Scraper
                 aEntry.Amount.Currency = (string)t["currency"];
                 // For card entries, the sign decides which side gets the identifier. Negative
                 // amounts are payments out; the identifier goes to the creditor account and the
-                // name to the debtor.
+                // name to the creditor.
                 if (nAmount < 0)
                 {
                     aTransactionDetails.CreditorAccount.OtherId = sOtherId;
-                    aTransactionDetails.Debtor.Name = sCounterAccountHolder;
+                    aTransactionDetails.Creditor.Name = sCounterAccountHolder;
                 }
                 else
                 {
                     aTransactionDetails.DebtorAccount.OtherId = sOtherId;
-                    aTransactionDetails.Creditor.Name = sCounterAccountHolder;
+                    aTransactionDetails.Debtor.Name = sCounterAccountHolder;
                 }
                 aTransactionDetails.RemittanceInformation = ScraperUtil.Trim(sRemittanceInfo, 140);
 
