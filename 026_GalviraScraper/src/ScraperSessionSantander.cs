@@ -581,7 +581,11 @@ public class ScraperSessionSantander : ScraperSession
       JsonArray jsArrayTransactions = jsTransactions["transactions"] as JsonArray;
       if(jsArrayTransactions != null)
       {
-        _AddBookedTransactions(aStmt, jsArrayTransactions);
+        ScraperResult aBookedResult = _AddBookedTransactions(aStmt, jsArrayTransactions);
+        if(!aBookedResult.IsSuccess)
+        {
+          return aBookedResult;
+        }
         string sRepos = jsTransactions.GetIfNotEmpty("reposAccount");
         if (!string.IsNullOrEmpty(sRepos))
         {
@@ -793,7 +797,7 @@ public class ScraperSessionSantander : ScraperSession
     {
       sDocLink = sDocLink.Remove(0, 1);
     }
-    sDocLink = m_sApiUrl + sDocLink + " ?download=false";
+    sDocLink = m_sApiUrl + sDocLink + "?download=false";
 
     if(string.IsNullOrEmpty(m_sAccessToken))
     {
