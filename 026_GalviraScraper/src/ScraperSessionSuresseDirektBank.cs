@@ -201,24 +201,36 @@ namespace Galvira.Scraper
       // call.
       aStmt.Balances.Add(vAccount.CurrentBalance);
 
-      UrlQueryParams vParams = new UrlQueryParams();
-      vParams.Add("accountNumber", vAccount.AccountNumber);
-      vParams.Add("start", "0");
-      // Only one page of up to 100 movements is requested, starting at index 0. Entries beyond the
-      // first 100 are not fetched, and tFromDate is not passed to the server.
-      vParams.Add("maxResults", "100");
-
-      JsonValue jsRsp = HttpGetJson(URL_WEBAPI + "b2crestapi/1/accountingmovements", vParams);
-      JsonObject jsOrders = (JsonObject)((JsonObject)jsRsp)["AccountingMovementOrder"];
-      _CheckError(jsOrders, ScraperResultCode.Failure);
-
-      foreach (JsonValue jsTransaction in (JsonArray)jsOrders["goalList"])
+      // Movements are requested in pages of up to 100, starting at index 0, until a page comes back
+      // short. tFromDate is not passed to the server; older movements are skipped here instead.
+      int nStart = 0;
+      while (true)
       {
-        SepaStatementEntry oEntry = _ConvertTransaction((JsonObject)jsTransaction);
-        if (oEntry != null)
+        UrlQueryParams vParams = new UrlQueryParams();
+        vParams.Add("accountNumber", vAccount.AccountNumber);
+        vParams.Add("start", nStart.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        vParams.Add("maxResults", "100");
+
+        JsonValue jsRsp = HttpGetJson(URL_WEBAPI + "b2crestapi/1/accountingmovements", vParams);
+        JsonObject jsOrders = (JsonObject)((JsonObject)jsRsp)["AccountingMovementOrder"];
+        _CheckError(jsOrders, ScraperResultCode.Failure);
+
+        int nCount = 0;
+        foreach (JsonValue jsTransaction in (JsonArray)jsOrders["goalList"])
         {
-          aStmt.Entries.Add(oEntry);
+          nCount++;
+          SepaStatementEntry oEntry = _ConvertTransaction((JsonObject)jsTransaction);
+          if ((oEntry != null) && (oEntry.BookingDate >= tFromDate.Date))
+          {
+            aStmt.Entries.Add(oEntry);
+          }
         }
+
+        if (nCount < 100)
+        {
+          break;
+        }
+        nStart += nCount;
       }
 
       return (ScraperResult.Success);
