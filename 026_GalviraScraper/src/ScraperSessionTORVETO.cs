@@ -69,6 +69,7 @@ namespace Galvira.Scraper
             // index is posted and the login page is not loaded again.
             if (m_nLoginNextStep == NextLoginStep.ChooseTanAlias)
                 {
+                m_nLoginNextStep = NextLoginStep.None;
                 return _LoginChooseTanAlias(jsCredential);
                 }
 
