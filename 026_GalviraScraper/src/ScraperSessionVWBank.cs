@@ -787,10 +787,19 @@ namespace Galvira.Scraper
 			jsRequest["dateFrom"]      = sFromDate;
 			jsRequest["dateTo"]        = sToDate;
 
-			// HTTP errors do not throw here, so an error body can be inspected. The flag stays off
-			// after this call.
+			// HTTP errors do not throw here, so an error body can be inspected. The flag is
+			// restored after this call.
+			bool fThrowOnHttpError = ThrowOnHttpError;
 			ThrowOnHttpError = false;
-			string jsonResponseString = HttpPost(CASHFLOWLIST_URL, "application/json", jsRequest.ToString(), null);
+			string jsonResponseString;
+			try
+			{
+				jsonResponseString = HttpPost(CASHFLOWLIST_URL, "application/json", jsRequest.ToString(), null);
+			}
+			finally
+			{
+				ThrowOnHttpError = fThrowOnHttpError;
+			}
 
 			if(string.IsNullOrEmpty(jsonResponseString))
 			{
@@ -1008,7 +1017,8 @@ namespace Galvira.Scraper
 
 			// A bank may periodically reset the authorization header
 			// So we record any such header update as it comes along
-			m_sAuthorizationHeader = aRequest.GetResponseHeaderValue(@"Authorization");
+			string sAuthorization = aRequest.GetResponseHeaderValue(@"Authorization");
+			if(!string.IsNullOrEmpty(sAuthorization)) m_sAuthorizationHeader = sAuthorization;
 
 			// Challenges header is recorded whenever the server sends one
 			string sChallenges = aRequest.GetResponseHeaderValue(@"X-CHALLENGES");
