@@ -232,6 +232,7 @@ namespace Galvira.Scraper
                 ScraperResult aScraperResult = _ScrapeDocuments(tFromDate);
                 if (!aScraperResult.IsSuccess)
                 {
+                    m_vDocuments = null;
                     jsDocList = null;
                     return aScraperResult;
                 }
@@ -430,7 +431,7 @@ namespace Galvira.Scraper
 						case "KKA":
 							jsDoc["FileTp"] = "SPDF";
 							string sSeqNumber = aMatch.Groups[3].Value;
-							int iYear  = int.Parse(aMatch.Groups[4].Value.Substring(0, 4));
+							int iYear  = int.Parse(aMatch.Groups[aMatch.Groups.Count - 1].Value.Substring(0, 4));
 							int iSeqNb = int.Parse(sSeqNumber);
 							jsDoc["ElctrncStmtYr"]  = iYear;
 							jsDoc["ElctrncSeqNb"] = iSeqNb;
@@ -481,8 +482,8 @@ namespace Galvira.Scraper
 
         private ScraperResult _ScrapeDocuments(DateTime tFromDate)
         {
-            // The list is created before any request, so an empty or failed scrape still leaves a
-            // non-null cache, and a later call does not retry.
+            // The list is created before any request, so an empty scrape still leaves a non-null
+            // cache, and a later call does not retry. The caller resets it after a failed scrape.
             m_vDocuments = new List<ScraperValnoRiaDocument>();
 
             string sHtml = HttpGet(m_sPostkorbLink);
