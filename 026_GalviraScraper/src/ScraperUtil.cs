@@ -368,6 +368,7 @@ namespace Galvira.Scraper
             if (IsValidGermanAcctNo(sAcctNo))
             {
                 // German account numbers need to be harmonized to length 10
+                sAcctNo = sAcctNo.TrimStart('0');
                 return new string('0', MAXGERMANACCTNOLENGTH - sAcctNo.Length) + sAcctNo;
             }
             return sAcctNo;
