@@ -84,6 +84,9 @@ namespace Galvira.Scraper
         /// </summary>
         private JsonArray m_jsStatementList;
 
+        // account number of the cached statement list
+        private string m_sStatementListAccountNumber;
+
         // account number
         private string m_sPendingAccountNumber;
 
@@ -114,6 +117,8 @@ namespace Galvira.Scraper
             if (js.HasOwnProperty("m_jsAccountsMaskedCardNumbers")) { m_jsAccountsMaskedCardNumbers = js["m_jsAccountsMaskedCardNumbers"] as JsonObject; } else { m_jsAccountsMaskedCardNumbers = null; }
             if (js.HasOwnProperty("m_sPendingAccountNumber")) { m_sPendingAccountNumber = js["m_sPendingAccountNumber"].ValueAsString; } else { m_sPendingAccountNumber = null; }
             if (js.HasOwnProperty("m_jsStatementList")) { m_jsStatementList = js["m_jsStatementList"] as JsonArray; } else { m_jsStatementList = null; }
+            if (js.HasOwnProperty("m_aPendingAcct")) { m_aPendingAcct = js["m_aPendingAcct"].ValueAsString; } else { m_aPendingAcct = null; }
+            if (js.HasOwnProperty("m_sPendingFromDate")) { m_sPendingFromDate = js["m_sPendingFromDate"].ValueAsString; } else { m_sPendingFromDate = null; }
         }
 
         /// <summary>
@@ -129,6 +134,8 @@ namespace Galvira.Scraper
             js["m_jsAccountsMaskedCardNumbers"] = m_jsAccountsMaskedCardNumbers;
             js["m_sPendingAccountNumber"] = m_sPendingAccountNumber;
             js["m_jsStatementList"] = m_jsStatementList;
+            js["m_aPendingAcct"] = m_aPendingAcct;
+            js["m_sPendingFromDate"] = m_sPendingFromDate;
         }
 
         /// <summary>
@@ -564,8 +571,8 @@ namespace Galvira.Scraper
 
             vaBalances = new SepaBalance[2]
                              {
-                                 _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aAvailable, false),
-                                 _GetSepaBalance(aCreditLine, SepaBalanceType.ClosingAvailable, aAvailable, false)
+                                 _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aCreditLine, false),
+                                 _GetSepaBalance(aAvailable, SepaBalanceType.ClosingAvailable, aCreditLine, false)
                              };
 
             return ScraperResult.Success;
@@ -628,10 +635,10 @@ namespace Galvira.Scraper
             aAvailable.SetValue(aCreditLine.Value - aBalance.Value);
             aAvailable.Currency = aCreditLine.Currency;
 
-            var aBookedBalance = _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aAvailable, false);
+            var aBookedBalance = _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aCreditLine, false);
             aStmt.Balances.Add(aBookedBalance);
 
-            var aClosingAvailableBalance = _GetSepaBalance(aCreditLine, SepaBalanceType.ClosingAvailable, aAvailable, false);
+            var aClosingAvailableBalance = _GetSepaBalance(aAvailable, SepaBalanceType.ClosingAvailable, aCreditLine, false);
             aStmt.Balances.Add(aClosingAvailableBalance);
 
             var jsTransactions = _GetTransactions(m_jsAccountsTransactions, jsAccount);
@@ -694,6 +701,7 @@ namespace Galvira.Scraper
             // locals first.
             m_sPendingFromDate = null;
             m_aPendingAcct = null;
+            m_sPendingAccountNumber = null;
 
             var aResult1 = RetailLanding(m_sUniqueKey);
             if (!aResult1.IsSuccess)
@@ -709,9 +717,9 @@ namespace Galvira.Scraper
             var aAvailable = new SepaAmount();
             aAvailable.SetValue(aCreditLine.Value - aBalance.Value);
             aAvailable.Currency = aCreditLine.Currency;
-            var aBookedBalance = _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aAvailable, false);
+            var aBookedBalance = _GetSepaBalance(aBalance, SepaBalanceType.ClosingBooked, aCreditLine, false);
             aStmt.Balances.Add(aBookedBalance);
-            var aClosingAvailableBalance = _GetSepaBalance(aCreditLine, SepaBalanceType.ClosingAvailable, aAvailable, false);
+            var aClosingAvailableBalance = _GetSepaBalance(aAvailable, SepaBalanceType.ClosingAvailable, aCreditLine, false);
             aStmt.Balances.Add(aClosingAvailableBalance);
 
             var jsTransactions = _GetTransactions(m_jsAccountsTransactions, jsAccount);
@@ -752,6 +760,10 @@ namespace Galvira.Scraper
                 }
 
                 var aResult = GetTransactions(jsAccount, sCurrentPendingAccountNumber, sUniqueKey, jsTwoFactorAuthentication, jsAccountsTransactions, jsAccountsMaskedCardNumbers, sFromDate);
+                if (aResult.Code == ScraperResultCode.ChallengeResponseNeeded)
+                {
+                    sPendingAccountNumber = sCurrentPendingAccountNumber;
+                }
                 if (!aResult.IsSuccess)
                 {
                     return aResult;
@@ -1045,6 +1057,7 @@ namespace Galvira.Scraper
                 return aResult;
             }
             m_jsStatementList = jsStatementList;
+            m_sStatementListAccountNumber = (string)jsAccount["Number"];
 
             jsDocList = new JsonArray();
 
@@ -1092,8 +1105,8 @@ namespace Galvira.Scraper
             // StatementDate in _IsStatementDateEquals.
             var tStatementDate = JsonDate.Parse((string)jsDoc["CreDt"]);
 
-            // The list is fetched again only if this session has not cached one.
-            if (m_jsStatementList == null)
+            // The list is fetched again unless this session has cached one for the same account.
+            if (m_jsStatementList == null || m_sStatementListAccountNumber != (string)jsAccount["Number"])
             {
                 JsonArray jsStatementList;
                 var aResult = GetStatementsTransaction(jsAccount, m_sUniqueKey, out jsStatementList);
@@ -1102,6 +1115,7 @@ namespace Galvira.Scraper
                     return aResult;
                 }
                 m_jsStatementList = jsStatementList;
+                m_sStatementListAccountNumber = (string)jsAccount["Number"];
             }
             var jsStatement = _GetStatement(m_jsStatementList, tStatementDate);
             if (jsStatement == null)
