@@ -1432,6 +1432,7 @@ namespace Galvira.MacBackingShared
             m_aAccountTable.ReloadData();
 
             m_aAccountTable.SelectAcctChoices(vSelection);
+            OnAccountTable_SelecionChanged(m_aAccountTable, EventArgs.Empty);
         }
 
         /// <summary>
