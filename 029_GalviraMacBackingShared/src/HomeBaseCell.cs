@@ -204,11 +204,15 @@ namespace Galvira.MacBackingShared
 			aTruncatingTailParagraphStyle.LineBreakMode = NSLineBreakMode.TruncatingTail;
 			List<NSObject> aAttributedStringValues = new List<NSObject>
 			{
-				aTruncatingTailParagraphStyle
+				aTruncatingTailParagraphStyle,
+				aFont,
+				aColor
 			};
 			List<NSObject> aAttributedStringKeys = new List<NSObject>
 			{
-				NSStringAttributeKey.ParagraphStyle
+				NSStringAttributeKey.ParagraphStyle,
+				NSStringAttributeKey.Font,
+				NSStringAttributeKey.ForegroundColor
 			};
 			NSDictionary aAttributeDictionary =
 				NSDictionary.FromObjectsAndKeys(aAttributedStringValues.ToArray(), aAttributedStringKeys.ToArray());
