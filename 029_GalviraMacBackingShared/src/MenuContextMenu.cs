@@ -60,10 +60,10 @@ namespace Galvira.MacBackingShared
 				m_aMenu.Delegate = null;
 				m_aMenu = null;
 			}
-			// Only top-level model items are unhooked here; handlers attached to items inside
-			// submenus stay attached.
+			// Model items are unhooked here, including items inside submenus.
 			if (m_aModelMenu != null && m_aModelMenu.Count > 0)
 			{
+				_RemoveStripHandlers(m_aModelMenu);
 
 				foreach (ContextMenuItem aMM in m_aModelMenu)
 				{
@@ -73,6 +73,23 @@ namespace Galvira.MacBackingShared
 					aMM.IconChanged -= _ModelItem_IconChanged;
 				}
 				m_aModelMenu = null;
+			}
+		}
+		void _RemoveStripHandlers(CommandStrip aStrip)
+		{
+			foreach (CommandInfo aInfo in aStrip)
+			{
+				var aItem = aInfo as CommandMain;
+				if (aItem != null)
+				{
+					aItem.EnabledChanged -= _ModelItem_EnabledChanged;
+				}
+				aInfo.NameChanged -= _ModelItem_NameChanged;
+				var aSub = aInfo as CommandStrip;
+				if (aSub != null)
+				{
+					_RemoveStripHandlers(aSub);
+				}
 			}
 		}
 		public NSMenu Menu
