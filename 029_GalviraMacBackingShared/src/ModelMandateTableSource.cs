@@ -109,13 +109,13 @@ namespace Galvira.MacBackingShared
         #region IContextMenuTableActions
 
         /// <summary>
-        /// Double-click opens the mandate in Create mode and space in Edit mode; a null selection
+        /// Double-click and space open the mandate in Edit mode; a null selection
         /// opens nothing.
         /// </summary>
         public override void DoubleClick (ModelTableView sortableTableView)
         {
             var aSelectedMandate = sortableTableView.GetFirstSelectedObject () as Mandate;
-            _ShowMandate(FormMode.Create, aSelectedMandate);
+            _ShowMandate(FormMode.Edit, aSelectedMandate);
         }
 
         public override void SpaceBarPressed(ModelTableView aTable)
