@@ -218,6 +218,7 @@ namespace Galvira.MacBackingShared
 		public override void Layout()
 		{
 			_SetExpandButton();
+			m_aDescription.Hidden = m_aInfoModel.IsCollapsed;
 
 			nfloat vFrameWidth = Frame.Width -
 				2 * m_nHMARGIN - m_nRightHInnerMargin - m_nLeftHInnerMargin;
@@ -357,7 +358,7 @@ namespace Galvira.MacBackingShared
 			{
 				return m_aExpandCollapseButton;
 			}
-			return this;
+			return aHit != null ? this : null;
 		}
 
 		public override void MouseDown(NSEvent theEvent)
