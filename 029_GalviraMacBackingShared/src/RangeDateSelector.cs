@@ -339,11 +339,12 @@ namespace Galvira.MacBackingShared
 			if (aIndexSet != null)
 			{
 				aNewSelection = new NSMutableIndexSet ();
-				for (var nIndex = (int)aIndexSet.FirstIndex; nIndex <= (int)aIndexSet.LastIndex; nIndex++)
-					aNewSelection.Add (new NSIndexSet (nIndex));
+				if (aIndexSet.Count > 0)
+					for (var nIndex = (int)aIndexSet.FirstIndex; nIndex <= (int)aIndexSet.LastIndex; nIndex++)
+						aNewSelection.Add (new NSIndexSet (nIndex));
 			}
 			SelectionIndexes = aNewSelection;
-			if (SelectionIndexes != null)
+			if (SelectionIndexes != null && SelectionIndexes.Count > 0)
 			{
 				for (var nIndex = (int)SelectionIndexes.FirstIndex; nIndex <= (int)SelectionIndexes.LastIndex; nIndex++)
 				{
