@@ -346,7 +346,7 @@ namespace Galvira.MacBackingShared
 		  }
 		else
 			{
-			m_aExpandCollapseButton.Frame = new CGRect (0, 0, HeaderHeight, Frame.Height);
+			m_aExpandCollapseButton.Frame = new CGRect (0, 0, ThinWidth, Frame.Height);
 			m_aExpandedContainerView.Frame = new CGRect (ThinWidth, 4, ExpandedWidth, ExpandedViewHeight);
 			}
 		m_aVerticalText.UpdateLayer ();
