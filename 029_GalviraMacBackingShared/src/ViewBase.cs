@@ -413,8 +413,8 @@ namespace Galvira.MacBackingShared
 			{
 				m_aSearchTextBox.AddConstraints (new NSLayoutConstraint []
 				{
-					NSLayoutConstraint.Create (m_aSearchTextBox, NSLayoutAttribute.Width, NSLayoutRelation.LessThanOrEqual, 1, 140),
-					NSLayoutConstraint.Create (m_aSearchTextBox, NSLayoutAttribute.Width, NSLayoutRelation.GreaterThanOrEqual, 1, 300),
+					NSLayoutConstraint.Create (m_aSearchTextBox, NSLayoutAttribute.Width, NSLayoutRelation.GreaterThanOrEqual, 1, 140),
+					NSLayoutConstraint.Create (m_aSearchTextBox, NSLayoutAttribute.Width, NSLayoutRelation.LessThanOrEqual, 1, 300),
 				});
 			}
 			else
@@ -707,9 +707,9 @@ namespace Galvira.MacBackingShared
 
 			if (m_aSideExpander!=null && !m_aSideExpander.Hidden)
 			{
-				// While the expander is visible, the info bar height is not subtracted, unlike the
+				// While the expander is visible, the info bar height is subtracted, as in the
 				// other branch.
-				return new CGRect (ViewMargin.TableLeftRightMargins, 1f * ShinyToolbar.DEFAULTHEIGHT + fChartHeight, Frame.Width - 2 * ViewMargin.TableLeftRightMargins- m_aSideExpander.Frame.Width , Frame.Height - ShinyToolbar.DEFAULTHEIGHT - TopSectionHeight - fChartHeight);
+				return new CGRect (ViewMargin.TableLeftRightMargins, 1f * ShinyToolbar.DEFAULTHEIGHT + fChartHeight, Frame.Width - 2 * ViewMargin.TableLeftRightMargins- m_aSideExpander.Frame.Width , Frame.Height - ShinyToolbar.DEFAULTHEIGHT - TopSectionHeight - fChartHeight - fInfoHeight);
 			}
 
 			// The table starts above the toolbar and chart. For height 800, toolbar T, no header
