@@ -32,11 +32,13 @@ namespace Galvira.AppBase
 		{
 			get
 			{
-				// Screen DPI from the desktop graphics context; the Graphics object is not
-				// disposed here.
-				System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
-				float dpiX = g.DpiX;
-				return (int)dpiX;
+				// Screen DPI from the desktop graphics context; the Graphics object is
+				// disposed after reading.
+				using (System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+				{
+					float dpiX = g.DpiX;
+					return (int)dpiX;
+				}
 			}
 		}
 
