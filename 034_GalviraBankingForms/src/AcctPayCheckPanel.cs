@@ -283,11 +283,13 @@ namespace Galvira.BankingForms
 						vItems[j] = aItem;
 					}
 					m_aSplitListBox.Items = vItems;
+					m_aSplitListBox.Visible = true;
 				}
 
 				if (m_aSplitTableView != null)
 				{
 					m_aSplitTableView.ModelObjects = aSplits;
+					m_aSplitTableView.Visible = true;
 				}
 			}
 			else
