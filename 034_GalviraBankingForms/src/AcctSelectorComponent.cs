@@ -40,7 +40,7 @@ namespace Galvira.BankingForms
 				// A null value, or an OID not found in the current list, clears the selection.
 				if (value != null)
 				{
-					Acct[] vAccts = Accts;
+					Acct[] vAccts = Accts ?? new Acct[0];
 					foreach (Acct aCheckAcct in vAccts)
 					{
 						if (aCheckAcct.OID.ToString() == value)
