@@ -229,7 +229,8 @@ namespace Galvira.BankingForms
       else
         {
         // Hide Swiss bank server banks (from 30000 to 31999)
-        if (aBankInfo.CountryCode == "CH" && string.CompareOrdinal(aBankInfo.BankCode, "30000") >= 0 &&
+        if (aBankInfo.CountryCode == "CH" && aBankInfo.BankCode != null && aBankInfo.BankCode.Length == 5 &&
+            string.CompareOrdinal(aBankInfo.BankCode, "30000") >= 0 &&
             string.CompareOrdinal(aBankInfo.BankCode, "32000") < 0)
           { return false; }
 
