@@ -83,8 +83,10 @@ namespace Galvira.BankingForms
         protected override void OnMandatoryChanged( EventArgs e )
         {
             // Mandatory decides whether the no-choice entry is present, so the whole item list is
-            // rebuilt; the m_fSelecting guard is not set here, unlike in OnCurrenciesChanged.
+            // rebuilt; the m_fSelecting guard is set here, as in OnCurrenciesChanged.
+            m_fSelecting = true;
             _ReloadComboBox();
+            m_fSelecting = false;
             base.OnMandatoryChanged( e );
         }
 
