@@ -132,11 +132,11 @@ public sealed class ExportPanel : BankingPanelImpl {
 		bool fAcceptable = base.OnFormAcceptable();
 		// The range is checked only when both pickers are enabled and set; a blank end (MinValue)
 		// counts as open-ended and is accepted. Example: from 1 March and to 28 February makes the
-		// form unacceptable. When the range is checked, its result replaces the base verdict.
+		// form unacceptable. When the range is checked, its result is combined with the base verdict.
 		if (m_aFromDateComp.Enabled && (m_aFromDateComp.Date > DateTime.MinValue) &&
 				m_aToDateComp.Enabled && (m_aToDateComp.Date > DateTime.MinValue)) {
 			// Check that date range is valid ...
-			fAcceptable = (m_aFromDateComp.Date <= m_aToDateComp.Date);
+			fAcceptable = fAcceptable && (m_aFromDateComp.Date <= m_aToDateComp.Date);
 		}
 		return fAcceptable;
 	}
