@@ -141,7 +141,7 @@ namespace Galvira.BankingForms
 			// stored as DateTime.MinValue, leaves the base result untouched.
 			if (m_aFromDateComp.Enabled && m_aFromDateComp.Date > DateTime.MinValue &&
 				m_aToDateComp.Enabled && m_aToDateComp.Date > DateTime.MinValue)
-				fResult = m_aFromDateComp.Date <= m_aToDateComp.Date;
+				fResult = fResult && m_aFromDateComp.Date <= m_aToDateComp.Date;
 			
 			return (fResult);
 		}
