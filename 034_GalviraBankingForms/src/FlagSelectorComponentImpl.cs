@@ -57,8 +57,12 @@ namespace Galvira.BankingForms
 
         protected override void OnAllFlagItemsChanged( EventArgs e )
         {
-            // The current selection is not set again after the items are replaced.
+            // The current selection is set again after the items are replaced, without writing
+            // back into SelectedFlag.
+            m_fSelecting = true;
             _UpdateItems();
+            _SelectFlag( this.SelectedFlag );
+            m_fSelecting = false;
 
             base.OnAllFlagItemsChanged( e );
         }
