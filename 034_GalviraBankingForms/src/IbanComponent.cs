@@ -133,8 +133,8 @@ namespace Galvira.BankingForms
 				return false;
 			}
 
-			// An empty IBAN also reaches these checks when only SEPA is allowed.
-			if ( m_fOnlySEPA )
+			// An empty IBAN skips these checks, also when only SEPA is allowed.
+			if ( m_fOnlySEPA && !String.IsNullOrEmpty(sIBAN) )
 			{
 				Sepa.SepaIBANSpec aSpec = Sepa.SepaIBANSpec.Find(Sepa.SepaIBAN.GetCountryCode(sIBAN));
 				if ( aSpec == null )
