@@ -88,7 +88,14 @@ namespace Galvira.BankingForms
                 ModelObjectDataGridColumn aCol = _CreateGridColumn( aTableColumn );
                 vColumns.Add( aCol );
             }
+            // Columns are replaced only after all have been built.
+            this.Columns.Clear();
             foreach ( ModelObjectDataGridColumn aCol in vColumns )
+            {
+                this.Columns.Add( aCol );
+            }
+
+            foreach ( ModelObjectDataGridColumn aCol in vColumns.OrderBy( c => c.TableColumn.DisplayIndex ) )
             {
                 int nDisplayIndex = aCol.TableColumn.DisplayIndex;
                 // Out-of-range display indexes are ignored and the column keeps its default
@@ -97,13 +104,6 @@ namespace Galvira.BankingForms
                 {
                     aCol.DisplayIndex = nDisplayIndex;
                 }
-            }
-
-            // Columns are replaced only after all have been built.
-            this.Columns.Clear();
-            foreach ( ModelObjectDataGridColumn aCol in vColumns )
-            {
-                this.Columns.Add( aCol );
             }
         }
 
@@ -233,10 +233,8 @@ namespace Galvira.BankingForms
 
         protected override void OnSorting( DataGridSortingEventArgs aArgs )
         {
-            // Sorting is done here instead of the built-in sort, which is suppressed by marking
-            // the event handled.
-            base.OnSorting( aArgs );
-
+            // Sorting is done here instead of the built-in sort. The base is not called: it
+            // clears Handled and then runs the built-in sort.
             if ( ! aArgs.Handled )
             {
                 GridToggleSortColumn( (ModelObjectDataGridColumn) aArgs.Column );
