@@ -69,8 +69,8 @@ namespace Galvira.BankingForms {
 			if ( aSecurityMedium == null ) { return; }
 
 			// When the PIN cannot be changed, the heading and password limits are left unset and
-			// the medium is not released.
-			if (!aSecurityMedium.CanChangePIN) { return; }
+			// the medium is released at once.
+			if (!aSecurityMedium.CanChangePIN) { aSecurityMedium.Release(); return; }
 
 			EbicsPasswordInfo info = aSecurityMedium.GetPasswordInfo();
 			m_aHeadingLabel.Label = info.Heading;
