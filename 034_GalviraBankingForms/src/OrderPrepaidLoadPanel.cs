@@ -119,8 +119,14 @@ namespace Galvira.BankingForms
             else
             {
                 int nAmountIndex = m_aAmountSelectorComp.SelectedIndex;
-                Decimal nAmountRaw = aPrepaidProvider.FixedLoadAmounts[nAmountIndex];
-                sError = aPrepaidProvider.ValidateAmount(nAmountRaw);
+                Decimal[] vFixedLoadAmounts = aPrepaidProvider.FixedLoadAmounts;
+                if (vFixedLoadAmounts == null || nAmountIndex < 0 || nAmountIndex >= vFixedLoadAmounts.Length)
+                    sError = Txt.Get("OrderPrepaidLoadPanel_ErrorProviderRequired");
+                else
+                {
+                    Decimal nAmountRaw = vFixedLoadAmounts[nAmountIndex];
+                    sError = aPrepaidProvider.ValidateAmount(nAmountRaw);
+                }
             }
 
             return sError;
