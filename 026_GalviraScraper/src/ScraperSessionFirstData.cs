@@ -141,11 +141,7 @@ namespace Galvira.Scraper
 
         return new ScraperResult(ScraperResultChallengeType.SimpleTAN, Txt.Get("ScraperSessionFirstData_PromptTan"), (byte[])null);
       }
-      // The result of the card-table scrape is ignored here, so the login still reports success if
-      // that scrape fails.
-      _ScrapeAllCardData();
-
-      return ScraperResult.Success;
+      return _ScrapeAllCardData();
     }
 
     /// <inheritdoc/>
