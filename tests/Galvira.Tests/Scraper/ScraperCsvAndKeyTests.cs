@@ -68,6 +68,85 @@ namespace Galvira.Tests
 		}
 
 		/// <summary>
+		/// A Barclays card CSV whose header gives a negative balance ("EUR -1.234,56") keeps the
+		/// minus sign in the statement's booked balance.
+		/// </summary>
+		[Fact]
+		public void BarclaysCsvKeepsNegativeBalance()
+		{
+			string sCsv = "Aktueller Saldo;EUR -1.234,56\r\n"
+				+ "Kreditrahmen;EUR 2.000,00\r\n"
+				+ "Buchung/ Valuta;Belegdatum;Beschreibung;Karte;Karteninhaber;Betrag(EUR)\r\n"
+				+ "05.03.2024;04.03.2024;Tankstelle Musterstadt;1234;Erika Mustermann;-49,90\r\n";
+
+			ScraperResult aResult;
+			SepaStatement aStmt = _Convert(new ScraperCsvBarclays(), sCsv, out aResult);
+			Assert.True(aResult.IsSuccess, aResult.DisplayText);
+
+			SepaBalance aBooked = aStmt.Balances.Single(b => b.Type == SepaBalanceType.InterimBooked);
+			Assert.Equal(-1234.56m, aBooked.Value);
+			Assert.Equal("EUR", aBooked.Amount.Currency);
+		}
+
+		/// <summary>
+		/// One Revolut converter reads the same export (a title line before the header row) twice:
+		/// the second import finds the header again and gives the same entries.
+		/// </summary>
+		[Fact]
+		public void RevolutCsvConvertsTheSameFileTwice()
+		{
+			string sCsv = "Kontoauszug Revolut\r\n"
+				+ "Abschlussdatum;Beschreibung;Ausgezahlt (EUR);Eingezahlt (EUR);Umtausch aus;Umtausch in;Kontostand (EUR);Wechselkurs;Kategorie;Anmerkungen;Referenz\r\n"
+				+ "05.03.2024;An Stadtwerke Musterstadt;49,90;;;;950,10;;Wohnen;;Strom Maerz\r\n";
+
+			var aConverter = new ScraperCsvRevolut();
+			for (int i = 0; i < 2; i++)
+			{
+				ScraperResult aResult;
+				SepaStatement aStmt = _Convert(aConverter, sCsv, out aResult);
+				Assert.True(aResult.IsSuccess, "import " + (i + 1) + ": " + aResult.DisplayText);
+				SepaStatementEntry aEntry = aStmt.Entries.Single();
+				Assert.Equal(new DateTime(2024, 3, 5), aEntry.BookingDate);
+				Assert.Equal(-49.90m, aEntry.Amount.Value);
+				Assert.Equal("Stadtwerke Musterstadt", aEntry.TransactionDetails[0].Creditor.Name);
+			}
+		}
+
+		/// <summary>
+		/// A product's BIN range, given with six digits as documented, matches a 16-digit card
+		/// number by its leading digits; a full-length range still compares whole numbers.
+		/// </summary>
+		[Fact]
+		public void CardNumberRangeMatchesBinOfFullCardNumber()
+		{
+			var aRanges = new ScraperCardNumberRanges("523242-523243", "5232620160001000-5232620167999999");
+			Assert.True(aRanges.ContainsCard("5232421234567890"));
+			Assert.True(aRanges.ContainsCard("5232620160005555"));
+			Assert.False(aRanges.ContainsCard("5232441234567890"));
+		}
+
+		/// <summary>
+		/// An attribute that follows a valueless one (as "checked") is still found in the tag.
+		/// </summary>
+		[Fact]
+		public void RangeReadsAttributeAfterValuelessAttribute()
+		{
+			var aPage = new ScraperRange("<form action=\"/send\"><input type=\"checkbox\" checked name=\"agb\" value=\"ja\"></form>");
+			Assert.Equal("ja", aPage.ScrapeInputValue("agb"));
+		}
+
+		/// <summary>
+		/// Scraping "b" elements does not take a "br" tag inside one for a nested "b", so each
+		/// element ends at its own end tag.
+		/// </summary>
+		[Fact]
+		public void RangeTagNameDoesNotMatchLongerTagNames()
+		{
+			var aPage = new ScraperRange("<p><b>Saldo<br>1.234,56 EUR</b> am <b>05.03.2024</b></p>");
+			Assert.Equal(new[] { "Saldo 1.234,56 EUR", "05.03.2024" }, aPage.ScrapeAllElements("b").Select(r => r.HtmlText));
+		}
+
+		/// <summary>
 		/// The bunq contact keeps its RSA keys between runs: a stored PKCS#8 client key and X.509
 		/// server key are loaded and saved again unchanged, and the loaded keys still work as a pair.
 		/// </summary>
