@@ -59,8 +59,10 @@ namespace Galvira.BankingForms {
 
         protected override void OnMandatoryChanged(EventArgs e) {
             // A change to Mandatory adds or removes the "none" entry, which shifts every index by
-            // one.
+            // one; the flag keeps the rebuild from being written back, as in OnCountriesChanged.
+            m_fSelecting = true;
             _ReloadComboBox();
+            m_fSelecting = false;
             base.OnMandatoryChanged(e);
         }
 
