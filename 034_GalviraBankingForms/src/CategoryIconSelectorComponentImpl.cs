@@ -132,9 +132,13 @@ public class CategoryIconSelectorComponentImpl : CategoryIconSelectorComponent
     //--------------------------------------------------------------------
     protected override void OnMandatoryChanged(EventArgs e)
     {
-        // Adding or removing the leading entry changes every index, so the list is rebuilt; this
-        // runs without the guard flag, so the handler may write the selection back.
+        // Adding or removing the leading entry changes every index, so the list is rebuilt; the
+        // guard flag keeps the handler from writing the selection back, as in OnIconsChanged.
+        m_fSelecting = true;
+
         _ReloadComboBox();
+
+        m_fSelecting = false;
 
         base.OnMandatoryChanged(e);
     }
