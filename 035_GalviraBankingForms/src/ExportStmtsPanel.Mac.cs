@@ -177,8 +177,8 @@ namespace Galvira.BankingForms
         {
             bool fAcceptable;
 
-            // The base result covers mandatory components. The date check below replaces it only
-            // when both dates are enabled and set, so from <= to is required just then.
+            // The base result covers mandatory components. The date check below is combined with
+            // it only when both dates are enabled and set, so from <= to is required just then.
             fAcceptable = base.OnFormAcceptable(); // check for mandatory components
 
             // check the date range
@@ -187,7 +187,7 @@ namespace Galvira.BankingForms
                 m_aToDateComp.Enabled &&
                 (m_aToDateComp.Date > DateTime.MinValue))
             {
-                fAcceptable = m_aFromDateComp.Date <= m_aToDateComp.Date;
+                fAcceptable = fAcceptable && m_aFromDateComp.Date <= m_aToDateComp.Date;
             }
 
             return fAcceptable;
