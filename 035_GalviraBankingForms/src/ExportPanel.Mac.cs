@@ -149,9 +149,9 @@ namespace Galvira.BankingForms
             if (m_aFromDateComp.Enabled && m_aFromDateComp.Date > DateTime.MinValue &&
                 m_aToDateComp.Enabled && m_aToDateComp.Date > DateTime.MinValue)
             {
-                // This replaces the base result, so a from date after the to date blocks the form,
-                // and an ordered range makes it acceptable even if the base said otherwise.
-                bAcceptable = (m_aFromDateComp.Date <= m_aToDateComp.Date);
+                // This is combined with the base result, so a from date after the to date blocks
+                // the form, and an ordered range keeps the base verdict.
+                bAcceptable = bAcceptable && (m_aFromDateComp.Date <= m_aToDateComp.Date);
             }
             return bAcceptable;
         }
