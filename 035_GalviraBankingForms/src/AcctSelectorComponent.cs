@@ -48,11 +48,11 @@ namespace Galvira.BankingForms
 			{
 				Acct aSelectedAcct = null;
 
-				// An unknown or null OID leaves nothing selected. Accts must be set first, or this
-				// loop throws on a null list.
+				// An unknown or null OID leaves nothing selected, as does any OID before Accts is
+				// set.
 				if (value != null)
 				{
-					foreach (Acct aAcct in Accts)
+					foreach (Acct aAcct in Accts ?? new Acct[0])
 					{
 						if (aAcct.OID.ToString() == value)
 						{
