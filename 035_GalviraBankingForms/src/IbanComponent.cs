@@ -190,9 +190,9 @@ namespace Galvira.BankingForms
         return false;
       }
 
-      // The SEPA checks run only after general IBAN validity, or on empty text. The country must
-      // have a spec, and Text's length must equal that spec's length.
-      if (m_fOnlySEPA) {
+      // The SEPA checks run only after general IBAN validity; empty text skips them. The country
+      // must have a spec, and Text's length must equal that spec's length.
+      if (m_fOnlySEPA && !String.IsNullOrEmpty(sIBAN)) {
         string sCountryCode = SepaIBAN.GetCountryCode(sIBAN);
         SepaIBANSpec aIBANSpec = SepaIBANSpec.Find(sCountryCode);
         if (aIBANSpec == null) {
