@@ -113,10 +113,18 @@ namespace Galvira.BankingForms
                 else
                 {
                     // A selected provider with an empty amount list gives no valid index here, and
-                    // indexing the list then throws.
+                    // is reported like a missing provider.
                     int nAmountIndex = m_aAmountSelectorComp.SelectedIndex;
-                    decimal nAmount = aProvider.FixedLoadAmounts[nAmountIndex];
-                    sErrorText = aProvider.ValidateAmount(nAmount);
+                    decimal[] vFixedLoadAmounts = aProvider.FixedLoadAmounts;
+                    if (vFixedLoadAmounts == null || nAmountIndex < 0 || nAmountIndex >= vFixedLoadAmounts.Length)
+                    {
+                        sErrorText = Txt.Get("OrderPrepaidLoadPanel_ErrorProviderRequired");
+                    }
+                    else
+                    {
+                        decimal nAmount = vFixedLoadAmounts[nAmountIndex];
+                        sErrorText = aProvider.ValidateAmount(nAmount);
+                    }
                 }
             }
 
