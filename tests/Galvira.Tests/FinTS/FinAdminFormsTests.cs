@@ -88,6 +88,52 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void VersionPageOffersTheProfilesAfterAPinTanVisit()
+		{
+			string sFolder = NewFolder();
+			try
+			{
+				FinAdmin aAdmin = new FinAdmin(new FinContactFolder(sFolder, null), null);
+				using (FinWizardNewContactForm aWizard = new FinWizardNewContactForm(aAdmin))
+				{
+					aWizard.Show();
+					Application.DoEvents();
+
+					// PIN/TAN: the version page asks for SCA only
+					aWizard.SecMediaType = FinSecurityMediaType.None;
+					aWizard.Contact = new FinContact();
+					aWizard.NavigateTo((int)FinWizardState.SelectVersion, true);
+					FinWizardSelectVersion aPage = aWizard.Controls.OfType<FinWizardSelectVersion>().Single();
+					Assert.True(aPage.Controls.OfType<CheckBox>().Single().Visible);
+
+					// back, a key file with HBCI 2.2: the same page offers the security profiles
+					aWizard.Back();
+					aWizard.SecMediaType = FinSecurityMediaType.KeyFile;
+					aWizard.Contact.FinTSVersion = 220;
+					aWizard.NavigateTo((int)FinWizardState.SelectVersion, true);
+					Assert.False(aPage.Controls.OfType<CheckBox>().Single().Visible);
+					ComboBox aProfiles = aPage.Controls.OfType<ComboBox>().Single(c => c.Items.OfType<FinSecurityProfile>().Any());
+					Assert.True(aProfiles.Visible);
+
+					aWizard.Close();
+				}
+			}
+			finally
+			{
+				Directory.Delete(sFolder, true);
+			}
+		}
+
+		[Fact]
+		public void PinTanAddressIsHttpsOrThisMachine()
+		{
+			// PIN and TANs travel in the requests: a plain http bank address is no PIN/TAN address
+			Assert.Equal(FinCommService.Null, FinAdmin.DetectCommService("http://fints.example.de/fints"));
+			Assert.Equal(FinCommService.Https, FinAdmin.DetectCommService("https://fints.example.de/fints"));
+			Assert.Equal(FinCommService.Https, FinAdmin.DetectCommService("http://127.0.0.1:3000/"));
+		}
+
+		[Fact]
 		public void EveryWizardPageIsBuilt()
 		{
 			Type[] vPages = typeof(FinWizardPanel).Assembly.GetTypes()
