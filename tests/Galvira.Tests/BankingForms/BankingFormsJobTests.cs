@@ -73,6 +73,29 @@ namespace Galvira.Tests
 			}
 		}
 
+		[Fact]
+		public void SepaOnlyIbanLeftEmptyIsNoError()
+		{
+			// the payee IBAN of a SEPA payment is SEPA-only; where the schema makes it optional, it may stay empty
+			var aIban = new TestIbanComponent(new EmptyPanel());
+			aIban.OnlySEPA = true;
+			Assert.True(aIban.Validate());
+
+			aIban.Text = "DE89370400440532013000";
+			Assert.True(aIban.Validate());
+		}
+
+		private sealed class EmptyPanel : Galvira.Forms.FormPanelImpl
+		{
+			protected override void OnFormCreate() { }
+		}
+
+		private sealed class TestIbanComponent : IbanComponent
+		{
+			public TestIbanComponent(Galvira.Forms.FormPanelImpl aPanel) : base(aPanel) { }
+			protected override void SetInput(string sInputText) { }
+		}
+
 		private static object _Field(object aObject, string sName)
 		{
 			return aObject.GetType().GetField(sName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(aObject);
