@@ -54,6 +54,50 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void UpdAccountWithOnlyAnIbanIsRead()
+		{
+			// SEPA-only accounts come without an account number in HIUPD.
+			FinSegment aHIUPD = new FinSegment();
+			byte[] vb = Encoding.ASCII.GetBytes("HIUPD:5:6:4+::280:12030000+DE47120300000001234567+test1++EUR+Erika Mustermann++Tagesgeld'");
+			aHIUPD.ParseBytes(vb, 0, vb.Length);
+			FinAcctInfo aInfo = new FinAcctInfo(aHIUPD);
+			Assert.Null(aInfo.AcctNo);
+			Assert.Equal("DE47120300000001234567", aInfo.IBAN);
+			Assert.Equal((int)FinAcctType.Giro, aInfo.AcctType);
+		}
+
+		[Fact]
+		public void ByteBufferGrowsWithZerosBehindItsOffset()
+		{
+			byte[] vb = { 1, 2, 3, 4, 5, 6 };
+			FinByteBuffer aBuf = new FinByteBuffer(vb, 2, 4);
+			aBuf.Length = 1;
+			aBuf.Length = 3;
+			Assert.Equal(new byte[] { 3, 0, 0 }, aBuf.ToArray());
+			Assert.Equal(new byte[] { 1, 2, 3, 0, 0, 6 }, vb);
+			Assert.Equal("", new FinByteBuffer(0).ToString(Encoding.ASCII));
+		}
+
+		[Fact]
+		public void OrderXmlWithGroupUnderSegmentKeepsPositions()
+		{
+			FinTransmogrifier aTrans = new FinTransmogrifier(
+				@"<seg t=""Test"" s=""HKTST"" v=""1""><de t=""A"" f=""an""/><gdg t=""G"" m=""0""><de t=""B"" f=""an""/><de t=""C"" f=""an""/></gdg><de t=""D"" f=""an""/></seg>");
+			System.Xml.XmlDocument aDoc = new System.Xml.XmlDocument();
+
+			aDoc.LoadXml("<Test><A>a</A><G><B>b</B><C>c</C></G><D>d</D></Test>");
+			FinSegment aSeg = aTrans.Transmogrify(aDoc.DocumentElement);
+			Assert.Equal("HKTST:0:1+a+b+c+d'", aSeg.ToString());
+			Assert.Equal(aDoc.DocumentElement.OuterXml, aTrans.Transmogrify(aSeg).DocumentElement.OuterXml);
+
+			// An omitted group still takes both its places.
+			aDoc.LoadXml("<Test><A>a</A><D>d</D></Test>");
+			aSeg = aTrans.Transmogrify(aDoc.DocumentElement);
+			Assert.Equal("d", aSeg.GetStringElement(5, 1));
+			Assert.Equal(aDoc.DocumentElement.OuterXml, aTrans.Transmogrify(aSeg).DocumentElement.OuterXml);
+		}
+
+		[Fact]
 		public void DialogNeedsLicenceAndProductRegistration()
 		{
 			FinContact aContact = new FinContact("http://127.0.0.1:9/", "12030000", "test1");
