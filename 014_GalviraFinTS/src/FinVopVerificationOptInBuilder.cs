@@ -65,7 +65,7 @@ namespace Galvira.FinTS
    {
    get
     {
-    // DE: 'sammelauftrag_verboten'
+    // DE: 'sammelzahlungen_mit_einem_auftrag_erlaubt'
     return GetBoolParameter(4);
     }
    }
