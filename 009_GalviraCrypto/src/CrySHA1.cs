@@ -26,11 +26,7 @@ namespace Galvira.Crypto
         /// Number of bytes already placed in the current 64-byte block (0..63 between calls).
         /// </summary>
         private int m_nBufGauge;
-        /// <summary>
-        /// Counts bytes as int, so the encoded bit length is only correct for messages under 2^31
-        /// bytes.
-        /// </summary>
-        private int m_nTotalBytes;
+        private long m_nTotalBytes;
 
         #endregion
 
