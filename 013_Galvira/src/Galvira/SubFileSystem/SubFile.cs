@@ -357,7 +357,9 @@ public SubFileResult ChangePassword (String sPassword, SubFileSecurityFlags nSec
     if (m_nState != SubFileState.Open) throw new InvalidOperationException("SubFile.ChangePassword");
     if (sPassword == null) throw new ArgumentNullException("SubFile.ChangePassword");
 
-    m_aHeader.ChangePassword (sPassword, DEFAULT_PASSITERATIONS, m_tDeviceGuid, nSecFlags);
+    SubFileResult nResult = m_aHeader.ChangePassword (sPassword, DEFAULT_PASSITERATIONS, m_tDeviceGuid, nSecFlags);
+    if (nResult != SubFileResult.Success)
+        return nResult;
     _WriteHeader();
 
     m_fEmptyPassword = String.IsNullOrEmpty (sPassword);
