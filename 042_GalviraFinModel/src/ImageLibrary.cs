@@ -42,7 +42,7 @@ namespace Galvira.FinModel
             {
                 throw new Exception("ImageLibrary " + sFileName + " not found!");
             }
-            m_aCardImagesFile.Open("");
+            eRes = m_aCardImagesFile.Open("");
             if(eRes != SubFileSystem.SubFileResult.Success)
             {
                 throw new Exception("ImageLibrary " + sFileName + " could not be opened!");
