@@ -105,6 +105,7 @@ namespace Galvira.Windows
 			Graphics aGraphics = Graphics.FromHwnd(IntPtr.Zero);						// Get "desktop" context.
 			double nSystemDpiX = aGraphics.DpiX;
 			double nSystemDpiY = aGraphics.DpiY;
+			aGraphics.Dispose();
 			double nScaleFactorX = nSystemDpiX / 96.0;
 			double nScaleFactorY = nSystemDpiY / 96.0;
 			// The first presentation source's device transform, when one exists, overrides the GDI
