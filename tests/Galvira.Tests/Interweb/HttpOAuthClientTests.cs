@@ -66,6 +66,16 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void CodeInTheRedirectUrlKeepsItsEncodedCharacters()
+		{
+			// The authorization code is read from the redirect location, as the scrapers do it.
+			var aQuery = new UrlQueryParams(new Uri("http://127.0.0.1/callback?code=Ab%2Bc%2F%3D%26d&state=S1"));
+			Assert.Equal(2, aQuery.Count);
+			Assert.Equal("Ab+c/=&d", aQuery["code"].Value);
+			Assert.Equal("S1", aQuery["state"].Value);
+		}
+
+		[Fact]
 		public void RejectedRefreshDeletesTheStoredTokens()
 		{
 			var vRequests = new List<LoopbackHttpRequest>();
