@@ -71,6 +71,19 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void DinsigSignatureOverASha256HashVerifies()
+		{
+			// EBICS A004 signs a SHA-256 hash with this scheme.
+			byte[] vbHash = _SHA256("Sammelauftrag");
+			byte[] vbSignature = CrySignatureFactory.Create(CrySignatureScheme.DINSIG, _PrivateKey()).SignHash(vbHash, CryDigestAlgorithm.SHA256);
+
+			ICrySignature aVerifier = CrySignatureFactory.Create(CrySignatureScheme.DINSIG, _PublicKey());
+			Assert.True(aVerifier.VerifyHash(vbHash, CryDigestAlgorithm.SHA256, vbSignature));
+			vbHash[0] ^= 0x80;
+			Assert.False(aVerifier.VerifyHash(vbHash, CryDigestAlgorithm.SHA256, vbSignature));
+		}
+
+		[Fact]
 		public void EncryptedKeyIsDecryptedWithThePrivateKey()
 		{
 			byte[] vbSessionKey = new CryAES(16).GenerateKey();
