@@ -57,6 +57,16 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void DatesWithSpelledOutMonthsAreRead()
+		{
+			CsvFile aIn = new CsvFile(';', '"');
+			aIn.Open(new StringReader("Datum;Betrag\r\n15 Oktober 2024;12,00\r\n3 Dec 2024;5,00\r\n"));
+			aIn.ReadHeader();
+			Assert.Equal(new DateTime(2024, 10, 15), aIn.ReadLine().GetDateValue("Datum"));
+			Assert.Equal(new DateTime(2024, 12, 3), aIn.ReadLine().GetDateValue("Datum"));
+		}
+
+		[Fact]
 		public void EncodingWithoutByteOrderMarkIsDetected()
 		{
 			// "Größe" in Windows-1252 is no valid UTF-8, so the bytes are read as Windows-1252.
