@@ -172,12 +172,12 @@ namespace Galvira.EBICS
             dBuff.AppendBytes(0x20, 8 - m_sUserID.Length);
             dBuff.AppendBytes(0x20, 128);
             // The first 16-byte timestamp is always the build time, whatever DateTimeSigned holds.
-            string sSigned = DateTime.Now.ToString("yyyyMMdd HHmmss ");
+            string sSigned = DateTime.Now.ToString("yyyyMMdd HHmmss ", System.Globalization.CultureInfo.InvariantCulture);
             dBuff.AppendString(sSigned);
 
             if (m_tDateTimeSigned != DateTime.MinValue)
             {
-                string sSigDate = m_tDateTimeSigned.ToString("yyyyMMdd HHmmss ");
+                string sSigDate = m_tDateTimeSigned.ToString("yyyyMMdd HHmmss ", System.Globalization.CultureInfo.InvariantCulture);
                 dBuff.AppendString(sSigDate);
             }
             else
@@ -240,7 +240,7 @@ namespace Galvira.EBICS
             m_dSignatureValue = dSigValue;
             m_sUserID = sSigUserID;
             // Throws FormatException when that field is blank.
-            m_tDateTimeSigned = DateTime.ParseExact(sSigDate, "yyyyMMdd HHmmss ", null);
+            m_tDateTimeSigned = DateTime.ParseExact(sSigDate, "yyyyMMdd HHmmss ", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public override XmlElement BuildXml(XmlDocument xmlDocument, EbicsVersion nVersion)
