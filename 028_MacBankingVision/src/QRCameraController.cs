@@ -243,7 +243,7 @@ namespace MacBanking.Vision
 
 		void _StartCapture(AVCaptureDevice aDevice)
 		{
-			// A session is built once and reused; later calls only restart it.
+			// A session is built once and reused; later calls replace its device input and restart it.
 			if (m_aCaptureSession == null)
 			{
 				m_aCaptureSession = new AVCaptureSession();
@@ -274,6 +274,12 @@ namespace MacBanking.Vision
 					// With no device no session is kept, so the timer is never started.
 					m_aCaptureSession = null;
 				}
+			}
+			else if (aDevice != null)
+			{
+				foreach (var aOldInput in m_aCaptureSession.Inputs)
+					m_aCaptureSession.RemoveInput(aOldInput);
+				m_aCaptureSession.AddInput(AVCaptureDeviceInput.FromDevice(aDevice));
 			}
 
 			if (m_aCaptureSession != null)
