@@ -144,6 +144,41 @@ namespace Galvira.Tests
 		}
 
 		//---------------------------------------------------------------------------------------
+		// The bank's protocol text (PTK) read into entries; the account of an order merged from two views.
+
+		[Fact]
+		public void ProtocolText_EachEntryKeepsOnlyItsOwnLines()
+		{
+			const string PTK =
+				"13.12.26 10:00:00 Auftrag angenommen [01]\n" +
+				"         Auftrag: SEPA-Ueberweisung\n" +
+				"         Ergebnis: ok [00]\n" +
+				"\n" +
+				"    SEPA-Ueberweisung\n" +
+				"    ====================\n" +
+				"    Status ok [00]\n" +
+				"\n" +
+				"\n" +
+				"13.12.26 10:05:00 Auftrag ausgefuehrt [02]\n" +
+				"         Ergebnis: ok [00]\n";
+			EbicsProtocolEntries vEntries = new EbicsProtocolEntries();
+			vEntries.Read(new StringReader(PTK));
+
+			Assert.Equal(2, vEntries.Count);
+			Assert.StartsWith("13.12.26 10:00:00", vEntries[0].Text);
+			// The blank line between the entries belongs to neither.
+			Assert.StartsWith("13.12.26 10:05:00", vEntries[1].Text);
+		}
+
+		[Fact]
+		public void AccountInfo_IsCompletedWithTheBicOfTheOtherView()
+		{
+			EbicsAccountInfo aAccount = new EbicsAccountInfo { IBAN = "DE02120300000000202051" };
+			aAccount.AugmentAccountInfo(new EbicsAccountInfo { IBAN = "DE02120300000000202051", BIC = "BYLADEM1001" });
+			Assert.Equal("BYLADEM1001", aAccount.BIC);
+		}
+
+		//---------------------------------------------------------------------------------------
 		// Faults the jobs rest on: order data changed after signing; the licence check.
 
 		[Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Galvira.EBICS;
+using Galvira.Sepa;
 using Xunit;
 
 namespace Galvira.Tests
@@ -46,6 +47,32 @@ namespace Galvira.Tests
 				EbicsFileSpoolerFolder aWrong = new EbicsFileSpoolerFolder(sSpool, new EbicsFileSpoolerCredentials("clerk", "guess"));
 				Assert.False(aWrong.HasAccess(aOutbox));
 				Assert.Throws<ArgumentException>(() => aWrong.OpenRead(aOutbox, aName));
+			}
+			finally
+			{
+				Directory.Delete(sSpool, true);
+			}
+		}
+
+		// A SEPA message ID may hold "/", which a file name cannot: the file still lands in the outbox.
+		[Fact]
+		public void SepaUpload_WithASlashInItsMessageId_LandsInTheOutbox()
+		{
+			string sSpool = Path.Combine(Path.GetTempPath(), "galvira-spool-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(sSpool);
+			try
+			{
+				const string PAIN =
+					"<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
+					"<Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.09\"><CstmrCdtTrfInitn><GrpHdr>" +
+					"<MsgId>2026/12/13-001</MsgId><CreDtTm>2026-12-13T10:00:00</CreDtTm>" +
+					"<InitgPty><Nm>Galvira Test</Nm></InitgPty></GrpHdr></CstmrCdtTrfInitn></Document>\n";
+				SepaDocument aDocument = SepaDocument.NewDocument(Encoding.UTF8.GetBytes(PAIN));
+
+				EbicsFileSpoolerFolder aFolder = new EbicsFileSpoolerFolder(sSpool);
+				EbicsFileName aName = aFolder.SubmitSepaUpload("GALVTEST", "PARTNER1", aDocument);
+				EbicsFileFolder aOutbox = aFolder.GetOutboxFolder("GALVTEST", "PARTNER1");
+				Assert.Equal(new[] { aName.FileName }, aOutbox.GetFiles(default(DateTime), null, null, null, false).Select(f => f.FileName));
 			}
 			finally
 			{
