@@ -265,6 +265,10 @@ namespace Galvira.Swift
                 nDay = _GetDigitPair(sStringDate, nIndex);
                 nIndex += 2;
             }
+            else
+            {
+                nDay = 1;
+            }
 
             // Detected invalid month/day number.
             if ((nMonth > 12) || (nDay > 31))
