@@ -445,9 +445,9 @@ namespace Galvira.Swift
 			// else is an error unless ControlAsBlank turns it into a space.
 			if (ch == 13)     //CR
 			{
-				do
-					ch = m_aTextReader.Read();
-				while (ch == 13);
+				while (m_aTextReader.Peek() == 13)
+					m_aTextReader.Read();
+				ch = m_aTextReader.Peek();
 				if (ch == -1)
 					return ch;
 
@@ -462,7 +462,11 @@ namespace Galvira.Swift
 					else
 						_Throw(SwiftExceptionCode.MalformedCRLF);
 				}
-				m_nLine++;
+				else
+				{
+					m_aTextReader.Read();
+					m_nLine++;
+				}
 			}
 			else if (ch == '\n')	//LF
 			{
