@@ -380,7 +380,7 @@ namespace Galvira.Swift
 					OpeningBalance.Date = aStatementLine.EntryDate;
 					ClosingBalance.Date = aStatementLine.EntryDate;
 					ClosingBalance.Currency = aStatementLine.Currency;
-					ClosingBalance.DecValue = aStatementLine.Amount.Value;
+					ClosingBalance.DecValue = OpeningBalance.DecValue;
 				}
 
 				// Opening and closing balances are kept as the balances just before the earliest
@@ -400,12 +400,14 @@ namespace Galvira.Swift
 						OpeningBalance.Sub(aStatementLine.Amount.Value);
 					}
 				}
-				else if (aStatementLine.EntryDate >= ClosingBalance.Date)
+				else
 				{
-					// A line dated on or after the closing date moves the closing balance forward,
-					// so a credit of 50 on 1000 yields 1050. A line falling strictly between both
-					// dates changes neither balance.
-					ClosingBalance.Date = aStatementLine.EntryDate;
+					// Any other line is booked into the closing balance, so a credit of 50 on 1000
+					// yields 1050; a line dated on or after the closing date moves it forward.
+					if (aStatementLine.EntryDate >= ClosingBalance.Date)
+					{
+						ClosingBalance.Date = aStatementLine.EntryDate;
+					}
 
 					if (aStatementLine.IsDebit)
 					{
