@@ -1248,7 +1248,7 @@ namespace Galvira.Swift
 
 			// If price and holding value are known but the quantity is missing, calculate the quantity
 			if (m_dSignedQuantity == 0 && m_dHoldingValue != 0 && m_dPrice != 0)
-				m_dSignedQuantity = m_dHoldingValue / m_dPrice;
+				m_dSignedQuantity = (m_nPriceType == SwiftPriceType.PRCT ? m_dHoldingValue * 100 : m_dHoldingValue) / m_dPrice;
 		}
 
 		//---------------------------------------------------------------------------
