@@ -307,6 +307,33 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void Mt535WithTwoSafekeepingPlacesIsRead()
+		{
+			// Each sub-safekeeping sequence holds its own financial instruments.
+			string sFin = MT535.Substring(MT535.IndexOf(":16R:FIN"), MT535.IndexOf(":16R:ADDINFO") - MT535.IndexOf(":16R:FIN"));
+			string sText = MT535.Replace(sFin, ":16R:SUBSAFE\r\n" + sFin + ":16S:SUBSAFE\r\n:16R:SUBSAFE\r\n" + sFin + ":16S:SUBSAFE\r\n");
+			SwiftStatementOfHoldings aHoldings = SwiftStatementOfHoldings.Load(new StringReader(sText), 535);
+			Assert.Equal(2, aHoldings.NumberOfFinancialInstruments);
+		}
+
+		[Fact]
+		public void Mt571AccruedInterestWithoutDaysIsRead()
+		{
+			// The number of days in [34a] is optional.
+			string sText = MT571.Replace(":33B:EUR200,\r\n", ":33B:EUR200,\r\n:34G:EUR12,5\r\n");
+			SwiftStatementOfHoldings aHoldings = SwiftStatementOfHoldings.Load(new StringReader(sText), 571);
+			Assert.Equal(1, aHoldings.NumberOfFinancialInstruments);
+			Assert.Equal("DE0007164600", aHoldings[0].ISIN);
+		}
+
+		[Fact]
+		public void AmountIsFormattedWithFixedDecimalPlaces()
+		{
+			// As the CSV exports write statement amounts.
+			Assert.Equal("12,50", SwiftAmt.Format(12.5m, ',', 2));
+		}
+
+		[Fact]
 		public void Mt942WithOneFloorLimitIsWrittenBackWithOne()
 		{
 			string sText = MT942.Replace(":34F:EURD0,\r\n:34F:EURC100,\r\n", ":34F:EUR250,\r\n");
