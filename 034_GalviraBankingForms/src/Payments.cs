@@ -273,10 +273,10 @@ namespace Galvira.BankingForms
 				return;
 
 			// A single invoice goes through the single-item confirmation, which shows its name.
-			// Note that fnDeleted is not passed on in this case.
+			// fnDeleted is passed on in this case as well.
 			if (nCount == 1)
 			{
-				DeleteInvoice(vInvoices[0], null);
+				DeleteInvoice(vInvoices[0], fnDeleted);
 				return;
 			}
 
@@ -1763,9 +1763,9 @@ namespace Galvira.BankingForms
 
 			if (nCount == 1)
 			{
-				// The single-payee path drops fnDeleted, so the callback does not run when exactly
+				// The single-payee path passes fnDeleted on, so the callback also runs when exactly
 				// one payee is deleted.
-				DeletePayee(vPayees[0], null);
+				DeletePayee(vPayees[0], fnDeleted);
 				return;
 			}
 
@@ -1797,9 +1797,9 @@ namespace Galvira.BankingForms
 
 			if (nCount == 1)
 			{
-				// The single-payer path drops fnDeleted, so the callback does not run when exactly
+				// The single-payer path passes fnDeleted on, so the callback also runs when exactly
 				// one payer is deleted.
-				DeletePayer((Payer) vPayers[0]);
+				DeletePayer((Payer) vPayers[0], fnDeleted);
 				return;
 			}
 
