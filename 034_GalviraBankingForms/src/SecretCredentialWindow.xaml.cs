@@ -34,6 +34,7 @@ namespace Galvira.BankingForms
 		byte[]							m_vbTransmissionBlock;
 		bool							m_fTransmissionBlockWithAMS;
 		FinHHDUSB						m_aChipTanUSB;
+		bool							m_fDecoupledPrompt;
 
 
 		/// <summary>
@@ -81,6 +82,7 @@ namespace Galvira.BankingForms
 
 			m_aCredential = aCredential;
 			m_fnOnCancel = fnOnCancel;
+			m_fDecoupledPrompt = fDecoupledPrompt;
 
 			if (fDecoupledPrompt)
 				{
@@ -200,6 +202,14 @@ namespace Galvira.BankingForms
 
 		private void Window_Closing (object sender, System.ComponentModel.CancelEventArgs e)
 			{
+			// A decoupled prompt closed by the user is treated like the cancel button; the owner
+			// is still disabled only when CloseDecoupledPrompt has not been called.
+			if (m_fDecoupledPrompt && (Owner != null) && !Owner.IsEnabled)
+				{
+				e.Cancel = true;
+				Dispatcher.BeginInvoke(new Action(() => m_fnOnCancel?.Invoke()));
+				return;
+				}
 			// Handlers are detached before Dispose so that a late device event cannot reach a
 			// closing window.
 			if (m_aChipTanUSB != null)
@@ -271,12 +281,14 @@ namespace Galvira.BankingForms
 
 
 		/// <summary>
-		/// Writing the TAN into the visible-text box only takes effect when the SecretVisible flag
-		/// is set; otherwise the password box stays empty and submit sends its value.
+		/// The TAN is written into whichever secret input is visible, so submit sends it.
 		/// </summary>
 		private void ChipTanUSB_ReceiveTAN (object sender, FinHHDTanEventArgs e)
 			{
-			m_aSecretTextBox.Text = e.Tan;
+			if (m_aSecretPasswordBox.Visibility == Visibility.Visible)
+				m_aSecretPasswordBox.Password = e.Tan;
+			else
+				m_aSecretTextBox.Text = e.Tan;
 
 			// Confirm that we received the TAN.
 			if (m_aChipTanUSB != null)
@@ -521,7 +533,7 @@ namespace Galvira.BankingForms
 					fValid = false;
 
 				// A zero UserNameMaxLength means no limit on the user name length.
-				if ((m_aCredential.UserNameMaxLength > 0) && (sUser.Length > m_aCredential.UserNameMaxLength))
+				if ((m_aCredential.UserNameMaxLength > 0) && (sUser != null) && (sUser.Length > m_aCredential.UserNameMaxLength))
 					fValid = false;
 				}
 
