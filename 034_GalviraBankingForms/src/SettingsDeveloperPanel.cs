@@ -41,6 +41,7 @@ namespace Galvira.BankingForms
 			m_aProdRegTextBox = this.AddTextComponent(Txt.Get(TX.SettingsDeveloperPanel_ProductRegisterNo), FormTextInputMode.SingleLine);
 			// The product register number is limited to 25 characters.
 			m_aProdRegTextBox.MaxLength = 25;
+			m_aProdRegTextBox.Enabled = false;
 			m_aIgnoreSSLErrorsCheckBox = this.AddCheckBoxComponent(string.Empty, Txt.Get(TX.SettingsDeveloperPanel_IgnoreSSLErrorsCheckBox));
 			// Dependent controls start disabled. The developer checkbox handler enables them, and
 			// setting Checked during fill-in triggers that handler if the value changes.
