@@ -34,11 +34,19 @@ namespace Galvira.BankingForms
                 // The rendering handler is attached only while the control is loaded and removed
                 // on unload, so the static event holds no reference to an unloaded control.
                 System.Windows.Media.CompositionTarget.Rendering += this.CompositionTarget_Rendering;
+                if (m_aDispatcherTimer == null)
+                {
+                    m_aDispatcherTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Render);
+                    m_aDispatcherTimer.Tick += this.Timer_Tick;
+                    this._SetUpdateInterval(Galvira.AppBase.App.Singleton.Settings.GetIntValue(SETTING_TANBEAMERINTERVAL, 50));
+                    if (m_aChallengeHHDUC != null)
+                        m_aDispatcherTimer.Start();
+                }
             };
             this.Unloaded += delegate (object sender, System.Windows.RoutedEventArgs e)
             {
                 System.Windows.Media.CompositionTarget.Rendering -= this.CompositionTarget_Rendering;
-                // After unload the timer is null, so the control cannot restart flickering once
+                // After unload the timer is null; it is created again when the control is
                 // reloaded.
                 if (m_aDispatcherTimer != null)
                 {
