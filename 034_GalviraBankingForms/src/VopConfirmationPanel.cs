@@ -44,6 +44,12 @@ public abstract class VopConfirmationPanel : BankingPanelImpl
 				_ => null,
 			};
 
+		if (aPanel == null)
+		{
+			fnOnFinished?.Invoke(OnlineDocketConfirmation.Cancelled);
+			return;
+		}
+
 		// Closing by any route destroys the form, so the callback always gets a value; Submit only
 		// when OnFormSubmit ran.
 		aPanel.FormDestroyed += delegate
