@@ -152,11 +152,11 @@ namespace Galvira.BankingForms
             {
                 if (m_aIncludeBalanceCheckBoxComp.Checked)
                 {
-                    vAcct.Flags &= ~AcctFlags.Hidden;
+                    vAcct.ExcludeFromTotals = false;
                 }
                 else
                 {
-                    vAcct.Flags |= AcctFlags.Hidden;
+                    vAcct.ExcludeFromTotals = true;
                 }
             }
             if (m_fOverdraft)
