@@ -106,13 +106,13 @@ namespace Galvira.BankingForms {
 				// A zero number or year is shown as an empty field rather than "0"; an empty field
 				// is read back through ParseInt.
 				m_aStmtNumberTextComponent.Text = (aAcctFile.StmtNumber != 0) ? aAcctFile.StmtNumber.ToString() : null;
-				m_aStmtNumberTextComponent.Enabled = true;
+				m_aStmtNumberTextComponent.Enabled = bProtoEntry || bDownloadPending;
 				// Number and year are required only while a download is pending, since the request
 				// needs them.
 				m_aStmtNumberTextComponent.Mandatory = bDownloadPending;
 				m_aStmtYearTextComponent.Visible = true;
 				m_aStmtYearTextComponent.Text = (aAcctFile.StmtYear != 0) ? aAcctFile.StmtYear.ToString() : null;
-				m_aStmtYearTextComponent.Enabled = true;
+				m_aStmtYearTextComponent.Enabled = bProtoEntry || bDownloadPending;
 				m_aStmtYearTextComponent.Mandatory = bDownloadPending;
 			} else {
 				m_aStmtNumberTextComponent.Visible = false;
