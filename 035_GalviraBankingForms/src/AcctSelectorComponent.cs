@@ -108,7 +108,7 @@ namespace Galvira.BankingForms
 				{
 					// Clearing the selection happens before the new list is stored, so
 					// SelectedAcctChanged listeners still see the old list.
-					if (m_vAccts != null)
+					if (m_vAccts != null || value != null)
 					{
 						if (m_aSelectedAcct != null)
 						{
