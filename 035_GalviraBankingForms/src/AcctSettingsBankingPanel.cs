@@ -247,9 +247,9 @@ namespace Galvira.BankingForms
 
 							if ( m_aOrderContactCheckBox.CheckedState.HasValue )
 							{
-								// Uses the stored order contact, so an order contact equal to the
-								// download one clears auto-download.
-								if ( ( aAcct.OrderContact != null ) && m_aOrderContactCheckBox.Checked )
+								// Uses the effective order contact, so an order contact stored as
+								// null falls back to the download one.
+								if ( ( ( aAcct.OrderContact ?? aAcct.Contact ) != null ) && m_aOrderContactCheckBox.Checked )
 								{
 									nFlags |= AcctFlags.AutoDownload;
 								}
