@@ -259,6 +259,7 @@ namespace Galvira.BankingForms
                 aPanel.DidBecomeKey -= aCheckforClosure;
                 aPanel.DidEndSheet -= aCheckforClosure;
                 m_aForm.FormDestroy();
+                aApplication.EndSheet(aPanel);
                 aPanel.OrderOut(aPanel);
                 if (aOnCompletion != null)
                 {
