@@ -185,9 +185,8 @@ namespace Galvira.BankingForms
 					if (aWizard.ImportExportCsi.NoHeader) {
 						aColumn.Position = i;
 					} else {
-						// Assumes FirstRow holds a value for every mapped column index when a
-						// header is used.
-						string sTitle = aWizard.FirstRow[i];
+						// Indexes past the header's actual values are saved by index.
+						string sTitle = _GetCsvHeaderName(i);
 						if (string.IsNullOrEmpty(sTitle)) {
 							aColumn.Position = i;
 						} else {
