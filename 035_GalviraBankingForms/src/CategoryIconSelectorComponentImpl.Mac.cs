@@ -204,8 +204,15 @@ namespace Galvira.BankingForms
 			// reset the combos items
 			this._CreateItems();
 
+			// select the item that matches the current selection
+			if (!Mandatory && this.SelectedIcon == null)
+				this.m_aCombo.SelectItem(0);
+			else
+				this.m_aCombo.SelectItem(Array.IndexOf(Icons, this.SelectedIcon) + (Mandatory ? 0 : 1));
+
 			//Set read only component
 			this.SetReadOnlyValue(this.m_aReadOnlyView);
+			base.OnIconsChanged(e);
 		}
 
 		/// <summary>
