@@ -305,6 +305,7 @@ public class CategorySelectComponentImpl : CategorySelectorComponent
 			// Single selection wraps the picked category into a one-element array.
 			aCategoryTreeViewController.CategoryTable.Selected += (a,x) => SelectedCategories
 				= new Category[]{aCategoryTreeViewController.CategoryTable.SelectedCategory};
+			aCategoryTreeViewController.ShowPopover(m_aButton);
 		}
 	}
 	
