@@ -149,7 +149,7 @@ namespace Galvira.BankingForms {
           case 49: /*SPACE*/
             // Space toggles the highlighted category together with all its descendants. In single
             // selection it falls through to the base class.
-            if (m_fMultiSelect) {
+            if (m_fMultiSelect && SelectedCategory != null) {
               bool fAdd = !m_vChoosenCategories.Contains(SelectedCategory);
               _SetChoosenCategories(SelectedCategory, fAdd, true);
               OnChoosenChanged();
@@ -395,7 +395,7 @@ namespace Galvira.BankingForms {
     }
 
     public nfloat DelegateGetRowHeight(NSTableView tableView, nint row) {
-      if (!m_fSmallIcons) return ROWHEIGHTSMALL;
+      if (!m_fSmallIcons) return ROWHEIGHTLARGE;
       return ROWHEIGHTSMALL;
     }
 
