@@ -29,9 +29,9 @@ namespace Galvira.BankingForms
         /// </summary>
         public override void RefreshEnabledState(object aContext)
         {
-        	// A direct cast throws when the context is a different type; only a null context falls
+        	// A context of a different type, like a null context, falls
         	// through to the disabled branch.
-        	AcctAssetsView vView = (AcctAssetsView)aContext;
+        	AcctAssetsView vView = aContext as AcctAssetsView;
             if (vView != null)
                 SetEnabled(vView.CanAddAsset);
             else
