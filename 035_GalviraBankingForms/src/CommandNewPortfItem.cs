@@ -24,9 +24,8 @@ namespace Galvira.BankingForms
 
 		public override void RefreshEnabledState(object aContext)
 		{
-			// A hard cast: a context of another type throws here, while a null context disables
-			// the command.
-			AcctPortfView aView = (AcctPortfView)aContext;
+			// A context of another type, like a null context, disables the command.
+			AcctPortfView aView = aContext as AcctPortfView;
 
 			if (aView != null)
 			{
