@@ -109,8 +109,8 @@ namespace Galvira.BankingForms
 
         protected override void OnEdit(Payments aPayments, ModelObject aObject)
         {
-            // The rate is opened in Read mode.
-            aPayments.ShowExchangeRate(aObject as ExchangeRate, Forms.FormMode.Read);
+            // The rate is opened in Edit mode.
+            aPayments.ShowExchangeRate(aObject as ExchangeRate, Forms.FormMode.Edit);
         }
     }
 }
