@@ -47,6 +47,7 @@ namespace Galvira.BankingForms {
 
         public void Stop() {
             if (m_aTimer != null) {
+                m_aTimer.Invalidate();
                 m_aTimer.Dispose();
                 m_aTimer = null;
             }
@@ -121,7 +122,7 @@ namespace Galvira.BankingForms {
             m_nTransmissionStep++;
             // Each byte takes four steps, two nibbles times two clock halves, so a 10-byte block
             // with the 2 start bytes runs steps 2 through 47.
-            if ((m_nTransmissionStep / 4) >= m_vbTransmissionBlock.Length) {
+            if (m_vbTransmissionBlock != null && (m_nTransmissionStep / 4) >= m_vbTransmissionBlock.Length) {
                 m_nTransmissionStep = 2; // skip start bits
             }
             _UpdatePaintBuffer();
