@@ -127,6 +127,7 @@ namespace Galvira.BankingForms
         protected override void OnSelectedFlagChanged(EventArgs e)
         {
             m_aCombo.SelectItem(SelectedIndex);
+            base.OnSelectedFlagChanged(e);
             _UpdateReadOnlyView();
         }
 
@@ -176,6 +177,7 @@ namespace Galvira.BankingForms
                 aMenu.AddItem(aMenuItem);
             }
             m_aCombo.Menu = aMenu;
+            m_aCombo.SelectItem(SelectedIndex);
             _UpdateReadOnlyView();
         }
 
