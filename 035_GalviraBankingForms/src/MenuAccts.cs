@@ -50,8 +50,8 @@ public class ContextMenuItemAcctsEdit : ContextMenuItemEdit
     protected override void OnEdit (Payments aPayments, ModelObject aObject)
 	{
 		Acct aAcct = (Acct) aObject;
-		// Account details open read-only.
-		aPayments.ShowAcctDetails (aAcct, FormMode.ReadOnly);
+		// Account details open for editing.
+		aPayments.ShowAcctDetails (aAcct, FormMode.Edit);
 	}
 
 	public const string MENUITEMID = "ContextMenuItemAcctsEdit";
