@@ -41,6 +41,7 @@ namespace Galvira.BankingForms {
 
         public void Stop() {
             if (m_aTimer != null) {
+                m_aTimer.Invalidate();
                 m_aTimer.Dispose();
                 m_aTimer = null;
             }
