@@ -114,10 +114,10 @@ namespace Galvira.BankingForms
 				m_aAcctNoTextComp.Visible = false;
 			}
 
-			// The bank name and method list are first reset without bank info; the request started
-			// next fills them in again if the bank is known.
+			// The bank name and method list are first filled from the cached bank info; the request
+			// started next refreshes them if the bank code has changed.
 			_UpdateBankName();
-			_UpdateOnlineBank(null);
+			_UpdateOnlineBank(aWizard.BankInfo);
 			_StartBanksRequest(aWizard);
 		}
 
