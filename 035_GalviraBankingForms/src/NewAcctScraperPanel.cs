@@ -42,8 +42,7 @@ namespace Galvira.BankingForms
 
 			JsonObject aAcctProfile = OnlineContactScraper.ConvertAcct(aWizard.NewAcct);
 
-			// A null contact leaves the default labels, but OnFormReadOut still reads the contact
-			// without a null check.
+			// A null contact leaves the default labels, and OnFormReadOut then creates no contact.
 			m_aScraperContact = aWizard.ScraperInfo.Scraper.CreateContact(aAcctProfile);
 
 			if (m_aScraperContact != null)
@@ -82,6 +81,11 @@ namespace Galvira.BankingForms
 
 			string sUserName = null;
 			string sAPIKey = null;
+
+			if (m_aScraperContact == null)
+			{
+				return;
+			}
 
 			// With no authentication, both values stay null.
 			switch (m_aScraperContact.Authentication)
