@@ -232,8 +232,9 @@ namespace Galvira.BankingForms
 			if (aCredential.ChallengeHHDUC != null)
 			{
 				aHHD = _GetHHD();
-				// The error handler is attached on every such request, so it runs once for each
-				// request made.
+				// The error handler is detached before it is attached, so it runs once per device
+				// error.
+				aHHD.ReceiveError -= HHD_ReceiveError;
 				aHHD.ReceiveError += HHD_ReceiveError;
 			}
 
@@ -396,7 +397,7 @@ namespace Galvira.BankingForms
 
 
 		/// <summary>
-		/// Shows the final docket line, shows the traces on errors and closes the docket.
+		/// Shows the final docket line, shows the traces on errors and closes the docket if fClose is set.
 		/// </summary>
 		public void Finish(bool fClose)
 		{
@@ -418,8 +419,11 @@ namespace Galvira.BankingForms
 				_ShowOnlineTracesViewer();
 			}
 
-			// Always closes, whatever fClose is.
-			_Close();
+			// Closes only when fClose is set.
+			if (fClose)
+			{
+				_Close();
+			}
 		}
 
 
