@@ -444,12 +444,12 @@ namespace Galvira.BankingForms
 
 		public void MoveUp()
 		{
-			// The flag is set before the early return. If that return is taken, PayeeChanged stays
-			// silenced until a later move clears the flag.
+			// The flag is set before the early return and cleared again when that return is taken.
 			this.m_fDisableSelection = true;
-			// RowCount is never negative, so an empty table also reaches SelectRow(0).
-			if (this.m_aTable.RowCount < 0)
+			// An empty table has no row to select, so the move stops here.
+			if (this.m_aTable.RowCount < 1)
 			{
+				this.m_fDisableSelection = false;
 				return;
 			}
 			nint aIndex = 0;
@@ -466,8 +466,9 @@ namespace Galvira.BankingForms
 		public void MoveDown()
 		{
 			this.m_fDisableSelection = true;
-			if (this.m_aTable.RowCount < 0)
+			if (this.m_aTable.RowCount < 1)
 			{
+				this.m_fDisableSelection = false;
 				return;
 			}
 			nint aIndex = 0;
