@@ -51,11 +51,11 @@ namespace Galvira.BankingForms
 		public static void ShowForm(IBankingFormHost aFormHost, Payee aPayee, FormMode nMode = FormMode.Edit, Action fnFormOK = null)
 		{
 			// A payee without a parent is not yet in the model, so any requested mode is
-			// overridden with View.
+			// overridden with New, which starts enabled and adds the payee on OK.
 			if (aPayee.Parent == null)
 			{
 				// If this is a new payee (not yet added to a model) we make it visible from the start state right away
-				nMode = FormMode.View;
+				nMode = FormMode.New;
 			}
 
 			PayeePanel aPayeePanel = new PayeePanel(aPayee.Model, aFormHost);
