@@ -363,7 +363,7 @@ namespace Galvira.BankingForms
 			// A single invoice uses the named confirmation, with the invoice's name as the title.
 			if (nDeleteInvoices == 1)
 			{
-				DeleteInvoice(vInvoices[0]);
+				DeleteInvoice(vInvoices[0], fnDeleted);
 				return;
 			}
 
@@ -2563,7 +2563,7 @@ namespace Galvira.BankingForms
 			}
 			if (nPayees == 1)
 			{
-				DeletePayee(vPayees[0], null);
+				DeletePayee(vPayees[0], fnDeleted);
 				return;
 			}
 
@@ -2608,7 +2608,7 @@ namespace Galvira.BankingForms
 			}
 			if (nPayers == 1)
 			{
-				DeletePayer((Payer)vPayers[0], null);
+				DeletePayer((Payer)vPayers[0], fnDeleted);
 				return;
 			}
 
@@ -3404,6 +3404,11 @@ namespace Galvira.BankingForms
 		void _ShowSupaRequestRemitt(SupaUrlRequest aSupaUrlRequest)
 		{
 			AcctPaymt		aPaymt = aSupaUrlRequest.GetPaymt(m_aModel);
+
+			if (aPaymt == null)
+			{
+				return;
+			}
 
 			// A payment request from a URL opens for confirmation, not as an empty new order.
 			NewSepaRemitt(aPaymt, OrderFormMode.ConfirmOrder);
