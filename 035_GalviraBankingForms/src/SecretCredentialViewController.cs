@@ -551,8 +551,8 @@ namespace Galvira.BankingForms
 
 		bool _Validate()
 		{
-			// With no save checkbox, the secret is not checked and OK is always enabled.
-			if (m_aSaveSecretCheckbox == null)
+			// With no secret field, there is nothing to check and OK is always enabled.
+			if (m_aSecretTextField == null)
 			{
 				m_aOKButton.Enabled = true;
 				return true;
@@ -845,9 +845,11 @@ namespace Galvira.BankingForms
 
 		void ChipTanUSB_ReceiveError(object sender, FinHHDErrorEventArgs e)
 		{
-            MsgBox.ShowError(e.ErrorText);
-			m_aGenerateButton.Enabled = true;
-			m_aGeneratePromptTextBlock.Value = Txt.Get("SecretCredentialViewController_USB_PromptGenerateTan");
+            this.InvokeOnMainThread(() => {
+                MsgBox.ShowError(e.ErrorText);
+                m_aGenerateButton.Enabled = true;
+                m_aGeneratePromptTextBlock.Value = Txt.Get("SecretCredentialViewController_USB_PromptGenerateTan");
+            });
 		}
 
 		void _InstallUSB()
