@@ -66,9 +66,11 @@ namespace Galvira.Biometric
             {
                 NSError aError;
                 bool fAvailable = aContext.CanEvaluatePolicy(_GetPolicyType(), out aError);
-                // Only TouchID or None is ever recorded here; FaceID is never assigned, so the
-                // Face ID message and name are unreachable from this class.
-                m_aBiometricType = fAvailable ? BiometricType.TouchID : BiometricType.None;
+                // BiometryType is read only after CanEvaluatePolicy, and only where the OS offers it;
+                // otherwise Touch ID is assumed.
+                m_aBiometricType = !fAvailable ? BiometricType.None :
+                    (aContext.RespondsToSelector(new ObjCRuntime.Selector("biometryType")) &&
+                     aContext.BiometryType == LABiometryType.FaceId) ? BiometricType.FaceID : BiometricType.TouchID;
                 return fAvailable;
             }
         }
