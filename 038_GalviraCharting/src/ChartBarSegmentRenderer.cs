@@ -180,16 +180,20 @@ namespace Galvira.Charting
             int nColCount = Chart.ColumnCount;
             if (nColCount == 0)
                 return (null);
-            float nLeft = ChartRect.Left;
-            if (x < nLeft)
-                return (null);
             float nColWidth = ComputeColumnWidth();
-            float nColSpace = ScaleFromDip(m_nColSpacingDip);
-            // A point in the spacing gap is reported as the column on its left.
-            int nCol = (int)((x - nLeft) / (nColWidth + nColSpace));
-            if (nCol > (nColCount-1))
+            float nLeft = ChartRect.Left + ChartRect.Width / 2 - nColWidth / 2;
+            if (x < nLeft || x > nLeft + nColWidth)
                 return (null);
-            return (Chart.GetValue(nCol));
+            float nBarPitch = ScaleFromDip(m_nBarWidthDip) + ScaleFromDip(m_nBarSpacingDip);
+            if (nBarPitch <= 0)
+                return (null);
+            // Bars are laid out per row from the centred start; a point in the spacing gap is
+            // reported as the bar on its left.
+            int nRow = (int)((x - nLeft) / nBarPitch);
+            if (nRow > (Chart.RowCount-1))
+                return (null);
+            ChartValue[] aValues = Chart.GetRowValues(nRow);
+            return (aValues.Length > 0 ? aValues[0] : null);
         }
 
         protected override void OnDrawChart(SKCanvas aCanvas, SKRect tRect)
@@ -202,13 +206,17 @@ namespace Galvira.Charting
             float nBarSpacing    = ScaleFromDip(m_nBarSpacingDip);
             float nColSpacing    = ScaleFromDip(m_nColSpacingDip);
             float nColPitch      = nColWidth + nColSpacing;
-            // This offset is relative to the rect, not to tRect.Left, so the group is centred only
-            // when the rect starts at zero.
-            float nCenterLeft    = tRect.Width / 2 - nColWidth / 2;
-            // Unlike the scale code, there is no guard here: equal min and max divide by zero and
-            // give non-finite coordinates.
-            float nScale         = tRect.Height / (nMaxValue - nMinValue);
-            float nOrigin        = tRect.Top + nScale*nMaxValue;
+            // This offset is measured from tRect.Left, so the group is centred in the rect.
+            float nCenterLeft    = tRect.Left + tRect.Width / 2 - nColWidth / 2;
+            // As in the scale code, without a usable range the zero line sits mid-height with a
+            // zero scale.
+            float nScale         = 0;
+            float nOrigin        = tRect.MidY;
+            if (nMaxValue > nMinValue)
+            {
+                nScale  = tRect.Height / (nMaxValue - nMinValue);
+                nOrigin = tRect.Top + nScale*nMaxValue;
+            }
             for (int nRow = 0; nRow < nRowCount; nRow ++)
             {
                 ChartValue[] aValues = Chart.GetRowValues(nRow);
