@@ -541,7 +541,7 @@ namespace Galvira.Cloud
             int nEndByte = 0;
             int nTotalCount = 0;
 
-            using (FileStream aFileStream = new FileStream(m_sUploadFilePath, FileMode.Open))
+            using (FileStream aFileStream = new FileStream(m_sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 // The casts to int limit the upload to files under 2 GiB. Beyond that, the range
                 // and array size overflow.
