@@ -155,7 +155,7 @@ public class CloudWebDAVPanel : FormPanelImpl
             m_aUrlTextCtrl.Text = aProvider.URL;
             m_aUserNameTextCtrl.Text = null;
             m_aPasswordTextCtrl.Text = null;
-            m_aIgnoreSslCheckBoxCtrl.Checked = false;
+            m_aIgnoreSslCheckBoxCtrl.Checked = aProvider.IgnoreSslFixed && aProvider.IgnoreSslDefault;
             }
     }
 
