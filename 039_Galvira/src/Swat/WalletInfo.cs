@@ -625,12 +625,22 @@ namespace Galvira.Swat
 		/// </summary>
 		public SubFileResult RevokeToken(string sPassword, string sTokenUsageID)
 		{
-			SubFileResult result = Open(sPassword);
-			if (result == SubFileResult.Success)
+			SubFileResult result;
+			if (m_aSubFile != null && m_aSubFile.State == SubFileState.Open)
 			{
 				m_aSubFile.RevokeTokens();
 				_FillCache(m_aSubFile);
-				Close();
+				result = SubFileResult.Success;
+			}
+			else
+			{
+				result = Open(sPassword);
+				if (result == SubFileResult.Success)
+				{
+					m_aSubFile.RevokeTokens();
+					_FillCache(m_aSubFile);
+					Close();
+				}
 			}
 			return result;
 		}
