@@ -51,6 +51,9 @@ namespace Galvira.Swat
         // The wallet of the pending cloud pull or push operation
         private WalletInfo m_aCloudWalletInfo;
 
+        // The cloud state seen by the last state change event
+        private CloudState m_nCloudLastState;
+
         /// <summary>
         /// Created lazily by Singleton with no locking, so first access is expected on the UI
         /// thread; the constructor captures SynchronizationContext.Current at that moment.
@@ -1366,10 +1369,12 @@ namespace Galvira.Swat
                     // The pull may already have completed synchronously
                     switch (m_aCloud.State)
                     {
-                    // No event follows, so the wallet is not released here and m_aCloudWalletInfo
-                    // stays set; neither happens in this path.
+                    // The wallet is released here and m_aCloudWalletInfo is cleared, in case no
+                    // event follows; a completion handler that already ran has done the same.
                     case CloudState.Authorized:
                         // Successful completion. No event is generated.
+                        aWalletInfo.StopUsing();
+                        m_aCloudWalletInfo = null;
                         return CloudSyncState.Completed;
 
                     case CloudState.PullingFile:
@@ -1387,13 +1392,14 @@ namespace Galvira.Swat
                     return CloudSyncState.ASyncStarted;
                 }
 
+                aWalletInfo.StopUsing();
+                m_aCloudWalletInfo = null;
                 return CloudSyncState.Failed;
             }
             catch (Exception aException)
             {
                 App.Singleton.Logging.Exception(aException, "CloudStartPullFile");
-                // Runs only when PullFile or the state checks throw; the earlier failure returns
-                // leave the wallet in use.
+                // Runs only when PullFile or the state checks throw.
                 m_aCloudWalletInfo.StopUsing();
                 m_aCloudWalletInfo = null;
                 return CloudSyncState.Failed;
@@ -1432,6 +1438,8 @@ namespace Galvira.Swat
                     {
                     case CloudState.Authorized:
                         // Successful completion. No event is generated.
+                        aWalletInfo.StopUsing();
+                        m_aCloudWalletInfo = null;
                         return CloudSyncState.Completed;
 
                     case CloudState.PushingFile:
@@ -1449,6 +1457,8 @@ namespace Galvira.Swat
                     return CloudSyncState.ASyncStarted;
                 }
 
+                aWalletInfo.StopUsing();
+                m_aCloudWalletInfo = null;
                 return CloudSyncState.Failed;
             }
             catch (Exception aException)
@@ -1483,6 +1493,9 @@ namespace Galvira.Swat
         {
             _InvokeAction(() =>
             {
+                CloudState nPrevState = m_nCloudLastState;
+                m_nCloudLastState = m_aCloud != null ? m_aCloud.State : CloudState.None;
+
                 // A null service or State None means no service. Cached cloud files are dropped,
                 // so wallets lose their cloud links in the refresh.
                 if (m_aCloud == null || m_aCloud.State == CloudState.None)
@@ -1492,6 +1505,17 @@ namespace Galvira.Swat
                 }
 
                 OnCloudAuthorizedChanged(EventArgs.Empty);
+
+                // A service that has just become authorized, other than at the end of an
+                // operation, is asked for its file list.
+                if (m_nCloudLastState == CloudState.Authorized
+                    && nPrevState != CloudState.Authorized
+                    && nPrevState != CloudState.FindingFiles
+                    && nPrevState != CloudState.PullingFile
+                    && nPrevState != CloudState.PushingFile)
+                {
+                    CloudStartFindAllFiles();
+                }
             });
         }
 
