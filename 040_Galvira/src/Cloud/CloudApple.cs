@@ -222,6 +222,8 @@ namespace Galvira.Cloud
 			{
 				// Find the cloud file
 				CloudFile aCloudFile = _Find( _GetMetadataCloudFiles(), sLocalFilePath );
+				if( aCloudFile == null )
+					aCloudFile = new CloudFile() { FileName = Path.GetFileName( sLocalFilePath ) };
 
 				// Copy the file into the ubiquitious documents directory
 				NSError aError2 = _CopyFileCoordinatedWrite( aLocalUrl, aUbiquitousUrl );
