@@ -319,8 +319,8 @@ namespace Galvira.TORVETO {
             aQuantity.Amount            = __Round(dQuantity);
             aQuantity.QuantityType      = _ConvertQuantityUnit(aFirstTrade.ExecutedQuantity.Unit);
             var aAmount = aDetails.PostingAmount;
-            // The posting amount is the negated total, regardless of the order side.
-            aAmount.Value               = - __Round(dAmount);
+            // The posting amount is the total, negated unless the order side is sell.
+            aAmount.Value               = (aSummary.OrderSide == TorvetoBrokerOrderSide.Sell) ? __Round(dAmount) : - __Round(dAmount);
             aAmount.CurrencyCode        = aFirstTrade.ExecutedPrice.CurrencyCode;
 
             aDetails.TransactionIndicator = SecuritiesTransactionIndicator.SETT;
