@@ -2678,7 +2678,7 @@ public sealed partial class Acct : AcctChoice, IModelSubject
 
 		set
 			{
-			this.Flags |= AcctFlags.ExcludeFromTotals;
+			this.SetFlag (AcctFlags.ExcludeFromTotals, value);
 			}
 		}
 
