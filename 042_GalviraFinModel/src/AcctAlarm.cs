@@ -109,13 +109,13 @@ namespace Galvira.FinModel
 		public bool IsEnabled
 			{
 			get { return (m_nState & AcctAlarmState.Enabled) != 0; }
-			// This setter changes the flag without calling SetDirty, unlike State.
+			// This setter changes the flag through State, which calls SetDirty.
 			set
 				{
 				if ( value )
-					m_nState |= AcctAlarmState.Enabled;
+					this.State = m_nState | AcctAlarmState.Enabled;
 				else
-					m_nState &= ~AcctAlarmState.Enabled;
+					this.State = m_nState & ~AcctAlarmState.Enabled;
 				}
 			}
 
