@@ -45,14 +45,17 @@ namespace Galvira.FinModel
 
             foreach (AcctFile aFile in m_vFiles)
             {
-                // The first failing file stops the loop; files already written before it keep
-                // their Exported flag even though the output file is deleted below.
+                // The first failing file stops the loop; files are only flagged as exported once
+                // every file of the group was written.
                 if (!AcctFiles.ExportFile(aFile, aDestinationStream))
                 {
                     fSuccess = false;
                     break;
                 }
-                if (fSetExportedFlag)
+            }
+            if (fSuccess && fSetExportedFlag)
+            {
+                foreach (AcctFile aFile in m_vFiles)
                 {
                     aFile.Exported = true;
                 }
@@ -568,11 +571,8 @@ namespace Galvira.FinModel
 
                 using (FileStream aDestinationStream = File.Create(sDestinationFilePath))
                 {
-                    // The result of ExportFile is not checked, so this returns true once the
-                    // destination file was created.
-                    ExportFile(aFile, aDestinationStream);
-                    
-                    fRet = true;
+                    // This returns true only when ExportFile wrote the content successfully.
+                    fRet = ExportFile(aFile, aDestinationStream);
                 }
             }
             catch { }
