@@ -1567,6 +1567,7 @@ namespace Galvira.FinModel
             catch (Exception aExc)
             {
                 App.Singleton.Logging.Exception(aExc, nameof(AcctPaymt) + "." + nameof(AcctPaymt.CreateSepa));
+                aPaymentInitiation = null;
             }
 
             return aPaymentInitiation;
