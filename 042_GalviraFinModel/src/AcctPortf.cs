@@ -428,7 +428,7 @@ public sealed class AcctPortf : ModelCollection
 		private AcctPortfItem _FindExistingItem (AcctPortfItem aItem, AcctPortfItemState nStates)
 		{
 			foreach (AcctPortfItem vItem in this)
-				if (vItem.State == nStates)
+				if ((vItem.State & nStates) != 0)
 					if (aItem.ISIN == vItem.ISIN && aItem.Quantity == vItem.Quantity && aItem.PortfolioKey == vItem.PortfolioKey)
 						return vItem;
 
