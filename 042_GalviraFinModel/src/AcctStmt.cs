@@ -25,7 +25,7 @@ public sealed class AcctStmt : PaymtsCollection
 			decimal nValue = 0;
 			foreach (AcctStmtEntry aStmtEntry in this)
 			{
-				if (!aStmtEntry.ReadStatus)
+				if (!aStmtEntry.ReadStatus && !aStmtEntry.IsBatchSlave)
 					nValue += aStmtEntry.DecValue;
 			}
 			return nValue;
@@ -320,7 +320,10 @@ public sealed class AcctStmt : PaymtsCollection
 			RemoveObjects(vBatch);
 		}
 		else if (aMasterEntry.IsBatchSlave)
+		{
+			EndUpdate();
 			return null;
+		}
 		else
 			aMasterEntry.SetSplit(AcctStmtEntrySplit.SplitMaster, aMasterEntry.OID);
 
@@ -573,7 +576,7 @@ public sealed class AcctStmt : PaymtsCollection
 
 		base.OnFinishLoad();
 
-		// don't have to save converted legacy master entries
+		// converted legacy master entries must be saved, their legacy folder is gone
 		if (fLegacyMasterEntriesLoaded)
 			SetDirty(false);
 
