@@ -1148,11 +1148,11 @@ namespace Galvira.FinModel
 			}
 
 			// Categories are left out of the hash. Filters that are equal still get equal hashes,
-			// because Equals checks every field used here.
-			return (__GetHashCode(m_sFilterName) ^ (int) m_nPeriod
-				^ m_tMinDate.GetHashCode() ^ m_tMaxDate.GetHashCode()
+			// because the hash uses the same property values that Equals compares.
+			return (__GetHashCode(this.FilterName) ^ (int) m_nPeriod
+				^ this.MinDate.GetHashCode() ^ this.MaxDate.GetHashCode()
 				^ (int) m_nAmountFilter
-				^ m_nMinAmount.GetHashCode() ^ m_nMaxAmount.GetHashCode()
+				^ this.MinAmount.GetHashCode() ^ this.MaxAmount.GetHashCode()
 				^ __GetHashCode(m_sSearch) ^ m_nFlagBits
 				^ (int) m_nTranCode ^ (m_fUnreadOnly ? 1 : 0));
 		}
