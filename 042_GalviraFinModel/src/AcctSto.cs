@@ -62,9 +62,12 @@ namespace Galvira.FinModel
 				m_nPeriodLen					= aAcctSto.m_nPeriodLen;
 				m_nExecDay						= aAcctSto.m_nExecDay;
 				m_tFinalScheduledDate = aAcctSto.m_tFinalScheduledDate;
-				// The clone copies the source's stored next date and returns before recalculating
-				// it.
-				this.m_tNextScheduledDate = aAcctSto.m_tNextScheduledDate;
+				// The clone copies a local source's stored next date, and calculates its own next
+				// date when the source keeps none.
+				if (aAcctSto.IsLocal)
+					this.m_tNextScheduledDate = aAcctSto.m_tNextScheduledDate;
+				else
+					this._ResetNextScheduledDate();
 				return;
 			}
 			else if (aAcctStmtEntry != null)
