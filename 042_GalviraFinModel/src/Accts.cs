@@ -163,7 +163,7 @@ namespace Galvira.FinModel
                             // Without this check, an account whose IBAN and number were both empty
                             // would match any input through the wildcard checks above. At least
                             // one identifier must actually agree.
-                            if ((aSwiftAcct.IBAN == aAcct.IBAN) || Model.SameAcctNo(aSwiftAcct.AccountNumber, aAcct.AcctNo))
+                            if ((!String.IsNullOrEmpty(aSwiftAcct.IBAN) && (aSwiftAcct.IBAN == aAcct.IBAN)) || Model.SameAcctNo(aSwiftAcct.AccountNumber, aAcct.AcctNo))
                             {
                                 if (String.IsNullOrEmpty(aSwiftAcct.BIC) || String.IsNullOrEmpty(aAcct.BIC) || Model.SameBIC(aSwiftAcct.BIC, aAcct.BIC))
                                 {
