@@ -307,7 +307,7 @@ namespace Galvira.FinModel
             {
                 // The partner's OID is searched in every statement account; the entry's own
                 // account is included because the OID alone does not name the account.
-                AcctStmtEntry aCrossStmEntry = (AcctStmtEntry)aAcct.Stmt.FindObject(nCrossEntryOID);
+                AcctStmtEntry aCrossStmEntry = (AcctStmtEntry)aAcct.Stmt?.FindObject(nCrossEntryOID);
                 if (aCrossStmEntry != null)
                 {
                     aCrossStmEntry.CrossEntryOID = 0;
@@ -976,7 +976,7 @@ namespace Galvira.FinModel
 
             // Scan for remaining numbers with two decimal places: "12,34"
             //
-            __DoReg(@"[ +-]*(\b\d{1,3}(?:[.,]\d{3})*[.,]\d{2}\b)(?!%|\s%|\s\s%|.)", "_GetAmounts.RemainingValues"); // Remaining values with 2 decimals
+            __DoReg(@"[ +-]*(\b\d{1,3}(?:[.,]\d{3})*[.,]\d{2}\b)(?!%|\s%|\s\s%|[.,]\d)", "_GetAmounts.RemainingValues"); // Remaining values with 2 decimals
 			
 			
             // Scan for 4-digit amounts
