@@ -386,7 +386,7 @@ namespace Galvira.FinModel
 			{
 				AcctPaymts aPaymts = aPaymt.Paymts;
 
-				if (vModified.Add(aPaymts))
+				if (aPaymts != null && vModified.Add(aPaymts))
 					aPaymts.BeginUpdate();
 			}
 
