@@ -984,11 +984,20 @@ namespace Galvira.FinModel
 
 		public override int GetHashCode()
 		{
+			if (m_nPseudoCategory != PseudoCategories.None)
+			{
+				return (int)m_nPseudoCategory;
+			}
 			if (m_sFullName == null)
 			{
 				return 0;
 			}
-			return m_sFullName.GetHashCode();
+			int nHash = 17;
+			foreach (char ch in m_sFullName)
+			{
+				nHash = unchecked(nHash * 31 + char.ToUpper(ch));
+			}
+			return nHash;
 		}
 
 		public override bool Equals(object aObject)
