@@ -62,7 +62,18 @@ namespace Galvira.FinModel
             int nDelay = (int)aTimeDelta.TotalMilliseconds + 1000;
             // A period of -1 makes this a one-shot timer, which is re-armed on each callback to
             // follow clock changes.
-            m_aTimer.Change(nDelay, -1);
+            Timer aTimer = m_aTimer;
+            if (aTimer == null)
+            {
+                return;
+            }
+            try
+            {
+                aTimer.Change(nDelay, -1);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         //------------------------------------------------------------------------------------------------------------------
