@@ -35,10 +35,10 @@ private static System.Text.Encoding g_aEncoding = System.Text.Encoding.GetEncodi
 const string PREAMBLE_V1 = "Galvira.FinBanks.dat\r\n";
 const string PREAMBLE_V2 = "Galvira.FinBanks.002\r\n";
 /// <summary>
-/// Both preambles are 23 characters plus the trailing "\n", giving 24 bytes; keep this in step with
+/// Both preambles are 20 characters plus the trailing "\r\n", giving 22 bytes; keep this in step with
 /// the constants above.
 /// </summary>
-const int PREAMBLE_LENGTH = 24;
+const int PREAMBLE_LENGTH = 22;
 
 // Methods:
 
