@@ -89,9 +89,15 @@ namespace Galvira.Qif
          if (m_nState == QifReaderState.EndOfText)
             throw new InvalidOperationException();
 
-         // Peek decides between header and record without consuming; blank lines before a header
-         // would route to the record path.
+         // Peek decides between header and record without consuming; empty lines are skipped
+         // first so a header after them is still seen.
          int nNextChar = m_aTextReader.Peek();
+         while (nNextChar == '\r' || nNextChar == '\n')
+         {
+            m_aTextReader.ReadLine();
+            m_nLine++;
+            nNextChar = m_aTextReader.Peek();
+         }
 
          if (nNextChar < 0)
             m_nState = QifReaderState.EndOfText;
