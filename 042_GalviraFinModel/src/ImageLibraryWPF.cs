@@ -25,7 +25,7 @@ namespace Galvira.FinModel
         /// </summary>
         public override BitmapSource ReadImage(System.IO.Stream aStream)
         {
-            PngBitmapDecoder aDecoder = new PngBitmapDecoder(aStream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+            PngBitmapDecoder aDecoder = new PngBitmapDecoder(aStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             BitmapFrame aFrame = aDecoder.Frames[0];
             BitmapSource aImage = aFrame;
 
@@ -40,8 +40,8 @@ namespace Galvira.FinModel
                 int nStride = (aFrame.Format.BitsPerPixel * nWidth + 7) / 8;
 
                 byte[] px = new byte[nStride * nHeight];
-                // With BitmapCacheOption.Default the pixels are copied here while the stream is
-                // still open.
+                // With BitmapCacheOption.OnLoad the pixels are already cached when they are
+                // copied here.
                 aFrame.CopyPixels(px, nStride, 0);
 
                 aImage = BitmapSource.Create(nWidth, nHeight,
