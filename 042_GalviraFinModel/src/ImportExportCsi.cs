@@ -97,16 +97,19 @@ namespace Galvira.FinModel
       switch (nSupports) {
         case ImportExportSupports.ImportStmt:
         case ImportExportSupports.NeedStmt:
+        case ImportExportSupports.NeedStmt & ImportExportSupports.AnyExport:
           C = "Ntry";
           break;
 
         case ImportExportSupports.ImportPayees:
+        case ImportExportSupports.ExportPayees:
         case ImportExportSupports.ImportPayees |
         ImportExportSupports.ExportPayees:
           C = "Payee";
           break;
 
         case ImportExportSupports.ImportPayers:
+        case ImportExportSupports.ExportPayers:
         case ImportExportSupports.ImportPayers |
         ImportExportSupports.ExportPayers:
           C = "Payer";
@@ -114,16 +117,19 @@ namespace Galvira.FinModel
 
         case ImportExportSupports.ImportPaymts:
         case ImportExportSupports.NeedPaymts:
+        case ImportExportSupports.NeedPaymts & ImportExportSupports.AnyExport:
           C = "Paymt";
           break;
 
         case ImportExportSupports.ImportInvoices:
+        case ImportExportSupports.ExportInvoices:
         case ImportExportSupports.ImportInvoices |
         ImportExportSupports.ExportInvoices:
           C = "Invc";
           break;
 
         case ImportExportSupports.ImportPortfItems:
+        case ImportExportSupports.ExportPortfItems:
         case ImportExportSupports.ImportPortfItems |
         ImportExportSupports.ExportPortfItems:
           C = "PortfItem";
