@@ -50,8 +50,8 @@ public class ImportExportMT536 : ImportExportMT5xx
 		modelTxn.Name = aSwiftFin.Security.Description.Join(" ");   
 		modelTxn.Quantity = aSwiftDetails.PostingQuantity.Amount;
 		modelTxn.QuantityType = aSwiftDetails.PostingQuantity.QuantityType;
-		// Settlement date is turned into local time before it is stored.
-		modelTxn.SettlementDate = aSwiftDetails.EffectiveSettlementDate.Date.ToLocalTime();
+		// Settlement date is stored as the plain calendar date, without a timezone shift.
+		modelTxn.SettlementDate = aSwiftDetails.EffectiveSettlementDate.Date;
 		// Amounts and accrued days are kept as absolute values; the sign is carried by the
 		// receive/deliver direction instead.
 		modelTxn.SettlementAmount = Math.Abs(aSwiftDetails.PostingAmount.Value);
