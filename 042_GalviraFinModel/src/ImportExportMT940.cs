@@ -67,7 +67,7 @@ namespace Galvira.FinModel
                 // When no entry is booked, the closing balance stays as the statement constructor
                 // set it from aOpeningBalance.
                 oStatement.ClosingBalance = new SwiftBalance(oLastEntry.EntryBalance, aAcct.CurrencyCode, oLastEntry.EntryDate);
-                oStatement.OpeningBalance = new SwiftBalance(oLastEntry.EntryDayBalance - dValueChange, aAcct.CurrencyCode, vStmtEntries[0].EntryDate);
+                oStatement.OpeningBalance = new SwiftBalance(oLastEntry.EntryBalance - dValueChange, aAcct.CurrencyCode, vStmtEntries[0].EntryDate);
             }
 
             // The SwiftWriter is disposed right after writing, before the result is returned.
