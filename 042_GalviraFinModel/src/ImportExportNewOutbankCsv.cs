@@ -244,9 +244,8 @@ namespace Galvira.FinModel
 
         private bool _IsGermanHeadings(CsvFile aFile)
         {
-            // The German date heading must appear after the first column. A match at index 0
-            // counts as English.
-            return aFile.IndexOf(g_vGerman[Columns.EntryDate]) > 0;
+            // The German date heading may appear in any column, including the first.
+            return aFile.IndexOf(g_vGerman[Columns.EntryDate]) >= 0;
             
         }
     }
