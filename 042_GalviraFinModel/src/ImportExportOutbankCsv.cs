@@ -257,7 +257,7 @@ namespace Galvira.FinModel
             int nPurpose1 = aCsv.File.IndexOf("Verwendungszweck_1");
             // Scans backwards for the last non-blank purpose column so trailing blanks are
             // dropped; blanks before it are kept to keep line positions.
-            for(nPurposeLines = 14; nPurposeLines > 0; nPurposeLines--)
+            for(nPurposeLines = nPurpose1 >= 0 ? 14 : 0; nPurposeLines > 0; nPurposeLines--)
             {
                 if(Model.Trim(aCsv[nPurpose1 + nPurposeLines - 1]) != null)
                 {
