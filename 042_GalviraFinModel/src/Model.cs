@@ -415,10 +415,16 @@ public partial class Model : IModelSubject
         {
             var aModel = (Model)p;
             // BeginUpdate/EndUpdate batch the callback's changes into at most one Changed event.
-            // If fn throws, EndUpdate is skipped and the counter stays raised.
+            // EndUpdate runs even if fn throws, so the counter is always lowered again.
             aModel.BeginUpdate();
-            fn(aModel);
-            aModel.EndUpdate();
+            try
+            {
+                fn(aModel);
+            }
+            finally
+            {
+                aModel.EndUpdate();
+            }
         }, this);
     }
 
@@ -1459,8 +1465,8 @@ public partial class Model : IModelSubject
             if (aAcct != null && !Model.MatchSepaAcct(aSepaStmt.Account, aAcct))
                 continue;
             // camt.052 intraday reports use today as the lower date bound with no upper bound,
-            // mark every detailed entry as pending and drop entries that duplicate ones already in
-            // the list.
+            // mark every entry as pending and drop entries that duplicate ones already in the
+            // list.
             ConvertCamtStmt(aSepaStmt, vAcctStmtEntries, DateTime.Today, DateTime.MinValue, true, true); // true = Pending TransactionCode, skip duplicates
         }
     }
@@ -1501,9 +1507,10 @@ public partial class Model : IModelSubject
             else // One camt entry => One transaction
             {
                 AcctStmtEntry aAcctStmtEntry = new AcctStmtEntry(this);
-                // Without transaction details one camt entry becomes one statement entry, and
-                // fForcePending is not applied on this path.
+                // Without transaction details one camt entry becomes one statement entry.
                 aAcctStmtEntry.LoadCamtEntry(aCamtStmt, aSepaStmtEntry);
+                if (fForcePending)
+                    aAcctStmtEntry.BookingStatus = AcctStmtEntryStatus.Pending;
                 vAcctStmtEntriesNew.Add(aAcctStmtEntry);
             }
         }
