@@ -215,6 +215,19 @@ namespace Galvira.FinModel
                 }
                 m_aSubFile = null;
             }
+            if (m_aModel != null)
+            {
+                try
+                {
+                    m_aModel.WalletFile.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    var app = App.Singleton;
+                    app.Logging.Exception(ex, nameof(ModelConsole) + "." + nameof(Dispose) + "()");
+                }
+                m_aModel = null;
+            }
             m_vAccts = null;
             m_tExportFrom = SwiftDate.NullDate;
             m_tExportTo = SwiftDate.NullDate;
@@ -1085,6 +1098,10 @@ namespace Galvira.FinModel
             // Accounts are searched in GetAccts order, and the first account holding the OID wins.
             foreach(Acct aAcct in m_aModel.Accts.GetAccts())
             {
+                if (aAcct.Files == null)
+                {
+                    continue;
+                }
                 aFile = (AcctFile)aAcct.Files.FindObject(nOID);
                 if (aFile != null)
                 {
