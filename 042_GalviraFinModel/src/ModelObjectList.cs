@@ -100,6 +100,8 @@ namespace Galvira.FinModel
 			HashSet<ModelCollection> vUpdatedCollections = new HashSet<ModelCollection>();
 
 			Model aModel = null;
+			try
+			{
 			foreach (ModelObject aMob in vModelObjects)
 			{
 				// The model is taken from the first object only, on the assumption that all
@@ -119,10 +121,12 @@ namespace Galvira.FinModel
 					aParent.BeginUpdate();
 				}
 
-				// If the action throws, the EndUpdate calls below are skipped and the started
-				// updates stay open.
+				// If the action throws, the EndUpdate calls below still run in the finally block.
 				fnAction(aMob);
 			}
+			}
+			finally
+			{
 
 			// Collections are ended before the model, reversing the order in which they were
 			// begun.
@@ -133,6 +137,7 @@ namespace Galvira.FinModel
 
 			// Null only if the sequence was empty, in which case BeginUpdate was never called.
 			aModel?.EndUpdate();
+			}
 		}
 
 		public void ForEach(ModelObjectAction fnAction)
