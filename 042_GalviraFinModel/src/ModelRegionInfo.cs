@@ -110,7 +110,7 @@ namespace Galvira.FinModel
             // into the sorted list so that later lookups find it.
             if (g_aDefaultCurrency == null)
             {
-                g_aDefaultCurrency = new AcctCurrencyInfo(EURO_CURRENCYCODE, EURO_CURRENCYSYMBOL, EURO_CURRENCYNAME, EURO_CURRENCYDECIMALS, AcctCurrencyTypes.Active, null); // Fallback
+                g_aDefaultCurrency = new AcctCurrencyInfo(EURO_CURRENCYCODE, EURO_CURRENCYNAME, EURO_CURRENCYSYMBOL, EURO_CURRENCYDECIMALS, AcctCurrencyTypes.Active, null); // Fallback
                 _AddCurrency(g_aDefaultCurrency);
             }
             // Load default country
