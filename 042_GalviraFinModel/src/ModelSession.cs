@@ -417,6 +417,10 @@ public sealed class ModelSession {
         Acct[] a_aAccts = m_aModel.Accts.GetAccts(AcctTypes.All, true, true, AcctFlags.Hide);
         int n_nIndexAnchor = System.Array.IndexOf(a_aAccts, m_aAnchorAcct);
         int n_nIndexTarget = System.Array.IndexOf(a_aAccts, (Acct)aChoice);
+        if (n_nIndexAnchor < 0 || n_nIndexTarget < 0) {
+            this._SetAcctChoice(aChoice);
+            return true;
+        }
         // The bounds are swapped so the loop always runs upward. For example anchor 5 and target 2
         // select indices 2 through 5.
         if (n_nIndexTarget < n_nIndexAnchor) {
