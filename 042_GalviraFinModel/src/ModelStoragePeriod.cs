@@ -246,8 +246,8 @@ namespace Galvira.FinModel
     /// </summary>
     public override bool Equals(object obj)
       {
-      // The unboxing cast throws on null or on an object of another type rather than returning
-      // false.
+      // Null or an object of another type is never equal to this one.
+      if (!(obj is ModelStoragePeriod)) return false;
       ModelStoragePeriod anotherObj = (ModelStoragePeriod) obj;
       return (this.m_nUnit == anotherObj.m_nUnit) && (this.m_nCount == anotherObj.m_nCount);
       }
