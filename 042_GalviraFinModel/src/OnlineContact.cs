@@ -2168,6 +2168,7 @@ namespace Galvira.FinModel
             catch ( Exception x )
             {
                 App.Singleton.Logging.Exception( x, "ExternalizeKeyFile" );
+                sResult = x.Message;
             }
 
             return sResult;
@@ -2184,6 +2185,7 @@ namespace Galvira.FinModel
             catch ( Exception x )
             {
                 App.Singleton.Logging.Exception( x, "InternalizeKeyFile" );
+                sResult = x.Message;
             }
 
             return sResult;
