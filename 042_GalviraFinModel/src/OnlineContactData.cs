@@ -134,10 +134,9 @@ namespace Galvira.FinModel {
         //----------------------------------------------------------------------------------
         protected override void OnReadXml(XmlReader aXmlReader) {
             // Fields are reset first so elements absent from the file end up null rather than
-            // keeping earlier values. CountryCode is not reset here and is never written or read
-            // back by itself; a stored CountryCode element falls to the default case and lands in
-            // the attributes.
+            // keeping earlier values.
             m_sContactName = null;
+            m_sCountryCode = null;
             m_sBankCode = null;
             m_sUserID = null;
             m_sCustomerID = null;
@@ -153,6 +152,9 @@ namespace Galvira.FinModel {
                 switch (sElementName) {
                     case "ContactName" :
                         m_sContactName = sContent;
+                        break;
+                    case "CountryCode" :
+                        m_sCountryCode = sContent;
                         break;
                     case "BankCode" :
                         m_sBankCode = sContent;
@@ -184,6 +186,9 @@ namespace Galvira.FinModel {
             // Null fields are omitted, matching the reader, which leaves omitted fields null.
             if (m_sContactName != null) {
                 aXmlWriter.WriteElementString("ContactName", m_sContactName);
+            }
+            if (m_sCountryCode != null) {
+                aXmlWriter.WriteElementString("CountryCode", m_sCountryCode);
             }
             if (m_sBankCode != null) {
                 aXmlWriter.WriteElementString("BankCode", m_sBankCode);
