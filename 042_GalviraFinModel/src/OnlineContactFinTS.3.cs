@@ -440,7 +440,10 @@ namespace Galvira.FinModel
                     foreach (var aOrderInfo in aOrderList.OrderInfos)
                     {
                         AcctPayCheck aPayCheck = _ConvertOrderInfo(aAcct, aOrderInfo);
-                        vPayChecks.Add(aPayCheck);
+                        if (null != aPayCheck)
+                        {
+                            vPayChecks.Add(aPayCheck);
+                        }
                     }
                 }
             }
@@ -601,8 +604,8 @@ namespace Galvira.FinModel
                         xOrderDetails.SignerInfos.Add(xSignerInfo);
                         break;
                     case 2: // rejection
-                        // An order with any rejection is dropped entirely. The caller still adds
-                        // the returned null to its list.
+                        // An order with any rejection is dropped entirely. The caller skips the
+                        // returned null.
                         return null;
                     case 3: // signature required
                         ++nNumSigRequired;
