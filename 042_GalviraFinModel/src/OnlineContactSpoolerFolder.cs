@@ -743,7 +743,7 @@ namespace Galvira.FinModel
 
             // - If the spooler was not executed recently, run it now and
             //   fetch its result again.
-            if ((DateTime.Today - tLastExecuted).TotalHours > 1)
+            if ((DateTime.Now - tLastExecuted).TotalHours > 1)
             {
                 EbicsFileSpooler aSpooler = new EbicsFileSpooler(m_aSpoolerFolder, m_aSpoolerFolder.GetContactFolder(), null);
                 aSpooler.Execute();
@@ -775,8 +775,8 @@ namespace Galvira.FinModel
             OnlineDocketIcon nDocketIcon = OnlineDocketIcon.None;
             OnlineContactResult nRetVal = OnlineContactResult.SuccessContinue;
 
-            // Also measured against midnight: a last run more than 48 hours before today is
-            // reported as an error, but the session continues.
+            // Measured against midnight: a last run more than 48 hours before today is reported
+            // as an error, but the session continues.
             if ((DateTime.Today - tTimeLocal).TotalHours > 48)
             {
                 nDocketIcon = OnlineDocketIcon.Error;
