@@ -45,8 +45,7 @@ namespace Galvira.FinModel
 
         public static ModelDocument CreateReport(AcctPaymt aMasterPaymt)
         {
-            // The split section below is skipped when the batch is null or empty; the summary
-            // count is read before that check.
+            // The split section below is skipped when the batch is null or empty.
             PaymtBatch<Paymt> aBatchSlaves = aMasterPaymt.GetBatch<Paymt>();
 
             string sOrderType = OutboxOrderTypeConverter.GetOrderTypeText(aMasterPaymt.DeriveOrderType());
@@ -61,7 +60,7 @@ namespace Galvira.FinModel
 
             // Section: Summary
             aReport.AddSubHeader(Txt.Get("OrderMultIntRemitt_SummarySubHeader"));
-            aReport.AddDictionaryEntry(Txt.Get("OrderMultIntRemitt_Count"), aBatchSlaves.Count.ToString());
+            aReport.AddDictionaryEntry(Txt.Get("OrderMultIntRemitt_Count"), (aBatchSlaves != null ? aBatchSlaves.Count : 0).ToString());
             aReport.AddDictionaryEntry(Txt.Get("OrderMultIntRemitt_TotalAmount"), ModelAmount.FormatCurrency(aMasterPaymt.Amount, aMasterPaymt.CurrencyCode));
 
             // Section: Date to be Executed
