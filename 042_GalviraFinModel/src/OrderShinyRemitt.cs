@@ -69,10 +69,9 @@ namespace Galvira.FinModel
 		public bool ReadOnly { get { return m_fReadOnly; } set { m_fReadOnly = value; } }
 		public bool PriorityOrder { get { return m_fPriorityOrder; } set { m_fPriorityOrder = value; } }
 		/// <summary>
-		/// The setter ignores the value and always sets true, so instant payment can be switched on
-		/// but never off.
+		/// Requests an instant payment; it can be switched on and off.
 		/// </summary>
-		public bool InstPaymt { get { return m_fInstPaymt; } set { m_fInstPaymt = true; } } // Only converts in one direction.
+		public bool InstPaymt { get { return m_fInstPaymt; } set { m_fInstPaymt = value; } }
 		public Acct OrderingCustAcct { get { return m_aOrderingCustAcct; } set { m_aOrderingCustAcct = value; } }
 		public string PayeeName { get { return m_sPayeeName; } set { m_sPayeeName = value; } }
 		public SepaIBAN PayeeIBAN { get { return m_tPayeeIBAN; } set { m_tPayeeIBAN = value; } }
