@@ -155,7 +155,7 @@ namespace Galvira.FinModel
 				// The type prefix is added only when the text does not already start with it, so a
 				// text that already carries it is not prefixed twice.
 				string sOrderPrefix = OrderTypeText + ": ";
-				string sText = m_sOrderText;
+				string sText = m_sOrderText ?? string.Empty;
 				if (!sText.StartsWith(sOrderPrefix))
 				{
 					sText = sOrderPrefix + sText;
