@@ -1130,9 +1130,8 @@ namespace Galvira.FinModel
         {
             AcctStmtEntryList aEntries = new AcctStmtEntryList(WorldInfo.DefaultCurrencyCode);
 
-            // A valid IBAN is required before any search starts, but entries are matched on the
-            // domestic account number. With a null account number, only entries whose payee
-            // account number is also null match.
+            // A valid IBAN is required before any search starts. Entries are matched on the IBAN,
+            // or on the domestic account number when the payee has one.
             if (SepaIBAN.IsValid(m_sIBAN))
             {
                 foreach (Acct aAcct in this.Model.Accts.GetAccts(AcctTypes.Stmt, true, true, AcctFlags.None))
@@ -1143,7 +1142,8 @@ namespace Galvira.FinModel
                         // once, through its parent.
                         if ((aEntry.Split & AcctStmtEntrySplit.Slave) == 0)
                         {
-                            if (aEntry.PayeePayerAcctNo == m_sAcctNo)
+                            if ((aEntry is IPaymtTemplate aTemplate && aTemplate.IBAN == m_sIBAN)
+                                || (m_sAcctNo != null && aEntry.PayeePayerAcctNo == m_sAcctNo))
                                 aEntries.InsertStmtEntry(aEntry);
                         }
                     }
