@@ -39,7 +39,7 @@ namespace Galvira.FinModel
         /// </summary>
         public static Payer[] FilterPayers(Payer[] vPayers, string sFilter)
         {
-            List<Payer> vFilteredPayers = new List<Payer>(vPayers.Length);
+            List<Payer> vFilteredPayers = new List<Payer>(vPayers != null ? vPayers.Length : 0);
 
             if (sFilter != null)
                 sFilter = Model.Trim(sFilter.ToLowerInvariant());
