@@ -41,7 +41,7 @@ public static class PaymtGrabPhotoMatch
       // 12345, so larger amounts sort ahead; an explicit confidence is kept as given.
       if(nConfidence == CONFIDENCE_NORMAL)
          // derive confidence from the amount in cents, so larger amounts rank first
-         nConfidence = (int)(nAmount * 100);
+         nConfidence = (int)Math.Max(Math.Min(nAmount * 100, int.MaxValue), int.MinValue);
       // The exact decimal is kept as context, since the match text is rounded for display.
       object aMatchContext = nAmount;
       return new TextRecogMatch(aElement, nConfidence, sMatchingText, aMatchContext);
@@ -175,7 +175,7 @@ public class PaymtGrabPhoto
   {
    private const string REGEX_NUMBER = "(?:[ \\-]?NR\\.?|[ \\-]?NUMMER)";
    private const string REGEX_CLIENTNO = "^KUNDEN?(?:[ \\-]?NR\\.?|[ \\-]?NUMMER)?\\s*:?";
-   private const string REGEX_INVOICENO = "^(?:RECHNUNGS?|RE|RG)(?:[ \\-]?NR\\.?|[ \\-]?NUMMER)?\\s*:?";
+   private const string REGEX_INVOICENO = "^(?:RECHNUNGS?|RE|RG)(?:[ \\-]?NR\\.?|[ \\-]?NUMMER)?\\s*:?(?!\\p{L})";
    private const string REGEX_LEGALNAMES = "(?:KG|KGaA|GmbH|AG|oHG|e\\.\\s?K\\.|eK|e\\.\\s?V\\.|eV|e\\.\\s?G\\.|eG|GbR|PartG|SCE|SPE|SE|UG|Inc\\.?|Ltd\\.?)";
    private static readonly Regex g_aInvoiceNoRegex = new Regex(REGEX_INVOICENO, RegexOptions.IgnoreCase);
    private static readonly Regex g_aClientNoRegex = new Regex(REGEX_CLIENTNO, RegexOptions.IgnoreCase);
