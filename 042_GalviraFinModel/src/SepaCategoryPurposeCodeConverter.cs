@@ -30,9 +30,9 @@ namespace Galvira.FinModel
 
         public static string[] GetAllCodes()
         {
-            // Only CORT and INTC have their own text; every code listed here gets the unknown text
+            // Only CORT and INTC have their own text; every other code listed here gets the unknown text
             // in its description.
-            return new string[] { "CHAR", "BONU", "SALA", "CBFF", "CBFR" };
+            return new string[] { "CORT", "INTC", "CHAR", "BONU", "SALA", "CBFF", "CBFR" };
         }
 
         public static string[] GetAllDescriptions()
