@@ -61,11 +61,11 @@ namespace Galvira.FinModel
 						case SupaRecordType.Ntry:
 							return true;
 						case SupaRecordType.Invc:
-							return !ModelOEM.NoOrders && !ModelOEM.NoPayees;
+							return !ModelOEM.NoOrders && !ModelOEM.NoInvoices;
 						case SupaRecordType.Payer:
 							return !ModelOEM.NoPayers;
 						case SupaRecordType.Payee:
-							return !ModelOEM.NoInvoices;
+							return !ModelOEM.NoPayees;
 					}
 				}
 
