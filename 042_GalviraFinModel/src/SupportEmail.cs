@@ -498,8 +498,8 @@ namespace Galvira.FinModel
 		private static byte[] DecryptRSA(byte[] vbAESKey, CryRSA aPrivateKey)
 		{
 			CryKeyExchangeZeroPad tKeyExchange = new CryKeyExchangeZeroPad(aPrivateKey);
-			byte[] vbKey = tKeyExchange.DecodeKey(vbAESKey);
-			return tKeyExchange.Decrypt(vbKey);
+			byte[] vbKey = tKeyExchange.Decrypt(vbAESKey);
+			return tKeyExchange.DecodeKey(vbKey);
 		}
 
 		private static bool IsZipData(byte[] vData)
