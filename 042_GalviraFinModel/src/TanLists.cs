@@ -729,10 +729,12 @@ namespace Galvira.FinModel
     public void StoreTanList(TanList aTanList)
       {
       // make unique filename
-      String sFilename = DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml";
-      aTanList.SaveAs("TanLists" + Path.DirectorySeparatorChar + sFilename);
-
-      Add(aTanList);
+      String sFilename = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" +
+        Guid.NewGuid().ToString("N") + ".xml";
+      if (aTanList.SaveAs("TanLists" + Path.DirectorySeparatorChar + sFilename))
+        {
+        Add(aTanList);
+        }
       }
     //----------------------------------------------------------------------
     public void DeleteTanList(TanList aTanList)
