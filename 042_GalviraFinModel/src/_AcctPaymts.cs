@@ -150,7 +150,17 @@ public sealed class AcctPaymts : PaymtsCollection
 				PaymtBatch<AcctPaymt>vBatch = vMaster.GetBatch<AcctPaymt>();
 
 				if (vBatch.Count == 0)
+				{
 					vMaster.Remove();
+
+					if (vMaster.State == AcctPaymtState.OutboxRemitt)
+					{
+						OutboxOrder		vOrder = vMaster.OutboxOrder;
+
+						if (vOrder != null && vOrder.State == OutboxOrderState.Active)
+							vOrder.Remove();
+					}
+				}
 				else
 					vBatch.UpdateBatchMaster();
 			}
