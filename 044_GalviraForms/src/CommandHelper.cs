@@ -74,6 +74,9 @@ namespace Galvira.Forms
 		{
 			{ CommandShortcutKey.Tab, WPFI.Key.Tab },
 			{ CommandShortcutKey.Delete, WPFI.Key.Delete },
+			{ CommandShortcutKey.OemComma, WPFI.Key.OemComma },
+			{ CommandShortcutKey.OemMinus, WPFI.Key.OemMinus },
+			{ CommandShortcutKey.OemPlus, WPFI.Key.OemPlus },
 
 			{ CommandShortcutKey.D0 , WPFI.Key.D0 },
 			{ CommandShortcutKey.D1 , WPFI.Key.D1 },
