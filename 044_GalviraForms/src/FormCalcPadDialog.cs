@@ -227,7 +227,7 @@ namespace Galvira.Forms
 					break;
 
 				case Keycode.Period:
-					_EnterChar(",");
+					_EnterChar(FormAmount.NumberFormat.NumberDecimalSeparator);
 					e.Handled = true;
 					break;
 
