@@ -257,11 +257,11 @@ namespace Galvira.Forms
 
             if (sValue != null && sValue.Length >= 10)
             {
-                // The provider is null, so the current culture's calendar applies. The exact
+                // The invariant culture fixes the Gregorian calendar. The exact
                 // pattern still fixes the digit layout.
                 DateTime.TryParseExact(
                     sValue.Substring(0, 10), "yyyy-MM-dd",
-                    null, DateTimeStyles.AssumeLocal,
+                    CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal,
                     out tDate);
             }
 
@@ -276,7 +276,7 @@ namespace Galvira.Forms
             }
             else
             {
-                return tDate.ToString("yyyy-MM-dd");
+                return tDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             }
         }
 
