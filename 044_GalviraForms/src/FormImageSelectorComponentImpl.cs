@@ -75,6 +75,14 @@ namespace Galvira.Forms
 		}
 
 		//**********************************************
+		protected override void OnImagesChanged(EventArgs e)
+		//**********************************************
+		{
+			_ReloadComboBox();
+			base.OnImagesChanged(e);
+		}
+
+		//**********************************************
 		private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		//**********************************************
 		{
