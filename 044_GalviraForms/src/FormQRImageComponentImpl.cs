@@ -4,6 +4,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using System.Runtime.InteropServices;
 
 using Galvira.AppBase;
 using ZXing;
@@ -97,11 +98,24 @@ BarcodeWriter aBarcodeWriter = new BarcodeWriter();
 aBarcodeWriter.Format = BarcodeFormat.QR_CODE;
 aBarcodeWriter.Options = aOptions;
 
-var hBitmap = aBarcodeWriter.Write(sQRCode).GetHbitmap();
-
+using (var aBitmap = aBarcodeWriter.Write(sQRCode))
+{
+var hBitmap = aBitmap.GetHbitmap();
+try
+{
 // Int32Rect.Empty copies the whole bitmap.
 return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+}
+finally
+{
+DeleteObject(hBitmap);
+}
+}
 		}
+
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		private static ErrorCorrectionLevel _GetErrorCorrectionLevel(string sQRCodeErrorCorrectionLevel)
 		{
