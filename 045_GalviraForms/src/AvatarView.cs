@@ -165,6 +165,13 @@ namespace Galvira.Forms
 					internRect = new CGRect(aRect.X + ((aRect.Width - m_aImage.Size.Width) / 2),
 						aRect.Y + ((aRect.Height - m_aImage.Size.Height) / 2),
 						m_aImage.Size.Width, m_aImage.Size.Height);
+				} else if (this.m_aNSImageScale == NSImageScale.ProportionallyUpOrDown) {
+					nfloat fScale = (nfloat)Math.Min (aRect.Width / m_aImage.Size.Width, aRect.Height / m_aImage.Size.Height);
+					nfloat fImageWidth = m_aImage.Size.Width * fScale;
+					nfloat fImageHeight = m_aImage.Size.Height * fScale;
+					internRect = new CGRect(aRect.X + ((aRect.Width - fImageWidth) / 2),
+						aRect.Y + ((aRect.Height - fImageHeight) / 2),
+						fImageWidth, fImageHeight);
 				}
 				m_aImage.Draw (internRect, new CGRect (CGPoint.Empty, m_aImage.Size), 
 					NSCompositingOperation.SourceOver, 1.0f);
