@@ -165,7 +165,7 @@ namespace Galvira.Forms.Elements
 			set {
 				m_aBackgroundColor = value;
 				_BigSurBorder();
-				NeedsToDraw(Bounds);
+				SetNeedsDisplayInRect( Bounds );
 			}
 		}
 
