@@ -263,7 +263,7 @@ namespace Galvira.Forms
         protected override void OnPrimaryTextChanged(EventArgs e)
         {
            
-            m_aButtonView.Title = PrimaryText;
+            m_aButtonView.Title = PrimaryText ?? String.Empty;
 
             // Text  changed so we need to redo the size of the button
             // The following call corrects this
