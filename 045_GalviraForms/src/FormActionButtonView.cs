@@ -58,9 +58,9 @@ namespace Galvira.Forms
             }
             set
             {
-                // The tinted cache is not cleared here, so a tinted image built earlier keeps
-                // being drawn until Style changes.
+                // The tinted cache is cleared so the tinted image is rebuilt from the new source.
                 m_aImageSource = value;
+                m_aTintedImage = null;
 
                 ControlView.SetNeedsDisplayInRect(ControlView.Bounds);
             }
