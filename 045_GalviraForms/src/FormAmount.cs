@@ -156,12 +156,18 @@ public static class FormAmount
 
 				int tMaxDecimal = 0;
 				char chSeperator = '\0';
-				for (int i = sAmount.Length - 1; i >= 0; i--)
+				// trailing currency signs and spaces are not part of the number
+				int nEnd = sAmount.Length;
+				while (nEnd > 0 && (sAmount[nEnd - 1] < '0' || sAmount[nEnd - 1] > '9') && sAmount[nEnd - 1] != ',' && sAmount[nEnd - 1] != '.')
+				{
+					nEnd--;
+				}
+				for (int i = nEnd - 1; i >= 0; i--)
 				{
 					chSeperator = sAmount[i];
 					if (chSeperator < '0' || chSeperator > '9')
 					{
-						tMaxDecimal = sAmount.Length - i - 1;
+						tMaxDecimal = nEnd - i - 1;
 						break;
 					}
 				}
