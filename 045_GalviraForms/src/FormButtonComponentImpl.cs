@@ -50,7 +50,7 @@ namespace Galvira.Forms
 
         public override AppKit.NSView GetKeyView()
         {
-            return m_aButton.NextKeyView;
+            return m_aButton;
         }
 
         public override void SetNextKeyView(NSView aView)
