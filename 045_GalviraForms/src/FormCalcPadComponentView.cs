@@ -172,11 +172,12 @@ namespace Galvira.Forms
 		internal void SetPrefixChoices(string[] v_sPrefixChoices)
 		{
 			// A null list is treated as empty. When the list is empty the popup is hidden and its
-			// old items are left in place.
+			// old items are removed.
 			m_vsPrefixChoices = (v_sPrefixChoices != null) ? v_sPrefixChoices : new string[0];
 
 			if (m_vsPrefixChoices.Length < 1)
 			{
+				m_aPopUpButton.Menu.RemoveAllItems();
 				m_aPopUpButton.Hidden = true;
 
 				return;
