@@ -174,7 +174,7 @@ namespace Galvira.Forms
 
 
             // Compute actual amount of coumns for the check boxes.
-            int nColums = (int)Math.Floor((aRect.Width - HMARGIN * 2 + INNERSPACEING) / (MINITEMWIDTH + INNERSPACEING));
+            int nColums = Math.Max(1, (int)Math.Floor((aRect.Width - HMARGIN * 2 + INNERSPACEING) / (MINITEMWIDTH + INNERSPACEING)));
 
             // Cell width shares out the width left after margins and gaps. Example: width 500 and
             // 3 columns gives (500 - 32 - 16) / 3 = 150.67.
