@@ -153,6 +153,8 @@ namespace Galvira.Forms
 						// is while "Name" becomes "Name:".
 						if (sLabel [sLabel.Length - 1] != ':') {
 							aLabelTextField.StringValue = sLabel + ":";
+						} else {
+							aLabelTextField.StringValue = sLabel;
 						}
 						break;
 					case FormComponentLayoutStyle.MappingTable:
