@@ -140,9 +140,9 @@ namespace Galvira.Forms
 
 		public override NSView GetKeyView ()
 		{
-			// This returns the picker's next key view, not the picker itself, unlike the other
+			// This returns the picker itself, like the other
 			// components.
-			return m_aDateView.DateField.NextKeyView;
+			return m_aDateView.DateField;
 		}
 
 		public override void SetNextKeyView (NSView aView)
