@@ -115,7 +115,7 @@ namespace Galvira.Forms
 			// A single hidden button is added so the alert shows none of its own; it can only be
 			// closed through HidePrompt.
 			aAlert.AddButton("nobutton");
-			aAlert.Buttons[0].Hidden = true;
+			aAlert.Buttons[aAlert.Buttons.Length - 1].Hidden = true;
 			aAlert.InformativeText = sDescription ?? string.Empty;
 			aAlert.AlertStyle = NSAlertStyle.Warning;
 
@@ -163,7 +163,7 @@ namespace Galvira.Forms
 			else
 			{
 				aAlert.AddButton("nobutton");
-				aAlert.Buttons[0].Hidden = true;
+				aAlert.Buttons[aAlert.Buttons.Length - 1].Hidden = true;
 			}
 
 			aAlert.InformativeText = sDescription ?? string.Empty;
