@@ -226,7 +226,7 @@ namespace Galvira.Forms
 		{
             // Only items flagged Selectable become the component's SelectedIndex; clicking other
             // rows still changes the table selection but not the component's.
-            if (this.SelectedRowCount < 0)
+            if (this.SelectedRow < 0)
                 return;
 
             nint nRow = this.SelectedRow;
