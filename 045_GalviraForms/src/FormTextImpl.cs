@@ -132,7 +132,7 @@ namespace Galvira.Forms
 
 		protected override void OnEnabledChanged (EventArgs e)
 		{
-			m_aTextView.Editable = EffectiveEnabled;
+			m_aTextView.Editable = false;
 			base.OnEnabledChanged (e);
 		}
 	}
