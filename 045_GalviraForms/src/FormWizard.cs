@@ -50,9 +50,9 @@ namespace Galvira.Forms
         // Call this when the OK button is pressed to next panel, return false if we're done. 
         public bool WizardNext()
         {
-            // Before CurrentPanel is first read the field is still the not-started value, so Next
-            // does nothing and returns false.
-            if (m_nCurrentPanel >= 0)
+            // Reading CurrentPanel first resolves the start panel if the wizard has not yet
+            // started.
+            if (CurrentPanel >= 0)
             {
                 // The panel being left is pushed so Back can return to it, even when the next
                 // panel ends the wizard.
