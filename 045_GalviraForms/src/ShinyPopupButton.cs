@@ -262,8 +262,8 @@ namespace Galvira.Forms
 				// shows through.
 				bool fDrawBackground = aBackgroundColor != NSColor.Clear && aBackgroundColor != null;
 
-				// A null border colour still passes this check and reaches Set below.
-				bool fDrawBorder = m_aBorderColor != NSColor.Clear;
+				// Both a null and a clear border colour skip the border.
+				bool fDrawBorder = m_aBorderColor != NSColor.Clear && m_aBorderColor != null;
 
 				if (fDrawBackground) {
 					aBackgroundColor.Set ();
