@@ -79,12 +79,15 @@ namespace Galvira.Forms
 
 		public override void EditWithFrame(CGRect aRect, NSView inView, NSText editor, NSObject delegateObject, NSEvent theEvent)
 		{
-			// Before Big Sur no field editor is set up here, so the field is not editable in place
-			// on those systems.
+			// Before Big Sur the field editor is set up with the unpadded rect.
 			if (MacVersion.IsBigSurOrHigher())
 			{
 				CGRect aPaddedRect = this.__AddPadding(aRect);
 				base.EditWithFrame(aPaddedRect, inView, editor, delegateObject, theEvent);
+			}
+			else
+			{
+				base.EditWithFrame(aRect, inView, editor, delegateObject, theEvent);
 			}
 		}
 
