@@ -210,8 +210,8 @@ namespace Galvira.Telvolix
       /// </summary>
       public static readonly TelvolixWin32   TopMost = new TelvolixWin32( new IntPtr( -1 ) );
       public static readonly TelvolixWin32   NoTopMost = new TelvolixWin32( new IntPtr( -2 ) );
-      public static readonly TelvolixWin32   Bottom = new TelvolixWin32( new IntPtr( -3 ) );
-      public static readonly TelvolixWin32   Desktop = new TelvolixWin32( new IntPtr( 1 ) );
+      public static readonly TelvolixWin32   Bottom = new TelvolixWin32( new IntPtr( 1 ) );
+      public static readonly TelvolixWin32   Desktop = new TelvolixWin32( new IntPtr( 0 ) );
 
       /// <summary>
       /// Borrows the handle by taking stylus capture for a moment, because GetCapture then returns
@@ -319,7 +319,7 @@ namespace Galvira.Telvolix
       {
          Rectangle    tRect = Rectangle.Empty;
          TelvolixWin32.GetWindowRect( m_hWnd, out tRect );
-         return tRect;
+         return Rectangle.FromLTRB( tRect.X, tRect.Y, tRect.Width, tRect.Height );
       }
       public Rectangle GetClientRect()
       {
