@@ -354,21 +354,39 @@ namespace Galvira.Telvolix
 			int nLeft = tBounds.X;
 			SizeF aSize = g.MeasureString( sText, aFont );
 			int nWidth = (int)aSize.Width;
-			// Only the horizontal part of the alignment is used; the text always starts at
-			// tBounds.Y. Middle and bottom alignments fall through and draw at the left edge. With
+			int nTop = tBounds.Y;
+			int nHeight = (int)aSize.Height;
+			// Horizontal and vertical parts of the alignment are applied within tBounds. With
 			// width 100 and text 40 wide, TopCenter shifts right by 30.
 			switch ( nAlignment )
 			{
 				case ContentAlignment.TopCenter :
+				case ContentAlignment.MiddleCenter :
+				case ContentAlignment.BottomCenter :
 						nLeft += ( tBounds.Width - nWidth ) / 2;
 						break;
 				case ContentAlignment.TopRight :
+				case ContentAlignment.MiddleRight :
+				case ContentAlignment.BottomRight :
 						nLeft += tBounds.Width - nWidth;
+						break;
+			}
+			switch ( nAlignment )
+			{
+				case ContentAlignment.MiddleLeft :
+				case ContentAlignment.MiddleCenter :
+				case ContentAlignment.MiddleRight :
+						nTop += ( tBounds.Height - nHeight ) / 2;
+						break;
+				case ContentAlignment.BottomLeft :
+				case ContentAlignment.BottomCenter :
+				case ContentAlignment.BottomRight :
+						nTop += tBounds.Height - nHeight;
 						break;
 			}
 
 			Brush aTextBrush = new SolidBrush( tColor );
-			g.DrawString( sText, aFont, aTextBrush, nLeft, tBounds.Y );
+			g.DrawString( sText, aFont, aTextBrush, nLeft, nTop );
 			aTextBrush.Dispose( );
 		}
 
