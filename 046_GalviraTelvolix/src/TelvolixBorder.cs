@@ -60,7 +60,7 @@ namespace Galvira.Telvolix
 		/// <summary>
 		/// Returns the rectangle that can be drawn on by derived classes.  If the border
 		/// is FixedSingle, the client rectangle is a 1 pixel border inset from the
-		/// controls bounds.  Otherwise the clients rectangle is the same as the controls
+		/// controls bounds.  Otherwise the clients rectangle is the same size as the controls
 		/// bounds.
 		/// </summary>
 		///
@@ -84,7 +84,7 @@ namespace Galvira.Telvolix
 					case BorderStyle.Fixed3D :
 					default :
 						{
-							return tRect;
+							return new Rectangle( 0, 0, tRect.Width, tRect.Height );
 						}
 				}
 			}
