@@ -524,6 +524,8 @@ namespace Galvira.Telvolix
             Rectangle tRect, 
             string s)
         {
+            // Native RECT holds right and bottom edges in place of width and height
+            tRect = new Rectangle(tRect.X, tRect.Y, tRect.Right, tRect.Bottom);
             if (m_fWinCE40)
             {
                 return ExtTextOut(
@@ -559,6 +561,8 @@ namespace Galvira.Telvolix
             int nFormat)
         {
             // nFormat is passed straight through, ignoring the alignment set by SetTextAlign.
+            // Native RECT holds right and bottom edges in place of width and height
+            tRect = new Rectangle(tRect.X, tRect.Y, tRect.Right, tRect.Bottom);
             return TelvolixDC.DrawText(m_hDC, s, -1, ref tRect, (uint)nFormat);
         }
 
