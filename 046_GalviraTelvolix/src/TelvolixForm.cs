@@ -293,6 +293,8 @@ public class TelvolixForm : Control
 
 	public void ClearAllItems()
 	{
+		SelectedItem = -1;
+
 		foreach (TelvolixFormItem aFormItem in m_vFormItems)
 		{
 			aFormItem.Text = null;
@@ -530,7 +532,7 @@ public class TelvolixForm : Control
 
 		// Only the open combo box is refilled; other items pick up new texts when they are next
 		// selected.
-		if (nItem == m_nSelectedItem)
+		if (nItem == m_nSelectedItem && m_aComboBox != null)
 		{
 			_FillComboBox(aFormItem);
 		}
@@ -1213,6 +1215,21 @@ public class TelvolixForm : Control
 		// We always need it to start out or TextChanged won't get fired when setting
 		m_aDatePicker.ShowCheckBox = true;
 
+		// DateTime.MinValue marks an unset bound, and then the picker's original limit is used.
+		// The bounds are set before the date, so the date is checked against this item's range.
+		m_aDatePicker.MinDate = m_dtDefaultMinDate;
+		m_aDatePicker.MaxDate = m_dtDefaultMaxDate;
+
+		if (aFormItem.MinDate != DateTime.MinValue)
+		{
+			m_aDatePicker.MinDate = aFormItem.MinDate;
+		}
+
+		if (aFormItem.MaxDate != DateTime.MinValue)
+		{
+			m_aDatePicker.MaxDate = aFormItem.MaxDate;
+		}
+
 		// The picker is first given a checked date so that unchecking it for an optional field is
 		// a real change; an empty optional field then opens unchecked but showing today.
 		if (aFormItem.Text != null && aFormItem.Text.Length > 0)
@@ -1233,18 +1250,6 @@ public class TelvolixForm : Control
 		// The checkbox stays only for optional fields, because unchecking it is how the user
 		// clears the date and _Deselect then stores null text.
 		m_aDatePicker.ShowCheckBox = !fMustHaveValue;
-
-		// DateTime.MinValue marks an unset bound, and then the picker keeps whatever limit it
-		// already had.
-		if (aFormItem.MinDate != DateTime.MinValue)
-		{
-			m_aDatePicker.MinDate = aFormItem.MinDate;
-		}
-
-		if (aFormItem.MaxDate != DateTime.MinValue)
-		{
-			m_aDatePicker.MaxDate = aFormItem.MaxDate;
-		}
 
 		_MoveDatePicker();
 		m_aDatePicker.BringToFront();
@@ -1360,6 +1365,8 @@ public class TelvolixForm : Control
 			m_aDatePicker.BackColor = BackColor;
 			m_aDatePicker.Format = TelvolixDatePickerFormat.ShortCentury;
 			m_aDatePicker.Parent = m_aPanel;
+			m_dtDefaultMinDate = m_aDatePicker.MinDate;
+			m_dtDefaultMaxDate = m_aDatePicker.MaxDate;
 		}
 	}
 
@@ -1392,6 +1399,8 @@ public class TelvolixForm : Control
 	private ComboBox m_aComboBox;
 	private VScrollBar m_aScrollBar;
 	private TelvolixEditMenu m_aEditMenu;
+	private DateTime m_dtDefaultMinDate;
+	private DateTime m_dtDefaultMaxDate;
 
 
 	// State
