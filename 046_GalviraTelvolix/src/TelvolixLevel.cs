@@ -105,12 +105,12 @@ namespace Galvira.Telvolix {
         protected override void OnPaint(PaintEventArgs e) {
             int nHt = this.Height;
 
-            // MinLevel equal to MaxLevel makes the span zero and this division throw.
+            // MinLevel equal to MaxLevel makes the span zero; the bar is then drawn full.
             int nLevel = m_nLevel - m_nMinLevel;
             int nLevelSpan = m_nMaxLevel - m_nMinLevel;
             // Rounded to the nearest pixel row, e.g. level 3 of 10 at height 40 gives (120 + 5) /
             // 10 = 12 bars.
-            int nHiBar = (nLevel * nHt + nLevelSpan/2) / nLevelSpan;
+            int nHiBar = nLevelSpan == 0 ? nHt : (nLevel * nHt + nLevelSpan/2) / nLevelSpan;
 
             // Colour channels are held as 16.16 fixed point so the per-bar step can be fractional.
             int nMinRed = m_tMinForeColor.R << 16;
