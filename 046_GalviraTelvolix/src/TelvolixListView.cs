@@ -818,6 +818,7 @@ namespace Galvira.Telvolix
 					tDC.SetTextColor(ForeColor);
 					tDC.DrawText(m_sEmptyListText, aClientRectangleEmpty, 16);		
 		}
+				tDC.Release(m_tWin32.HWnd);
 				return;
 			}
 
@@ -1153,7 +1154,7 @@ namespace Galvira.Telvolix
 							aTextColor = ForeColor;
 						}
 
-						Rectangle tClipRectangle = new Rectangle(nCellLeft, nTextTop, nCellLeft+nCellWidth, nTextTop+nFontHeight);
+						Rectangle tClipRectangle = new Rectangle(nCellLeft, nTextTop, nCellWidth, nFontHeight);
 						tDC.SelectFont(aCellText.FontStyle==FontStyle.Bold?m_tBoldFont:m_tRegularFont);
 						tDC.SetTextAlign(nTextAlign);
 						tDC.SetTextColor(aTextColor);
