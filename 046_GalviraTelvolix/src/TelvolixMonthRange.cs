@@ -221,14 +221,22 @@ public class TelvolixMonthRange: Control
         DateTime tStart = _NormalizeDate(tStartDate);
         DateTime tEnd = _NormalizeDate(tEndDate);
 
-        // Only the start is raised to MinMonth and only the end is lowered to MaxMonth.
+        // Both the start and the end are kept within MinMonth..MaxMonth.
         if (tStart < m_tMinMonth)
         {
             tStart = m_tMinMonth;
         }
+        if (tStart > m_tMaxMonth)
+        {
+            tStart = m_tMaxMonth;
+        }
         if (tEnd > m_tMaxMonth)
         {
             tEnd = m_tMaxMonth;
+        }
+        if (tEnd < m_tMinMonth)
+        {
+            tEnd = m_tMinMonth;
         }
 
         m_tSelectionStart = tStart;
