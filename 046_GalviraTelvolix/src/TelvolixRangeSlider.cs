@@ -226,7 +226,7 @@ namespace Galvira.Telvolix
 				if ( value != m_nUpperValue )
 				{
 					// check for bad new value
-					int nNewUpperValue = (value > m_nMaximum ? m_nMaximum : value);
+					int nNewUpperValue = (value > m_nMaximum ? m_nMaximum : (value < m_nMinimum ? m_nMinimum : value));
 
 					// compare new with old value and update thumb if appropriate
 					if ( nNewUpperValue != m_nUpperValue )
@@ -455,8 +455,8 @@ namespace Galvira.Telvolix
 			Brush tBrush = new SolidBrush( ForeColor );
 			g.FillRectangle( tBrush, m_nScaleLeft, nScaleTop, g_nTickWidth, g_nTickHeight );
 			// Ticks between the ends are drawn every TickFrequency. A TickFrequency of zero or
-			// less would make this loop never end.
-			for ( int nValue = m_nMinimum + m_nTickFrequency; nValue < m_nMaximum; nValue += m_nTickFrequency )
+			// less draws no ticks between the ends.
+			for ( int nValue = m_nMinimum + m_nTickFrequency; m_nTickFrequency > 0 && nValue < m_nMaximum; nValue += m_nTickFrequency )
 			{
 				int x = _ComputeThumbPosition( nValue );
 				g.FillRectangle( tBrush, x, nScaleTop, g_nTickWidth, g_nTickHeight );
