@@ -106,8 +106,10 @@ namespace Galvira.Telvolix {
       }
       aTextBrush.Dispose();
       Pen aPen = new Pen(m_tBorderColor);
-      // The line is drawn even when Border is false; Border only triggers a repaint.
-      g.DrawLine(aPen, 0, 0, Width - 1, 0);
+      // The top line is drawn only when Border is true.
+      if (m_fBorder) {
+        g.DrawLine(aPen, 0, 0, Width - 1, 0);
+      }
       aPen.Dispose();
     }
 
