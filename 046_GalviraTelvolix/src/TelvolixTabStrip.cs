@@ -194,8 +194,9 @@ namespace Galvira.Telvolix {
             // Refresh at the end repaints everything anyway.
             m_aHotItem = null;
             int nCount = m_vItems.Count;
-            // With no items there are no bounds to compute and nothing is refreshed here.
-            if (nCount == 0) return;
+            // With no items there are no bounds to compute; the control is still refreshed so
+            // removed tabs are no longer shown.
+            if (nCount == 0) { this.Refresh(); return; }
             int nLeftMargin = this.Padding.Left;
             int nTopMargin = this.Padding.Top;
             int nBackgroundWidth = this.Width - this.Padding.Horizontal;
