@@ -103,7 +103,8 @@ namespace Galvira.Printing
 
 		void _PrintImage(PrintImageElement aElement)
 		{
-			Image aImage = Image.FromStream(new MemoryStream(aElement.Image.Data));
+			using MemoryStream aStream = new MemoryStream(aElement.Image.Data);
+			using Image aImage = Image.FromStream(aStream);
 			m_aGraphics.DrawImage(aImage, _X(aElement.Left), _Y(aElement.Top), aElement.Width * SCALE, aElement.Height * SCALE);
 		}
 
