@@ -377,7 +377,7 @@ namespace Galvira.Swift
 			aSwiftLine.Value = aSepaEntry.Amount.Amount;
 			aSwiftLine.Currency = aSepaEntry.Amount.Currency;
 			if (aSepaEntry.ReversalIndicator)
-				aSwiftLine.DebitCreditMark = aSepaEntry.Amount.IsDebit ? "RD" : "RC";
+				aSwiftLine.DebitCreditMark = aSepaEntry.Amount.IsDebit ? "RC" : "RD";
 			else
 				aSwiftLine.DebitCreditMark = aSepaEntry.Amount.IsDebit ? "D" : "C";
 			aSwiftLine.EntryDate = new SwiftDate(aSepaEntry.BookingDate);
