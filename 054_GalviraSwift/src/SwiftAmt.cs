@@ -204,7 +204,9 @@ public struct SwiftAmt : IComparable {
         // Constructor specialization that parses amount value from a string.
         if (sValue == null || sCurrency == null) { throw new ArgumentNullException(); }
         if (sCurrency.Length != 3 || !SwiftCharset.IsAlphaNumeric(sCurrency)) { throw new ArgumentOutOfRangeException(); }
-	    f_dcValue = Parse(sValue);
+	    decimal dcValue = Parse(sValue);
+	    if (dcValue < -MaxValue || dcValue > MaxValue) { throw new ArgumentOutOfRangeException(); }
+	    f_dcValue = dcValue;
 	    f_sCurrency = sCurrency;
     }
 
