@@ -51,7 +51,7 @@ public class SwiftBlockSequence : IEnumerable {
 	        int nBytesRead = aBlock.Read(aInputStream, n);
 	        // A read that consumes no bytes means the stream is exhausted.
 	        if (nBytesRead == 0) { break; }
-	        m_vBlocks.Add(aBlock);
+	        if (aBlock.Tag.Length > 0 || aBlock.Value.Length > 0) { m_vBlocks.Add(aBlock); }
 	        n -= nBytesRead;
         }
         return nMaxBytes - n;
