@@ -274,6 +274,14 @@ namespace Galvira.Swift
             if ((nMonth > 12) || (nDay > 31))
                 throw (new FormatException());
 
+            // Partial formats leave the year or the day at zero, so they are packed directly.
+            if ((nFormat == SwiftDateFormat.SwiftDateYYMM) || (nFormat == SwiftDateFormat.SwiftDateMMDD))
+            {
+                if ((nMonth == 0) || ((nFormat == SwiftDateFormat.SwiftDateMMDD) && (nDay == 0)))
+                    throw (new FormatException());
+                return (new SwiftDate((nYear << 16) + (nMonth << 8) + nDay));
+            }
+
             return (new SwiftDate(nYear, nMonth, nDay));
         }
 
