@@ -45,10 +45,10 @@ namespace Galvira.Swift
             if (sTag == null)
                 throw (new ArgumentNullException());
 
-            this.FieldType = SwiftFieldType.GenericField;
+            this.FieldType = SwiftFieldType.NonGenericField;
             this.Tag = sTag;     
 
-            // The type is set to generic, but Qualifier stays null.
+            // The type is set to non-generic, and Qualifier stays null.
             this.Content = aBalance.ToString();
         }
 
