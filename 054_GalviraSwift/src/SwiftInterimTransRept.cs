@@ -343,6 +343,8 @@ public sealed class SwiftInterimTransRept : Swift9xxBase
 		if (aStatementLine.IsDebit)
 			{
 			++m_nNumberOfDebitEntries;
+			if (m_tSumOfDebitEntries.IsNull)
+				m_tSumOfDebitEntries = new SwiftAmt(0, m_tDebitFloorLimit.Currency);
 			// The running sum keeps the currency it was created with; the line's own currency is
 			// not checked or applied. Example: sum 100.00 plus line 25.50 gives 125.50.
 			m_tSumOfDebitEntries = new SwiftAmt(m_tSumOfDebitEntries.Value + aStatementLine.Value, m_tSumOfDebitEntries.Currency);
@@ -352,6 +354,8 @@ public sealed class SwiftInterimTransRept : Swift9xxBase
 			// Any line that is not a debit is counted as a credit, including reversal marks that
 			// IsDebit does not report.
 			++m_nNumberOfCreditEntries;
+			if (m_tSumOfCreditEntries.IsNull)
+				m_tSumOfCreditEntries = new SwiftAmt(0, m_tCreditFloorLimit.Currency);
 			m_tSumOfCreditEntries = new SwiftAmt(m_tSumOfCreditEntries.Value + aStatementLine.Value, m_tSumOfCreditEntries.Currency);
 			}
 		}
@@ -402,14 +406,20 @@ public sealed class SwiftInterimTransRept : Swift9xxBase
 
 		// Number and sum of debit entries :90D: (MT942)
 		case SwiftStatementReaderState.NumSumDebEntries :
-			// The count comes back through the out parameter into the field itself, so a missing
-			// count resets it to 0.
-			m_tSumOfDebitEntries = _ParseNumSumEntries(aField, out m_nNumberOfDebitEntries);
+			// The count comes back through the out parameter and is added to the field, so a
+			// missing count adds 0.
+			int nDebEntries;
+			SwiftAmt aSumDeb = _ParseNumSumEntries(aField, out nDebEntries);
+			m_nNumberOfDebitEntries += nDebEntries;
+			m_tSumOfDebitEntries = m_tSumOfDebitEntries.IsNull ? aSumDeb : new SwiftAmt(m_tSumOfDebitEntries.Value + aSumDeb.Value, m_tSumOfDebitEntries.Currency);
 			break;
 
 		// Number and sum of credit entries :90C: (MT942)
 		case SwiftStatementReaderState.NumSumCredEntries :
-			m_tSumOfCreditEntries = _ParseNumSumEntries(aField, out m_nNumberOfCreditEntries);
+			int nCredEntries;
+			SwiftAmt aSumCred = _ParseNumSumEntries(aField, out nCredEntries);
+			m_nNumberOfCreditEntries += nCredEntries;
+			m_tSumOfCreditEntries = m_tSumOfCreditEntries.IsNull ? aSumCred : new SwiftAmt(m_tSumOfCreditEntries.Value + aSumCred.Value, m_tSumOfCreditEntries.Currency);
 			break;
 			}
 		}
