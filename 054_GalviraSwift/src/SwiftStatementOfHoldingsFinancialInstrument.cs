@@ -165,7 +165,7 @@ namespace Galvira.Swift
 
 				// Swift marks a negative amount with a leading 'N', not a minus sign; e.g. -250
 				// becomes "N250".
-				return (fIsNegative ? "N" : "") + dQuantity;
+				return (fIsNegative ? "N" : "") + SwiftAmt.Format(dQuantity);
 			}
 		}
 
@@ -284,7 +284,8 @@ namespace Galvira.Swift
 				nMaxLines--;
 			}
 
-			// Fails if no name was ever set, since this loop reads it without a null check.
+			// No name lines are written if no name was ever set.
+			if (m_vaSecurityName != null)
 			foreach (string sLine in m_vaSecurityName)
 			{
 				// Post-decrement allows exactly nMaxLines name lines before the break.
@@ -404,7 +405,7 @@ namespace Galvira.Swift
 					SwiftStructuredFieldBuilder.CreateFieldAppender('+').Append
 						(m_sFutureContractUnderlyingISIN,
 						sFutureContractBasicPrice,
-						(string.IsNullOrEmpty(sFutureContractBasicPrice) == true ? m_sFutureContractBasicPriceCurrency : string.Empty)
+						(string.IsNullOrEmpty(sFutureContractBasicPrice) == true ? string.Empty : m_sFutureContractBasicPriceCurrency)
 						).ToString()
 				);
 			}
