@@ -39,9 +39,9 @@ namespace Galvira.VisionML.Banking
         private static TextRecogMatch _CreateTextMatch( TextRecogLine aLine, decimal nAmount)
         {
             string sFormatedText = VisionUtil.FormatAmountGerman(nAmount);
-            // Cents as confidence: 12.34 becomes 1234; the cast throws OverflowException above
-            // about 21.47 million.
-            int nConfidence = (int) (nAmount * 100);
+            // Cents as confidence: 12.34 becomes 1234; values beyond the int range are capped
+            // at about 21.47 million.
+            int nConfidence = (int) Math.Max( int.MinValue, Math.Min( int.MaxValue, nAmount * 100 ) );
             
             return new TextRecogMatch( aLine, nConfidence, sFormatedText, nAmount );
         } // _CreateTextMatch()
