@@ -21,6 +21,7 @@ namespace Galvira.VisionML.Banking
         {
             foreach( TextRecogAlgorithm aAlgorithm in m_vTextRecogAlgorithm )
             {
+                if( aAlgorithm == null ) { continue; }
                 aAlgorithm.Clear();
             }
             
