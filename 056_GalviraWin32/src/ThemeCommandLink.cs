@@ -114,11 +114,12 @@ public class ThemeCommandLink : Panel
   {
     get
     {
-      return m_aBodyTextLabel.Text;
+      return (m_aBodyTextLabel != null) ? m_aBodyTextLabel.Text : null;
     }
     set
     {
-      m_aBodyTextLabel.Text = value;
+      if (m_aBodyTextLabel != null)
+        m_aBodyTextLabel.Text = value;
     }
   }
 
