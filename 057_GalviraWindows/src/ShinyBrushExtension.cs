@@ -12,15 +12,15 @@ namespace Galvira.Windows
 		/// <include file="Docs/Api.xdoc" path="Api/ShinyBrushExtension/M[@Name='.ctor']/*" />
 		public ShinyBrushExtension()
 		{
+            Fade = 1;
         }
 
         /// <include file="Docs/Api.xdoc" path="Api/ShinyBrushExtension/M[@Name='.ctor(String)']/*" />
         public ShinyBrushExtension(string sShinyColorName)
         {
             ColorName = sShinyColorName;
-            // Only this constructor sets Fade to 1; the parameterless one leaves 0, which turns
-            // the color fully black in a light theme or fully white in a dark one unless Fade is
-            // set.
+            // Both constructors set Fade to 1; a Fade of 0 turns the color fully black in a light
+            // theme or fully white in a dark one.
             Fade = 1;
         }
 
