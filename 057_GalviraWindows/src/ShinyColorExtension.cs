@@ -13,6 +13,7 @@ namespace Galvira.Windows
 		/// <include file="Docs/Api.xdoc" path="Api/ShinyColorExtension/M[@Name='.ctor']/*" />
 		public ShinyColorExtension()
 		{
+            Fade = 1;
         }
 
         /// <include file="Docs/Api.xdoc" path="Api/ShinyColorExtension/M[@Name='.ctor(String)']/*" />
