@@ -57,6 +57,10 @@ namespace Galvira.Windows
 
 		private void _UpdateWatermark()
 		{
+			if (Template == null)
+			{
+				return;
+			}
 			ContentControl aWatermarkElement = (ContentControl)Template.FindName("PART_Watermark", this);
 			if (aWatermarkElement != null)
 			{
