@@ -44,7 +44,7 @@ namespace Galvira.Windows
                     // a full lap without a match, which also ends the loop when the tree has one
                     // item.
                     aItem = _NextTreeViewItem(aItem, fVisibleOnly) ?? _FirstTreeViewItem(aTreeView);
-                    if (aItem == aStart)
+                    if (aItem == aStart && (aTreeView.SelectedItem != null || aItem.Match(sKeyInput) == false))
                     {
                         break;
                     }
