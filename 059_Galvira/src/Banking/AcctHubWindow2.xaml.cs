@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 
 
 using Galvira.FinModel;
@@ -67,6 +68,10 @@ namespace Galvira.Banking
 			Show();
 		}
 
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		// Create QR code
 		private static BitmapSource _CreateQRCode(Acct aAcct)
 		{
@@ -89,13 +94,23 @@ namespace Galvira.Banking
 			var sQrCodeData = PaymtGrabber.CreateSepaQrCodeData(aAcct);
 			var aBitmap = aBarcodeWriter.Write(sQrCodeData);
 			// GetHbitmap hands back a GDI handle that is copied into a WPF BitmapSource here;
-			// nothing in this method releases that handle.
-			var aQRCodeBitmapSource =
-				Imaging.CreateBitmapSourceFromHBitmap(
-				aBitmap.GetHbitmap(),
-				IntPtr.Zero,
-				Int32Rect.Empty,
-				BitmapSizeOptions.FromEmptyOptions());
+			// the handle and the bitmap are released once the copy is made.
+			var hBitmap = aBitmap.GetHbitmap();
+			aBitmap.Dispose();
+			BitmapSource aQRCodeBitmapSource;
+			try
+			{
+				aQRCodeBitmapSource =
+					Imaging.CreateBitmapSourceFromHBitmap(
+					hBitmap,
+					IntPtr.Zero,
+					Int32Rect.Empty,
+					BitmapSizeOptions.FromEmptyOptions());
+			}
+			finally
+			{
+				DeleteObject(hBitmap);
+			}
 
 			return aQRCodeBitmapSource;
 		}
