@@ -177,6 +177,16 @@ namespace Galvira.Banking
             m_aOKButton.Content = Txt.Get("Done");
             m_aOKButton.Click += new RoutedEventHandler(_OKButton_Click);
 
+            // The shared flag icons are taken off the buttons when the window closes, so a later
+            // window can show them.
+            Closed += (s, e) =>
+            {
+                m_aNoSyncButton.Content = null;
+                m_aNoBalanceButton.Content = null;
+                m_aHideButton.Content = null;
+                m_aNoTotalsButton.Content = null;
+            };
+
             // Keeps the selection handler idle while the list is first filled. It is turned back
             // on further down, once ItemsSource is set.
             m_fChangeSelection = false; // Don't change selection in _FillListView()
@@ -332,9 +342,8 @@ namespace Galvira.Banking
 
         /// <summary>
         /// The first selected row decides the new value for the whole selection. With one row set
-        /// and one clear, and the set row first, both end up clear. Unlike the other toggles, this
-        /// one does not write to the model here; the model is updated the next time
-        /// _ApplyAcctChanges runs.
+        /// and one clear, and the set row first, both end up clear. Like the other toggles, this
+        /// one writes to the model at once.
         /// </summary>
         private void _NoSyncButton_Click(object Sender, EventArgs Args)
         {
@@ -350,6 +359,7 @@ namespace Galvira.Banking
                 aRow.NoRefresh = fNoRefresh;
             }
             _UpdateButtonStates();
+            _ApplyAcctChanges();
         }
 
         /// <summary>
