@@ -587,7 +587,7 @@ namespace Galvira.Banking
 			aTextBrush.Dispose();
 
 			// Draw the category description, if it exists.
-			if( sCatDescription != null )
+			if( m_fShowDescription && sCatDescription != null )
 			{
 				// Calculate the width of the name text, without clipping.
 				System.Drawing.Size aCatNameSize = System.Drawing.Size.Round(
