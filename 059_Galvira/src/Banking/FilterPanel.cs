@@ -592,7 +592,7 @@ namespace Galvira.Banking
 			if ( !aDatePicker.Checked )
 				return tDefaultDate;
 			else
-				return aDatePicker.Value;
+				return aDatePicker.Value.Date;
 		}
 
 		private void _SetDatePicker( DateTimePicker aDatePicker, DateTime tDate )
