@@ -18,7 +18,7 @@ namespace Galvira.Banking
     /// <summary>
     /// Powers <see cref="NotificationsControl"/>.
     /// </summary>
-    public class NotificationItem : Control, IDisposable
+    public class NotificationItem : Control, IDisposable, INotifyPropertyChanged
     {
         #region Constructors
         /// <summary>
