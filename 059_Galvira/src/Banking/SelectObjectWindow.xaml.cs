@@ -59,9 +59,9 @@ namespace Galvira.Banking
 
 		private void ListBox_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			// Double-click accepts like OK, but runs even with no selection, giving DialogResult
-			// true and a null SelectedObject.
-			OKButton_Click(sender, e);
+			// Double-click accepts like OK, but only when an item is selected.
+			if( m_aListBox.SelectedItem != null )
+				OKButton_Click(sender, e);
 		}
 
 		private void ListBox_SelectionChanged( object sender, System.Windows.Controls.SelectionChangedEventArgs e )
