@@ -313,8 +313,11 @@ namespace Galvira.Banking
 					m_vCategories.DeleteCategory(aCategory);
 
 					// aSelectedCategory stays null when no neighbouring node carries a category,
-					// for example a lone root entry, and this call then throws.
-					m_aCategoryTreeView.Select(aSelectedCategory.FullName);
+					// for example a lone root entry, and no selection is made then.
+					if (aSelectedCategory != null)
+					{
+						m_aCategoryTreeView.Select(aSelectedCategory.FullName);
+					}
 
 					return true;
 				}
