@@ -166,7 +166,7 @@ namespace Galvira.Banking
         }
 
         /// <summary>
-        /// The new rate is opened in show mode, not edit mode; nothing is opened when the view
+        /// The new rate is opened in edit mode; nothing is opened when the view
         /// returns null.
         /// </summary>
         private void _NewExchangeRate()
@@ -174,12 +174,13 @@ namespace Galvira.Banking
             ExchangeRate aExchangeRate = m_aExchangeRatesView.NewExchangeRate();
             if (aExchangeRate != null)
             {
-                MainForm.Payments.ShowExchangeRate(aExchangeRate, FormMode.Show);
+                MainForm.Payments.ShowExchangeRate(aExchangeRate, FormMode.Edit);
             }
         }
 
         /// <summary>
-        /// Returns false for a null or empty selection and when the user declines the warning, so
+        /// Returns false for a null or empty selection, for a selection holding a fixed rate and
+        /// when the user declines the warning, so
         /// the key is reported unhandled and nothing is removed.
         /// </summary>
         private bool _DeleteExchangeRates(ModelObjectList vSelection)
@@ -187,6 +188,13 @@ namespace Galvira.Banking
             if ((vSelection == null) || (vSelection.Count == 0))
             {
                 return false;
+            }
+            foreach (ExchangeRate aRate in vSelection)
+            {
+                if (aRate.Fixed)
+                {
+                    return false;
+                }
             }
             if (!Txt.ShowWarning("ViewExchangeRates_ConfirmDelete"))
             {
