@@ -312,7 +312,7 @@ namespace Galvira.Banking
 
 				// The grid cursor is moved to the mandate before the form opens, so focus returns
 				// to that row.
-				MainForm.Payments.ShowMandate( aMandate, FormMode.Create );
+				MainForm.Payments.ShowMandate( aMandate, FormMode.Edit );
 				}
 			}
 		
