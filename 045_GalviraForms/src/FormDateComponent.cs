@@ -243,7 +243,7 @@ namespace Galvira.Forms
 			// Shorter or unparsable input yields MinValue, which means empty.
 			if ( sValue != null && sValue.Length >= "2008-04-23".Length )
 			{
-				System.DateTime.TryParseExact( sValue.Substring( 0, "2008-04-23".Length ), "yyyy-MM-dd", null, System.Globalization.DateTimeStyles.AssumeLocal, out tDate );
+				System.DateTime.TryParseExact( sValue.Substring( 0, "2008-04-23".Length ), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeLocal, out tDate );
 			}
 
 			return tDate;
@@ -257,7 +257,7 @@ namespace Galvira.Forms
 				return null;
 			}
 
-			return tDate.ToString( "yyyy-MM-dd" );
+			return tDate.ToString( "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture );
 		}
 	}
 }
