@@ -198,8 +198,7 @@ namespace Galvira.Forms
         /// <returns>The key view.</returns>
         public override NSView GetKeyView()
         {
-            // Returns the view after the avatar view in the key loop, not the avatar view itself.
-            return (m_aAvatarView.NextKeyView);
+            return (m_aAvatarView);
         }
 
         /// <summary>
