@@ -299,12 +299,15 @@ namespace Galvira.Forms.Elements
 
         public override void EditWithFrame(CGRect aRect, NSView inView, NSText editor, NSObject delegateObject, NSEvent theEvent) 
 		{
-			// Before Big Sur the base editor is never started, so editing uses no padded frame
-			// there.
+			// Before Big Sur the base editor is started with the unpadded frame.
 			if ( MacVersion.IsBigSurOrHigher() )
 			{ 
 				CGRect textFrame = __AddPadding( aRect );
 				base.EditWithFrame( textFrame, inView, editor, delegateObject, theEvent ); 
+			}
+			else
+			{
+				base.EditWithFrame( aRect, inView, editor, delegateObject, theEvent );
 			}
         }
 
