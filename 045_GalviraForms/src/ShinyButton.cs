@@ -178,9 +178,9 @@ namespace Galvira.Forms
             set
             {
                 ButtonCellRef.BorderColor = value;
-                // The layer border is kept in step with the cell border colour; a null value would
-                // fail at CGColor.
-                Layer.BorderColor = value.CGColor;
+                // The layer border is kept in step with the cell border colour; a null value clears
+                // it.
+                Layer.BorderColor = value?.CGColor;
             }
         }
 
@@ -372,9 +372,9 @@ namespace Galvira.Forms
                     backgroundColor = OnBackgroundColor;
                 }
 
-                // The border is skipped only for the clear colour; with BorderWidth 0 the fills
+                // The border is skipped for a null or clear colour; with BorderWidth 0 the fills
                 // have no area.
-                bool fDrawBoarder = BorderColor != NSColor.Clear;
+                bool fDrawBoarder = BorderColor != NSColor.Clear && BorderColor != null;
                 bool fDrawBackground = (backgroundColor != NSColor.Clear && backgroundColor != null);
 
                 if (fDrawBackground)
