@@ -70,5 +70,13 @@ namespace Galvira.Tests
 			Assert.False(aWizard.WizardNext());
 			Assert.Equal(3, aWizard.PanelHistoryCount);
 		}
+
+		[Fact]
+		public void NextFromTheStartPanelBeforeCurrentPanelIsRead()
+		{
+			var aWizard = new SetupWizard();
+			Assert.True(aWizard.WizardNext());
+			Assert.Equal(1, aWizard.CurrentPanel);
+		}
 	}
 }
