@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Galvira.Forms;
 using Xunit;
 
@@ -156,6 +157,37 @@ namespace Galvira.Tests
 			aEmail.ValidateExtra += (sender, e) => { e.IsValid = false; e.ErrorText = "taken"; };
 			Assert.False(aEmail.Validate());
 			Assert.Equal("taken", aEmail.ErrorText);
+		}
+
+		private sealed class TestDateComponent : FormDateComponent
+		{
+			public TestDateComponent(FormPanelImpl aPanel) : base(aPanel) { }
+		}
+
+		private sealed class DatePanel : FormPanelImpl
+		{
+			public FormDateComponent DateComponent;
+			protected override void OnFormCreate() { DateComponent = new TestDateComponent(this); AddComponent(DateComponent); }
+		}
+
+		[Fact]
+		public void DateTextIsGregorianUnderABuddhistCalendarCulture()
+		{
+			var aPanel = new DatePanel();
+			new FormTestHost().ShowForm(aPanel, null, FormMode.Edit);
+			CultureInfo aOld = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+				aPanel.DateComponent.Text = "2024-05-01";
+				Assert.Equal(new DateTime(2024, 5, 1), aPanel.DateComponent.Date);
+				aPanel.DateComponent.Date = new DateTime(2023, 12, 24);
+				Assert.Equal("2023-12-24", aPanel.DateComponent.Text);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = aOld;
+			}
 		}
 	}
 }
