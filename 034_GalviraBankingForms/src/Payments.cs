@@ -2482,6 +2482,8 @@ namespace Galvira.BankingForms
 		private void _ShowSupaRequestRemitt(SupaUrlRequest aSupaUrlRequest)
 		{
 			AcctPaymt aPaymt = aSupaUrlRequest.GetPaymt(m_aModel);
+			if (aPaymt == null)
+				return;
 			// Supa remittances open in the confirm mode, not as fresh orders.
 			NewPaymtOrder(aPaymt, OrderFormMode.ConfirmOrder);
 		}
