@@ -74,6 +74,32 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void RemittanceLinkWithoutAPaymentOpensNoOrder()
+		{
+			// a supa remittance link whose payment method the converter refuses: the payment cannot be built
+			m_aConsole.Close();
+			var aSubFile = new SubFile();
+			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
+			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
+			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			try
+			{
+				ModelSession.Create(aModel);
+				var aHost = new BankingTestHost();
+				var aRequest = new SupaUrlRequest(new Uri("supa://remitt/Paymt?PmtMtd=CHQ&Amt=10.00"));
+				Assert.Null(aRequest.GetPaymt(aModel));
+
+				new Payments(aHost).ShowUrlRequest(aRequest);
+				Assert.Empty(aHost.Orders);
+			}
+			finally
+			{
+				aModel.KillEvents();
+				aModel.WalletFile.Dispose();
+			}
+		}
+
+		[Fact]
 		public void SepaOnlyIbanLeftEmptyIsNoError()
 		{
 			// the payee IBAN of a SEPA payment is SEPA-only; where the schema makes it optional, it may stay empty
