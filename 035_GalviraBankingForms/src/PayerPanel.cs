@@ -51,7 +51,7 @@ namespace Galvira.BankingForms
 			// object whatever mode the caller passed.
 			if (aPayer.Parent == null)
 			{
-				nMode = FormMode.NewObject;
+				nMode = FormMode.New;
 			}
 
 			PayerPanel aPanel = new PayerPanel(aPayer.Model, aFormHost);
