@@ -386,7 +386,7 @@ namespace Galvira.Cloud
 			int	nStartIndex				= 0;
 			int nTotalBytes				= 0;
 
-			using (FileStream aInStream	= new FileStream(m_sUploadFilePath, FileMode.Open))
+			using (FileStream aInStream	= new FileStream(m_sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				// The int casts limit uploads to files below 2 GB.
 				nStartIndex				= (int)nStartByte + BLOCKSIZE - 1;
