@@ -163,9 +163,8 @@ namespace Galvira.Cloud
 				m_aUrlTextCtrl.Text = aProvider.URL;
 				m_aUserNameTextCtrl.Text = null;
 				m_aPasswordTextCtrl.Text = null;
-				// This unchecks the box after _AdjustToProvider may have set it from a fixed
-				// provider default, so a fixed provider ends up unchecked whatever its default.
-				m_aIgnoreSslCheckBoxCtrl.Checked = false;
+				// A fixed provider keeps the default _AdjustToProvider set; otherwise unchecked.
+				m_aIgnoreSslCheckBoxCtrl.Checked = aProvider.IgnoreSslFixed && aProvider.IgnoreSslDefault;
 			}
 		}
 
