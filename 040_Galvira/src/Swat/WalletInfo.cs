@@ -740,12 +740,23 @@ namespace Galvira.Swat
 
 		public SubFileResult RevokeToken (string sPassword,string sTokenUsageID)
 		{
-			SubFileResult nFileResult = Open(sPassword);
-			if (nFileResult == SubFileResult.Success)
+			SubFileResult nFileResult = SubFileResult.InUse;
+
+			if (m_aSubFile != null && m_aSubFile.State == SubFileState.Open)
 			{
 				m_aSubFile.RevokeTokens();
 				_FillCache(m_aSubFile);
-				Close();
+				nFileResult = SubFileResult.Success;
+			}
+			else
+			{
+				nFileResult = Open(sPassword);
+				if (nFileResult == SubFileResult.Success)
+				{
+					m_aSubFile.RevokeTokens();
+					_FillCache(m_aSubFile);
+					Close();
+				}
 			}
 
 			return nFileResult;
