@@ -242,8 +242,14 @@ namespace Galvira.Charting
 			float nBarColIncr = nBarColWidth + nColumnSpacing;
 
 			float x0 = tRect.Left;
-			float nValFactor = tRect.Height / (nValueMax - nValueMin);
-			float nValOrigin = tRect.Top + (nValFactor * nValueMax);
+			// Without a usable range the zero line sits mid-height with a zero scale.
+			float nValFactor = 0;
+			float nValOrigin = tRect.MidY;
+			if (nValueMax > nValueMin)
+			{
+				nValFactor = tRect.Height / (nValueMax - nValueMin);
+				nValOrigin = tRect.Top + (nValFactor * nValueMax);
+			}
 
 			
 			// Draw bars
