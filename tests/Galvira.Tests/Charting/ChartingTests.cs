@@ -177,5 +177,20 @@ namespace Galvira.Tests
 			Assert.Equal(nOrigin, _F(vOutlines[1], "y"), 2);
 			Assert.Equal(nScale * 12000, _F(vOutlines[1], "height"), 2);
 		}
+
+		[Fact]
+		public void SegmentBarUnderThePointerGivesItsValue()
+		{
+			// Two bars of 16 centred in a 200 wide segment: income at 84..100, expense at 100..116.
+			var aMonth = new Chart(1, 2, zeroBased: true);
+			aMonth.SetValue(0, 0, 45000, new ChartColor(0, 0, 255));
+			aMonth.SetValue(1, 0, -12000, new ChartColor(255, 0, 0));
+			var aRenderer = new ChartBarSegmentRenderer(aMonth);
+			_Draw(aRenderer, 200, 200);
+
+			Assert.Same(aMonth.GetValue(0, 0), aRenderer.GetValue(90, 50));
+			Assert.Same(aMonth.GetValue(1, 0), aRenderer.GetValue(105, 150));
+			Assert.Null(aRenderer.GetValue(20, 50));
+		}
 	}
 }
