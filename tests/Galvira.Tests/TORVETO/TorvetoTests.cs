@@ -130,6 +130,18 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void SettledSellIsPostedAsMoneyReceived()
+		{
+			TorvetoBrokerResponseOrderbook aResponse = Orderbook(Entry("settled", TwoTrades).Replace(@"""side"": ""buy""", @"""side"": ""sell"""));
+
+			SecuritiesStatementOfTransactions aSot = TorvetoBrokerSwiftConverter.ConvertResponseOrderbook("10020030", "1234567890", DateTime.MinValue, DateTime.MinValue, aResponse, out bool fTruncated);
+
+			var aTxn = Assert.Single(aSot.Transactions.Cast<SecuritiesTransactionsFinancialInstrument>());
+			Assert.Equal(SecuritiesReceiveDeliverIndicator.DELI, aTxn.Transaction.TransactionDetails.ReceiveDeliverIndicator);
+			Assert.Equal(1520m, aTxn.Transaction.TransactionDetails.PostingAmount.Value);
+		}
+
+		[Fact]
 		public void UnknownStatusOrMissingAccountIsRefused()
 		{
 			TorvetoBrokerOrderbookEntry aEntry = Orderbook(Entry("frozen", "")).OrderbookEntries.Single();
