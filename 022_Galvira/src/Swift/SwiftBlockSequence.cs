@@ -69,7 +69,9 @@ namespace Galvira.Swift
                 if (nBytesRead == 0)
                     break;
 
-                m_vBlocks.Add(aBlock);
+                // Whitespace alone after the last block reads as an empty tag and value.
+                if (aBlock.Tag.Length > 0 || aBlock.Value.Length > 0)
+                    m_vBlocks.Add(aBlock);
 
                 // Each block is limited to the remaining budget; the loop ends when it is used up.
                 nBytesLeft -= nBytesRead;
