@@ -327,6 +327,16 @@ namespace Galvira.Swift
         throw new FormatException();
       }
 
+      // Month and day alone leave the year at zero, so that date is packed directly.
+      if (nFormat == SwiftDateFormat.SwiftDateMMDD)
+      {
+        if (nMonth == 0 || nDay == 0)
+        {
+          throw new FormatException();
+        }
+        return new SwiftDate((nMonth << 8) + nDay);
+      }
+
       return new SwiftDate(nYear, nMonth, nDay);
     }
 
