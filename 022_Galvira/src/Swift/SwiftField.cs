@@ -52,7 +52,7 @@ namespace Galvira.Swift
             if (sTag == null)
                 throw new ArgumentNullException();
 
-            this.FieldType = SwiftFieldType.GenericField;
+            this.FieldType = SwiftFieldType.NonGenericField;
             this.Tag = sTag;
             this.Content = aBalance.ToString();
         }
