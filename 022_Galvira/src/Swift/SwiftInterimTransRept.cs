@@ -225,6 +225,9 @@ namespace Galvira.Swift
             if (aStatementLine.IsDebit)
             {
                 m_nNumberOfDebitEntries++;
+                // A report read without :90D: has no sum yet; it starts at zero.
+                if (m_tSumOfDebitEntries.IsNull)
+                    m_tSumOfDebitEntries = new SwiftAmt(decimal.Zero, m_tDebitFloorLimit.Currency);
                 // The running sum keeps the currency of the existing total; the line's own
                 // currency is not checked.
                 m_tSumOfDebitEntries = new SwiftAmt(m_tSumOfDebitEntries.Value + aStatementLine.Value, m_tSumOfDebitEntries.Currency);
@@ -233,6 +236,8 @@ namespace Galvira.Swift
             {
                 m_nNumberOfCreditEntries++;
                 // Anything not flagged as debit counts as credit.
+                if (m_tSumOfCreditEntries.IsNull)
+                    m_tSumOfCreditEntries = new SwiftAmt(decimal.Zero, m_tCreditFloorLimit.Currency);
                 m_tSumOfCreditEntries = new SwiftAmt(m_tSumOfCreditEntries.Value + aStatementLine.Value, m_tSumOfCreditEntries.Currency);
             }
         }
