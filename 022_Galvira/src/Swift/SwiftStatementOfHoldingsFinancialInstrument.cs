@@ -577,7 +577,7 @@ namespace Galvira.Swift
 				// has no minus sign.
 				bool fNegative = m_dSignedQuantity < 0;
 				decimal d = fNegative ? -m_dSignedQuantity : m_dSignedQuantity;
-				return (fNegative ? "N" : "") + d.ToString();
+				return (fNegative ? "N" : "") + SwiftAmt.Format(d);
 			}
 		}
 
