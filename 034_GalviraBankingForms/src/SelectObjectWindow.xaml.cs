@@ -46,8 +46,6 @@ namespace Galvira.BankingForms
 
 		private void OKButton_Click (object sender, RoutedEventArgs e)
 			{
-			// Double-click calls this directly, even with no item selected, so the result can be
-			// null with DialogResult true.
 			m_aSelectedObject	= m_aListBox.SelectedItem;
 			DialogResult		= true;
 			}
@@ -55,7 +53,9 @@ namespace Galvira.BankingForms
 
 		private void ListBox_MouseDoubleClick (object sender, MouseButtonEventArgs e)
 			{
-			OKButton_Click(sender, e);
+			// Double-click accepts like OK, but only when an item is selected.
+			if (m_aListBox.SelectedItem != null)
+				OKButton_Click(sender, e);
 			}
 
 
