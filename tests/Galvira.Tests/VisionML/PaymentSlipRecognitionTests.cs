@@ -66,5 +66,14 @@ namespace Galvira.Tests
 			Assert.Equal(new[] { "RF18539007547034" }, _Found(aReference));
 			Assert.Equal(new[] { "RF18 5390 0754 7034" }, _Found(aPurpose));
 		}
+
+		/// <summary>An amount above the int range of cents is still found.</summary>
+		[Fact]
+		public void LargeAmountIsFoundInLine()
+		{
+			var aAmounts = new AlgorithmAmountsWith2DPFromLine();
+			aAmounts.ProcessLine(null, _Line(10, 10, "Betrag 25.000.000,00"));
+			Assert.Equal(25000000.00m, aAmounts.Matches.FieldMatches[0].MatchValue);
+		}
 	}
 }
