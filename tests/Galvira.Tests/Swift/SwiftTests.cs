@@ -353,5 +353,20 @@ namespace Galvira.Tests
 			Assert.Equal(250m, aAgain.CreditFloorLimit.Value);
 			Assert.Equal(aRept.DateTime, aAgain.DateTime);
 		}
+
+		[Fact]
+		public void Mt942WithoutTotalsTakesAnAddedLine()
+		{
+			string sText = MT942.Replace(":90D:1EUR42,10\r\n:90C:1EUR10,00\r\n", "");
+			var aRept = (SwiftInterimTransRept)Swift9xxBase.ReadAllMessages(new StringReader(sText), 942)[0];
+			var aLine = new SwiftStatementLine();
+			aLine.DebitCreditMark = "D";
+			aLine.Value = 5m;
+			aLine.EntryDate = new SwiftDate(2025, 12, 4);
+			aRept.AddStatementLine(aLine);
+			Assert.Equal(5m, aRept.SumOfDebitEntries.Value);
+			Assert.Equal("EUR", aRept.SumOfDebitEntries.Currency);
+		}
+
 	}
 }
