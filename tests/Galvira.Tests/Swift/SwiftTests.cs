@@ -368,5 +368,25 @@ namespace Galvira.Tests
 			Assert.Equal("EUR", aRept.SumOfDebitEntries.Currency);
 		}
 
+		[Fact]
+		public void Mt535FractionalQuantityIsWrittenWithComma()
+		{
+			var aCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+			try
+			{
+				SwiftStatementOfHoldings aHoldings = SwiftStatementOfHoldings.Load(new StringReader(MT535.Replace("UNIT/100,\r\n:16R", "UNIT/100,5\r\n:16R")), 535);
+				var aText = new StringWriter();
+				using (var aWriter = new SwiftWriter(aText))
+				{
+					aHoldings.WriteMT535(aWriter);
+				}
+				Assert.Contains(":93B::AGGR//UNIT/100,5", aText.ToString());
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = aCulture;
+			}
+		}
 	}
 }
