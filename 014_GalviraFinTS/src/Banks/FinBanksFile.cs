@@ -381,9 +381,9 @@ namespace Galvira.FinTS.Banks
 
 		internal const string FILEPREAMBLE = @"Galvira.FinBanks.003" + "\r\n";
 		/// <summary>
-		/// The preamble is 21 ASCII name characters plus CRLF, which makes 24 bytes.
+		/// The preamble is 20 ASCII name characters plus CRLF, which makes 22 bytes.
 		/// </summary>
-		internal const int FILEPREAMBLELENGTH = 24;
+		internal const int FILEPREAMBLELENGTH = 22;
 		private Dictionary<string,FinBanksInfo> m_vBanksCache = new Dictionary<string,FinBanksInfo>();
 	}
 }
