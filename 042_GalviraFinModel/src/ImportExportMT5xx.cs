@@ -52,7 +52,7 @@ public class ImportExportMT5xx : ImportExport
 		// Settlement date and amount are copied only from a CONFDET block.
 		if ( aOrderDetails.BlockName == "CONFDET" )
 		{
-			aModelTxn.SettlementDate = aOrderDetails.SettlementDate.Date.ToLocalTime();
+			aModelTxn.SettlementDate = aOrderDetails.SettlementDate.Date;
 			aModelTxn.SettlementAmount = Math.Abs(aOrderDetails.SettlementAmount.Value);
 			aModelTxn.SettlementCurrency = aOrderDetails.SettlementAmount.CurrencyCode;
 		}
