@@ -67,6 +67,20 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void BankDirectoryWrittenByTheBuilderIsRead()
+		{
+			var aBuilder = new Galvira.FinTS.Banks.FinBanksFileBuilder();
+			aBuilder.AddBank(new Galvira.FinTS.Banks.FinBanksInfo { BankCode = "37040044", BankName = "Commerzbank" });
+			var aStream = new System.IO.MemoryStream();
+			aBuilder.Write(aStream);
+			aStream.Position = 0;
+
+			var aFile = new Galvira.FinTS.Banks.FinBanksFile();
+			aFile.Read(aStream);
+			Assert.Equal("Commerzbank", aFile.FindBank("37040044").BankName);
+		}
+
+		[Fact]
 		public void ByteBufferGrowsWithZerosBehindItsOffset()
 		{
 			byte[] vb = { 1, 2, 3, 4, 5, 6 };
