@@ -133,6 +133,22 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void Mt940IsNotImportedIntoAnAccountWithoutIbanAndNumber()
+		{
+			Acct aEmpty = new Acct(Model, AcctTypes.Bank);
+			aEmpty.CurrencyCode = "EUR";
+			aEmpty.AcctName = "Bargeld";
+			aEmpty.AcctNo = "";
+			Model.Accts.Add(aEmpty);
+			Acct aAcct = AddAcct();
+			File.WriteAllText(FilePath("stmt.sta"), MT940);
+
+			Assert.Equal(ImportExportResultCode.Success, new ImportExportMT940().ImportStmtFile(FilePath("stmt.sta"), Model).ResultCode);
+			Assert.Empty(aEmpty.Stmt.GetEntries());
+			Assert.Equal(2, aAcct.Stmt.GetEntries().Length);
+		}
+
+		[Fact]
 		public void StatementCsvWrittenByExportIsImportedIntoAnotherAccount()
 		{
 			Acct aAcct = AddAcctWithStmt();
