@@ -339,6 +339,18 @@ namespace Galvira.Tests
 			Assert.Contains("T-150.25", vsLines);
 			Assert.Equal(2, vsLines.Count(l => l == "^"));
 		}
+
+		[Fact]
+		public void QifWithAnEmptyLineBeforeItsHeaderIsImported()
+		{
+			Acct aAcct = AddAcct();
+			File.WriteAllText(FilePath("stmt.qif"), "\r\n!Type:Bank\r\nD12/03/2025\r\nT-150.25\r\nPSupermarkt Nord\r\n^\r\n");
+
+			ImportExportResult aResult = new ImportExportQuickenQIF().ImportStmt(FilePath("stmt.qif"), aAcct);
+			Assert.True(aResult.IsSuccess, aResult.ErrorText);
+			Assert.Equal(150.25m, aAcct.Stmt.GetEntries().Single().Amount);
+		}
+
 			[Fact]
 		public void CategoryRulesHonourExcludedWordsAndPrefixes()
 		{
