@@ -96,7 +96,7 @@ namespace Galvira.BankingForms
 					// A selection that is missing from the new list is cleared before the list is
 					// replaced. This way the selection-changed events fire while the old list is
 					// still in place.
-					if (m_vAccts != null && m_aSelectedAcct != null)
+					if (m_aSelectedAcct != null)
 					{
 						if (value == null || Array.IndexOf(value, m_aSelectedAcct) < 0)
 						{
