@@ -28,7 +28,7 @@ namespace Galvira.BankingForms
 
 		public override void RefreshEnabledState( object aContext )
 		{
-			AcctPortfView vPortfView = (AcctPortfView)aContext;
+			AcctPortfView vPortfView = aContext as AcctPortfView;
 			// Disabled when there is no view or when the view does not allow adding.
 			if ( vPortfView != null )
 				SetEnabled( vPortfView.CanAddPortfItem );
