@@ -100,6 +100,34 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void DeletingOnePayeeCallsBack()
+		{
+			// the wallet as the main window opens it, with one payee
+			m_aConsole.Close();
+			var aSubFile = new SubFile();
+			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
+			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
+			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			try
+			{
+				ModelSession.Create(aModel);
+				var aPayee = new Payee(aModel, PayeeTypes.Payee);
+				aModel.Payees.Add(aPayee);
+				var aPayments = new Payments(new BankingTestHost());
+
+				// the panel that deletes one selected payee is told, as for several
+				bool fDeleted = false;
+				aPayments.DeletePayees(new[] { aPayee }, () => fDeleted = true);
+				Assert.True(fDeleted);
+			}
+			finally
+			{
+				aModel.KillEvents();
+				aModel.WalletFile.Dispose();
+			}
+		}
+
+		[Fact]
 		public void SepaOnlyIbanLeftEmptyIsNoError()
 		{
 			// the payee IBAN of a SEPA payment is SEPA-only; where the schema makes it optional, it may stay empty
