@@ -128,6 +128,19 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void NewAssetAndPortfolioItemAreOffOnAnotherView()
+		{
+			// the shared new-item commands are refreshed while some other view is the context
+			var aHost = new BankingTestHost();
+			foreach (string sName in new[] { "Galvira.BankingForms.CommandNewAsset", "Galvira.BankingForms.CommandNewPortfItem" })
+			{
+				var aCommand = (Galvira.Forms.Command)Activator.CreateInstance(typeof(Payments).Assembly.GetType(sName), aHost);
+				aCommand.RefreshEnabledState(new object());
+				Assert.False(aCommand.IsEnabled);
+			}
+		}
+
+		[Fact]
 		public void SepaOnlyIbanLeftEmptyIsNoError()
 		{
 			// the payee IBAN of a SEPA payment is SEPA-only; where the schema makes it optional, it may stay empty
