@@ -141,6 +141,18 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void AccountListWithoutTheSelectedAccountClearsIt()
+		{
+			// an account is picked before the list is set; the list then given lacks it
+			var aAcct = new Acct(m_aConsole.Model, AcctTypes.Bank);
+			var aOther = new Acct(m_aConsole.Model, AcctTypes.Bank);
+			var aSelector = new TestAcctSelectorComponent(new EmptyPanel());
+			aSelector.SelectedAcct = aAcct;
+			aSelector.Accts = new[] { aOther };
+			Assert.Null(aSelector.SelectedAcct);
+		}
+
+		[Fact]
 		public void SepaOnlyIbanLeftEmptyIsNoError()
 		{
 			// the payee IBAN of a SEPA payment is SEPA-only; where the schema makes it optional, it may stay empty
@@ -161,6 +173,12 @@ namespace Galvira.Tests
 		{
 			public TestIbanComponent(Galvira.Forms.FormPanelImpl aPanel) : base(aPanel) { }
 			protected override void SetInput(string sInputText) { }
+		}
+
+		private sealed class TestAcctSelectorComponent : AcctSelectorComponent
+		{
+			public TestAcctSelectorComponent(Galvira.Forms.FormPanelImpl aPanel) : base(aPanel) { }
+			protected override void OnRefresh() { }
 		}
 
 		private static object _Field(object aObject, string sName)
