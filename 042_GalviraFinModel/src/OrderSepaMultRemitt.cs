@@ -125,7 +125,7 @@ namespace Galvira.FinModel
 			aReport.AddDictionaryEntry(Txt.Get("OrderBase_AcctBIC"), aMasterPaymt.Acct.BIC);
 
 			aReport.AddSubHeader(Txt.Get("OrderSepaMultRemitt_SummarySubHeader"));
-			aReport.AddDictionaryEntry(Txt.Get("OrderSepaMultRemitt_Count"), aPaymtBatch.Count.ToString());
+			aReport.AddDictionaryEntry(Txt.Get("OrderSepaMultRemitt_Count"), (aPaymtBatch != null ? aPaymtBatch.Count : 0).ToString());
 			aReport.AddDictionaryEntry(Txt.Get("OrderSepaMultRemitt_TotalAmount"),
 				ModelAmount.FormatCurrency(aMasterPaymt.Amount, aMasterPaymt.CurrencyCode));
 
@@ -147,8 +147,7 @@ namespace Galvira.FinModel
 				aReport.AddDictionaryEntry(Txt.Get("OrderSepaMultRemitt_SequenceType"), SepaSequenceTypeConverter.GetDescription(aMasterPaymt.SequenceType));
 			}
 
-			// Split lines are added only for a non-empty batch. The count entry above reads the
-			// batch without a null check.
+			// Split lines are added only for a non-empty batch.
 			if (aPaymtBatch != null && aPaymtBatch.Count > 0)
 			{
 				aReport.AddSubHeader(Txt.Get("OrderSepaMultRemitt_ReportSplitsHeader"));
