@@ -153,7 +153,7 @@ namespace Galvira.FinModel
 
         public static Payee[] FilterPayees(Payee[] vPayees, PayeeTypes nPayeeTypes, string sFilter)
         {
-            List<Payee> vFilteredPayees = new List<Payee>(vPayees.Length);
+            List<Payee> vFilteredPayees = new List<Payee>(vPayees != null ? vPayees.Length : 0);
 
             if (sFilter != null)
                 sFilter = Model.Trim(sFilter.ToLowerInvariant());
