@@ -382,5 +382,30 @@ namespace Galvira.Tests
 			Assert.Empty(aOther.Paymts.Cast<AcctPaymt>());
 			Assert.Empty(aOther.Stmt.GetEntries());
 		}
+
+		[Fact]
+		public void IntradayCamt052EntriesWithoutDetailsArePending()
+		{
+			AddAcct();
+			string sToday = DateTime.Today.ToString("yyyy-MM-dd");
+			string sCamt052 =
+				"<?xml version='1.0' encoding='UTF-8'?>" +
+				"<Document xmlns='urn:iso:std:iso:20022:tech:xsd:camt.052.001.02'><BkToCstmrAcctRpt>" +
+				"<GrpHdr><MsgId>CAMT-52</MsgId><CreDtTm>" + sToday + "T06:00:00</CreDtTm></GrpHdr>" +
+				"<Rpt><Id>RPT-1</Id><CreDtTm>" + sToday + "T06:00:00</CreDtTm>" +
+				"<Acct><Id><IBAN>" + IBAN + "</IBAN></Id><Ccy>EUR</Ccy></Acct>" +
+				"<Ntry><Amt Ccy='EUR'>42.00</Amt><CdtDbtInd>DBIT</CdtDbtInd><Sts>BOOK</Sts>" +
+				"<BookgDt><Dt>" + sToday + "</Dt></BookgDt><ValDt><Dt>" + sToday + "</Dt></ValDt>" +
+				"<BkTxCd><Prtry><Cd>NMSC+106</Cd><Issr>DK</Issr></Prtry></BkTxCd></Ntry>" +
+				"</Rpt></BkToCstmrAcctRpt></Document>";
+			var aReport = (SepaBankToCustomerAccountReport)SepaDocument.NewDocument(new StringReader(sCamt052)).Message;
+
+			var vEntries = new List<AcctStmtEntry>();
+			Model.ConvertCamt052(aReport, vEntries);
+
+			// An entry without transaction details is intraday as well, not booked.
+			Assert.Equal(AcctStmtEntryStatus.Pending, Assert.Single(vEntries).BookingStatus);
+		}
+
 	}
 }
