@@ -407,5 +407,19 @@ namespace Galvira.Tests
 			Assert.Equal(AcctStmtEntryStatus.Pending, Assert.Single(vEntries).BookingStatus);
 		}
 
+		[Fact]
+		public void PayeeCollectsOnlyTheEntriesToItsIban()
+		{
+			AddAcctWithStmt();
+			File.WriteAllText(FilePath("stmt.xml"), CAMT053);
+			Assert.True(new ImportExportCAMT(ImportExportCAMT.Provision.Import).ImportStmtFile(FilePath("stmt.xml"), Model).IsSuccess);
+
+			// A SEPA payee: IBAN, no domestic account number; the MT940 entries carry no account.
+			Payee aPayee = new Payee(Model, PayeeTypes.Payee);
+			aPayee.IBAN = "DE02120300000000202051";
+
+			AcctStmtEntryList vEntries = aPayee.CollectStmtEntries();
+			Assert.Equal("Miete Dezember", Assert.Single(vEntries.Entries).PaymtPurposeText);
+		}
 	}
 }
