@@ -46,7 +46,7 @@ namespace Galvira.Tests
 
 		public new Model Model => base.Model;
 
-		/// <summary>Closes the wallet file the model owns (the console's Dispose leaves it open).</summary>
+		/// <summary>Closes the wallet file the model owns, ahead of the console's Dispose.</summary>
 		public void Close()
 		{
 			if (m_fClosed)
