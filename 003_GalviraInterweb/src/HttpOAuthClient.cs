@@ -292,7 +292,6 @@ public class HttpOAuthClient : IDisposable
 
     // Use a longer timeout for token requests.
     m_aHttpClient.Timeout      = 60000;
-    m_aHttpClient.TraceOptions = nPreviousTraceOptions; // Keep the caller's tracing settings.
 
     Action fAction = () =>
     {
