@@ -30,15 +30,6 @@ namespace Galvira.Mac
 		}
 
 		/// <summary>
-		/// Frees the sound after playback; errors while closing are ignored so the reference is
-		/// always cleared.
-		/// </summary>
-		private static void _SoundCompletion()
-		{
-			_SoundCompletion( g_aSound );
-		}
-
-		/// <summary>
 		/// Frees the given sound after playback; errors while closing are ignored, and the reference
 		/// is cleared when it still holds this sound.
 		/// </summary>
