@@ -160,7 +160,7 @@ namespace Galvira.Swift {
                 m_aOpeningBalance = m_aCurrentField.ParseBalance();
                 // If the balance cannot be parsed, the running balance keeps its previous value.
                 if(m_aOpeningBalance != null) {
-                    m_aRunningBalance = m_aCurrentField.ParseBalance();
+                    m_aRunningBalance = m_aOpeningBalance.Clone();
                 }
                 break;
 
