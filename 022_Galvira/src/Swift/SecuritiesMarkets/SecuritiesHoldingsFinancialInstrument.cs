@@ -182,18 +182,10 @@ public class SecuritiesHoldingsFinancialInstrument : SecuritiesFinancialInstrume
         // over price (a percentage price as a share of face amount), rounded to three places.
         if ((m_aBalance.Value == 0) && (m_aHoldingAmount.Value != 0) && (this.Price.Amount != 0))
         {
-            if (this.Price.TypeCode == "PRCT")
-            {
-                if (m_aHoldingAmount.CurrencyCode == m_aHoldingsNarrative.DenominationCurrencyCode)
-                {
-                    System.Diagnostics.Trace.WriteLine("Overriding Balance from HoldingAmount!");
-                    m_aBalance.Value = Math.Round(m_aHoldingAmount.Value * 100 / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
-                }
-            }
-            else
+            if ((this.Price.TypeCode != "PRCT") || (m_aHoldingAmount.CurrencyCode == m_aHoldingsNarrative.DenominationCurrencyCode))
             {
                 System.Diagnostics.Trace.WriteLine("Overriding Balance from HoldingAmount!");
-                m_aBalance.Value = Math.Round(m_aHoldingAmount.Value / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
+                m_aBalance.Value = Math.Round((this.Price.TypeCode == "PRCT" ? m_aHoldingAmount.Value * 100 : m_aHoldingAmount.Value) / this.Price.Amount, 3, MidpointRounding.AwayFromZero);
             }
         }
     }
