@@ -265,7 +265,7 @@ namespace Galvira.FinTS.Forms
 				return;
 			}
 
-			if (m_fPasswordNumeric && !_IsNumeric(m_aNewPasswordTextBox.Text))
+			if (m_fPasswordNumeric && !FinUtil.IsDigits(m_aNewPasswordTextBox.Text))
 			{
 				MessageBox.Show("Das gewünschte neue Passwort darf nur aus Ziffern bestehen!\r\n\r\nBitte wählen Sie ein Passwort, das nur Ziffern enthält.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				m_aNewPasswordTextBox.Text = null;
@@ -467,18 +467,6 @@ namespace Galvira.FinTS.Forms
 			m_aOKButton.Enabled = m_aOldPasswordTextBox.TextLength >= m_nPasswordMinLength &&
 				m_aNewPasswordTextBox.TextLength >= m_nPasswordMinLength &&
 				m_aNewPasswordTextBox.TextLength == m_aRepeatTextBox.TextLength;
-		}
-
-		private static bool _IsNumeric(string s)
-		{
-			foreach (char c in s)
-			{
-				if (c < '0' || c > '9')
-				{
-					return false;
-				}
-			}
-			return true;
 		}
 
 		#endregion
