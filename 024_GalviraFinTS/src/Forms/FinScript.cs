@@ -234,10 +234,7 @@ namespace Galvira.FinTS.Forms
 					m_aResult = new FinDialogResult(aException);
 				}
 			}
-			finally
-			{
-				m_fThreadActive = false;
-			}
+			m_fThreadActive = false;
 		}
 	}
 }
