@@ -308,7 +308,7 @@ namespace Galvira.Csv
 				return DateTime.MinValue;
 			// Replace month names by their numbers ("März" -> ".03."):
 			foreach ( Month vMonthName in g_vMonthNames )
-			{	// Replace only whole words, and ignore case: E.g. "march" -> "03."
+			{	// Replace only whole words, and ignore case: E.g. "march" -> ".03."
 				// Word boundaries keep "Mar" from matching inside other words, and the dots around
 				// the number turn "15 März 2024" into "15 .03. 2024", which squeezes to
 				// "15.03.2024".
