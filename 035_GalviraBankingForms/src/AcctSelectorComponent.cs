@@ -108,16 +108,13 @@ namespace Galvira.BankingForms
 				{
 					// Clearing the selection happens before the new list is stored, so
 					// SelectedAcctChanged listeners still see the old list.
-					if (m_vAccts != null || value != null)
+					if (m_aSelectedAcct != null)
 					{
-						if (m_aSelectedAcct != null)
+						if (value == null || Array.IndexOf<Acct>(value, m_aSelectedAcct) < 0)
 						{
-							if (value == null || Array.IndexOf<Acct>(value, m_aSelectedAcct) < 0)
-							{
-								// This array does not contain our selected acct.
-								// Clear the selected acct.
-								SelectedAcct = null;
-							}
+							// This array does not contain our selected acct.
+							// Clear the selected acct.
+							SelectedAcct = null;
 						}
 					}
 
