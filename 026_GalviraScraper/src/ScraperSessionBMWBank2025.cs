@@ -180,8 +180,8 @@ namespace Galvira.Scraper
 		}
 
 		/// <summary>
-		/// Called under the lock while Waiting; every path except a still-pending confirm button
-		/// leaves the state Failed or Completed, so one such response ends the wait. Any parse error, including a missing "changes"
+		/// Called under the lock while Waiting; every path but a still-pending confirm button ends
+		/// the wait as Failed or Completed. Any parse error, including a missing "changes"
 		/// element, becomes a Failed result through the catch.
 		/// </summary>
 		private void _ProcessPushTanResponse(HttpRequest aRequest)
