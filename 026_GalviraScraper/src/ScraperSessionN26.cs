@@ -314,9 +314,9 @@ namespace Galvira.Scraper
         }
       }
 
+      m_sMfaToken = null;
       // The bearer token is also set again before each download, because those calls may run in a
       // later session that only restored the token in OnLoad.
-      m_sMfaToken = null;
       this.SetBearerAuthentication(m_sAccessToken);
 
       // Get main account.
