@@ -97,7 +97,7 @@ namespace Galvira.FinModel
       switch (nSupports) {
         case ImportExportSupports.ImportStmt:
         case ImportExportSupports.NeedStmt:
-        case ImportExportSupports.NeedStmt & ImportExportSupports.AnyExport:
+        case ImportExportSupports.ExportStmt:
           C = "Ntry";
           break;
 
@@ -117,7 +117,7 @@ namespace Galvira.FinModel
 
         case ImportExportSupports.ImportPaymts:
         case ImportExportSupports.NeedPaymts:
-        case ImportExportSupports.NeedPaymts & ImportExportSupports.AnyExport:
+        case ImportExportSupports.ExportPaymts:
           C = "Paymt";
           break;
 
