@@ -1142,7 +1142,7 @@ namespace Galvira.FinModel
                         // once, through its parent.
                         if ((aEntry.Split & AcctStmtEntrySplit.Slave) == 0)
                         {
-                            if ((aEntry is IPaymtTemplate aTemplate && aTemplate.IBAN == m_sIBAN)
+                            if (aEntry.IBAN == m_sIBAN
                                 || (m_sAcctNo != null && aEntry.PayeePayerAcctNo == m_sAcctNo))
                                 aEntries.InsertStmtEntry(aEntry);
                         }
