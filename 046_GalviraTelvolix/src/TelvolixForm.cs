@@ -1215,10 +1215,10 @@ public class TelvolixForm : Control
 		// We always need it to start out or TextChanged won't get fired when setting
 		m_aDatePicker.ShowCheckBox = true;
 
-		// DateTime.MinValue marks an unset bound, and then the picker's original limit is used.
+		// DateTime.MinValue marks an unset bound, and then that side has no limit.
 		// The bounds are set before the date, so the date is checked against this item's range.
-		m_aDatePicker.MinDate = m_dtDefaultMinDate;
-		m_aDatePicker.MaxDate = m_dtDefaultMaxDate;
+		m_aDatePicker.MinDate = DateTime.MinValue;
+		m_aDatePicker.MaxDate = DateTime.MaxValue;
 
 		if (aFormItem.MinDate != DateTime.MinValue)
 		{
@@ -1365,8 +1365,6 @@ public class TelvolixForm : Control
 			m_aDatePicker.BackColor = BackColor;
 			m_aDatePicker.Format = TelvolixDatePickerFormat.ShortCentury;
 			m_aDatePicker.Parent = m_aPanel;
-			m_dtDefaultMinDate = m_aDatePicker.MinDate;
-			m_dtDefaultMaxDate = m_aDatePicker.MaxDate;
 		}
 	}
 
@@ -1399,8 +1397,6 @@ public class TelvolixForm : Control
 	private ComboBox m_aComboBox;
 	private VScrollBar m_aScrollBar;
 	private TelvolixEditMenu m_aEditMenu;
-	private DateTime m_dtDefaultMinDate;
-	private DateTime m_dtDefaultMaxDate;
 
 
 	// State
