@@ -274,7 +274,7 @@ namespace Galvira.Swift
             if ((nMonth > 12) || (nDay > 31))
                 throw (new FormatException());
 
-            // Partial formats leave the year or the day at zero, so they are packed directly.
+            // Partial formats are packed directly; month and day alone leave the year at zero.
             if ((nFormat == SwiftDateFormat.SwiftDateYYMM) || (nFormat == SwiftDateFormat.SwiftDateMMDD))
             {
                 if ((nMonth == 0) || ((nFormat == SwiftDateFormat.SwiftDateMMDD) && (nDay == 0)))
