@@ -94,7 +94,7 @@ namespace Galvira.Banking
 			var sQrCodeData = PaymtGrabber.CreateSepaQrCodeData(aAcct);
 			var aBitmap = aBarcodeWriter.Write(sQrCodeData);
 			// GetHbitmap hands back a GDI handle that is copied into a WPF BitmapSource here;
-			// the handle and the bitmap are released once the copy is made.
+			// the bitmap is released once the handle is taken, and the handle once the copy is made.
 			var hBitmap = aBitmap.GetHbitmap();
 			aBitmap.Dispose();
 			BitmapSource aQRCodeBitmapSource;
