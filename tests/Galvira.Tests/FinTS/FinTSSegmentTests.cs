@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Text;
 using Galvira.FinTS;
+using Galvira.FinTS.Banks;
 using Galvira.FinTS.Online;
 using Galvira.Swift;
 using Xunit;
@@ -69,13 +71,13 @@ namespace Galvira.Tests
 		[Fact]
 		public void BankDirectoryWrittenByTheBuilderIsRead()
 		{
-			var aBuilder = new Galvira.FinTS.Banks.FinBanksFileBuilder();
-			aBuilder.AddBank(new Galvira.FinTS.Banks.FinBanksInfo { BankCode = "37040044", BankName = "Commerzbank" });
-			var aStream = new System.IO.MemoryStream();
+			FinBanksFileBuilder aBuilder = new FinBanksFileBuilder();
+			aBuilder.AddBank(new FinBanksInfo { BankCode = "37040044", BankName = "Commerzbank" });
+			MemoryStream aStream = new MemoryStream();
 			aBuilder.Write(aStream);
 			aStream.Position = 0;
 
-			var aFile = new Galvira.FinTS.Banks.FinBanksFile();
+			FinBanksFile aFile = new FinBanksFile();
 			aFile.Read(aStream);
 			Assert.Equal("Commerzbank", aFile.FindBank("37040044").BankName);
 		}
