@@ -140,10 +140,8 @@ namespace Galvira.Tests
 			aEmpty.AcctName = "Bargeld";
 			aEmpty.AcctNo = "";
 			Model.Accts.Add(aEmpty);
-			Acct aAcct = AddAcct();
-			File.WriteAllText(FilePath("stmt.sta"), MT940);
+			Acct aAcct = AddAcctWithStmt();
 
-			Assert.Equal(ImportExportResultCode.Success, new ImportExportMT940().ImportStmtFile(FilePath("stmt.sta"), Model).ResultCode);
 			Assert.Empty(aEmpty.Stmt.GetEntries());
 			Assert.Equal(2, aAcct.Stmt.GetEntries().Length);
 		}
