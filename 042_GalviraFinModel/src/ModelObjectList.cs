@@ -102,41 +102,40 @@ namespace Galvira.FinModel
 			Model aModel = null;
 			try
 			{
-			foreach (ModelObject aMob in vModelObjects)
-			{
-				// The model is taken from the first object only, on the assumption that all
-				// objects share it.
-				if (aModel == null)
+				foreach (ModelObject aMob in vModelObjects)
 				{
-					aModel = aMob.Model;
-					aModel.BeginUpdate();
-				}
+					// The model is taken from the first object only, on the assumption that all
+					// objects share it.
+					if (aModel == null)
+					{
+						aModel = aMob.Model;
+						aModel.BeginUpdate();
+					}
 
-				ModelCollection aParent = aMob.Parent;
-				// The HashSet ensures each parent gets exactly one BeginUpdate, matching the
-				// single EndUpdate below.
-				if (aParent != null && !vUpdatedCollections.Contains(aParent))
-				{
-					vUpdatedCollections.Add(aParent);
-					aParent.BeginUpdate();
-				}
+					ModelCollection aParent = aMob.Parent;
+					// The HashSet ensures each parent gets exactly one BeginUpdate, matching the
+					// single EndUpdate below.
+					if (aParent != null && !vUpdatedCollections.Contains(aParent))
+					{
+						vUpdatedCollections.Add(aParent);
+						aParent.BeginUpdate();
+					}
 
-				// If the action throws, the EndUpdate calls below still run in the finally block.
-				fnAction(aMob);
-			}
+					// If the action throws, the EndUpdate calls below still run in the finally block.
+					fnAction(aMob);
+				}
 			}
 			finally
 			{
+				// Collections are ended before the model, reversing the order in which they were
+				// begun.
+				foreach (ModelCollection aParent in vUpdatedCollections)
+				{
+					aParent.EndUpdate();
+				}
 
-			// Collections are ended before the model, reversing the order in which they were
-			// begun.
-			foreach (ModelCollection aParent in vUpdatedCollections)
-			{
-				aParent.EndUpdate();
-			}
-
-			// Null only if the sequence was empty, in which case BeginUpdate was never called.
-			aModel?.EndUpdate();
+				// Null only if the sequence was empty, in which case BeginUpdate was never called.
+				aModel?.EndUpdate();
 			}
 		}
 
