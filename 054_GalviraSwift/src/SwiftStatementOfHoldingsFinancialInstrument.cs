@@ -286,15 +286,15 @@ namespace Galvira.Swift
 
 			// No name lines are written if no name was ever set.
 			if (m_vaSecurityName != null)
-			foreach (string sLine in m_vaSecurityName)
-			{
-				// Post-decrement allows exactly nMaxLines name lines before the break.
-				if (nMaxLines-- == 0)
-					break;
+				foreach (string sLine in m_vaSecurityName)
+				{
+					// Post-decrement allows exactly nMaxLines name lines before the break.
+					if (nMaxLines-- == 0)
+						break;
 
-				sbField35B.Append('\n');
-				sbField35B.Append(sLine);
-			}
+					sbField35B.Append('\n');
+					sbField35B.Append(sLine);
+				}
 
 			string sValue = sbField35B.ToString();
 			return new SwiftField("35B", sValue);
