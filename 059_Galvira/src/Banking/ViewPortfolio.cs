@@ -312,9 +312,8 @@ namespace Galvira.Banking
 
 		private void _ShowPortfItem(AcctPortfItem aPortfItem)
 		{
-			// Show opens the item in the same mode as a new item; only F2 and the edit menu use
-			// edit mode.
-			MainForm.Payments.ShowPortfItem(aPortfItem, FormMode.New);
+			// Show opens the item in show mode; only F2 and the edit menu use edit mode.
+			MainForm.Payments.ShowPortfItem(aPortfItem, FormMode.Show);
 		}
 
 		private void _EditPortfItem(AcctPortfItem aPortfItem)
