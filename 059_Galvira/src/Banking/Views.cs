@@ -235,7 +235,7 @@ namespace Galvira.Banking
 			Acct	aAcct = (Acct)GridGetSingleSelection();
 			if (aAcct != null)
 			{
-				MainForm.EditAcctDetails(aAcct, FormMode.View);
+				MainForm.EditAcctDetails(aAcct, FormMode.Edit);
 			}
 		}
 
