@@ -106,9 +106,12 @@ namespace Galvira.Banking
                foreach (string aFileName in dlg.FileNames)
                {
                   // In the multi path each file is added to its account without being shown, and a
-                  // null result from NewFile is not checked here, unlike in the single file path.
+                  // null result from NewFile is skipped, as in the single file path.
                   AcctFile aFile = m_aFilesView.NewFile(aFileName);
-                  aFile.Acct.Files.Add(aFile);
+                  if (aFile != null)
+                  {
+                     aFile.Acct.Files.Add(aFile);
+                  }
                }
             }
             else
