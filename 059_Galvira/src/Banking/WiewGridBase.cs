@@ -513,6 +513,8 @@ namespace Galvira.Banking
 
 		protected virtual bool OnKeyDownF2(ModelObject aObject)
 		{
+			if (m_aModelContextMenu == null) return false;
+
 			ContextMenuItem oMenuItem = m_aModelContextMenu.FindShortcutKey(CommandShortcutKey.F2) as ContextMenuItem;
 
 			if (oMenuItem != null)
@@ -536,6 +538,8 @@ namespace Galvira.Banking
 
 		protected virtual bool OnKeyDownDelete(ModelObjectList vSelection)
 		{
+			if (m_aModelContextMenu == null) return false;
+
 			ContextMenuItem oMenuItem = m_aModelContextMenu.FindShortcutKey(CommandShortcutKey.Delete) as ContextMenuItem;
 
 			if (oMenuItem != null)
