@@ -175,7 +175,10 @@ namespace Galvira.Banking
 			// row so arrow keys keep working from it.
 			m_aListBox.SelectedIndex = nToIndex;
 			m_aListBox.ScrollIntoView(m_aListBox.SelectedItem);
-			((ListBoxItem)m_aListBox.ItemContainerGenerator.ContainerFromItem(m_aListBox.SelectedItem)).Focus();
+			m_aListBox.UpdateLayout();
+			ListBoxItem aContainer = (ListBoxItem)m_aListBox.ItemContainerGenerator.ContainerFromItem(m_aListBox.SelectedItem);
+			if (aContainer != null)
+				aContainer.Focus();
 		}
 
 		// Get index of selected item or -1 if there isn't one (or more than one is selected).
