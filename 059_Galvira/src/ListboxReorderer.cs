@@ -50,8 +50,12 @@ namespace Galvira
 			// The selection is copied at press time because starting a drag can change the ListBox
 			// selection before the drop.
 			m_vSelectedItems.Clear();
-			foreach (object aItem in m_aListBox.SelectedItems)
-				m_vSelectedItems.Add(aItem as IT);
+			var tPressedItem = ItemsControl.ContainerFromElement(m_aListBox, e.OriginalSource as DependencyObject) as ListBoxItem;
+			if (tPressedItem != null && !tPressedItem.IsSelected)
+				m_vSelectedItems.Add(tPressedItem.DataContext as IT);
+			else
+				foreach (object aItem in m_aListBox.SelectedItems)
+					m_vSelectedItems.Add(aItem as IT);
 		}
 
 		private void OnListPreviewMouseMove(object sender, MouseEventArgs e)
