@@ -197,7 +197,9 @@ namespace Galvira.MacBackingShared
                         foreach (var fileUrl in urls)
                         {
                             var newFile = m_aAcctFilesView.NewFile(fileUrl.Path);
-                            newFile.Acct.Files.Add(newFile);
+                            if (newFile != null) {
+                                newFile.Acct.Files.Add(newFile);
+                            }
                         }
                     } 
                     else 
