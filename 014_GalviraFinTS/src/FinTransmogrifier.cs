@@ -205,6 +205,8 @@ namespace Galvira.FinTS
         {
             if (xmlSyntax.Name == "seg" || xmlSyntax.Name == "deg" || xmlSyntax.Name == "gdg")
             {
+                // Directly under the segment (or a gdg placed there) each child is a whole group.
+                bool bGroupPerChild = xmlSyntax.Name == "seg" || (xmlSyntax.Name == "gdg" && xmlSyntax.ParentNode.Name == "seg");
                 foreach (XmlElement xmlChildSyntax in xmlSyntax)
                 {
                     // parse attributes
@@ -238,10 +240,9 @@ namespace Galvira.FinTS
                         // increment the pointer
                         if (xmlChildSyntax.Name != "gdg")
                         {
-                            // Directly under the segment (or a gdg placed there) each child is a
-                            // whole group, so the next one starts a new group at element 1; inside
-                            // a group it is the next element.
-                            if (xmlSyntax.Name == "seg" || (xmlSyntax.Name == "gdg" && xmlSyntax.ParentNode.Name == "seg"))
+                            // A whole group is followed by a new group at element 1; inside a
+                            // group it is the next element.
+                            if (bGroupPerChild)
                             {
                                 nDEG++;
                                 nGD = 1;
@@ -260,7 +261,7 @@ namespace Galvira.FinTS
                     {
                         // increment the pointer
                         int nSpan = (xmlChildSyntax.Name == "gdg") ? xmlChildSyntax.ChildNodes.Count : 1;
-                        if (xmlSyntax.Name == "seg" || (xmlSyntax.Name == "gdg" && xmlSyntax.ParentNode.Name == "seg"))
+                        if (bGroupPerChild)
                         {
                             nDEG += nSpan;
                             nGD = 1;
