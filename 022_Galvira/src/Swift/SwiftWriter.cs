@@ -102,10 +102,13 @@ if (m_aTextWriter == null)
 
 // write CRLF, but only if option NoLeadingCRLF is off or this is not the first CRLF
 // (a sequence leaves this to its own fields):
-if (m_fNoLeadingCRLF && aSwiftField.FieldType != SwiftFieldType.Sequence)
-    m_fNoLeadingCRLF = false;
-else if (aSwiftField.FieldType != SwiftFieldType.Sequence)
-    m_aTextWriter.WriteLine();
+if (aSwiftField.FieldType != SwiftFieldType.Sequence)
+    {
+    if (m_fNoLeadingCRLF)
+        m_fNoLeadingCRLF = false;
+    else
+        m_aTextWriter.WriteLine();
+    }
     
 // end-of-text marker:
 if (aSwiftField.FieldType == SwiftFieldType.EndOfText)
