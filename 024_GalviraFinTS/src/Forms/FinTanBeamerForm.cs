@@ -261,8 +261,9 @@ namespace Galvira.FinTS.Forms
 		private void _UpdateTanBeamer( int nSize )
 		{
 			int nMinSize = 80;
-			// The panel dimension along the current orientation limits the size, with 8 px padding on each
-			// side. For example, with a 380×320 panel the limit is 364 horizontally and 304 vertically.
+			// The panel dimension along the current orientation limits the size, with 8 px
+			// padding on each side. For example, with a 380×320 panel the limit is 364
+			// horizontally and 304 vertically.
 			int nMaxSize = ( m_aTanBeamer.Style == FinTanBeamerStyle.VerticalRightHanded ||
 				m_aTanBeamer.Style == FinTanBeamerStyle.VerticalLeftHanded ) ?
 				m_aTanBeamerPanel.Height - 16 : m_aTanBeamerPanel.Width - 16;
