@@ -825,8 +825,8 @@ namespace Galvira.Scraper
             {
                 aStmt.Account = aAcct;
                 SepaBalance[] vaBalances; 
-                // The balance result replaces a successful statement result, so a missing balance turns the
-                // whole download into a failure even when transactions were read.
+                // The balance result replaces a successful statement result, so a missing balance
+                // turns the whole download into a failure even when transactions were read.
                 ScraperResult aBalanceResult = OnDownloadBalances(out vaBalances, aAcct);
 
                 if (aBalanceResult.IsSuccess)
