@@ -247,9 +247,9 @@ namespace Galvira.BankingForms
 
 							if ( m_aOrderContactCheckBox.CheckedState.HasValue )
 							{
-								// Uses the effective order contact, so an order contact stored as
-								// null falls back to the download one.
-								if ( ( ( aAcct.OrderContact ?? aAcct.Contact ) != null ) && m_aOrderContactCheckBox.Checked )
+								// OrderContact itself falls back to the download contact, so an
+								// order contact stored as null does not clear auto-download.
+								if ( ( aAcct.OrderContact != null ) && m_aOrderContactCheckBox.Checked )
 								{
 									nFlags |= AcctFlags.AutoDownload;
 								}
