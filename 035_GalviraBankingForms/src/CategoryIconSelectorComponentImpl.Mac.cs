@@ -206,9 +206,13 @@ namespace Galvira.BankingForms
 
 			// select the item that matches the current selection
 			if (!Mandatory && this.SelectedIcon == null)
+			{
 				this.m_aCombo.SelectItem(0);
+			}
 			else
+			{
 				this.m_aCombo.SelectItem(Array.IndexOf(Icons, this.SelectedIcon) + (Mandatory ? 0 : 1));
+			}
 
 			//Set read only component
 			this.SetReadOnlyValue(this.m_aReadOnlyView);
