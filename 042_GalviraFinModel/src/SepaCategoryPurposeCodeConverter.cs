@@ -30,8 +30,8 @@ namespace Galvira.FinModel
 
         public static string[] GetAllCodes()
         {
-            // Only CORT and INTC have their own text; every other code listed here gets the unknown text
-            // in its description.
+            // Only CORT and INTC have their own text; every other code listed here gets the unknown
+            // text in its description.
             return new string[] { "CORT", "INTC", "CHAR", "BONU", "SALA", "CBFF", "CBFR" };
         }
 
