@@ -166,8 +166,8 @@ namespace Galvira.Banking
         }
 
         /// <summary>
-        /// The new rate is opened in edit mode; nothing is opened when the view
-        /// returns null.
+        /// The new rate has no parent yet, so ShowExchangeRate opens it in create mode whichever
+        /// mode is passed; nothing is opened when the view returns null.
         /// </summary>
         private void _NewExchangeRate()
         {
