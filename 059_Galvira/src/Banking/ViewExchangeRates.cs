@@ -180,8 +180,8 @@ namespace Galvira.Banking
 
         /// <summary>
         /// Returns false for a null or empty selection, for a selection holding a fixed rate and
-        /// when the user declines the warning, so
-        /// the key is reported unhandled and nothing is removed.
+        /// when the user declines the warning, so the key is reported unhandled and nothing is
+        /// removed.
         /// </summary>
         private bool _DeleteExchangeRates(ModelObjectList vSelection)
         {
