@@ -140,8 +140,7 @@ namespace Galvira.Forms
 
 		public override NSView GetKeyView ()
 		{
-			// This returns the picker itself, like the other
-			// components.
+			// This returns the picker itself, like the other components.
 			return m_aDateView.DateField;
 		}
 
