@@ -116,9 +116,8 @@ namespace Galvira.Banking
 					using (Graphics g = CreateGraphics())
 					{
 						// The caption is wrapped to the width beside the icon less the label's
-						// horizontal padding and is at least one
-						// icon tall, plus HMARGIN of padding; a 20 pixel text height gives 20 + 16
-						// = 36.
+						// horizontal padding and is at least one icon tall, plus HMARGIN of padding;
+						// a 20 pixel text height gives 20 + 16 = 36.
 						nCaptionHeight = Math.Max((int)Math.Ceiling(g.MeasureString(sCaption, m_aCaptionLabel.Font, nPanelWidth - HMARGIN - ICONSIZE - m_aCaptionLabel.Padding.Horizontal).Height), ICONSIZE)
 							+ HMARGIN;
 					}
