@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Xml;
 using Galvira.FinTS;
 using Galvira.FinTS.Banks;
 using Galvira.FinTS.Online;
@@ -99,7 +100,7 @@ namespace Galvira.Tests
 		{
 			FinTransmogrifier aTrans = new FinTransmogrifier(
 				@"<seg t=""Test"" s=""HKTST"" v=""1""><de t=""A"" f=""an""/><gdg t=""G"" m=""0""><de t=""B"" f=""an""/><de t=""C"" f=""an""/></gdg><de t=""D"" f=""an""/></seg>");
-			System.Xml.XmlDocument aDoc = new System.Xml.XmlDocument();
+			XmlDocument aDoc = new XmlDocument();
 
 			aDoc.LoadXml("<Test><A>a</A><G><B>b</B><C>c</C></G><D>d</D></Test>");
 			FinSegment aSeg = aTrans.Transmogrify(aDoc.DocumentElement);
