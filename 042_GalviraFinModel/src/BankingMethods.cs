@@ -3,7 +3,7 @@ using System;
 
 namespace Galvira.FinModel
 {
-#if BANKINGMETHODS_V1 // the older enum; BankingMethods.2.cs (flags) is the one built, this file gives its converter
+#if BANKINGMETHODS_V1 // the older enum; BankingMethods.Flags.cs is the one built, this file gives its converter
 
     /// <summary>
     /// Banking Methods
