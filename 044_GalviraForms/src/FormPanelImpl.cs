@@ -68,7 +68,7 @@ namespace Galvira.Forms
 		}
 
 		/// <summary>
-		/// Gives a host for the panel's window when none was set (FormPanelImpl.2.cs).
+		/// Gives a host for the panel's window when none was set (FormPanelImpl.Wpf.cs).
 		/// </summary>
 		partial void _CreateWindowHost(ref IFormHost aHost);
 
