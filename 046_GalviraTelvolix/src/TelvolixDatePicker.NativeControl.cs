@@ -1,4 +1,4 @@
-/// TelvolixDatePicker.2.cs
+/// TelvolixDatePicker.NativeControl.cs
 /// The rest of TelvolixDatePicker: creating the wrapped native date/time control, the date value
 /// and its range, written from what TelvolixForm and the first part of the class use.
 /// Until the native control exists the value, check state and range are kept here and handed to

@@ -1,4 +1,4 @@
-// TelvolixFormItem.2.cs: layout and painting of a TelvolixFormItem, written from what TelvolixForm
+// TelvolixFormItem.Layout.cs: layout and painting of a TelvolixFormItem, written from what TelvolixForm
 // uses (Layout, Paint, ItemRect, ValueRect) and the form's fonts, colours, style and indent.
 using System;
 using System.Drawing;

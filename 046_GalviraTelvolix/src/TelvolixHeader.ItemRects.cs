@@ -1,4 +1,4 @@
-// TelvolixHeader.2.cs: the hit rectangles of TelvolixHeader's two items, written from what
+// TelvolixHeader.ItemRects.cs: the hit rectangles of TelvolixHeader's two items, written from what
 // OnPaint and the mouse handlers use.
 using System.Drawing;
 

@@ -1,4 +1,4 @@
-// TelvolixRangeSlider.2.cs: the thumbs of TelvolixRangeSlider, written from OnPaint and the
+// TelvolixRangeSlider.Thumbs.cs: the thumbs of TelvolixRangeSlider, written from OnPaint and the
 // rectangles _InvalidateLowerThumb and _InvalidateUpperThumb repaint.
 using System.Drawing;
 

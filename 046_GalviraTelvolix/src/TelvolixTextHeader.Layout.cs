@@ -1,4 +1,4 @@
-// TelvolixTextHeader.2.cs: the layout of TelvolixTextHeader (where the icon and the text go),
+// TelvolixTextHeader.Layout.cs: the layout of TelvolixTextHeader (where the icon and the text go),
 // written from what its properties and OnPaint use.
 using System.Drawing;
 

@@ -1,4 +1,4 @@
-// TelvolixToday.2.cs: the rest of TelvolixToday (groups, layout, painting, focus, selection and
+// TelvolixToday.Groups.cs: the rest of TelvolixToday (groups, layout, painting, focus, selection and
 // activation), written from what TelvolixTodayGroup, its items and ViewHome use of it.
 using System;
 using System.Drawing;
