@@ -315,7 +315,7 @@ namespace Galvira.FinTS
             b = (byte) c;
             break;
         }
-        vbText[i] = (byte)b;
+        vbText[i] = b;
       }
       return vbText;
     }
@@ -383,7 +383,7 @@ namespace Galvira.FinTS
         for (int nPos = 0; nPos < vbDE.Length; ++nPos)
         {
           byte nValue = vbDE[nPos];
-          vbBlock[nOffset++] = (byte)nValue;
+          vbBlock[nOffset++] = nValue;
           nLuhn = _AddLuhn(nLuhn, nValue);
         }
       }
