@@ -365,7 +365,7 @@ namespace Galvira.FinTS.Banks
 					// The low 12 bits give the record length, header included. The high bits give
 					// the tag. A length below 2 gives a negative body, and a length of 0 never
 					// advances.
-					int nChunkLen = (ushort) wHeader & 0x0FFF;
+					int nChunkLen = wHeader & 0x0FFF;
 					if( nOffset + nChunkLen > nFileLength )
 					{
 						throw new ApplicationException("FinBanks probably truncated!");
