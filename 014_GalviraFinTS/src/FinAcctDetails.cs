@@ -195,7 +195,7 @@ namespace Galvira.FinTS
 			get
 			{
 				// The class is the tens part of the type: an AcctType of 12 gives class 1.
-				return (FinAcctTypeClass)(int)(m_nAcctType / 10);
+				return (FinAcctTypeClass)(m_nAcctType / 10);
 			}
 		}
 
