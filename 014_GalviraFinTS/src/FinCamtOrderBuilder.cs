@@ -34,7 +34,7 @@ namespace Galvira.FinTS
         int nGD = GetParamGD(Param.AcctMvmtDataCutoff);
         if (nGD == 0) return 0;
         // A parameter DEG of 0 means the builder does not define it, and 0 is then returned.
-        return (int) GetIntegerParameter(nGD);
+        return GetIntegerParameter(nGD);
       }
     }
 
