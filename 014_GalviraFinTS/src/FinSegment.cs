@@ -116,7 +116,7 @@ public partial class FinSegment
 		// assumes the list is non-empty and nDEG is not the first present group ahead of any
 		// element; with index 0 the lookup would underflow.
 		_Locate(nDEG + 1, 1, out nIndex); // The first data element of the next DEG.
-		FinDataElement aDE = (FinDataElement)(m_vaDataElement[nIndex - 1]); // nIndex points past this group.
+		FinDataElement aDE = m_vaDataElement[nIndex - 1]; // nIndex points past this group.
 
 		if (aDE.DEG != nDEG)
 			return 0; // DEG not present.
