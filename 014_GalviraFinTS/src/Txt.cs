@@ -25,8 +25,7 @@ namespace Galvira.FinTS {
 		public static string TryGet(string sResName) {
 			if (sResName == null || sResName == string.Empty) return null;
 			// Unlike Get, a missing resource comes back as null.
-			String sText = g_aTextResource.GetString(sResName);
-			return sText;
+			return g_aTextResource.GetString(sResName);
 		}
 
 		public static string Format(string sResName, params object[] vaParams) {
