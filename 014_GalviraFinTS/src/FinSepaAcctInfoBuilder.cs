@@ -101,8 +101,7 @@ namespace Galvira.FinTS
                 if (sFormat == null) break;
                 listFormats.Add(sFormat);
             }
-            string[] vsFormats = listFormats.ToArray();
-            return vsFormats;
+            return listFormats.ToArray();
         }
 
         internal static string[] GetPainFormats(string[] vsSepaFormats)
@@ -125,8 +124,7 @@ namespace Galvira.FinTS
                 }
                 listFormats.Sort((IComparer<string>)new FinSepaZkaPainComparer());
             }
-            string[] vsPainIdentifiers = listFormats.ToArray();
-            return vsPainIdentifiers;
+            return listFormats.ToArray();
         }
 
         internal static string[] FilterSepaFormats(string[] vsSepaFormats, SepaMessageType nMsgType)
@@ -156,8 +154,7 @@ namespace Galvira.FinTS
                     }
                 }
             }
-            string[] vsFormats = listFormats.ToArray();
-            return vsFormats;
+            return listFormats.ToArray();
         }
 
         internal static string FindSepaFormat(string[] vsSepaFormats, string sSepaFormat)
