@@ -299,8 +299,7 @@ namespace Galvira.FinTS
     {
       // The stream is read-only and shares the underlying array, so later writes to the buffer are
       // visible to it.
-      MemoryStream m = new MemoryStream(m_vbBytes, m_nOffset, m_nLength, false);
-      return m;
+      return new MemoryStream(m_vbBytes, m_nOffset, m_nLength, false);
     }
 
     /// <summary>
