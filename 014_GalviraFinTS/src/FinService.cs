@@ -156,8 +156,7 @@ public FinAcct GetAcct(string sIBAN, string sAcctCurrency)
 	string sAcctBankCode = SepaGermanIBAN.GetBankCode(sIBAN);
 	string sAcctNo = SepaGermanIBAN.GetAcctNo(sIBAN);
 
-	FinAcct aOrderAcct = GetAcct(sAcctBankCode, sAcctNo, sAcctCurrency);
-	return aOrderAcct;
+	return GetAcct(sAcctBankCode, sAcctNo, sAcctCurrency);
 	}
 
 // ----------------------------------------------------------------------------
