@@ -35,7 +35,7 @@ namespace Galvira.FinTS.Forms
 			this.StartPosition = FormStartPosition.Manual;
 
 			m_aPictureBox.BackColor = Color.White;
-			m_aPictureBox.Bounds = new Rectangle( 16, 16, 128, 128 );
+			m_aPictureBox.Bounds = new Rectangle( MARGIN, MARGIN, 128, 128 );
 			m_aPictureBox.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			m_aPictureBox.Parent = this;
 
