@@ -221,7 +221,7 @@ namespace Galvira.FinTS.Forms
 			m_aResultsListView.ForeColor = FinUI.ControlForeColor;
 			m_aResultsListView.View = View.Details;
 			m_aResultsListView.SmallImageList = m_aImageList;
-			m_aResultsListView.Bounds = new Rectangle(16, 272, 736, 136);
+			m_aResultsListView.Bounds = new Rectangle(MARGIN, 272, 736, 136);
 			m_aResultsListView.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			m_aResultsListView.Columns.Add("Pos.", 40, HorizontalAlignment.Right);
 			m_aResultsListView.Columns.Add("Hinweis", 176, HorizontalAlignment.Left);
