@@ -19,9 +19,9 @@ namespace Galvira.FinTS.Banks
       {
          // A missing name or code prints as "null", so ToString never throws on a half-filled
          // entry.
-         string s1 = BankName ?? "null";
-         string s2 = BankCode ?? "null";
-         return $"{s1} ({s2})";
+         string sName = BankName ?? "null";
+         string sCode = BankCode ?? "null";
+         return $"{sName} ({sCode})";
       }
 
       #endregion
@@ -50,10 +50,10 @@ namespace Galvira.FinTS.Banks
          {
             // The name is trimmed before the length check, so surrounding blanks don't count
             // toward the 58-character limit.
-            string s1 = FinUtil.Trim(value);
-            int n1 = s1 == null ? 0 : s1.Length;
-            if (n1 > 58)      throw new ArgumentException();
-            m_sBankName = s1;
+            string sName = FinUtil.Trim(value);
+            int nLength = sName == null ? 0 : sName.Length;
+            if (nLength > 58)      throw new ArgumentException();
+            m_sBankName = sName;
          }
       }
 
@@ -64,10 +64,10 @@ namespace Galvira.FinTS.Banks
          {
             // The value is normalised by SepaBIC.Capture first; a null result clears the BIC,
             // anything else must pass SepaBIC.IsValid.
-            string s1 = SepaBIC.Capture(value);
-            if (s1 != null && !SepaBIC.IsValid(s1))
+            string sBIC = SepaBIC.Capture(value);
+            if (sBIC != null && !SepaBIC.IsValid(sBIC))
                throw new ArgumentException();
-            m_sBIC = s1;
+            m_sBIC = sBIC;
          }
       }
 
