@@ -37,13 +37,13 @@ namespace Galvira.FinTS
 					// The first empty element ends the list.
 					if(String.IsNullOrEmpty(sMailType)) break;
 
-					string[] vMailTypes2 = sMailType.Split(new Char[] { ';' });
+					string[] vMailTypeParts = sMailType.Split(new Char[] { ';' });
 					// An entry without exactly one ';', or with an empty part, ends the list
 					// instead of being skipped.
-					if(vMailTypes2.Length != 2 || String.IsNullOrEmpty(vMailTypes2[0]) || String.IsNullOrEmpty(vMailTypes2[1])) break;
+					if(vMailTypeParts.Length != 2 || String.IsNullOrEmpty(vMailTypeParts[0]) || String.IsNullOrEmpty(vMailTypeParts[1])) break;
 
 					// Add element to dictionary
-					vMailTypes[vMailTypes2[0]] = vMailTypes2[1];
+					vMailTypes[vMailTypeParts[0]] = vMailTypeParts[1];
 				}
 
 				m_vMailTypes = vMailTypes;
