@@ -276,44 +276,44 @@ namespace Galvira.FinTS.Forms
 			string			func	= Contact.FilterFunction;
 			
 			FinCommService serviceNew;
-			string address2, func2;
+			string addressNew, funcNew;
 
 			// No security media means PIN/TAN over HTTPS with the "MIM" filter; any media uses
 			// plain TCP with no filter.
 			if(SecMediaType == FinSecurityMediaType.None)
 			{
 				serviceNew = FinCommService.Https;
-				address2 = ServerInfo.HttpCommAddress;
-				func2 = "MIM";
+				addressNew = ServerInfo.HttpCommAddress;
+				funcNew = "MIM";
 			}
 			else
 			{
 				serviceNew = FinCommService.TcpIp;
-				address2 = ServerInfo.TcpCommAddress;
-				func2 = null;
+				addressNew = ServerInfo.TcpCommAddress;
+				funcNew = null;
 			}
 
 			// An empty contact address is filled in from the server information. The page is shown
 			// only if the server has no address of that kind either.
 			if(service == FinCommService.Null || string.IsNullOrEmpty(address))
 			{
-				if(string.IsNullOrEmpty(address2))
+				if(string.IsNullOrEmpty(addressNew))
 					return true;
 
-				Contact.SetCommService(serviceNew,address2);
-				Contact.SetFilterFunction(func2);
+				Contact.SetCommService(serviceNew,addressNew);
+				Contact.SetFilterFunction(funcNew);
 				ContactChanged = true;
 
 				return false;
 			}
 			else
 			{
-				if(string.IsNullOrEmpty(address2))
+				if(string.IsNullOrEmpty(addressNew))
 					return false;
 
 				// When an existing setting differs from what the server suggests, show the page so
 				// the user decides rather than having it overwritten silently.
-				if(service != serviceNew ||	address != address2 || func != func2)
+				if(service != serviceNew ||	address != addressNew || func != funcNew)
 					return true;
 
 				return false;
