@@ -979,9 +979,9 @@ namespace Galvira.FinTS
 			// Pad the cryptogram to the key length
 			if (aKey != null && vbCryptogram.Length < aKey.KeyLength)
 			{
-				byte[] vbTmp = new byte[aKey.KeyLength];
-				Buffer.BlockCopy(vbCryptogram, 0, vbTmp, aKey.KeyLength - vbCryptogram.Length, vbCryptogram.Length); // align right
-				vbCryptogram = vbTmp;
+				byte[] vbPadded = new byte[aKey.KeyLength];
+				Buffer.BlockCopy(vbCryptogram, 0, vbPadded, aKey.KeyLength - vbCryptogram.Length, vbCryptogram.Length); // align right
+				vbCryptogram = vbPadded;
 			}
 
 			FinSegment aHNVSK = new FinSegment("HNVSK",
