@@ -401,16 +401,16 @@ namespace Galvira.FinTS
       int nDigits = vbText.Length;
       if (nDigits == 0) return vbText; // Nothing to pack
 
-      byte[] vbTemp = new byte[(nDigits + 1) / 2];
+      byte[] vbPacked = new byte[(nDigits + 1) / 2];
       for (int i = 0; i < nDigits; ++i)
       {
         byte nBCDByte = (byte)(vbText[i] & 0x0F);
         if ((i & 1) == 0) nBCDByte <<= 4; // Most significant nibble.
-        vbTemp[i / 2] |= nBCDByte;
+        vbPacked[i / 2] |= nBCDByte;
       }
       // An odd digit count pads the last low nibble with 0xF, e.g. "123" packs to 0x12, 0x3F.
-      if ((nDigits & 1) == 1) vbTemp[vbTemp.Length-1] |= 0x0F; // Fill with 1111.
-      return vbTemp;
+      if ((nDigits & 1) == 1) vbPacked[vbPacked.Length-1] |= 0x0F; // Fill with 1111.
+      return vbPacked;
     }
 
     /// <summary>
