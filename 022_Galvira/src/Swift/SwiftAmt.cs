@@ -230,7 +230,7 @@ namespace Galvira.Swift
 
 			set
 			{
-				if (value < -99999999999999L || value > (decimal)99999999999999L)
+				if (value < -MaxValue || value > MaxValue)
 					throw new ArgumentOutOfRangeException("Value", value, string.Empty);
 
 				f_dcValue = value;
@@ -251,7 +251,7 @@ namespace Galvira.Swift
 			if (sCurrency == null)
 				throw new ArgumentNullException("sCurrency");
 
-			if (dcValue < -99999999999999L || dcValue > (decimal)99999999999999L)
+			if (dcValue < -MaxValue || dcValue > MaxValue)
 				throw new ArgumentOutOfRangeException("dcValue", dcValue, string.Empty);
 
 			if (sCurrency.Length != 3 || !SwiftCharset.IsAlphaNumeric(sCurrency))
