@@ -470,7 +470,7 @@ namespace Galvira.Swift
         aRhs       = NullDate;
       }
 
-      return (int) f_nPackedDate - (int) aRhs.f_nPackedDate;
+      return f_nPackedDate - aRhs.f_nPackedDate;
     }
 
     public static int                      SubtractDays(SwiftDate lhs, SwiftDate rhs)
