@@ -50,7 +50,7 @@ namespace Galvira.Supa
 
 				// A "_Batch" value is either a string key into the "batches" section or an inline
 				// array/object holding the items.
-				var jsonBatchRef = (JsonValue)jsonEntry["_Batch"];
+				var jsonBatchRef = jsonEntry["_Batch"];
 				if (jsonBatchRef != null && nMode != BatchMode.Ignore)
 				{
 					string sBatchRefID = jsonBatchRef.JsonType == JsonType.String ? jsonBatchRef.ValueAsString : null;
@@ -156,7 +156,7 @@ namespace Galvira.Supa
 			bool fInherited = false;
 			if (jsonEntry.HasOwnProperty(sName))
 			{
-				var jsonValue = (JsonValue)jsonEntry[sName];
+				var jsonValue = jsonEntry[sName];
 				foreach (JsonObject jsonBatchEntry in jsonBatchEntries)
 				{
 					if (!jsonBatchEntry.HasOwnProperty(sName))
