@@ -58,7 +58,7 @@ namespace Galvira.Supa
 				_EnsureOrdered(schema.LastOrDefault(), aEntry);
 				schema.Add(aEntry);
 
-				var jsonBatchRef = (JsonValue)jsonEntry["_Batch"];
+				var jsonBatchRef = jsonEntry["_Batch"];
 				if (jsonBatchRef != null)
 				{
 					string sBatchRefID = jsonBatchRef.JsonType == JsonType.String ? jsonBatchRef.ValueAsString : null;
@@ -135,7 +135,7 @@ namespace Galvira.Supa
 			bool bInherited = false;
 			if (jsonEntry.HasOwnProperty(sName))
 			{
-				var jsonValue = (JsonValue)jsonEntry[sName];
+				var jsonValue = jsonEntry[sName];
 				foreach (JsonObject jsonBatchEntry in jsonBatchEntries)
 				{
 					if (!jsonBatchEntry.HasOwnProperty(sName))
