@@ -92,9 +92,7 @@ namespace Galvira.Supa
         /// </summary>
         public SupaRecord[] Entries {
             get {
-                SupaRecord[] vEntries1 = m_vEntries;
-                SupaRecord[] vEntries2 = vEntries1;
-                return vEntries2;
+                return m_vEntries;
             }
         }
 
@@ -106,9 +104,7 @@ namespace Galvira.Supa
             // An unknown batch ID gives null, not an empty array.
             m_vBatches.TryGetValue(sBatchID, out SupaRecordJson[] vBatchRecs);
 
-            SupaRecord[] vEntries1 = vBatchRecs;
-            SupaRecord[] vEntries2 = vEntries1;
-            return vEntries2;
+            return vBatchRecs;
         }
 
 
