@@ -33,8 +33,7 @@ namespace Galvira.Supa
 		{
 			get
 			{
-				SupaRecord[] vEntries = m_vEntries;
-				return vEntries;
+				return m_vEntries;
 			}
 		}
 
@@ -42,8 +41,7 @@ namespace Galvira.Supa
 		{
 			string sBatchID = aRecord.GetValue("_BatchID");
 			// Throws if the record carries a "_BatchID" that was never registered.
-			SupaRecord[] vBatch = sBatchID == null ? null : m_vBatches[sBatchID];
-			return vBatch;
+			return sBatchID == null ? null : m_vBatches[sBatchID];
 		}
 
 		private static (SupaRecordJson[] schema, Dictionary<string, SupaRecordJson[]> vBatches) _CreateEntries(JsonArray jsonEntries, JsonObject jsonBatches = null)
@@ -126,8 +124,7 @@ namespace Galvira.Supa
 
 		private static SupaRecordJson _CreateEntry(JsonObject jsonEntry)
 		{
-			var aEntry = new SupaRecordJson(jsonEntry);
-			return aEntry;
+			return new SupaRecordJson(jsonEntry);
 		}
 
 		private static bool _InheritProperty(JsonObject jsonEntry, JsonArray jsonBatchEntries, string sName)
