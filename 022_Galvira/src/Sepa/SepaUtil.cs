@@ -268,8 +268,7 @@ namespace Galvira.Sepa
 		/// <summary>Prefix and number as one identifier (at most 35 characters).</summary>
 		public static string BuildID(string sPrefix, string sNumber)
 		{
-			string sId = EnforceIdentification((sPrefix ?? "") + (sNumber ?? ""));
-			return sId;
+			return EnforceIdentification((sPrefix ?? "") + (sNumber ?? ""));
 		}
 
 		private static string _Enforce(string sText, char chReplace, bool fGerman)
