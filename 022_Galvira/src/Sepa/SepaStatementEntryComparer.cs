@@ -71,8 +71,7 @@ namespace Galvira.Sepa
 
 			// else order by status code
 			
-			int iCodeOrder = aThis.StatusCode.CompareTo(aThat.StatusCode);
-			return iCodeOrder;
+			return aThis.StatusCode.CompareTo(aThat.StatusCode);
 		}
 
 		#endregion
