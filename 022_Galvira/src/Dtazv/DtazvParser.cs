@@ -545,8 +545,7 @@ namespace Galvira.Dtazv
                 char ch = DtazvConvert.FromDta(by);
                 aBuilder.Append(ch);
             }
-            string s = aBuilder.ToString().TrimEnd();
-            return s;
+            return aBuilder.ToString().TrimEnd();
         }
 
         private long _ReadNum(int nLength)
