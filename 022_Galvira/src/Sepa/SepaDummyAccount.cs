@@ -249,9 +249,7 @@ namespace Galvira.Sepa
             aAcctRpt.CreationDateTime = aStatement.CreationDateTime;
 
 
-            SepaDocument    aResult= new SepaDocument(aMessageInfo, aAcctRpt);
-
-            return  aResult;
+            return new SepaDocument(aMessageInfo, aAcctRpt);
         }
 
 
@@ -311,9 +309,7 @@ namespace Galvira.Sepa
             aStmt.CreationDateTime  = aStatement.CreationDateTime;
 
 
-            SepaDocument    aResult= new SepaDocument(aMessageInfo, aStmt);
-
-            return  aResult;
+            return new SepaDocument(aMessageInfo, aStmt);
         }
 
 
