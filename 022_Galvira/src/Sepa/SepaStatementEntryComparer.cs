@@ -21,9 +21,7 @@ namespace Galvira.Sepa
 			SepaStatementEntry aThis = (SepaStatementEntry)x;
 			SepaStatementEntry aThat = (SepaStatementEntry)y;
 
-			int iOrder = Compare(aThis, aThat);
-
-			return iOrder;
+			return Compare(aThis, aThat);
 		}
 
 		#endregion
