@@ -125,9 +125,7 @@ namespace Galvira.Sepa
 		{
 			// Checks only the shape, four alphanumeric characters, not whether the code is one of
 			// the constants above.
-			bool bIsValid = SepaUtil.IsAlphaNumeric(sSepaStatusCode, 4);
-
-			return bIsValid;
+			return SepaUtil.IsAlphaNumeric(sSepaStatusCode, 4);
 		}
 
 
@@ -137,18 +135,14 @@ namespace Galvira.Sepa
 				return null;
 
 			// Lookup key is the prefix plus the code, for example "SepaStatusCode_RJCT".
-			string sDescr = Txt.TryGet("SepaStatusCode_" + sSepaStatusCode);
-
-			return sDescr;
+			return Txt.TryGet("SepaStatusCode_" + sSepaStatusCode);
 		}
 
 		
 		public static string GetDescription(SepaStatusCode nCode)
 		{
 			// Enum values that map to no text hand null on to the string overload.
-			string sDescr = GetDescription(SepaStatusCodeExtensions.ToString(nCode));
-
-			return sDescr;
+			return GetDescription(SepaStatusCodeExtensions.ToString(nCode));
 		}
 
 		#endregion
