@@ -164,9 +164,7 @@ namespace Galvira.Supa
                 return null;
 
             // Values are trimmed through NullTrim; any null result takes the placeholder.
-            var lAdr     = new string[] { SepaUtil.NullTrim(sAdrLine1) ?? "UNBEKANNT", SepaUtil.NullTrim(sAdrLine2) ?? "UNBEKANNT" };
-
-            return lAdr;
+            return new string[] { SepaUtil.NullTrim(sAdrLine1) ?? "UNBEKANNT", SepaUtil.NullTrim(sAdrLine2) ?? "UNBEKANNT" };
         }
         #endregion
 
