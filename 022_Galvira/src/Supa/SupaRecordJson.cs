@@ -67,9 +67,7 @@ namespace Galvira.Supa
       {
          if (sName == null) { throw new ArgumentNullException(); }
 
-         var sValue = m_js.GetIfNotEmpty(sName);
-
-         return sValue;
+         return m_js.GetIfNotEmpty(sName);
       }
 
       /// <summary>
