@@ -1041,11 +1041,11 @@ namespace Galvira.Swift
 		private void _SetPriceFromField33B(SwiftField aField)
 		{
 			// Check the field.
-			string f33 = aField.Content;
+			string sContent = aField.Content;
 
-			if (f33 == null)
+			if (sContent == null)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
-			int nEnd = f33.Length;
+			int nEnd = sContent.Length;
 			if (nEnd > 18)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
@@ -1102,15 +1102,15 @@ namespace Galvira.Swift
 		private void _SetPriceFromField90a(SwiftField aField)
 		{
 			// Check the field.
-			string f90 = aField.Content;
-			if (f90 == null) throw new ArgumentException();
+			string sContent = aField.Content;
+			if (sContent == null) throw new ArgumentException();
 
 			// Read price type.
 			int nPos = 0;
 			string sPriceType = aField.Subfield(ref nPos, 4, SwiftCharsets.Alpha, SwiftSubfieldFlags.FixedLength);
 			// The price type must be followed directly by '/'. Content ending after the type fails
 			// with an index error.
-			if (f90[nPos++] != '/')
+			if (sContent[nPos++] != '/')
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
 			string sCurrency = null;
@@ -1142,11 +1142,11 @@ namespace Galvira.Swift
 		private void _SetOriginOfPriceFromField94B(SwiftField aField)
 		{
 			// Check the field.
-			string f94 = aField.Content;
+			string sContent = aField.Content;
 
-			if (f94 == null)
+			if (sContent == null)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
-			int nEnd = f94.Length;
+			int nEnd = sContent.Length;
 			if (nEnd < 4)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
@@ -1157,7 +1157,7 @@ namespace Galvira.Swift
 			// Any content beyond the four-letter code must start with '/'.
 			if (nEnd > 4)
 			{
-				if (f94[nPos] != '/')
+				if (sContent[nPos] != '/')
 					throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 				++nPos;
 
@@ -1175,11 +1175,11 @@ namespace Galvira.Swift
 		private void _SetQuotationDateOfPriceFromField98a(SwiftField aField)
 		{
 			// Check the field.
-			string f98 = aField.Content;
+			string sContent = aField.Content;
 
-			if (f98 == null)
+			if (sContent == null)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
-			int nEnd = f98.Length;
+			int nEnd = sContent.Length;
 			if (aField.Tag == "98A")
 			{
 				// 98A carries a date only, YYYYMMDD; 98C carries the date plus HHMMSS, 14
@@ -1196,7 +1196,7 @@ namespace Galvira.Swift
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
 			// Extract date.
-			string sDateValue = f98.Substring(0, 8);
+			string sDateValue = sContent.Substring(0, 8);
 			// The date must be all digits before it is parsed.
 			if (!SwiftCharset.IsNumeric(sDateValue))
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
@@ -1207,7 +1207,7 @@ namespace Galvira.Swift
 			SwiftTime aTime = SwiftTime.NullTime;
 
 			if (nEnd == 14)
-				aTime = SwiftTime.Parse(f98.Substring(8, 6));
+				aTime = SwiftTime.Parse(sContent.Substring(8, 6));
 
 			// Update price data structure.
 			m_aQuotationDateOfPrice = aDate;
@@ -1220,9 +1220,9 @@ namespace Galvira.Swift
 		private void _SetAccruedInterestFromField34a(SwiftField aField)
 		{
 			// Check the field.
-			string f34 = aField.Content;
+			string sContent = aField.Content;
 
-			if (f34 == null)
+			if (sContent == null)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
 			// Extract days, currency and amount.
@@ -1252,9 +1252,9 @@ namespace Galvira.Swift
 		private void _SetNumberOfAccruedDaysFromField99A(SwiftField aField)
 		{
 			// Check the field.
-			string f99 = aField.Content;
+			string sContent = aField.Content;
 
-			if (f99 == null || f99.Length == 0)
+			if (sContent == null || sContent.Length == 0)
 				throw new SwiftException(SwiftExceptionCode.UnexpectedFieldContent, aField);
 
 			bool fNegative = false;
@@ -1262,7 +1262,7 @@ namespace Galvira.Swift
 
 			// A leading 'N' marks a negative day count. The writer uses the same prefix, so written
 			// output reads back with its sign.
-			if (f99[0] == 'N') { fNegative = true; nPos++; }
+			if (sContent[0] == 'N') { fNegative = true; nPos++; }
 
 			string sDays = aField.Subfield(ref nPos, 3, SwiftCharsets.Numeric, SwiftSubfieldFlags.None);
 
