@@ -747,20 +747,20 @@ namespace Galvira.Swift
 			// [90a] Price type.  
 			///////////////////////
 		 
-			string s15 = SwiftAmt.Format(m_dPrice);
+			string sPrice = SwiftAmt.Format(m_dPrice);
 
 			string sField90a;
 
 			if (m_nPriceType == SwiftPriceType.PRCT)
 			{
-				sField90a = "PRCT/" + s15;
+				sField90a = "PRCT/" + sPrice;
 
 				return new SwiftField("90A", SwiftPriceQualifierExtensions.ToToken(m_nPriceQualifier), sField90a);
 			}
 			else
 			{
 				// Any non-PRCT type, including YIEL, is written as ACTU with the price currency.
-				string sField90b = "ACTU/" + m_sPriceCurrency + s15;
+				string sField90b = "ACTU/" + m_sPriceCurrency + sPrice;
 
 				return new SwiftField("90B", SwiftPriceQualifierExtensions.ToToken(m_nPriceQualifier), sField90b);
 			}
