@@ -466,7 +466,7 @@ namespace Galvira.Swift
 
       if (!string.IsNullOrEmpty(aSwiftLine.PrimaNotaNo))
       {
-        aGVCode.PrimaNotaNo = SepaUtil.Trim(aSwiftLine.PrimaNotaNo, 10);
+        aGVCode.PrimaNotaNo = SepaUtil.Trim(aSwiftLine.PrimaNotaNo, SwiftStatementLine.MaxPrimaNotaNoLength);
       }
 
       if (!string.IsNullOrEmpty(aSwiftLine.TextKeyExt)
@@ -751,17 +751,17 @@ namespace Galvira.Swift
       aSwiftLine.EntryDate = new SwiftDate(aBookingDate);
       aSwiftLine.ValueDate = new SwiftDate(aValueDate);
 
-      aSwiftLine.BankRef = SepaUtil.Trim(aSepaEntry.AccountServicerReference, 16);
+      aSwiftLine.BankRef = SepaUtil.Trim(aSepaEntry.AccountServicerReference, SwiftStatementLine.MaxBankRefLength);
 
       {
         // "NONREF" is written when the owner reference is empty, and removed again when reading it
         // back.
         string sOwnerRef = string.IsNullOrEmpty(aSepaEntry.BatchPaymentInformationIdentification) ? "NONREF" : aSepaEntry.BatchPaymentInformationIdentification;
-        aSwiftLine.OwnerRef = SepaUtil.Trim(sOwnerRef, 35);
+        aSwiftLine.OwnerRef = SepaUtil.Trim(sOwnerRef, SwiftStatementLine.MaxOwnerRefLength);
       }
 
       // Entry text is cut to 27 characters, bank reference to 16 and owner reference to 35.
-      aSwiftLine.EntryText = SepaUtil.Trim(aSepaEntry.AdditionalEntryInformation, 27);
+      aSwiftLine.EntryText = SepaUtil.Trim(aSepaEntry.AdditionalEntryInformation, SwiftStatementLine.MaxEntryTextLength);
 
       var aTxn = (nTxnCount == 1) ? aTxns[0] : null;
       if (aTxn != null)
