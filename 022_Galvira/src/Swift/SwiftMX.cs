@@ -492,7 +492,7 @@ namespace Galvira.Swift
         }
       }
 
-      aEntry.AdditionalEntryInformation = SepaUtil.Trim(aSwiftLine.EntryText, 500);
+      aEntry.AdditionalEntryInformation = SepaUtil.Trim(aSwiftLine.EntryText, SepaStatement.MaxLineLengthAdditionalEntryInfo);
 
       {
         string sNonRef = SepaUtil.EnforceIdentification(aSwiftLine.EndToEndId);
@@ -521,7 +521,7 @@ namespace Galvira.Swift
       }
 
       // The purpose text is wrapped to 140 character lines.
-      var aSwiftTextLines = new SwiftTextLines(aSwiftLine.SepaPaymtPurpose, 140, true, false);
+      var aSwiftTextLines = new SwiftTextLines(aSwiftLine.SepaPaymtPurpose, SepaStatement.MaxLineLengthRemittanceInformation, true, false);
       aTxn.RemittanceInformationLines = aSwiftTextLines.ToArray();
 
       var aPayeePayerBIC = SepaBIC.NullBIC;
