@@ -150,7 +150,7 @@ public sealed class HttpRequest
     byte[] vbResponseData = null;
 
     // Read response stream into internal buffer.
-    byte[] vbBuffer = new byte[128*1024];
+    byte[] vbBuffer = new byte[HttpClient.CHUNKSIZE];
     int nCurrentPos = 0;
     while (true)
     {
@@ -178,7 +178,7 @@ public sealed class HttpRequest
       // Buffer is full. Copy buffer to a bigger one and keep reading.
       else if (nCurrentPos==vbBuffer.Length)
       {
-        byte[] vbNewBuffer = new byte[nCurrentPos+128*1024];
+        byte[] vbNewBuffer = new byte[nCurrentPos+HttpClient.CHUNKSIZE];
         Buffer.BlockCopy(vbBuffer,0,vbNewBuffer,0,nCurrentPos);
         vbBuffer = vbNewBuffer;
       }
