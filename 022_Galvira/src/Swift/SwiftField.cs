@@ -202,7 +202,7 @@ namespace Galvira.Swift
                 return null;
 
             int nStart = 0;
-            int sl = m_sContent.Length;
+            int nContentLen = m_sContent.Length;
 
             while ((nIndex--) > 0)
             {
@@ -213,7 +213,7 @@ namespace Galvira.Swift
 
                 nStart++;
 
-                if (nStart >= sl)
+                if (nStart >= nContentLen)
                     return string.Empty;
             }
 
@@ -235,22 +235,22 @@ namespace Galvira.Swift
                 throw new ArgumentOutOfRangeException();
 
             StringBuilder aSubfield;
-            int sl;
+            int nContentLen;
 
             // int.MaxValue means unbounded; it is special-cased because nIndex + nLength would
             // overflow.
             if (nLength == int.MaxValue)
             {
                 aSubfield = new StringBuilder(m_sContent.Length - nIndex);
-                sl = m_sContent.Length;
+                nContentLen = m_sContent.Length;
             }
             else
             {
                 aSubfield = new StringBuilder(nLength);
-                sl = Math.Min(nIndex + nLength, m_sContent.Length);
+                nContentLen = Math.Min(nIndex + nLength, m_sContent.Length);
             }
 
-            while (nIndex < sl)
+            while (nIndex < nContentLen)
             {
                 char ch = m_sContent[nIndex];
 
@@ -261,7 +261,7 @@ namespace Galvira.Swift
                         break;
                     }
                     else if ((nFlags & SwiftSubfieldFlags.EndsAtDoubleSlash) != 0
-                        && (nIndex + 1) < sl && m_sContent[nIndex + 1] == '/')
+                        && (nIndex + 1) < nContentLen && m_sContent[nIndex + 1] == '/')
                     {
                         break;
                     }
