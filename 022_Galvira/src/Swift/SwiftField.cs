@@ -303,7 +303,7 @@ namespace Galvira.Swift
         /// </summary>
         public SwiftBalance ParseBalance()
         {
-            int o = 0;
+            int nIndex = 0;
 
             if (m_sContent.Length <= 10)
                 return null;
@@ -315,13 +315,13 @@ namespace Galvira.Swift
 
             try
             {
-                chCreditDebit = m_sContent[o++];
+                chCreditDebit = m_sContent[nIndex++];
                 if (chCreditDebit != 'C' && chCreditDebit != 'D')
                     throw new SwiftException(SwiftExceptionCode.MalformedFieldContent, this);
 
-                aDate = SwiftDate.Parse(Subfield(ref o, 6, SwiftCharsets.Numeric, SwiftSubfieldFlags.FixedLength), SwiftDateFormat.SwiftDateYYMMDD);
-                sCurrency = Subfield(ref o, 3, SwiftCharsets.Alpha, SwiftSubfieldFlags.FixedLength);
-                dAmount = SwiftAmt.Parse(Subfield(ref o, 15, SwiftCharsets.Decimal, SwiftSubfieldFlags.None));
+                aDate = SwiftDate.Parse(Subfield(ref nIndex, 6, SwiftCharsets.Numeric, SwiftSubfieldFlags.FixedLength), SwiftDateFormat.SwiftDateYYMMDD);
+                sCurrency = Subfield(ref nIndex, 3, SwiftCharsets.Alpha, SwiftSubfieldFlags.FixedLength);
+                dAmount = SwiftAmt.Parse(Subfield(ref nIndex, 15, SwiftCharsets.Decimal, SwiftSubfieldFlags.None));
 
                 if (chCreditDebit == 'D')
                     dAmount = -dAmount;
