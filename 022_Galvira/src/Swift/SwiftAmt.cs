@@ -285,19 +285,19 @@ namespace Galvira.Swift
 
 		public int CompareTo(object obj)
 		{
-			SwiftAmt dt;
+			SwiftAmt aRhs;
 
 			if (obj is SwiftAmt)
-				dt = (SwiftAmt)obj;
+				aRhs = (SwiftAmt)obj;
 			else
-				dt = NullAmt;
+				aRhs = NullAmt;
 
 			// Different currencies order by the currency code alone, so amounts are only compared
 			// in value within one currency.
-			if (f_sCurrency != dt.f_sCurrency)
-				return string.Compare(f_sCurrency, dt.f_sCurrency);
+			if (f_sCurrency != aRhs.f_sCurrency)
+				return string.Compare(f_sCurrency, aRhs.f_sCurrency);
 
-			return f_dcValue.CompareTo(dt.f_dcValue);
+			return f_dcValue.CompareTo(aRhs.f_dcValue);
 		}
 
 		public static readonly SwiftAmt NullAmt = new SwiftAmt();
