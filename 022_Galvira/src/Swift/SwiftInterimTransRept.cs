@@ -313,8 +313,8 @@ namespace Galvira.Swift
             var sCurrency = aField34F.Subfield(ref nOffset, 3, SwiftCharsets.Alpha, SwiftSubfieldFlags.FixedLength);
 
             // Throws IndexOutOfRangeException if the field holds only the three-letter currency.
-            char p = aField34F.Content[nOffset];
-            switch (p)
+            char ch = aField34F.Content[nOffset];
+            switch (ch)
             {
                 // '-' and '+' are accepted as synonyms for D and C.
                 case '-':
@@ -330,7 +330,7 @@ namespace Galvira.Swift
                 default:
                     // A digit means there is no mark, so the offset stays on the first amount
                     // character.
-                    if (p >= '0' && p <= '9')
+                    if (ch >= '0' && ch <= '9')
                     {
                         chCreditDebitMark = '\0';
                     }
@@ -339,7 +339,7 @@ namespace Galvira.Swift
                         // Any other character is consumed and handed back as the mark, so the
                         // caller can reject it.
                         ++nOffset;
-                        chCreditDebitMark = p;
+                        chCreditDebitMark = ch;
                     }
                     break;
             }
