@@ -117,7 +117,7 @@ namespace Galvira.Sepa
 		}
 
 		/// <summary>
-		/// This is the inverse of _GetCreditDebitChar below. The two must stay in step with the 'C'
+		/// This is the inverse of _GetCreditDebitIndicator below. The two must stay in step with the 'C'
 		/// and 'D' characters that Credit and Debit test.
 		/// </summary>
 		private static char _GetCreditDebitChar(SepaCreditDebitIndicator nCreditDebit)
