@@ -165,11 +165,11 @@ namespace Galvira.EBICS
             // The comparison casts without a type check, and it orders the versions by ordinal
             // text order of the version numbers, not by the protocol enum. A null version number
             // on this instance throws.
-            var e0 = (EbicsVersionInfo)a;
+            var aVersionInfo = (EbicsVersionInfo)a;
 
             // bei HEV immer VersionNumber vergleichen
 
-            return m_sVersionNumber.CompareTo(e0.m_sVersionNumber);
+            return m_sVersionNumber.CompareTo(aVersionInfo.m_sVersionNumber);
         }
     }
 }
