@@ -76,8 +76,7 @@ namespace Galvira.Crypto
             get
             {
                 int nBits = 0;
-                BigInteger n = m_nValue;
-                byte[] vb = n.ToByteArray();
+                byte[] vb = m_nValue.ToByteArray();
                 int i = vb.Length - 1;
                 while (i >= 0 && vb[i] == 0)
                 {
