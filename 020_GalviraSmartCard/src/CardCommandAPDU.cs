@@ -124,9 +124,9 @@ namespace Galvira.SmartCard
 			int nRest = vbAPDU.Length - nData - nLc;
 			if (nRest == 0)
 				return new CardCommandAPDU(vbAPDU[0], vbAPDU[1], vbAPDU[2], vbAPDU[3], vbData);
-			int nLe2 = fExtended ? ((vbAPDU[vbAPDU.Length - 2] << 8) | vbAPDU[vbAPDU.Length - 1]) : vbAPDU[vbAPDU.Length - 1];
-			if (nLe2 == 0) nLe2 = fExtended ? 65536 : 256;
-			return new CardCommandAPDU(vbAPDU[0], vbAPDU[1], vbAPDU[2], vbAPDU[3], vbData, nLe2);
+			int nLeAfterData = fExtended ? ((vbAPDU[vbAPDU.Length - 2] << 8) | vbAPDU[vbAPDU.Length - 1]) : vbAPDU[vbAPDU.Length - 1];
+			if (nLeAfterData == 0) nLeAfterData = fExtended ? 65536 : 256;
+			return new CardCommandAPDU(vbAPDU[0], vbAPDU[1], vbAPDU[2], vbAPDU[3], vbData, nLeAfterData);
 		}
 
 		public byte[] GenerateBytes()
