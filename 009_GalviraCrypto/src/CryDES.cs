@@ -233,14 +233,14 @@ namespace Galvira.Crypto
                 if ((j == 0) || (j == 1) || (j == 8) || (j == 15))
                 {
                     // Rotate Left 1, use to make C, D subkeys
-                    X = (((uint)X << 1) | ((uint)X >> 27)) & 0x0fffffff;
-                    Y = (((uint)Y << 1) | ((uint)Y >> 27)) & 0x0fffffff;
+                    X = ((X << 1) | (X >> 27)) & 0x0fffffff;
+                    Y = ((Y << 1) | (Y >> 27)) & 0x0fffffff;
                 }
                 else
                 {
                     // Rotate Left 2, use to make C, D subkeys
-                    X = (((uint)X << 2) | ((uint)X >> 26)) & 0x0fffffff;
-                    Y = (((uint)Y << 2) | ((uint)Y >> 26)) & 0x0fffffff;
+                    X = ((X << 2) | (X >> 26)) & 0x0fffffff;
+                    Y = ((Y << 2) | (Y >> 26)) & 0x0fffffff;
                 }
 
                 // The 48 bits of a round subkey are split over two words as four 6-bit groups at
