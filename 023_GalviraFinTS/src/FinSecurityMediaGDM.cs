@@ -578,7 +578,7 @@ namespace Galvira.FinTS
         try
         {
           // Reads one header byte plus one count byte per contact.
-          m_vbKdId = ReadBinary(0, ((int)m_nContactCapacity + 1));
+          m_vbKdId = ReadBinary(0, (m_nContactCapacity + 1));
         }
         catch
         {
@@ -1115,7 +1115,7 @@ namespace Galvira.FinTS
     private int _VerifyPINEG(string sPINEG)
     {
       CardCommandAPDU aCmdAPDU = new CardCommandAPDU(0x00, 0x20, 0x00, 0x91, CardHex.ToByteArray(sPINEG));
-      return (int)Card.SendCommand(aCmdAPDU).SW;
+      return Card.SendCommand(aCmdAPDU).SW;
     }
 
 
