@@ -89,8 +89,7 @@ namespace Galvira.EBICS
             aPubKeyOrderData.PartnerID = aContact.PartnerID;
             aPubKeyOrderData.UserID = aContact.UserID;
 
-            XmlDocument  xmlOrderData = aPubKeyOrderData.BuildXmlDocument(aContact.Version);
-            return xmlOrderData;
+            return aPubKeyOrderData.BuildXmlDocument(aContact.Version);
         }
         
         /// <summary>
