@@ -139,8 +139,7 @@ namespace Galvira.EBICS
       try
       {
         IEbicsTransport aTransport = new EbicsTransportWin32();
-        EbicsErrorClass nErrorClass = aContact.Send(aOrder, aSecurityMedium, aTransport);
-        return nErrorClass;
+        return aContact.Send(aOrder, aSecurityMedium, aTransport);
       }
       finally
       {
