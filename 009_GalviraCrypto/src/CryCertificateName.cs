@@ -55,8 +55,7 @@ namespace Galvira.Crypto
     aNamesRDN.Add(CryDataObject.CreateAsnSet(aNameEnt));
    }
 
-   CryDataObject aNameMap = CryDataObject.CreateAsnSequence(aNamesRDN);
-   return aNameMap;
+   return CryDataObject.CreateAsnSequence(aNamesRDN);
   }
 
 
