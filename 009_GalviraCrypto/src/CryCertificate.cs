@@ -293,8 +293,7 @@ namespace Galvira.Crypto
     throw new System.ArgumentNullException(nameof(aAuthorityPublicKey));
 
    CrySignaturePKCS aSignature = new CrySignaturePKCS(aAuthorityPublicKey);
-   bool fIsValid = aSignature.VerifyHash(m_vbCertificateHash, _GetDigestAlgorithm(), m_vbSignatureValue);
-   return fIsValid;
+   return aSignature.VerifyHash(m_vbCertificateHash, _GetDigestAlgorithm(), m_vbSignatureValue);
   }
 
 
@@ -348,8 +347,7 @@ namespace Galvira.Crypto
    CrySignaturePKCS aSignature = new CrySignaturePKCS(aAuthorityPrivateKey);
 
    // Produce certificate
-   CryDataObject aCertObj = Produce(aSignature);
-   return aCertObj;
+   return Produce(aSignature);
   }
 
 
