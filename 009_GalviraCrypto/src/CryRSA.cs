@@ -454,8 +454,7 @@ public class CryRSA
         aPublicKeyBits = CryDataObject.CreateAsnBitString(
             this.ExportPublicKey().Generate(CryDataObjectEncoding.BER), 0);
 
-        CryDataObject aDO = CryDataObject.CreateAsnSequence(new CryDataObjectList { aARIs, aPublicKeyBits });
-        return aDO;
+        return CryDataObject.CreateAsnSequence(new CryDataObjectList { aARIs, aPublicKeyBits });
     }
 
     /// <summary>
