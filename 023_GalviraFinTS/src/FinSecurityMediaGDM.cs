@@ -173,15 +173,13 @@ namespace Galvira.FinTS
 
     protected override FinAuthenticateResult OnVerifyPin(string sPin)
     {
-      FinAuthenticateResult nRes = VerifyPin(_GetPinControl(), sPin);
-      return nRes;
+      return VerifyPin(_GetPinControl(), sPin);
     }
 
 
     protected override FinAuthenticateResult OnVerifyPinSecure()
     {
-      FinAuthenticateResult nRes = VerifyPinSecure(_GetPinControl());
-      return nRes;
+      return VerifyPinSecure(_GetPinControl());
     }
 
 
@@ -213,15 +211,13 @@ namespace Galvira.FinTS
 
     protected override FinAuthenticateResult OnChangePin(string sOldPin, string sNewPin)
     {
-      FinAuthenticateResult nRes = ChangePin(_GetModifyPinControl(), sOldPin, sNewPin);
-      return nRes;
+      return ChangePin(_GetModifyPinControl(), sOldPin, sNewPin);
     }
 
 
     protected override FinAuthenticateResult OnChangePinSecure()
     {
-      FinAuthenticateResult nRes = ChangePinSecure(_GetModifyPinControl());
-      return nRes;
+      return ChangePinSecure(_GetModifyPinControl());
     }
 
 
@@ -615,8 +611,7 @@ namespace Galvira.FinTS
       {
         SelectFile(FID_EF_KD_ID);
         byte[] vbCustID = ReadBinary(nStartPos, 30);
-        string sCustID = ExtractField(vbCustID, 0, 30);
-        return sCustID;
+        return ExtractField(vbCustID, 0, 30);
       }
       catch
       {
