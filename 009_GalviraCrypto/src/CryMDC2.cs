@@ -158,7 +158,7 @@ namespace Galvira.Crypto
 			m_nBufGauge ++;
 			m_nTotalBytes ++;
 
-			if ( m_nBufGauge == 8 )
+			if ( m_nBufGauge == BLOCKSIZE )
 			{
 				_Compress();
 				m_nBufGauge = 0;
