@@ -170,12 +170,12 @@ namespace Galvira.Crypto
         {
             for (int i = 0; i < 16; i += 2)
             {
-                uint tmp1 = vSK[i];
-                uint tmp2 = vSK[i + 1];
+                uint nFirstWord = vSK[i];
+                uint nSecondWord = vSK[i + 1];
                 vSK[i] = vSK[30 - i];
                 vSK[i + 1] = vSK[31 - i];
-                vSK[30 - i] = tmp1;
-                vSK[31 - i] = tmp2;
+                vSK[30 - i] = nFirstWord;
+                vSK[31 - i] = nSecondWord;
             }
         }
 
