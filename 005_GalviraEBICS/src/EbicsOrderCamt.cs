@@ -182,12 +182,12 @@ namespace Galvira.EBICS
 						// One buffer may hold several concatenated XML documents; each becomes its
 						// own document.
 						EbicsDataBuffer[] vBufs = vBuf.SplitXml();
-						foreach (EbicsDataBuffer vBuf1 in vBufs)
+						foreach (EbicsDataBuffer vDocumentBuf in vBufs)
 						{
-							SepaDocument xCamt = SepaDocument.NewDocument(vBuf1.OpenRead());
+							SepaDocument xCamt = SepaDocument.NewDocument(vDocumentBuf.OpenRead());
 							EbicsOrderCamtDocument aCamtDocFile = new EbicsOrderCamtDocument(EbicsFileName.BuildFileName(xCamt).FileName, xCamt);
 
-							Transaction?.TraceData(TraceLevel.Verbose, "--- " + aCamtDocFile.FileName + " ---", vBuf1);
+							Transaction?.TraceData(TraceLevel.Verbose, "--- " + aCamtDocFile.FileName + " ---", vDocumentBuf);
 
 							yield return aCamtDocFile;
 						}
