@@ -197,10 +197,10 @@ namespace Galvira.EBICS
             // always computed with SHA-256, whatever HashAlgorithm says.
             if (m_aDocument != null && sHash != null)
             {
-                string sHash2 = EbicsCanonicalizer.CanonicalXml(m_aDocument).
+                string sComputedHash = EbicsCanonicalizer.CanonicalXml(m_aDocument).
                     ComputeDigest(_CreateDigest()).ToHex();
 
-                if (sHash != sHash2)
+                if (sHash != sComputedHash)
                 {
                     throw new EbicsException(
                         "EbicsXmlContainerMessage: Wrong hash value!");
