@@ -472,10 +472,10 @@ namespace Galvira.Crypto
 
             // Truncate key
 
-            byte[] vbKey1 = new byte[nLen];
-            Buffer.BlockCopy(vbKey, 0, vbKey1, 0, nLen);
+            byte[] vbTruncatedKey = new byte[nLen];
+            Buffer.BlockCopy(vbKey, 0, vbTruncatedKey, 0, nLen);
 
-            return (vbKey1);
+            return (vbTruncatedKey);
         }
 
         private byte[] _ComputeMAC(string sPassword, IEnumerable<CryKeyFileTLV> vTLVs)
