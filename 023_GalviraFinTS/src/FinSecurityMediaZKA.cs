@@ -562,9 +562,9 @@ namespace Galvira.FinTS
 				// The encoded bank name is cut to at most 20 bytes.
 				if (vbName.Length > 20)
 				{
-					byte[] vbName2 = new byte[20];
-					Buffer.BlockCopy(vbName, 0, vbName2, 0, 20);
-					vbName = vbName2;
+					byte[] vbCutName = new byte[20];
+					Buffer.BlockCopy(vbName, 0, vbCutName, 0, 20);
+					vbName = vbCutName;
 				}
 				aBankDataDO.List.Add(0xC1, vbName);
 			}
@@ -590,10 +590,10 @@ namespace Galvira.FinTS
 				Buffer.BlockCopy(vbFingerprint, 0, vbValue, 39 - vbFingerprint.Length, vbFingerprint.Length);
 				aBankDataDO.List.Add(0xC4, vbValue);
 			}
-			byte[] vbValue2 = new byte[1];
+			byte[] vbKeyStatus = new byte[1];
 			// Key status defaults to 1, which _ReadPublicKey reads as active.
-			vbValue2[0] = (byte)(aContact.GetInteger("ZKA_KeyStatus", 1));
-			aBankDataDO.List.Add(0xC5, vbValue2);
+			vbKeyStatus[0] = (byte)(aContact.GetInteger("ZKA_KeyStatus", 1));
+			aBankDataDO.List.Add(0xC5, vbKeyStatus);
 			//------------------- Communication
 			CryDataObject aCommDO = new CryDataObject(0xE2);
 			aRootDO.List.Add(aCommDO);
