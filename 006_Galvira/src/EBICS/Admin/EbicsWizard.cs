@@ -381,8 +381,8 @@ namespace Galvira.EBICS.Admin
 			EbicsOrderINI aOrderINI = null;
 			EbicsOrderHIA aOrderHIA = null;
 
-			string sMessage1 = null;
-			string sMessage2 = null;
+			string sMessageINI = null;
+			string sMessageHIA = null;
 
 			Form aProgressForm = EbicsAdmin.ShowProgressForm( aOwnerForm, Txt.Get("EbicsWizard_SendUserKeys") );
 			try {
@@ -390,7 +390,7 @@ namespace Galvira.EBICS.Admin
 				if( aOrderINI != null ) {
 					TraceAppend( aOrderINI.TransactionTraceText );
 
-					sMessage1 = EbicsUtil.EvaluateOrderResult( aOrderINI );
+					sMessageINI = EbicsUtil.EvaluateOrderResult( aOrderINI );
 					// The flag is combined with OR so that a success is never undone by a later
 					// order. If INI succeeds and HIA fails, DidSendUserKeys stays true, and
 					// navigation then skips the bank key panel.
@@ -403,7 +403,7 @@ namespace Galvira.EBICS.Admin
 				if( aOrderHIA != null ) {
 					TraceAppend( aOrderHIA.TransactionTraceText );
 
-					sMessage2 = EbicsUtil.EvaluateOrderResult( aOrderHIA );
+					sMessageHIA = EbicsUtil.EvaluateOrderResult( aOrderHIA );
 					m_fDidSendUserKeys |= aOrderHIA.Success;
 				}
 			}
@@ -420,11 +420,11 @@ namespace Galvira.EBICS.Admin
 			aProgressForm.Close();
 
 			StringBuilder sbMessage = new StringBuilder();
-			if( sMessage1 != null ) sbMessage.Append( sMessage1 );
+			if( sMessageINI != null ) sbMessage.Append( sMessageINI );
 
-			if( sMessage2 != null ) {
+			if( sMessageHIA != null ) {
 				if( sbMessage.Length > 0 ) { sbMessage.AppendLine(); sbMessage.AppendLine(); }
-				sbMessage.Append( sMessage2 );
+				sbMessage.Append( sMessageHIA );
 			}
 
 			if( sbMessage.Length > 0 ) {
