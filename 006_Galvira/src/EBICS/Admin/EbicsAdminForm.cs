@@ -859,8 +859,7 @@ namespace Galvira.EBICS.Admin
             {
                 aForm.Text = aContact.ContactName;
                 aForm.Icon = Icon;
-                var result = aForm.ShowSettings(this, aContact);
-                return (result);
+                return aForm.ShowSettings(this, aContact);
             }
         }
 
