@@ -1,4 +1,4 @@
-// Written for the build: EbicsContact, the EBICS subscriber (bank URL, host, partner and user IDs, key versions,
+// EbicsContact, the EBICS subscriber (bank URL, host, partner and user IDs, key versions,
 // the user's and the bank's public keys, the security medium that holds the private keys, spooler settings),
 // with the members its callers use: sending orders, the key management orders, the INI letter, saving and loading.
 namespace Galvira.EBICS

@@ -1,4 +1,4 @@
-// Written for the build: EbicsContactFolder, the contacts kept as files (one XML file a contact, named by
+// EbicsContactFolder, the contacts kept as files (one XML file a contact, named by
 // its GUID) in a folder; Default is the folder EbicsConfig names (or the user's application data).
 namespace Galvira.EBICS
 {

@@ -1,4 +1,4 @@
-// Written for the build: EbicsDataBuffer, a growable byte buffer holding order data, signatures and keys,
+// EbicsDataBuffer, a growable byte buffer holding order data, signatures and keys,
 // with the conversions its callers use (Base64, hex, text, XML, digests, upload segments).
 namespace Galvira.EBICS
 {

@@ -1,4 +1,4 @@
-// Written for the build: EbicsDataDigest, the digest of an order's data that its signature signs
+// EbicsDataDigest, the digest of an order's data that its signature signs
 // (DataDigest element of EBICS 3.0 upload requests).
 namespace Galvira.EBICS
 {

@@ -1,4 +1,4 @@
-// Written for the build: EbicsDataTransfer, the DataTransfer element of EBICS requests and responses
+// EbicsDataTransfer, the DataTransfer element of EBICS requests and responses
 // (DataEncryptionInfo with the encrypted transaction key, SignatureData, DataDigest, OrderData).
 namespace Galvira.EBICS
 {

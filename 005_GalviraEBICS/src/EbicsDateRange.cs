@@ -1,4 +1,4 @@
-// Written for the build: EbicsDateRange, the DateRange element (Start, End) of standard order parameters.
+// EbicsDateRange, the DateRange element (Start, End) of standard order parameters.
 namespace Galvira.EBICS
 {
 	using System;

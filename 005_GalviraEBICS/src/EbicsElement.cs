@@ -1,4 +1,4 @@
-// Written for the build: EbicsElement, the base of every EBICS XML element (build and parse).
+// EbicsElement, the base of every EBICS XML element (build and parse).
 namespace Galvira.EBICS
 {
 	using System;

@@ -1,4 +1,4 @@
-// Written for the build: EbicsException, the error of the EBICS library.
+// EbicsException, the error of the EBICS library.
 namespace Galvira.EBICS
 {
 	using System;

@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileFolder, a folder of the EBICS file spooler (boxes per host and partner)
+// EbicsFileFolder, a folder of the EBICS file spooler (boxes per host and partner)
 // with its files named by EbicsFileName, a lock file while the spooler works in it, and the
 // names of its hidden control files.
 namespace Galvira.EBICS

@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileSpoolerAccessControlList, the users of a protected spooler folder, each
+// EbicsFileSpoolerAccessControlList, the users of a protected spooler folder, each
 // with the folder key encrypted by the user's password; kept as an XML file in the folder.
 namespace Galvira.EBICS
 {

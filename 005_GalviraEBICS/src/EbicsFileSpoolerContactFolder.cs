@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileSpoolerContactFolder, the contacts of a spooler folder kept in its hidden
+// EbicsFileSpoolerContactFolder, the contacts of a spooler folder kept in its hidden
 // ".contacts" sub folder (used where no global contact folder is configured).
 namespace Galvira.EBICS
 {

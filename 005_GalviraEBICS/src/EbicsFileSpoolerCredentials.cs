@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileSpoolerCredentials, a spooler user's name and password; the pass code is
+// EbicsFileSpoolerCredentials, a spooler user's name and password; the pass code is
 // the password encrypted for storing it in the environment (EbicsConfig).
 namespace Galvira.EBICS
 {

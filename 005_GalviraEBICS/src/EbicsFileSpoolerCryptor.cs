@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileSpoolerCryptor, keeps a spooler password encrypted (AES, key from the
+// EbicsFileSpoolerCryptor, keeps a spooler password encrypted (AES, key from the
 // given key bytes, random IV in front, Base64) for storing it with a contact or in the environment.
 namespace Galvira.EBICS
 {

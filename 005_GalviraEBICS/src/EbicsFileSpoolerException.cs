@@ -1,4 +1,4 @@
-// Written for the build: EbicsFileSpoolerException, thrown where the spooler cannot lock or fill a folder.
+// EbicsFileSpoolerException, thrown where the spooler cannot lock or fill a folder.
 namespace Galvira.EBICS
 {
 	using System;

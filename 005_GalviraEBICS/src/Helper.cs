@@ -1,4 +1,4 @@
-// Written for the build: Helper, the assertion the EBICS classes use on their static members.
+// Helper, the assertion the EBICS classes use on their static members.
 namespace Galvira.EBICS
 {
 	using System;

@@ -1,4 +1,4 @@
-// Written for the build: EbicsContactExtensions, finding a contact again by its GUID after the folder reloaded.
+// EbicsContactExtensions, finding a contact again by its GUID after the folder reloaded.
 namespace Galvira.EBICS.Admin
 {
 	using System;
