@@ -156,8 +156,8 @@ namespace Galvira.Charting
 
         protected override void OnDrawScales(SKCanvas aCanvas, SKRect tRect)
         {
-            float nMin = (float)(float)MinValue;
-            float nMax = (float)(float)MaxValue;
+            float nMin = (float)MinValue;
+            float nMax = (float)MaxValue;
             float nScale = 0;
             // When max does not exceed min there is no usable range, so the zero line sits
             // mid-height with a zero scale.
@@ -200,8 +200,8 @@ namespace Galvira.Charting
         {
             int nRowCount = Chart.RowCount;
             float nColWidth      = ComputeColumnWidth();
-            float nMinValue      = (float)(float)MinValue;
-            float nMaxValue      = (float)(float)MaxValue;
+            float nMinValue      = (float)MinValue;
+            float nMaxValue      = (float)MaxValue;
             float nBarWidth      = ScaleFromDip(m_nBarWidthDip);
             float nBarSpacing    = ScaleFromDip(m_nBarSpacingDip);
             float nColSpacing    = ScaleFromDip(m_nColSpacingDip);
@@ -227,7 +227,7 @@ namespace Galvira.Charting
                     // nValueIndex is always 0, so the column pitch term adds nothing and rows are
                     // laid side by side from the centred start.
                     float nLeft   = nCenterLeft + nColPitch*nValueIndex + (nBarWidth+nBarSpacing)*nRow;
-                    float vValue  = (float)(float)oValue.Value;
+                    float vValue  = (float)oValue.Value;
                     float nValueY = nOrigin - nScale*vValue;
                     SKRect tBarRect;
                     // Bars grow up from the origin for positive values and down for negative ones;
