@@ -15,8 +15,8 @@ namespace Galvira.Charting
 
         protected override void OnDrawScales(SKCanvas aCanvas, SKRect tRect)
         {
-            float nMin = (float)(float)MinValue;
-            float nMax = (float)(float)MaxValue;
+            float nMin = (float)MinValue;
+            float nMax = (float)MaxValue;
             float nScale = 0;
             float nOrigin = tRect.MidY;
             if (nMax > nMin)
