@@ -256,7 +256,7 @@ namespace Galvira.Printing
                 // so concurrent first calls may each build an instance and the last assignment
                 // wins. Every instance built holds the same values.
                 if (g_aHelvetica == null)
-                    g_aHelvetica = new Afm(718, -207, 931, -225, AfmHelvetica.Widths, AfmHelvetica.Kerns);
+                    g_aHelvetica = new Afm(AfmHelvetica.Ascender, AfmHelvetica.Descender, AfmHelvetica.FontBBoxTop, AfmHelvetica.FontBBoxBottom, AfmHelvetica.Widths, AfmHelvetica.Kerns);
                 return g_aHelvetica;
             }
         }
@@ -266,7 +266,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aHelveticaBold == null)
-                    g_aHelveticaBold = new Afm(718, -207, 962, -228, AfmHelveticaBold.Widths, AfmHelveticaBold.Kerns);
+                    g_aHelveticaBold = new Afm(AfmHelveticaBold.Ascender, AfmHelveticaBold.Descender, AfmHelveticaBold.FontBBoxTop, AfmHelveticaBold.FontBBoxBottom, AfmHelveticaBold.Widths, AfmHelveticaBold.Kerns);
                 return g_aHelveticaBold;
             }
         }
@@ -276,7 +276,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aHelveticaOblique == null)
-                    g_aHelveticaOblique = new Afm(718, -207, 931, -225, AfmHelveticaOblique.Widths, AfmHelveticaOblique.Kerns);
+                    g_aHelveticaOblique = new Afm(AfmHelveticaOblique.Ascender, AfmHelveticaOblique.Descender, AfmHelveticaOblique.FontBBoxTop, AfmHelveticaOblique.FontBBoxBottom, AfmHelveticaOblique.Widths, AfmHelveticaOblique.Kerns);
                 return g_aHelveticaOblique;
             }
         }
@@ -286,7 +286,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aHelveticaBoldOblique == null)
-                    g_aHelveticaBoldOblique = new Afm(718, -207, 962, -228, AfmHelveticaBoldOblique.Widths, AfmHelveticaBoldOblique.Kerns);
+                    g_aHelveticaBoldOblique = new Afm(AfmHelveticaBoldOblique.Ascender, AfmHelveticaBoldOblique.Descender, AfmHelveticaBoldOblique.FontBBoxTop, AfmHelveticaBoldOblique.FontBBoxBottom, AfmHelveticaBoldOblique.Widths, AfmHelveticaBoldOblique.Kerns);
                 return g_aHelveticaBoldOblique;
             }
         }
@@ -296,7 +296,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aTimesRoman == null)
-                    g_aTimesRoman = new Afm(683, -217, 898, -218, AfmTimesRoman.Widths, AfmTimesRoman.Kerns);
+                    g_aTimesRoman = new Afm(AfmTimesRoman.Ascender, AfmTimesRoman.Descender, AfmTimesRoman.FontBBoxTop, AfmTimesRoman.FontBBoxBottom, AfmTimesRoman.Widths, AfmTimesRoman.Kerns);
                 return g_aTimesRoman;
             }
         }
@@ -306,7 +306,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aTimesBold == null)
-                    g_aTimesBold = new Afm(683, -217, 935, -218, AfmTimesBold.Widths, AfmTimesBold.Kerns);
+                    g_aTimesBold = new Afm(AfmTimesBold.Ascender, AfmTimesBold.Descender, AfmTimesBold.FontBBoxTop, AfmTimesBold.FontBBoxBottom, AfmTimesBold.Widths, AfmTimesBold.Kerns);
                 return g_aTimesBold;
             }
         }
@@ -316,7 +316,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aTimesItalic == null)
-                    g_aTimesItalic = new Afm(683, -217, 883, -217, AfmTimesItalic.Widths, AfmTimesItalic.Kerns);
+                    g_aTimesItalic = new Afm(AfmTimesItalic.Ascender, AfmTimesItalic.Descender, AfmTimesItalic.FontBBoxTop, AfmTimesItalic.FontBBoxBottom, AfmTimesItalic.Widths, AfmTimesItalic.Kerns);
                 return g_aTimesItalic;
             }
         }
@@ -326,7 +326,7 @@ namespace Galvira.Printing
             get 
             {
                 if (g_aTimesBoldItalic == null)
-                    g_aTimesBoldItalic = new Afm(683, -217, 921, -218, AfmTimesBoldItalic.Widths, AfmTimesBoldItalic.Kerns);
+                    g_aTimesBoldItalic = new Afm(AfmTimesBoldItalic.Ascender, AfmTimesBoldItalic.Descender, AfmTimesBoldItalic.FontBBoxTop, AfmTimesBoldItalic.FontBBoxBottom, AfmTimesBoldItalic.Widths, AfmTimesBoldItalic.Kerns);
                 return g_aTimesBoldItalic;
             }
         }
