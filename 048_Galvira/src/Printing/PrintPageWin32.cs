@@ -125,7 +125,7 @@ namespace Galvira.Printing
 		{
 			// Scale up
 			// Invert y-axis
-			y = (float)(SCALE * (m_nPageHeight - y) - m_nOffsetY);
+			y = SCALE * (m_nPageHeight - y) - m_nOffsetY;
 
 			return y;
 		}
