@@ -389,9 +389,9 @@ namespace Galvira.TORVETO
 		/// </summary>
 		public static TorvetoBrokerOrderSide FromJson(JsonValue jsValue)
 		{
-			string m_s = jsValue.ValueAsString;
+			string sValue = jsValue.ValueAsString;
 
-			switch (m_s)
+			switch (sValue)
 			{
 				case "null":
 				case "undefined":
@@ -404,7 +404,7 @@ namespace Galvira.TORVETO
 					return TorvetoBrokerOrderSide.Sell;
 
 				default:
-					throw new ArgumentException("Unknown order side " + m_s + ".");
+					throw new ArgumentException("Unknown order side " + sValue + ".");
 			}
 		}
 
@@ -454,9 +454,9 @@ namespace Galvira.TORVETO
 		/// </summary>
 		public static TorvetoBrokerOrderStatus FromJson(JsonValue jsValue)
 		{
-			string m_s = jsValue.ValueAsString;
+			string sValue = jsValue.ValueAsString;
 
-			switch (m_s)
+			switch (sValue)
 			{
 				case "null":
 					return TorvetoBrokerOrderStatus.none;
@@ -525,7 +525,7 @@ namespace Galvira.TORVETO
 				default:
 					// A status string the API adds later throws here, and the FinTS conversion
 					// with it.
-					throw new ArgumentException("Unknown order status " + m_s + ".");
+					throw new ArgumentException("Unknown order status " + sValue + ".");
 			}
 		}
 
