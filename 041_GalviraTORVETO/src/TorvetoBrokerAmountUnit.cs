@@ -31,9 +31,9 @@ namespace Galvira.TORVETO
 		{
 			// The literal strings "null" and "undefined" both map to none; any other unknown text
 			// throws, so a new unit from the API breaks parsing.
-			string m_s = jsValue.ValueAsString;
+			string sValue = jsValue.ValueAsString;
 
-			switch (m_s)
+			switch (sValue)
 			{
 				case "null":
 				case "undefined":
@@ -52,7 +52,7 @@ namespace Galvira.TORVETO
 					return TorvetoBrokerAmountUnit.Points;
 
 				default:
-					throw new ArgumentException("Unknown broker unit " + m_s + ".");
+					throw new ArgumentException("Unknown broker unit " + sValue + ".");
 			}
 		}
 
