@@ -203,9 +203,9 @@ namespace Galvira.Scraper
 			}
 			else {
 				var jsReq0 = new JsonObject();
-				var js1 = _PostJson("device/approval", jsReq0);
-				m_sChannelType = js1.GetIfNotEmpty("channelType");
-				m_sTransactionId = js1.GetIfNotEmpty("transactionId");
+				var jsApproval = _PostJson("device/approval", jsReq0);
+				m_sChannelType = jsApproval.GetIfNotEmpty("channelType");
+				m_sTransactionId = jsApproval.GetIfNotEmpty("transactionId");
 				res = new ScraperResult(ScraperResultChallengeType.SimpleTAN, Txt.Format("ScraperSessionNewLbbCreditCard_DefaultChallengeText", m_sChannelType));
 			}
 			return res;
@@ -241,14 +241,14 @@ namespace Galvira.Scraper
 			jsReq1["tan"] = sTan;
 			var _ = _PostJson("tan/execution", jsReq1);
 
-			var js2 = new JsonObject();
-			js2["rememberDevice"] = true;
-			js2["deviceId"] = m_sDeviceID;
-			js2["deviceType"] = "PC";
-			js2["transactionId"] = m_sTransactionId;
+			var jsRememberDevice = new JsonObject();
+			jsRememberDevice["rememberDevice"] = true;
+			jsRememberDevice["deviceId"] = m_sDeviceID;
+			jsRememberDevice["deviceType"] = "PC";
+			jsRememberDevice["transactionId"] = m_sTransactionId;
 			// The device is registered as remembered, so later logins with the same device ID can
 			// skip the TAN.
-			var __ = _PostJson("device/tan", js2);	// rememberDevice
+			var __ = _PostJson("device/tan", jsRememberDevice);	// rememberDevice
 
 			// device/refresh must follow device/tan, so the session gains authenticated access
 			// before the programs are read.
@@ -575,7 +575,7 @@ namespace Galvira.Scraper
 			// when the program, account number or product differs from the current selection.
 			if (sProgramId != m_sCurrentProgramId || sProgramAcctNo != m_sCurrentProgramAcctNo || sProductId != m_sCurrentProductId) {
 				// this specifies the account to access for later queries
-				var js1 = _GetJson("program/" + sProgramId + "/" + sProgramAcctNo);
+				var jsProgram = _GetJson("program/" + sProgramId + "/" + sProgramAcctNo);
 				m_sCurrentProgramId = sProgramId;
 				m_sCurrentProgramAcctNo = sProgramAcctNo;
 				m_sCurrentProductId = sProductId;
