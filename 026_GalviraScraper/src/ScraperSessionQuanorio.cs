@@ -291,14 +291,14 @@ namespace Galvira.Scraper
 				// The month and year of each document come from its period end. For example, a
 				// period ending on the last day of March gives year and sequence number 3.
 				DateTime tDate = Convert.ToDateTime((string)jsDoc["to-period"]);
-				JsonObject js0 = new JsonObject();
-				js0["FileTp"] = "SPDF";
-				js0["CreDt"] = JsonDate.ToDateString(tDate);
-				js0["FileTtl"] = Txt.Get("ScraperSessionBoon_FileTitle");
-				js0["ElctrncStmtYr"] = tDate.Year;
-				js0["ElctrncSeqNb"] = tDate.Month;
-				js0["ElctrncStmtId"] = jsDoc["identifier"];
-				jsDocList.Add(js0);
+				JsonObject jsDocEntry = new JsonObject();
+				jsDocEntry["FileTp"] = "SPDF";
+				jsDocEntry["CreDt"] = JsonDate.ToDateString(tDate);
+				jsDocEntry["FileTtl"] = Txt.Get("ScraperSessionBoon_FileTitle");
+				jsDocEntry["ElctrncStmtYr"] = tDate.Year;
+				jsDocEntry["ElctrncSeqNb"] = tDate.Month;
+				jsDocEntry["ElctrncStmtId"] = jsDoc["identifier"];
+				jsDocList.Add(jsDocEntry);
 			}
 			return ScraperResult.Success;
 		}
