@@ -201,9 +201,9 @@ namespace Galvira.Scraper {
 		private static SepaAmount _GetSepaAmount(
 			string		sValue)
 		{
-			int ic1 = sValue.IndexOf(" ");
-			string sCurrency = sValue.Substring(0, ic1);
-			decimal mValue = ScraperUtil.ParseValue(_RemoveExcessSign(sValue.Substring(ic1 + 1)), ScraperDecimalFormat.German);
+			int nSpace = sValue.IndexOf(" ");
+			string sCurrency = sValue.Substring(0, nSpace);
+			decimal mValue = ScraperUtil.ParseValue(_RemoveExcessSign(sValue.Substring(nSpace + 1)), ScraperDecimalFormat.German);
 
 			SepaAmount aAmount = new SepaAmount();
 			aAmount.SetValue(mValue);
@@ -259,11 +259,11 @@ namespace Galvira.Scraper {
 			SepaBalanceType	nBalanceType
 		)
 		{
-			int ic1 = sValue.IndexOf(" ");
-			string sCurrency = sValue.Substring(0, ic1);
+			int nSpace = sValue.IndexOf(" ");
+			string sCurrency = sValue.Substring(0, nSpace);
 
 			return new SepaBalance(
-				ScraperUtil.ParseValue(sValue.Substring(ic1 + 1), ScraperDecimalFormat.German),
+				ScraperUtil.ParseValue(sValue.Substring(nSpace + 1), ScraperDecimalFormat.German),
 				sCurrency,
 				tBalanceDate,
 				nBalanceType
