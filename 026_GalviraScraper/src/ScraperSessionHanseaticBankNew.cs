@@ -478,9 +478,9 @@ namespace Galvira.Scraper
 				// A match at position 0 is ignored, because the test requires nPos > 0.
 				string sJS		= sJavaScript.Substring ( nPos + sVariable.Length, 3000 );
 				nPos			= sJS.IndexOf ( '"' );
-				string ss1		= sJS.Substring ( nPos + 1 );
-				int nPos2		= ss1.IndexOf ( '"' );
-				sValue			= ss1.Substring ( 0, nPos2 );
+				string sAfterQuote		= sJS.Substring ( nPos + 1 );
+				int nPos2		= sAfterQuote.IndexOf ( '"' );
+				sValue			= sAfterQuote.Substring ( 0, nPos2 );
 			}
 
 			return sValue;
