@@ -42,13 +42,13 @@ namespace Galvira.Scraper
 
 		public override void OnLoad(JsonObject js)
 		{
-			m_sClientID = (string)js.GetIfNotEmpty("m_sClientID");
-			m_sAccessToken = (string)js.GetIfNotEmpty("m_sAccessToken");
+			m_sClientID = js.GetIfNotEmpty("m_sClientID");
+			m_sAccessToken = js.GetIfNotEmpty("m_sAccessToken");
 			m_aBookedBalance = ScraperJson.ConvertBalance((JsonObject)(JsonValue)js.GetIfNotEmpty("m_aBookedBalance"));
 			m_aOnlineBalance = ScraperJson.ConvertBalance((JsonObject)(JsonValue)js.GetIfNotEmpty("m_aOnlineBalance"));
-			m_sLoginAlias = (string)js.GetIfNotEmpty("m_sLoginAlias");
-			m_sBrandName = (string)js.GetIfNotEmpty("m_sBrandName");
-			m_sAliasType = (string)js.GetIfNotEmpty("m_sAliasType");
+			m_sLoginAlias = js.GetIfNotEmpty("m_sLoginAlias");
+			m_sBrandName = js.GetIfNotEmpty("m_sBrandName");
+			m_sAliasType = js.GetIfNotEmpty("m_sAliasType");
 		}
 
 		public override void OnSave(JsonObject js)
