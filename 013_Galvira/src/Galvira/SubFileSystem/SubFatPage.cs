@@ -135,8 +135,8 @@ namespace Galvira.SubFileSystem
 				case SubFatPage.FAT_CHAINED:
 					// Bytes 1-3 assemble the 24-bit next-cluster number, high byte first.
 					int nNextCluster= (int) m_vbFatPage[nOffset + 3];
-					nNextCluster	= (int) (nNextCluster << 8) | m_vbFatPage[nOffset + 2];
-					nNextCluster	= (int) (nNextCluster << 8) | m_vbFatPage[nOffset + 1];
+					nNextCluster	= (nNextCluster << 8) | m_vbFatPage[nOffset + 2];
+					nNextCluster	= (nNextCluster << 8) | m_vbFatPage[nOffset + 1];
 					return nNextCluster;
 
 				default:
