@@ -225,9 +225,7 @@ namespace Galvira.Printing
 		{
 			// Pre-increment makes the first ID 1, matching PDF object numbering where 0 is
 			// reserved.
-			int n = ++m_nObjectCount;
-
-			return n;
+			return ++m_nObjectCount;
 		}
 
 		#region Fields
