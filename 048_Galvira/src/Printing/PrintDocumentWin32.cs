@@ -156,8 +156,7 @@ namespace Galvira.Printing
 		static int _ScalePoints(float nPoints)
 		{
 			// PageSetup paper size values use 1/100 inch = 0.72 points
-			int n = (int)Math.Round(1.0/0.72 * nPoints);
-			return n;
+			return (int)Math.Round(1.0/0.72 * nPoints);
 		}
 
 		#endregion
