@@ -151,8 +151,7 @@ namespace Galvira.Printing
 		private string _EncodeText(string sText)
 		{
 			byte[] aBuffer = g_aEncoding.GetBytes(sText);
-			string sEncoded = HexFromByteArray(aBuffer);
-			return sEncoded;
+			return HexFromByteArray(aBuffer);
 		}
 
 		#endregion
