@@ -36,8 +36,7 @@ namespace Galvira.Scraper
 		public override IScraperContact OnCreateScraperContact(Galvira.Sepa.SepaAccount aAcct)
 		{
 			// The account is not read; all four card products map to the same contact type.
-			var tContact = new ScraperContactBWBank();
-			return tContact;
+			return new ScraperContactBWBank();
 		}
     }
 }
