@@ -35,8 +35,7 @@ namespace Galvira.Scraper
 			// fallback.
 			string sBankCode = aAcct.GermanBankCode;
 
-			var tContact = new ScraperContactC24() { BankCode = sBankCode };
-			return tContact;
+			return new ScraperContactC24() { BankCode = sBankCode };
 		}
 	}
 }
