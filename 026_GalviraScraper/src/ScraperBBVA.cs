@@ -34,8 +34,7 @@ namespace Galvira.Scraper
 
             // The contact starts with the fixed German bank code, and this assignment replaces it
             // with the one taken from the account.
-            var tContact = new ScraperContactBBVA() { BankCode = sBankCode };
-            return tContact;
+            return new ScraperContactBBVA() { BankCode = sBankCode };
         }
     }
 }
