@@ -38,8 +38,7 @@ namespace Galvira.Scraper
 		public override IScraperContact OnCreateScraperContact(Galvira.Sepa.SepaAccount aAcct)
 		{
 			// aAcct is dereferenced with no null check, unlike the C24 scraper.
-			var tContact = new ScraperContactCommerzbank() { BankCode = aAcct.GermanBankCode };
-			return tContact;
+			return new ScraperContactCommerzbank() { BankCode = aAcct.GermanBankCode };
 		}
 
 		//=== PRIVATE STATIC ===================================================
