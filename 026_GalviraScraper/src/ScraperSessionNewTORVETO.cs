@@ -566,8 +566,7 @@ namespace Galvira.Scraper
         private ScraperResponseTORVETO _HttpGetResponse(string sEndPoint, UrlQueryParams aQuery = null)
         {
             string sUrl = BaseURL + sEndPoint;
-            ScraperResponseTORVETO aResponse = ScraperResponseTORVETO.FromJson(HttpGetJson(sUrl, aQuery));
-            return aResponse;
+            return ScraperResponseTORVETO.FromJson(HttpGetJson(sUrl, aQuery));
         }
 
         private JsonArray _HttpGetJsonDataArray(string sEndPoint)
