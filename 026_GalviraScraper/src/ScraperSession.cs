@@ -281,9 +281,7 @@ namespace Galvira.Scraper
             if (sFieldName == string.Empty)
                 throw new ArgumentException();
 
-            var sFieldValue = m_jsUserDetails?.GetIfNotEmpty(sFieldName);
-
-            return sFieldValue;
+            return m_jsUserDetails?.GetIfNotEmpty(sFieldName);
         }
 
         /// <summary/>
