@@ -646,8 +646,7 @@ namespace Galvira.Printing
 			}
 
 			// Compute width in points (width * (size / 1000))
-			float nTextWidthPoints = nWidth * aReportFont.Size / 1000f;
-			return nTextWidthPoints;
+			return nWidth * aReportFont.Size / 1000f;
 		}
 
 		#endregion
