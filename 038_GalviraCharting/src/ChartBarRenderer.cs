@@ -154,8 +154,7 @@ namespace Galvira.Charting
 			float fxBase = tChartRect.Left;
 
 			x = x - fxBase;
-			int nBarColIndex = (int)(x / nBarColIncr);
-			return nBarColIndex;
+			return (int)(x / nBarColIncr);
 		}
 		
 		protected override void OnDrawFooter(SKCanvas aCanvas, SKRect tRect)
