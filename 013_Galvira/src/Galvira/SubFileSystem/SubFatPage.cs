@@ -115,8 +115,7 @@ namespace Galvira.SubFileSystem
         private int _GetOffset(int nCluster)
 		{
 			// calc offset into buffer for FAT entry
-			int nOffset	= (nCluster & m_nEntryMask) << 2;
-			return nOffset;
+			return (nCluster & m_nEntryMask) << 2;
         }   // end of _GetOffset()
 
 		private int _GetEntry(int nOffset)
