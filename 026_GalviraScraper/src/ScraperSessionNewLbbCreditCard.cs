@@ -261,11 +261,11 @@ namespace Galvira.Scraper
 		ScraperResult _GetAllAccounts(out SepaAccount[] vAccts)
 		{
 			vAccts = null;
-			var res1  = _GetJson("programs");
+			var jsProgramsResponse  = _GetJson("programs");
 
-			var jsPrograms = res1["creditCardPrograms"] as JsonArray;
+			var jsPrograms = jsProgramsResponse["creditCardPrograms"] as JsonArray;
 			if (jsPrograms == null) {
-				return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionNewLbbCreditCard_ErrorNoCreditCardPrograms"), res1.ToString());
+				return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionNewLbbCreditCard_ErrorNoCreditCardPrograms"), jsProgramsResponse.ToString());
 			}
 
 			var list = new List<ScraperNewLbbCreditCardAcct>();
