@@ -2184,8 +2184,8 @@ namespace Galvira.Scraper
             var sStatementDate = (string)jsStatement["StatementDate"];
             // Parsing the offset and taking DateTime keeps the clock time and drops the offset.
             // The comparison is exact to the tick.
-            var tTemp = DateTimeOffset.Parse(sStatementDate).DateTime;
-            if (tTemp == tDate)
+            var tStatementDate = DateTimeOffset.Parse(sStatementDate).DateTime;
+            if (tStatementDate == tDate)
             {
                 return true;
             }
