@@ -420,12 +420,12 @@ namespace Galvira.Scraper
 
 			// Get the balance
 
-			var rr = OnDownloadBalances ( out var vaBalances, aAcct );
+			var aBalanceResult = OnDownloadBalances ( out var vaBalances, aAcct );
 
-			if ( ! rr.IsSuccess )
+			if ( ! aBalanceResult.IsSuccess )
 			{
 				return new ScraperResult(
-										rr.Code,
+										aBalanceResult.Code,
 										Txt.Get ( "ScraperSessionHanseaticBankNew_NoBalance" ),
 										"OnDownloadStatement: failed to download balance!"
 										);
