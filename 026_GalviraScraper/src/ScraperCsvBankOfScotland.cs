@@ -91,8 +91,8 @@ namespace Galvira.Scraper {
 				// "(31.12.2023)" gives "31.12.2023)", and ParseDate is expected to read the date
 				// from that.
 				if (sLabel.EndsWith(")")) {
-					int nn = sLabel.Length - 11;
-					m_tBalanceDate = ScraperUtil.ParseDate(sLabel.Substring(nn), "DMY");
+					int nDateStart = sLabel.Length - 11;
+					m_tBalanceDate = ScraperUtil.ParseDate(sLabel.Substring(nDateStart), "DMY");
 					continue;
 				}
 			}
