@@ -73,14 +73,14 @@ namespace Galvira.SubFileSystem
                 // A slot with chain 0 is free and keeps its blank entry.
                 if (nChain == 0) continue;
 
-                int nSize = BitConverter.ToInt32(m_vbPageBytes, nOffset + 4);
+                int nSize = BitConverter.ToInt32(m_vbPageBytes, nOffset + SUBDIRENTRY_OFFSET_SIZE);
                 // Slots with a bad size or name are left blank, so later they look free and may be
                 // reused.
                 if (nSize < 0) continue;
 
-                SubDirEntryFlags nFlags = (SubDirEntryFlags)m_vbPageBytes[nOffset + 8];
+                SubDirEntryFlags nFlags = (SubDirEntryFlags)m_vbPageBytes[nOffset + SUBDIRENTRY_OFFSET_FLAGS];
 
-                int nNameLength = m_vbPageBytes[nOffset + 9];
+                int nNameLength = m_vbPageBytes[nOffset + SUBDIRENTRY_OFFSET_NAMELENGTH];
                 // The length byte cannot be negative; only the upper bound can reject a slot.
                 if (nNameLength < 0 || nNameLength > SUBDIRENTRY_LENGTH_NAME) continue;
 
@@ -183,9 +183,9 @@ namespace Galvira.SubFileSystem
             Array.Clear(m_vbPageBytes, nOffset, SUBDIRENTRY_LENGTH_DIRENTRY);
 
             SubUtil.ConvertToBytes(m_vbPageBytes, nOffset, aEntry.Cluster);
-            SubUtil.ConvertToBytes(m_vbPageBytes, nOffset + 4, aEntry.Size);
+            SubUtil.ConvertToBytes(m_vbPageBytes, nOffset + SUBDIRENTRY_OFFSET_SIZE, aEntry.Size);
 
-            m_vbPageBytes[nOffset + 8] = (byte)aEntry.Flags;
+            m_vbPageBytes[nOffset + SUBDIRENTRY_OFFSET_FLAGS] = (byte)aEntry.Flags;
 
             if (aEntry.Name != null)
             {
@@ -194,7 +194,7 @@ namespace Galvira.SubFileSystem
                 // older container, cut there, can still reach it and is cut again the same way.
                 int nLength = Math.Min(vbNameBytes.Length, SUBDIRENTRY_LENGTH_NAME);
 
-                m_vbPageBytes[nOffset + 9] = (byte)nLength;
+                m_vbPageBytes[nOffset + SUBDIRENTRY_OFFSET_NAMELENGTH] = (byte)nLength;
                 Buffer.BlockCopy(vbNameBytes, 0, m_vbPageBytes, nOffset + SUBDIRENTRY_OFFSET_NAME, nLength);
             }
 
