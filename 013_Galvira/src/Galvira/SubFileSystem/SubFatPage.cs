@@ -126,10 +126,10 @@ namespace Galvira.SubFileSystem
 			switch(nStatus)
 			{
 				case SubFatPage.FAT_AVAILABLE:
-					return 0;	// cluster available
+					return SubFat.AVAILABLE;	// cluster available
 
 				case SubFatPage.FAT_ENDOFCHAIN:
-					return -1;	// cluster chain ends here
+					return SubFat.ENDOFCHAIN;	// cluster chain ends here
 
 				case SubFatPage.FAT_CHAINED:
 					// Bytes 1-3 assemble the 24-bit next-cluster number, high byte first.
