@@ -19,12 +19,12 @@ namespace Galvira.SubFileSystem
 			if (nValue < 0)
 				return 0;
 
-			return (int)(nValue / 10000000);
+			return (int)(nValue / TimeSpan.TicksPerSecond);
 		}
 		/// <summary>The UTC time of a time stamp made by ConvertDateTime (seconds since 2000-01-01).</summary>
 		public static DateTime ConvertTimeStamp(int nTimeStamp)
 		{
-			return new DateTime(630822816000000000 + (long)nTimeStamp * 10000000, DateTimeKind.Utc);
+			return new DateTime(630822816000000000 + (long)nTimeStamp * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
 		}
 		public static Guid GenerateGUID()
         {
