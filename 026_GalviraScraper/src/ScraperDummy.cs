@@ -20,7 +20,7 @@ namespace Galvira.Scraper
 
         public const string CLASSNAME = "Dummy";
 
-        public ScraperDummy() : base( NAME, 10000 )
+        public ScraperDummy() : base( NAME, SCRAPERPRIORITY_DUMMY )
         {
             // Test bank account, matched by IBAN:
             AddProduct( ScraperProductType.TestBankAccount, DISPLAYNAME, "Galvira", INTERNET, _MatchDummyIBAN );
