@@ -67,9 +67,7 @@ namespace Galvira.Printing
 				int nAscent = m_aFont.Afm.FontBBoxTop;
 				// Ascent scales with size: a 12-point font with bbox top 750 puts the baseline 9
 				// points below Top.
-				float nBase = m_nTop - ((m_nFontSize * nAscent) / 1000);
-
-				return nBase;
+				return m_nTop - ((m_nFontSize * nAscent) / 1000);
 			}
 		}
 
@@ -83,9 +81,7 @@ namespace Galvira.Printing
 				int nFullHeight = m_aFont.Afm.FontBBoxTop - m_aFont.Afm.FontBBoxBottom;
 				// Full box height from the bbox; a bottom of -250 and top of 750 at 12 points
 				// gives 12 below Top.
-				float nFullAscentDescent = m_nTop - ((m_nFontSize * nFullHeight) / 1000);
-
-				return nFullAscentDescent;
+				return m_nTop - ((m_nFontSize * nFullHeight) / 1000);
 			}
 		}
 
