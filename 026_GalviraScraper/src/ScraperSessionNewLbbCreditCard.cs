@@ -202,8 +202,8 @@ namespace Galvira.Scraper
 				res = _GetAllAccounts(out vAccts);
 			}
 			else {
-				var jsReq0 = new JsonObject();
-				var jsApproval = _PostJson("device/approval", jsReq0);
+				var jsApprovalRequest = new JsonObject();
+				var jsApproval = _PostJson("device/approval", jsApprovalRequest);
 				m_sChannelType = jsApproval.GetIfNotEmpty("channelType");
 				m_sTransactionId = jsApproval.GetIfNotEmpty("transactionId");
 				res = new ScraperResult(ScraperResultChallengeType.SimpleTAN, Txt.Format("ScraperSessionNewLbbCreditCard_DefaultChallengeText", m_sChannelType));
@@ -236,10 +236,10 @@ namespace Galvira.Scraper
 				return new ScraperResult(ScraperResultCode.WrongChallengeResponse, null, null);
 			}
 
-			var jsReq1 = new JsonObject();
-			jsReq1["transactionId"] = m_sTransactionId;
-			jsReq1["tan"] = sTan;
-			var _ = _PostJson("tan/execution", jsReq1);
+			var jsTanRequest = new JsonObject();
+			jsTanRequest["transactionId"] = m_sTransactionId;
+			jsTanRequest["tan"] = sTan;
+			var _ = _PostJson("tan/execution", jsTanRequest);
 
 			var jsRememberDevice = new JsonObject();
 			jsRememberDevice["rememberDevice"] = true;
