@@ -32,7 +32,7 @@ namespace Galvira.Scraper
                         continue;
                     vScrapers.Add((IScraper)Activator.CreateInstance(aType));
                 }
-                // Highest priority first; the dummy scraper comes last.
+                // Highest priority first.
                 g_vScrapers = vScrapers.OrderByDescending(s => s.Priority).ThenBy(s => s.ClassName).ToArray();
             }
             return g_vScrapers;
