@@ -56,19 +56,19 @@ namespace Galvira.BankingForms
 			int nValue = nTimeout / 1000 / TIMEOUT_MINSECONDS;
 
 			if(nValue < this.m_aTimeoutComponent.MinValue)
-				nValue = (int) this.m_aTimeoutComponent.MinValue;
+				nValue = this.m_aTimeoutComponent.MinValue;
 			
 			if(nValue > this.m_aTimeoutComponent.MaxValue)
-				nValue = (int) this.m_aTimeoutComponent.MaxValue;
+				nValue = this.m_aTimeoutComponent.MaxValue;
 
-			this.m_aTimeoutComponent.Value = (int) nValue;
+			this.m_aTimeoutComponent.Value = nValue;
 			
 			this._UpdateTimeoutTextComponent();
 		}
 		
 		protected override void OnFormReadOut(object aObject)
 		{
-			int nValue = (int) this.m_aTimeoutComponent.Value;
+			int nValue = this.m_aTimeoutComponent.Value;
 			
 			int nTimeout;
 
@@ -89,7 +89,7 @@ namespace Galvira.BankingForms
 		
 		private void _UpdateTimeoutTextComponent()
 		{
-			int nValue = (int) this.m_aTimeoutComponent.Value;
+			int nValue = this.m_aTimeoutComponent.Value;
 			
 			if(nValue == this.m_aTimeoutComponent.MaxValue)
 			{
