@@ -85,7 +85,7 @@ namespace Galvira.Forms
             // later theme change does not recolor it until the name is set again.
             System.Windows.Media.Color aColor = AppThemeImpl.Singleton.GetColorByName("ShinyColorTextPanelFrame");
 
-            aSource = ((FormPanelImpl)this.Form).GetIconSource(this.ImageName, IMAGESIZE, aColor);
+            aSource = this.Form.GetIconSource(this.ImageName, IMAGESIZE, aColor);
 
             m_aImage.Source = aSource;
             
