@@ -90,13 +90,11 @@ public class FormToolbarComponentImpl : FormToolbarComponent
 	{
 		if (Kind == FormButtonKind.AccentedTextButton)
 		{
-			// Form is cast to FormPanelImpl, so this assumes the component was created for that
-			// panel type.
-			m_aButton.Style = ((FormPanelImpl)Form).GetStyle("ShinyAccentButtonStyle");
+			m_aButton.Style = Form.GetStyle("ShinyAccentButtonStyle");
 		}
 		else
 		{
-			m_aButton.Style = ((FormPanelImpl)Form).GetStyle(typeof(Button));
+			m_aButton.Style = Form.GetStyle(typeof(Button));
 		}
 	}
 
