@@ -164,7 +164,7 @@ namespace Galvira.BankingForms
                 m_aContainerTypeComboBox.Mandatory = true;
                 // Container changes are hooked through ItemSelected, and the handler's name is
                 // kept from the selector event.
-                m_aContainerTypeComboBox.SetItems(OnlineContactEbicsContainerTypeConverter.GetAllDescriptions(), (object[])OnlineContactEbicsContainerTypeConverter.GetAllObjects());
+                m_aContainerTypeComboBox.SetItems(OnlineContactEbicsContainerTypeConverter.GetAllDescriptions(), OnlineContactEbicsContainerTypeConverter.GetAllObjects());
                 m_aContainerTypeComboBox.ItemSelected += new EventHandler(ContainerTypeComboBox_SelectedIndexChanged);
 
                 m_aContainerSrzIDTextBox = AddTextComponent(Txt.Get("ContactEbicsPanel_ContainerSrzIDLabel"));
