@@ -90,7 +90,7 @@ namespace Galvira.BankingForms
                 m_aContainerTypeComboBox.Mandatory = true;
                 m_aContainerTypeComboBox.SetItems(
                     OnlineContactEbicsContainerTypeConverter.GetAllDescriptions(),
-                    (object[]) OnlineContactEbicsContainerTypeConverter.GetAllObjects());
+                    OnlineContactEbicsContainerTypeConverter.GetAllObjects());
                 m_aContainerTypeComboBox.ItemSelected += ContainerTypeComboBox_SelectedIndexChanged;
 
                 m_aContainerSrzIDTextBox = AddTextComponent(Txt.Get("SepaExportPanel_ContainerSrzIDLabel"));
