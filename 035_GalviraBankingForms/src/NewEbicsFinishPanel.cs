@@ -66,7 +66,7 @@ namespace Galvira.BankingForms
 			m_aEbicsContact = aWizard.EbicsContact;
 			// A fresh contact is built on every fill-in and replaces NewContact in the wizard,
 			// which drops any contact from a previous visit.
-			m_aContact		= (OnlineContactEbics)Model.Contacts.FactoryEBICS.NewContact(m_aEbicsContact);
+			m_aContact		= Model.Contacts.FactoryEBICS.NewContact(m_aEbicsContact);
 			aWizard.NewContact = m_aContact;
 
 			_UpdateActionButtons();
