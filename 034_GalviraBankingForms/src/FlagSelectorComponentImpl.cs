@@ -87,7 +87,7 @@ namespace Galvira.BankingForms
             {
                 var aItem    = (AcctStmtEntryFlagItem) m_aComboBox.SelectedItem;
                 // An empty combo selection is stored as Dubious, not None.
-                this.SelectedFlag = (AcctStmtEntryFlag) ( aItem != null ? aItem.Flag : AcctStmtEntryFlag.Red );
+                this.SelectedFlag = ( aItem != null ? aItem.Flag : AcctStmtEntryFlag.Red );
             }
         }
 
