@@ -67,8 +67,7 @@ namespace Galvira.BankingForms {
         protected override bool OnGetEnabledState(AcctPortfItem aObject) {
             // Enabled only when the item resolves to a stock instrument; the same call with true
             // is used on activation.
-            bool blEnable = (aObject.GetStockInstrument(true) != null);
-            return blEnable;
+            return (aObject.GetStockInstrument(true) != null);
         }
 
         protected override void OnActivated(AcctPortfItem aObject) {
