@@ -18,8 +18,7 @@ namespace Galvira.BankingForms {
         protected override bool OnGetEnabledState(
                 AcctPaymt aObject) {
             // Payments without an outbox order leave the entry disabled.
-            bool blEnable = (aObject.OutboxOrder != null);
-            return blEnable;
+            return (aObject.OutboxOrder != null);
         }
 
         protected override void OnActivated(AcctPaymt aObject) {
