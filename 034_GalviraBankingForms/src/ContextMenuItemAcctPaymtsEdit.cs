@@ -18,9 +18,7 @@ namespace Galvira.BankingForms
     /// </summary>
     protected override bool OnEnableEdit(ModelObject aObject)
     {
-      bool bEnabled = Payments.CanEditPaymt((Paymt)aObject);
-
-      return bEnabled;
+      return Payments.CanEditPaymt((Paymt)aObject);
     }
 
     protected override void OnEdit(Payments aPayments, ModelObject aObject)
