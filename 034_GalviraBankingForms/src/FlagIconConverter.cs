@@ -71,8 +71,7 @@ namespace Galvira.BankingForms
                 GeometryDrawing aDrawing  = new GeometryDrawing( aBrush, null, aGeometry );
                 // Frozen before it is wrapped into the tile drawing.
                 aDrawing.Freeze();
-                DrawingImage    aImage    = new DrawingImage( ShinyHelper.CreateDrawingOnTile( aDrawing, 24 ) );
-                return aImage;
+                return new DrawingImage( ShinyHelper.CreateDrawingOnTile( aDrawing, 24 ) );
             }
             else
             {
