@@ -212,33 +212,33 @@ namespace Galvira.BankingForms
         private PanelNumber _GetAcctTypePanel(AcctTypes nAcctType)
         {
             // Account types not listed here finish the wizard directly.
-            var nPanelNumber2 = PanelNumber._Finish;
+            var nPanelNumber = PanelNumber._Finish;
 
             switch (nAcctType) {
             case AcctTypes.Bank:
-                nPanelNumber2 = PanelNumber.BankAcct;
+                nPanelNumber = PanelNumber.BankAcct;
                 break;
             case AcctTypes.Cash:
-                nPanelNumber2 = PanelNumber.CashAcct;
+                nPanelNumber = PanelNumber.CashAcct;
                 break;
             case AcctTypes.Crypto:
-                nPanelNumber2 = PanelNumber.CryptoAcct;
+                nPanelNumber = PanelNumber.CryptoAcct;
                 break;
             case AcctTypes.CreditCard:
-                nPanelNumber2 = PanelNumber.CreditCardAcct;
+                nPanelNumber = PanelNumber.CreditCardAcct;
                 break;
             case AcctTypes.Portfolio:
-                nPanelNumber2 = PanelNumber.PortfolioAcct;
+                nPanelNumber = PanelNumber.PortfolioAcct;
                 break;
             case AcctTypes.Asset:
-                nPanelNumber2 = PanelNumber.AssetAcct;
+                nPanelNumber = PanelNumber.AssetAcct;
                 break;
             case AcctTypes.PayPal:
-                nPanelNumber2 = PanelNumber.PayPalAcct;
+                nPanelNumber = PanelNumber.PayPalAcct;
                 break;
             }
 
-            return nPanelNumber2;
+            return nPanelNumber;
         }
 
         // NewAcctWizard.Impl -----------------------------------------------------------
