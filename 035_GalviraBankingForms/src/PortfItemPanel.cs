@@ -139,7 +139,7 @@ namespace Galvira.BankingForms
       m_aMaturityDateComp = AddDatePickerComponent(Txt.Get("PortfItemPanel_MaturityDateLabel"));
 
       m_aInterestRateDecimalComp = AddCalcPadComponent(Txt.Get("PortfItemPanel_InterestRateLabel"));
-      m_aInterestRateDecimalComp.MinDecimals = 2;
+      m_aInterestRateDecimalComp.MinDecimals = PERCENTDECIMALS;
       m_aInterestRateDecimalComp.MaxDecimals = MAXINTERESTDECIMALS;
       m_aInterestRateDecimalComp.CurrencySymbol = "%";
       m_aInterestRateDecimalComp.NonZero = true;
