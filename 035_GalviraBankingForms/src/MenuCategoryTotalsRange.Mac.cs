@@ -11,13 +11,13 @@ namespace Galvira.BankingForms
 			// Caption ...
 			Name = Txt.Get("MenuCategoryTotalsRange_Name");
 
-			MyValues aMyValues = new MyValues { vOwnerCollection = vOwnerCollection, aFormHost = aFormHost, aStrip = this };
-			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Month), ref aMyValues);
-			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Quarter), ref aMyValues);
-			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Year), ref aMyValues);
+			CommandStripContext aContext = new CommandStripContext { vOwnerCollection = vOwnerCollection, aFormHost = aFormHost, aStrip = this };
+			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Month), ref aContext);
+			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Quarter), ref aContext);
+			_AddStandardCommand(CommandCategoryTotalsRange.GetID(Galvira.FinModel.CategoryTotalsRange.Year), ref aContext);
 			AddDivider();
-			_AddStandardCommand(CommandCategoryTotalsSelectAllRange.COMMANDID, ref aMyValues);
-			_AddStandardCommand(CommandCategoryTotalsCustomRange.COMMANDID, ref aMyValues);
+			_AddStandardCommand(CommandCategoryTotalsSelectAllRange.COMMANDID, ref aContext);
+			_AddStandardCommand(CommandCategoryTotalsCustomRange.COMMANDID, ref aContext);
 		}
 
 		/// <summary>
@@ -61,14 +61,14 @@ namespace Galvira.BankingForms
 
 		// ********** Helpers **********
 
-		private void _AddStandardCommand(string sCommandID, ref MyValues aMyValues)
+		private void _AddStandardCommand(string sCommandID, ref CommandStripContext aContext)
 		{
-			Galvira.Forms.CommandInfo rCommand = ProduceCommand(aMyValues.vOwnerCollection, aMyValues.aFormHost, sCommandID);
+			Galvira.Forms.CommandInfo rCommand = ProduceCommand(aContext.vOwnerCollection, aContext.aFormHost, sCommandID);
 			// rCommand may be null for an unknown ID and is added as it is.
 			base.Add(rCommand);
 		}
 
-		private struct MyValues
+		private struct CommandStripContext
 		{
 			public Galvira.Forms.CommandCollection vOwnerCollection;
 			public IBankingFormHost aFormHost;
