@@ -268,7 +268,7 @@ namespace Galvira.Forms
 		{
 			// A size of 0 means "use the default", which is 24 pixels.
 			if (nIconSize == 0)
-				nIconSize = 24;
+				nIconSize = FormImageSources.ICONSIZE_NORMAL;
 
 			if (aImageSource == null)
 				aImageSource = FormImageSources.Singleton;
