@@ -30,18 +30,18 @@ public sealed class AcctSettingsFilesPanel : BankingPanelImpl
     protected override void OnFormFillIn(object aObject)
     {
         Acct[] aAccts = ((AcctChoice)aObject).GetAccts();
-        UtilValue<bool> bNoAck = new UtilValue<bool>();
+        UtilValue<bool> bAckFiles = new UtilValue<bool>();
 
         foreach (var aAcct in aAccts)
         {
             // The flag is inverted, so the check box shows "send acknowledgement files" as checked
             // when NoAckFiles is clear.
-            bNoAck.CombineWith(!aAcct.Flags.HasFlag(AcctFlags.DoNotAcknowledgeStatements));
+            bAckFiles.CombineWith(!aAcct.Flags.HasFlag(AcctFlags.DoNotAcknowledgeStatements));
         }
 
         // A third state is needed only when several accounts might have differing settings.
         m_aSendRecvFilesAckCheckBox.ThreeState = (aAccts.Length > 1);
-        m_aSendRecvFilesAckCheckBox.CheckedState = bNoAck.Value;
+        m_aSendRecvFilesAckCheckBox.CheckedState = bAckFiles.Value;
     }
 
     protected override void OnFormReadOut(object aObject)
