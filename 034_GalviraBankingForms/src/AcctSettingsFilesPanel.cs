@@ -35,7 +35,7 @@ public sealed class AcctSettingsFilesPanel : BankingPanelImpl
         foreach (var aAcct in aAccts)
         {
             // The flag is inverted, so the check box shows "send acknowledgement files" as checked
-            // when NoAckFiles is clear.
+            // when DoNotAcknowledgeStatements is clear.
             bAckFiles.CombineWith(!aAcct.Flags.HasFlag(AcctFlags.DoNotAcknowledgeStatements));
         }
 
