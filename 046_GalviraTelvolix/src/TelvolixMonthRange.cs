@@ -597,24 +597,24 @@ public class TelvolixMonthRange: Control
         {
             Capture = false;
 
-            DateTime t1;
-            DateTime t2;
+            DateTime tStartDate;
+            DateTime tEndDate;
             if (m_tHotAnchorMonth < m_tHotDragMonth)
             {
-                t1 = m_tHotAnchorMonth;
-                t2 = m_tHotDragMonth;
+                tStartDate = m_tHotAnchorMonth;
+                tEndDate = m_tHotDragMonth;
             }
             else
             {
-                t1 = m_tHotDragMonth;
-                t2 = m_tHotAnchorMonth;
+                tStartDate = m_tHotDragMonth;
+                tEndDate = m_tHotAnchorMonth;
             }
 
             // prepare to leave hot mode anyway
 
             m_tHotAnchorMonth = System.DateTime.MinValue;
 
-            SelectMonthRange(t1, t2);
+            SelectMonthRange(tStartDate, tEndDate);
         }
 
         // When no cell is hovered, m_tHotDragMonth is MinValue, and focus becomes MinValue too.
@@ -751,7 +751,7 @@ public class TelvolixMonthRange: Control
 
         // normalize hover range
 
-        DateTime t1, t2;
+        DateTime tHotStart, tHotEnd;
 
         // While the left button is held, the hot range runs from the anchor to the dragged month,
         // in either order. Otherwise only the hovered month is hot.
@@ -760,25 +760,25 @@ public class TelvolixMonthRange: Control
             // tracking state
             if (m_tHotAnchorMonth < m_tHotDragMonth)
             {
-                t1 = m_tHotAnchorMonth;
-                t2 = m_tHotDragMonth;
+                tHotStart = m_tHotAnchorMonth;
+                tHotEnd = m_tHotDragMonth;
             }
             else
             {
-                t1 = m_tHotDragMonth;
-                t2 = m_tHotAnchorMonth;
+                tHotStart = m_tHotDragMonth;
+                tHotEnd = m_tHotAnchorMonth;
             }
         }
         else
         {
             // the anchor month is the hot drag month
-            t1 = m_tHotDragMonth;
-            t2 = m_tHotDragMonth;
+            tHotStart = m_tHotDragMonth;
+            tHotEnd = m_tHotDragMonth;
         }
 
         // hot month, selected month
 
-        bool bHotMonth = (t >= t1 && t <= t2);
+        bool bHotMonth = (t >= tHotStart && t <= tHotEnd);
         bool bSelectedMonth = (t >= m_tSelectionStart && t <= m_tSelectionEnd);
 
         int nRowHeight = this.Height;
