@@ -12,10 +12,10 @@ namespace Galvira.VisionML.Banking
             List<TextRecogMatch> vMatchList = new List<TextRecogMatch>();
             void _AddMatch( string sHeader )
             {
-                TextRecogMatch aMatch2 = MatchFieldHeader( aDocument, aLine, sHeader );
-                if( aMatch2 != null )
+                TextRecogMatch aMatch = MatchFieldHeader( aDocument, aLine, sHeader );
+                if( aMatch != null )
                 {
-                    vMatchList.Add( aMatch2 );
+                    vMatchList.Add( aMatch );
                 }
             }
             // Each header is tried independently; a line can match more than one, such as both
