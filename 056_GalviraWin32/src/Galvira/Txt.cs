@@ -313,9 +313,9 @@ static class Txt
       {
         // Flatten unwraps nested aggregates. The aggregate's own message is not added, only those
         // of the exceptions it holds.
-        foreach (var x1 in viAggregateException.Flatten().InnerExceptions)
+        foreach (var xInner in viAggregateException.Flatten().InnerExceptions)
         {
-          __AppendException(x1);
+          __AppendException(xInner);
         }
       }
       else 
