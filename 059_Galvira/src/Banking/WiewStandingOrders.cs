@@ -53,8 +53,7 @@ internal class WiewStandingOrders : WiewGridBase
             m_aStosView.StatusValue
         );
 
-        ModelObject[] aModelObjects = m_aStosView.GetObjects(); // Get the standing orders
-        return aModelObjects;
+        return m_aStosView.GetObjects(); // Get the standing orders
     }
 
     protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
