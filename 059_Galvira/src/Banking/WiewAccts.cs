@@ -47,9 +47,7 @@ namespace Galvira.Banking
 
 			// grid objects
 			//
-			var vObjects = m_aAcctsView.GetObjects();
-
-			return vObjects;
+			return m_aAcctsView.GetObjects();
 		}
 
 		protected override bool OnDoubleClick(WiewGridBaseClickContext aContext)
