@@ -128,9 +128,7 @@ namespace Galvira.Banking
 
 			// grid objects
 			//
-			var vObjects = m_aStmtView.GetObjects();
-
-			return vObjects;
+			return m_aStmtView.GetObjects();
 		}
 
 		protected override void OnClick(WiewGridBaseClickContext aContext)
