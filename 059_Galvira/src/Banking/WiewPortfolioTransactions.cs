@@ -41,8 +41,7 @@ internal class WiewPortfolioTransactions : WiewGridBase
     {
         // The returned array becomes the grid rows; unlike the other grid tabs, no primary status
         // is set here.
-        ModelObject[] aModelObjects = m_aPortfTxnsView.GetObjects(); // Get the transactions
-        return aModelObjects;
+        return m_aPortfTxnsView.GetObjects(); // Get the transactions
     }
 
     protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
