@@ -60,8 +60,7 @@ internal class WiewTotals : WiewGridBase {
 		_UpdateCharts(!m_fInBarSelectionChangedEvent);  // filters data and chart
 		m_aMonthRangeButton.Content = m_aTotalsView.CurrentSelection.Title;
 		SetPrimaryStatus(m_aTotalsView.StatusLabel, m_aTotalsView.StatusValueDisplayString, m_aTotalsView.StatusValue);
-		ModelObject[] aObjects = m_aTotalsView.GetObjects();
-		return aObjects;
+		return m_aTotalsView.GetObjects();
 	}
 
 	  //------------------------------------------------------------------------------------
