@@ -74,8 +74,7 @@ internal class WiewSearchResult : WiewGridBase, IViewSearchResult
             m_aSearchView.StatusValue
         );
 
-        ModelObject[] aModelObjects = m_aSearchView.GetObjects(); // Get the search result
-        return aModelObjects;
+        return m_aSearchView.GetObjects(); // Get the search result
     }
 
     /// <summary>
