@@ -40,9 +40,7 @@ namespace Galvira.Banking
 
 			// grid objects
 			//
-			var vObjects = m_aAssetsView.GetObjects();
-
-			return vObjects;
+			return m_aAssetsView.GetObjects();
 		}
 
 		protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
