@@ -266,9 +266,7 @@ namespace Galvira.Banking
 			if (aTraceItem == null)
 				return null;
 
-			OnlineTrace aTrace          = (OnlineTrace)aTraceItem.Tag;
-
-			return aTrace;
+			return (OnlineTrace)aTraceItem.Tag;
 		}
 
 		// Delete the selected traces.
