@@ -1102,9 +1102,7 @@ namespace Galvira.Banking
 				}
 			}
 
-			ReportDocument rpt = ModelObjectView.CreateReport(vIndexes);
-			
-			return rpt;
+			return ModelObjectView.CreateReport(vIndexes);
 		}
 		#endregion Reporting
 
