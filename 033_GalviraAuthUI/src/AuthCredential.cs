@@ -147,14 +147,12 @@ namespace Galvira.AuthUI
 				throw new ArgumentNullException();
 			}
 
-			AuthCredential aNew = new AuthCredential();
-			return aNew;
+			return new AuthCredential();
 		}
 
 		public JsonObject BuildJson()
 		{
-			JsonObject jsAuthCredential = new JsonObject();
-			return jsAuthCredential;
+			return new JsonObject();
 		}
 
 
