@@ -29,8 +29,7 @@ namespace Galvira.AuthUI
 				return null;
 			}
 
-			string sBase64 = Convert.ToBase64String(m_vbImageData);
-			return sBase64;
+			return Convert.ToBase64String(m_vbImageData);
 		}
 
 		/// <summary>
