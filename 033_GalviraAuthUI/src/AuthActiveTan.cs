@@ -152,8 +152,7 @@ namespace Galvira.AuthUI
 				return null;
 			}
 
-			AuthActiveTan aMsg = ParseJson(jsMsg);
-			return aMsg;
+			return ParseJson(jsMsg);
 		}
 	}
 }
