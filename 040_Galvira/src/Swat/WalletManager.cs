@@ -2234,9 +2234,7 @@ namespace Galvira.Swat
         {
             get
             {
-                string sName = App.Singleton.Settings.GetValue(SETTING_CLOUDSERVICE);
-
-                return sName;
+                return App.Singleton.Settings.GetValue(SETTING_CLOUDSERVICE);
             }
 
             set
