@@ -248,8 +248,7 @@ namespace Galvira.Swat
         private string _GetCloudSyncSettingName(string sCloudName)
         {
             sCloudName = Txt.Squeeze(sCloudName);
-            string sSetting = "CloudSyncTime_" + sCloudName;
-            return sSetting;
+            return "CloudSyncTime_" + sCloudName;
         }
 
         private static string _DeriveAttributesFilePath(string sWalletFilePath)
