@@ -79,8 +79,7 @@ namespace Galvira.Swat
         public static string MakeBackupFileName(string sWalletFileName, DateTime tDate)
         {
             sWalletFileName = Path.GetFileName(sWalletFileName);
-            string sFileName = sWalletFileName + "." + tDate.ToString("yyyy-MM-dd") + ".bak";
-            return sFileName;
+            return sWalletFileName + "." + tDate.ToString("yyyy-MM-dd") + ".bak";
         }
 
         private static string _GetWalletFileName(string sFilePath)
