@@ -235,8 +235,7 @@ namespace Galvira.Cloud
 			}
 			aUri.Query = aParams.ToString();
 
-			HttpRequest aRequest = new HttpRequest(aUri.ToString(), "GET", null);
-			return aRequest;
+			return new HttpRequest(aUri.ToString(), "GET", null);
 		}
 		// --------------------------------------------------------------------------
 		private void _FindingAllFilesCompleted(HttpSendRequestCompletedEventArgs e)
