@@ -183,9 +183,7 @@ namespace Galvira
 			string sFormat = Get( sResName ); 
 			// A missing item makes the item name the format string, so braces in that name can
 			// make String.Format throw.
-			string sText = String.Format(sFormat, vaParams);	
-			
-			return sText;
+			return String.Format(sFormat, vaParams);	
 		} // Format()
 		
 		// ----------------------------------------
