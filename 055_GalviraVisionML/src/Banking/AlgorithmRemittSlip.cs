@@ -23,8 +23,7 @@ namespace Galvira.VisionML.Banking
             {
                 // Fixed confidence 20, with match text and value taken from the neighbour line's
                 // text.
-                TextRecogMatch aMatch = new TextRecogMatch( aNeighbour, 20, null, null );
-                return aMatch;
+                return new TextRecogMatch( aNeighbour, 20, null, null );
             }
             return null;
         }
