@@ -535,13 +535,13 @@ namespace Galvira.Cloud
             OnDeleteFileCompleted(new AsyncCompletedEventArgs(e.Error, e.Cancelled, null));
         }
 
-        void _UploadData(long nStartByte, string m_sUploadFilePath, string m_sUploadDestination)
+        void _UploadData(long nStartByte, string sUploadFilePath, string sUploadDestination)
         {
             byte[] aArray;
             int nEndByte = 0;
             int nTotalCount = 0;
 
-            using (FileStream aFileStream = new FileStream(m_sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream aFileStream = new FileStream(sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 // The casts to int limit the upload to files under 2 GiB. Beyond that, the range
                 // and array size overflow.
@@ -570,7 +570,7 @@ namespace Galvira.Cloud
                 while (nReadData != aArray.Length);
             }
 
-            HttpRequest aRequest2 = new HttpRequest(m_sUploadDestination, "PUT", null);
+            HttpRequest aRequest2 = new HttpRequest(sUploadDestination, "PUT", null);
             aRequest2.SetPostData(aArray, "application/octet-stream", null);
             // Content-Range is inclusive at both ends, so its end byte is nEndByte, not nEndByte +
             // 1.
@@ -578,7 +578,7 @@ namespace Galvira.Cloud
 
             m_aSpecialSendHttpClient.Timeout = TIMEOUT_UPLOAD;
             m_aSpecialSendHttpClient.TraceOptions = HttpClientTraceOptions.Response | HttpClientTraceOptions.Request | HttpClientTraceOptions.Timestamp;
-            m_aSpecialSendHttpClient.HttpSendRequestAsync(aRequest2, true, m_sUploadFilePath);
+            m_aSpecialSendHttpClient.HttpSendRequestAsync(aRequest2, true, sUploadFilePath);
         }
         void _DownloadData(string sLocation, string sLocalFilePath)
         {

@@ -378,7 +378,7 @@ namespace Galvira.Cloud
 		/// Reads one chunk from nStartByte through nStartIndex inclusive; a file of 700000 bytes
 		/// sends 0-327679, then 327680-655359, then 655360-699999.
 		/// </summary>
-		private void _UploadData(long nStartByte, string m_sUploadFilePath, string m_sUploadDestination)
+		private void _UploadData(long nStartByte, string sUploadFilePath, string sUploadDestination)
 		{
 			// Get chunk.
 			byte[] aData;
@@ -386,7 +386,7 @@ namespace Galvira.Cloud
 			int	nStartIndex				= 0;
 			int nTotalBytes				= 0;
 
-			using (FileStream aInStream	= new FileStream(m_sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (FileStream aInStream	= new FileStream(sUploadFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				// The int casts limit uploads to files below 2 GB.
 				nStartIndex				= (int)nStartByte + BLOCKSIZE - 1;
@@ -411,13 +411,13 @@ namespace Galvira.Cloud
 				} while (nTotalRead != aData.Length);
 			}
 
-			var aRequest				= new HttpRequest(m_sUploadDestination, "PUT");
+			var aRequest				= new HttpRequest(sUploadDestination, "PUT");
 			aRequest.SetPostData(aData, "application/octet-stream", null);
 			// Content-Range gives the inclusive last byte and the total size, as the upload
 			// session requires.
 			aRequest.SetContentRange(nStartByte, nStartIndex, nTotalBytes);
 
-			SendRequestAsync(aRequest, CloudOAuthRequestType.Admin, true, m_sUploadFilePath);
+			SendRequestAsync(aRequest, CloudOAuthRequestType.Admin, true, sUploadFilePath);
 		}
 
 
