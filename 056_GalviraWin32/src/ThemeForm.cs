@@ -67,7 +67,7 @@ namespace Galvira.Win32
 			m_aOKButton.Text = Txt.Get("OK");
 			// Right-aligned with 16-pixel gaps: at width 640, OK sits at 640 - 32 - 176 = 432 and
 			// Cancel at 536.
-			m_aOKButton.Bounds = new Rectangle(nPanelDefaultWidth - 2 * 16 - 2 * BUTTONWIDTH, 16, BUTTONWIDTH, BUTTONHEIGHT);
+			m_aOKButton.Bounds = new Rectangle(nPanelDefaultWidth - 2 * 16 - 2 * BUTTONWIDTH, BUTTONTOP, BUTTONWIDTH, BUTTONHEIGHT);
 			m_aOKButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			m_aOKButton.Parent = m_aButtonPanel;
 			m_aOKButton.Click += new EventHandler(this.OKButton_Click);
@@ -78,7 +78,7 @@ namespace Galvira.Win32
 			m_aCancelButton.DialogResult = DialogResult.Cancel;
 			m_aCancelButton.Text = Txt.Get("Cancel");
 			m_aCancelButton.DialogResult = DialogResult.Cancel;
-			m_aCancelButton.Bounds = new Rectangle(nPanelDefaultWidth - 16 - BUTTONWIDTH, 16, BUTTONWIDTH, BUTTONHEIGHT);
+			m_aCancelButton.Bounds = new Rectangle(nPanelDefaultWidth - 16 - BUTTONWIDTH, BUTTONTOP, BUTTONWIDTH, BUTTONHEIGHT);
 			m_aCancelButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			m_aCancelButton.Parent = m_aButtonPanel;
 
