@@ -407,7 +407,7 @@ namespace Galvira.Telvolix
                 }
                 // True when the display reports hi dpi yet GDI reports 96 dpi, meaning the system
                 // is presenting a base-resolution layout on a hi-dpi screen.
-                return IsHiDpi && g_nLogPixelsX == 96; 
+                return IsHiDpi && g_nLogPixelsX == BASEDPIX; 
             }
         }
 
