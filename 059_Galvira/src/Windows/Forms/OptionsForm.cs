@@ -470,7 +470,7 @@ namespace Galvira.Windows.Forms
                 // Remaining height stops 16 pixels above the page bottom; it goes negative once
                 // content passes that line.
                 return new Rectangle(MARGIN, m_nBlankTop, DEFAULTNETWIDTH, 
-                    DEFAULTHEIGHT - 16 - m_nBlankTop);
+                    DEFAULTHEIGHT - MARGIN - m_nBlankTop);
             }
         }
         
