@@ -25,55 +25,55 @@ namespace Galvira.Banking
 			if (nSrcIndex == nTargetIndex || nSrcIndex == -1)
 				return;
 
-			AcctChoiceListRow m = Items[nSrcIndex];
-			FinModel.AcctChoice s = _AcctChoiceAt(nSrcIndex);
-			FinModel.AcctChoice t = _AcctChoiceAt(nTargetIndex);
-			if (s.ChoiceType == FinModel.AcctChoiceType.Acct)
+			AcctChoiceListRow aRow = Items[nSrcIndex];
+			FinModel.AcctChoice aSrcChoice = _AcctChoiceAt(nSrcIndex);
+			FinModel.AcctChoice aTargetChoice = _AcctChoiceAt(nTargetIndex);
+			if (aSrcChoice.ChoiceType == FinModel.AcctChoiceType.Acct)
 			{
-				if (t.ChoiceType == FinModel.AcctChoiceType.Acct)
+				if (aTargetChoice.ChoiceType == FinModel.AcctChoiceType.Acct)
 				{
 					SelectedItems.Clear();
-					SelectedItems.Add(m);
+					SelectedItems.Add(aRow);
 					base.MoveTo(nTargetIndex);
 					_ApplyChanges();
 					return;
 				}
 				
-				Items.Remove(m);
+				Items.Remove(aRow);
 				if (nSrcIndex < nTargetIndex)
 				{
 					// When an account is dropped on a group row, it goes to the end of that
 					// group's block of account rows.
-					Items.Insert(nTargetIndex + (t as FinModel.AcctGroup).Count, m);
+					Items.Insert(nTargetIndex + (aTargetChoice as FinModel.AcctGroup).Count, aRow);
 				}
 				else
 				{
-					nTargetIndex += (t as FinModel.AcctGroup).Count + 1;
+					nTargetIndex += (aTargetChoice as FinModel.AcctGroup).Count + 1;
 					// When the account already belongs to the target group, its removal shortens
 					// the block by one row, so the index moves back by one.
-					if (m.GroupOID == t.OID)
+					if (aRow.GroupOID == aTargetChoice.OID)
 						nTargetIndex--;
-					Items.Insert(nTargetIndex, m);
+					Items.Insert(nTargetIndex, aRow);
 				}
-				ListBox.SelectedItem = m;
+				ListBox.SelectedItem = aRow;
 				_ApplyChanges();
 				return;
 			}
 
 			FinModel.AcctGroup aNewGroup = null;
-			if (t.ChoiceType == FinModel.AcctChoiceType.AcctGroup)
+			if (aTargetChoice.ChoiceType == FinModel.AcctChoiceType.AcctGroup)
 			{
-				aNewGroup = t as FinModel.AcctGroup;
+				aNewGroup = aTargetChoice as FinModel.AcctGroup;
 			}
 			else
 			{
-				aNewGroup = (t as FinModel.Acct).Group;
+				aNewGroup = (aTargetChoice as FinModel.Acct).Group;
 			}
 
 			// An account without a group counts as belonging to the first group of the model.
 			if (aNewGroup == null)
 				aNewGroup = FinModel.ModelSession.Singleton.Model.Groups.GetGroups()[0];
-			if (aNewGroup == s)
+			if (aNewGroup == aSrcChoice)
 				return;
 
 			int nNewRowIndex = _GetRowIndex(aNewGroup);
@@ -86,7 +86,7 @@ namespace Galvira.Banking
 			
 			// The whole block, the group row plus its accounts, becomes the selection, so the base
 			// class moves it in one step.
-			_SelectGroup(s as FinModel.AcctGroup);
+			_SelectGroup(aSrcChoice as FinModel.AcctGroup);
 			base.MoveTo(nTargetIndex);
 			_ApplyChanges();
 		}
