@@ -200,7 +200,7 @@ private int _Layout(int nWidth)
 	}
 
 	// Keeps the command area below the icon even when there is little text.
-	nTop = Math.Max(nTop, 32 + (int)TelvolixShell.IconHeight);
+	nTop = Math.Max(nTop, 32 + TelvolixShell.IconHeight);
 
 	m_aCommandAreaPanel.Bounds = new System.Drawing.Rectangle(0, nTop, nWidth, 48);
 
