@@ -385,7 +385,7 @@ namespace Galvira.Banking
          m_aWiewTab = new WiewTabControl(m_aViewTabControl);
 
          // Restore the position of the accounts pane
-         int value = (int)App.Singleton.Settings.GetIntValue("MainForm_SplitterDistance", ACCTNAV_DEFAULTWIDTH);
+         int value = App.Singleton.Settings.GetIntValue("MainForm_SplitterDistance", ACCTNAV_DEFAULTWIDTH);
          m_aAcctNavColumn.Width = new GridLength(value, GridUnitType.Pixel);
          m_aSplitter.DragCompleted += Splitter_DragCompleted;
          m_aSplitter.MouseDoubleClick += Splitter_MouseDoubleClick;
