@@ -712,7 +712,7 @@ namespace Galvira.Banking
          }
 
          // A cancelled wizard leaves no new account or contact.
-         new FormWizardImpl().ShowWizard(this, (FormWizard)aWizard);
+         new FormWizardImpl().ShowWizard(this, aWizard);
 
          Acct aNewAcct = aWizard.NewAcct;
 
