@@ -194,12 +194,12 @@ namespace Galvira.Banking
             m_aListBox.ContextMenu = m_aContextMenu;
             m_aListBox.SelectionChanged += new SelectionChangedEventHandler(_ListView_SelectionChanged);
             m_aListBox.PreviewKeyUp += new KeyEventHandler(_ListView_PreviewKeyUp);
-            m_aListBox.ItemTemplateSelector = new AcctChoiceDataTemplateSelector() as System.Windows.Controls.DataTemplateSelector;
+            m_aListBox.ItemTemplateSelector = new AcctChoiceDataTemplateSelector();
             _FillListView();
 
             // ItemsSource is attached only after _FillListView, so the first fill does not update
             // the ListBox row by row.
-            m_aListBox.ItemsSource = (IEnumerable) m_vRowList;
+            m_aListBox.ItemsSource = m_vRowList;
             m_vRowList.CollectionChanged += RowList_CollectionChanged;
 
             AutomationProperties.SetName(m_aListBox, Txt.Get("AcctsListEditWindow_AcctListName"));
@@ -336,7 +336,7 @@ namespace Galvira.Banking
             }
             m_aMainForm.Payments.DeleteAccts(vAccts.ToArray());
             _FillListView();
-            m_aListBox.ItemsSource = (IEnumerable) m_vRowList;
+            m_aListBox.ItemsSource = m_vRowList;
         }
 
 
@@ -738,7 +738,7 @@ namespace Galvira.Banking
                 }
             }
             _ClearListViewSelection();
-            m_aListBox.ItemsSource = (IEnumerable)m_vRowList;
+            m_aListBox.ItemsSource = m_vRowList;
             m_aListBox.ScrollIntoView(m_vRowList[nChangedIndex]);
             m_fChangeSelection = true;
 
