@@ -88,7 +88,7 @@ namespace Galvira.Banking
                     }
                     break;
                 case ModelNotificationAction.DoUpdate:
-                    ((CommandMain)new CommandAppUpdates(m_aMainForm)).Execute();
+                    new CommandAppUpdates(m_aMainForm).Execute();
                     break;
                 case ModelNotificationAction.SendOrders:
                     BankingForms.Banking.SendOutbox(m_aMainForm, ModelSession.Singleton.Model.Outbox);
