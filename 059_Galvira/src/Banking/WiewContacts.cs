@@ -69,7 +69,7 @@ namespace Galvira.Banking
             aContact = vSelectedObjects[0] as OnlineContact;
          }
 
-         string aCmdName = ((CommandInfo)aMenuItem).ID;
+         string aCmdName = aMenuItem.ID;
 
          if (aCmdName == "ContextMenuItemContactRevokePin")
          {
