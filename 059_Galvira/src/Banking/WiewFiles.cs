@@ -74,7 +74,7 @@ namespace Galvira.Banking
 
       protected override void OnModelContextMenuActivated(ContextMenuItem aMenuItem, ModelObjectList vSelectedObjects)
       {
-         string aCmdName = ((CommandInfo)aMenuItem).ID;
+         string aCmdName = aMenuItem.ID;
 
          if (aCmdName == "ContextMenuItemAcctFilesShow")
          {
