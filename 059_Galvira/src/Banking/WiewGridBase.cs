@@ -794,15 +794,15 @@ namespace Galvira.Banking
 
 		private void ModelContextMenu_Activated(object sender, ContextMenu.ActivatedArgs e)
 		{
-			var oMenuItem = e.MenuItem as ContextMenuItem;
-			var vSelectedObjects = e.SelectedObjects as ModelObjectList;
+			var oMenuItem = e.MenuItem;
+			var vSelectedObjects = e.SelectedObjects;
 
 			OnModelContextMenuActivated(oMenuItem, vSelectedObjects);
 		}
 
 		private void ModelContextMenu_SelectObjects(object sender, ContextMenu.ActivatedArgs e)
 		{
-			GridSetSelection(e.SelectedObjects as ModelObjectList);
+			GridSetSelection(e.SelectedObjects);
 		}
 
 		private void CategoryPopup_Closed(object sender, System.EventArgs e)
@@ -811,7 +811,7 @@ namespace Galvira.Banking
 			{
 				// Restore the current cell that was saved when the popup opened. The grid is
 				// checked for null because the popup can close after Dispose has cleared it.
-				m_aDataGrid.CurrentItem = (object)m_aCategoryPopupItem;
+				m_aDataGrid.CurrentItem = m_aCategoryPopupItem;
 				m_aDataGrid.CurrentColumn = m_aCategoryPopupColumn;
 			}
 
