@@ -70,7 +70,7 @@ namespace Galvira.Banking
         protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
         {
             // Cast through AcctPaymt to the Paymt type that ShowPaymt expects.
-            aPayments.ShowPaymt((Paymt)(AcctPaymt)aModelObject);
+            aPayments.ShowPaymt((AcctPaymt)aModelObject);
         }
 
         /////////////////////////////////////////////////////////////////////////////
