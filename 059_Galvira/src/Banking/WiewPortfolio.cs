@@ -71,7 +71,7 @@ namespace Galvira.Banking
 
         private void _UpdateChartHistoryDaysMenuButton()
         {
-            (m_aChartHistoryDaysMenuButton as ContentControl).Content = Txt.Format("ViewPortfolio_PortfolioChartHistoryDays", ViewSettings.PortfolioChartHistoryDays);
+            m_aChartHistoryDaysMenuButton.Content = Txt.Format("ViewPortfolio_PortfolioChartHistoryDays", ViewSettings.PortfolioChartHistoryDays);
         }
 
         /// <summary>
