@@ -26,7 +26,7 @@ namespace Galvira.Windows
 
 		public override object ProvideValue(IServiceProvider aServiceProvider)
 		{
-			return new GridLength(((AppTheme)AppTheme.Singleton).ScaleToFontScale(Length));
+			return new GridLength(AppTheme.Singleton.ScaleToFontScale(Length));
 		}
 	}
 }
