@@ -42,7 +42,7 @@ namespace Galvira.AppBase
                System.Net.SecurityProtocolType.Tls12;
          }
 
-         m_fAppRoaming = ( (App)this ).Manifest.AppRoaming;
+         m_fAppRoaming = Manifest.AppRoaming;
 
          if( !m_fAppRoaming && Args.GetBoolOption(ARG_PORTABLE) )
          {
