@@ -271,7 +271,7 @@ namespace Galvira.StartForms
             {
                 // In this case, we warn, since pushing can wipe out cloud history.
 
-                ((IFormMessageBox)m_aFormHost).ShowConfirm(
+                m_aFormHost.ShowConfirm(
                     aWalletInfo.WalletName,
                     Txt.Get("StartWalletManager_CloudPushWarning"),
                     delegate()
@@ -328,7 +328,7 @@ namespace Galvira.StartForms
             {
                 // In this case, we warn, since pulling can wipe out local history.
 
-                ((IFormMessageBox)m_aFormHost).ShowConfirm( 
+                m_aFormHost.ShowConfirm( 
                     aWalletInfo.WalletName,
                     Txt.Get("StartWalletManager_CloudPullWarning"),
                     delegate()
@@ -411,7 +411,7 @@ namespace Galvira.StartForms
         {
             if(aWalletInfo == null) { return; }
 
-            ((IFormMessageBox)m_aFormHost).ShowConfirm(
+            m_aFormHost.ShowConfirm(
                 aWalletInfo.WalletName,
                 Txt.Get("StartWalletManager_DefragConfirm"),
                 delegate()
@@ -420,7 +420,7 @@ namespace Galvira.StartForms
                         aWalletInfo, 
                         delegate( WalletDefragResult aResult )
                         {
-                            ((IFormMessageBox)m_aFormHost).ShowInfo(aWalletInfo.WalletName, aResult.ResultDisplayText);
+                            m_aFormHost.ShowInfo(aWalletInfo.WalletName, aResult.ResultDisplayText);
                         } );
                 } ,
                 null );     // onCancel
@@ -549,7 +549,7 @@ namespace Galvira.StartForms
 
             if(sErrorReason != null)
             {
-                ((IFormMessageBox)m_aFormHost).ShowAlert(aWalletInfo.WalletName, sErrorReason);
+                m_aFormHost.ShowAlert(aWalletInfo.WalletName, sErrorReason);
             }
         }
 
@@ -602,7 +602,7 @@ namespace Galvira.StartForms
             {
                 if(e.Error != null)
                 {
-                    ((IFormMessageBox)m_aFormHost).ShowAlert(null, Galvira.Txt.GetExceptionText(e.Error));
+                    m_aFormHost.ShowAlert(null, Galvira.Txt.GetExceptionText(e.Error));
                 }
             }
         }
@@ -644,7 +644,7 @@ namespace Galvira.StartForms
 
 			if( fAvailable == false )
 			{
-				((IFormMessageBox)this.FormHost).ShowAlert( null, Txt.Get("StartWalletManager_NetworkNotAvailable") );
+				this.FormHost.ShowAlert( null, Txt.Get("StartWalletManager_NetworkNotAvailable") );
 			}
 
 			return fAvailable;
@@ -667,7 +667,7 @@ namespace Galvira.StartForms
 						}
 						else
 						{
-							((IFormMessageBox)this.FormHost).ShowInfo( aResult.Wallet.WalletName, aResult.ResultDisplayText );
+							this.FormHost.ShowInfo( aResult.Wallet.WalletName, aResult.ResultDisplayText );
 						}
 					} );
 			}
@@ -687,7 +687,7 @@ namespace Galvira.StartForms
 					}
 					case CloudSyncState.Failed:
 					{
-						((IFormMessageBox)this.FormHost).ShowAlert( aWalletInfo.WalletName, Txt.Get("StartWalletManager_CloudStartPushFailed") );
+						this.FormHost.ShowAlert( aWalletInfo.WalletName, Txt.Get("StartWalletManager_CloudStartPushFailed") );
 
 						break;
 					}
@@ -710,7 +710,7 @@ namespace Galvira.StartForms
 				}
 				case CloudSyncState.Failed:
 				{
-                    ((IFormMessageBox)this.FormHost).ShowAlert( 
+                    this.FormHost.ShowAlert( 
                         aWalletInfo.WalletName,
                         Txt.Get("StartWalletManager_CloudStartPullFailed") );
 

@@ -118,7 +118,7 @@ namespace Galvira.StartForms
 
 			if( File.Exists(aWalletInfo.FilePath) == false )
 			{
-				((IFormMessageBox)this.FormHost).ShowAlert( aWalletInfo.WalletName, 
+				this.FormHost.ShowAlert( aWalletInfo.WalletName, 
 					                     Txt.Get("StartWalletManagerImpl_FileNotExists") );
 				return;
 			}
@@ -130,7 +130,7 @@ namespace Galvira.StartForms
 
 			if( aWalletInfo.IsAvailable == false )
 			{
-				((IFormMessageBox)this.FormHost).ShowAlert( aWalletInfo.WalletName, 
+				this.FormHost.ShowAlert( aWalletInfo.WalletName, 
 					                     Txt.Get("StartWalletManagerImpl_FileNotAvailable") );
 				return;
 			}
