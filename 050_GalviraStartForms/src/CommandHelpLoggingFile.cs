@@ -37,12 +37,12 @@ class CommandHelpLoggingFile : Forms.Command
 		if (!String.IsNullOrEmpty(sLoggingFile) && File.Exists(sLoggingFile)) {
 			if (!mShareFileHost.ShareFile(sLoggingFile)) {
 				var sError = Txt.Get("CommandHelpLoggingFile_FailedToOpen");
-				((Forms.IFormMessageBox)OwnerFormHost).ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, sError, null);
+				OwnerFormHost.ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, sError, null);
 			}
 		} else {
 			// Note: This shouldn't happen, because the command should be disabled in this case.
 			var sError = Txt.Get("CommandHelpLoggingFile_NoLoggingFile");
-			((Forms.IFormMessageBox)OwnerFormHost).ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, sError, null);
+			OwnerFormHost.ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, sError, null);
 		}
 		return;
 	}

@@ -22,7 +22,7 @@ class CommandHelpPhone : Forms.CommandMain
 		// instead.
 		if (!AppBase.App.Singleton.LaunchPhoneDialer(sNumber)) {
 			// in case of error, show number on screen
-			((Forms.IFormMessageBox)OwnerFormHost).ShowInfo(sNumber, null, null);
+			OwnerFormHost.ShowInfo(sNumber, null, null);
 		}
 	}
 

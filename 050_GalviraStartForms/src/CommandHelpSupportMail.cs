@@ -23,7 +23,7 @@ public class CommandHelpSupportMail : Forms.CommandMain
 		// support address to the user.
 		if (aEmail != null && !host.SendEMail(aEmail)) {
 			var aError = Txt.Format("CommandHelpSupportMail_SendEMailFailed", AppBase.App.Singleton.Manifest.AppSupportEMail);
-			((Forms.IFormMessageBox)OwnerFormHost).ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, aError, null);
+			OwnerFormHost.ShowInfo(AppBase.App.Singleton.Manifest.AppFullName, aError, null);
 		}
 	}
 
