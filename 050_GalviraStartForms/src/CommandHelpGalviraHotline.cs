@@ -27,7 +27,7 @@ class CommandHelpGalviraHotline : Forms.CommandMain
 		}
 
 		string sMsg = "Unsere Hotline erreichen Sie unter der Rufnummer:" + Environment.NewLine + Environment.NewLine + HOTLINE;
-		((Forms.IFormMessageBox)OwnerFormHost).ShowInfo(Name, sMsg, null);
+		OwnerFormHost.ShowInfo(Name, sMsg, null);
 		return;
 	}
 
