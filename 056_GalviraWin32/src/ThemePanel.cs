@@ -156,7 +156,7 @@ namespace Galvira.Win32
 			aLabel.Bounds = new Rectangle(LEFT, m_nNextTop, m_nLayoutBodyWidth, nHeight);
 			aLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			aLabel.Parent = this;
-			m_nNextTop += nHeight + 8;
+			m_nNextTop += nHeight + PADDING;
 
 			return (aLabel);
 		}
@@ -271,7 +271,7 @@ namespace Galvira.Win32
 			aCommandLink.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			aCommandLink.Parent = this;
 
-			m_nNextTop += aCommandLink.Height + 8;
+			m_nNextTop += aCommandLink.Height + PADDING;
 			
 			return (aCommandLink);
 		}
