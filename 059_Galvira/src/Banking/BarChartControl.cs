@@ -79,7 +79,7 @@ internal class BarChartControl : System.Windows.Controls.ListBox
           };
           aGrid.RowDefinitions.Add(new RowDefinition()
           {
-            Height = new GridLength(96.0, GridUnitType.Pixel)
+            Height = new GridLength(CHART_HEIGHT, GridUnitType.Pixel)
           });
           aGrid.RowDefinitions.Add(new RowDefinition()
           {
