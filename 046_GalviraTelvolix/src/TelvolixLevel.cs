@@ -118,11 +118,11 @@ namespace Galvira.Telvolix {
             int nMinBlue = m_tMinForeColor.B << 16;
             // Per-row step, possibly negative; e.g. red 0 to 255 over height 40 gives 255 * 65536
             // / 40 = 417792, about 6.4 per row. A zero height throws here.
-            int nDRed2 =
+            int nRedStep =
                 ((m_tMaxForeColor.R - m_tMinForeColor.R) << 16) / nHt;
-            int nDGreen2 =
+            int nGreenStep =
                 ((m_tMaxForeColor.G - m_tMinForeColor.G) << 16) / nHt;
-            int nDBlue2 =
+            int nBlueStep =
                 ((m_tMaxForeColor.B - m_tMinForeColor.B) << 16) / nHt;
 
             for (int i = 0; i < nHiBar; i++) {
@@ -136,9 +136,9 @@ namespace Galvira.Telvolix {
                 e.Graphics.FillRectangle(aBrush, i * (this.Width/nHt), this.Height - i - 1,
                     this.Width/nHt - 1, i + 1);
                 aBrush.Dispose();
-                nMinRed += nDRed2;
-                nMinGreen += nDGreen2;
-                nMinBlue += nDBlue2;
+                nMinRed += nRedStep;
+                nMinGreen += nGreenStep;
+                nMinBlue += nBlueStep;
             }
         }
     }
