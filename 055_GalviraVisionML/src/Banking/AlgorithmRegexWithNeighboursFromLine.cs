@@ -126,9 +126,7 @@ namespace Galvira.VisionML.Banking
                 // name the text is used unchanged.
                 sMatch = Txt.Format( m_sRestextFormatName, sText );
             }
-            TextRecogMatch aMatch = new TextRecogMatch( aElement, nConfidence, sMatch );
-            
-            return aMatch;
+            return new TextRecogMatch( aElement, nConfidence, sMatch );
         }
         
         // ---
