@@ -42,8 +42,7 @@ namespace Galvira.Windows
             // Naming and fading rules are those of ShinyColorExtension.GetColor.
             Color tColor = ShinyColorExtension.GetColor(sColorName, nFade);
             // A new unfrozen brush is created on every call, so callers never share an instance.
-            SolidColorBrush aBrush = new SolidColorBrush(tColor);
-            return aBrush;
+            return new SolidColorBrush(tColor);
         }
     }
 }
