@@ -35,8 +35,7 @@ namespace Galvira.Windows
                 sFontFamilyName = "Segoe UI";
             }
             // A new FontFamily instance is created on every evaluation.
-            FontFamily tFontFamily = new FontFamily(sFontFamilyName);
-            return tFontFamily;
+            return new FontFamily(sFontFamilyName);
         }
     }
 }
