@@ -55,8 +55,7 @@ namespace Galvira.Windows
             }
 			
 			// Retrieve the font by its name
-			AppThemeFont tFont = AppThemeImplBase<Color>.Singleton.GetFontByName(sShinyFontName);
-			return tFont;
+			return AppThemeImplBase<Color>.Singleton.GetFontByName(sShinyFontName);
         }
     }
 }
