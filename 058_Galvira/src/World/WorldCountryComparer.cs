@@ -13,9 +13,7 @@ namespace Galvira.World
          WorldCountryInfo aCountryInfoX = (WorldCountryInfo)x;
          WorldCountryInfo aCountryInfoY = (WorldCountryInfo)y;
 
-         int nResult = Compare(aCountryInfoX, aCountryInfoY);
-
-         return nResult;
+         return Compare(aCountryInfoX, aCountryInfoY);
       }
 
       /// <summary>
