@@ -13,9 +13,7 @@ namespace Galvira.World
          WorldCurrencyInfo aCurrencyInfoX = (WorldCurrencyInfo)x;
          WorldCurrencyInfo aCurrencyInfoY = (WorldCurrencyInfo)y;
 
-         int nResult = Compare(aCurrencyInfoX, aCurrencyInfoY);
-
-         return nResult;
+         return Compare(aCurrencyInfoX, aCurrencyInfoY);
       }
 
       /// <summary>
