@@ -64,15 +64,13 @@ namespace Galvira.AuthUI
 				throw new ArgumentNullException();
 			}
 
-			AuthMethod aNew = new AuthMethod
+			return new AuthMethod
 			{
 				AuthType = jsAuthMethod.GetIfNotEmpty("authenticationType"),
 				AuthVersion = jsAuthMethod.GetIfNotEmpty("authenticationVersion"),
 				AuthMethodId = jsAuthMethod.GetIfNotEmpty("authenticationMethodId"),
 				Name = jsAuthMethod.GetIfNotEmpty("name"),
 			};
-
-			return aNew;
 		}
 
 		public JsonObject BuildJson()
