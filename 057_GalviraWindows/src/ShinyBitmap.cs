@@ -41,7 +41,7 @@ namespace Galvira.Windows
 		{
 			// The image is used only as an opacity mask: its alpha decides where the solid tint
 			// shows, so every visible pixel takes the tint color and loses its original color.
-			Rectangle aElement = new Rectangle()
+			return new Rectangle()
 			{
 				HorizontalAlignment = HorizontalAlignment.Left,
 				VerticalAlignment = VerticalAlignment.Top,
@@ -51,21 +51,18 @@ namespace Galvira.Windows
 				Fill = new SolidColorBrush(tTintColor),
 				OpacityMask = new ImageBrush(aImage)
 			};
-			return aElement;
 		}
 
 		// Create a tinted copy of the input image
 		static BitmapSource _TintImage(BitmapSource aImage, Color tColor)
 		{
-			BitmapSource aTintedImage = _RenderImage(
+			return _RenderImage(
 				aImage, 
 				tColor, 
 				aImage.PixelWidth, 
 				aImage.PixelHeight, 
 				aImage.DpiX, 
 				aImage.DpiY);
-
-			return aTintedImage;
 		}
 
 		// Render a tinted image into  a new RenderTargetBitmap
