@@ -14,12 +14,10 @@ namespace Galvira.Windows
 			aDrawing.Brush = aBrush;
 			aDrawing.Geometry = Geometry.Parse(_GetChevronPath(nDir));
 
-			DrawingImage aImage = new DrawingImage
+			return new DrawingImage
 			{
 				Drawing = ShinyHelper.CreateDrawingOnTile(aDrawing, 18)
 			};
-
-			return aImage;
 		}
 
 		static string _GetChevronPath(ShinyChevronDirection nDir)
