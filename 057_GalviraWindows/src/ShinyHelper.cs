@@ -66,13 +66,11 @@ namespace Galvira.Windows
 		// Draws a transparent tile for background
 		static GeometryDrawing _CreateTransparentSquareGeometry(int nSize)
 		{
-			var tTileGeometry = new GeometryDrawing()
+			return new GeometryDrawing()
 			{
 				Geometry = new RectangleGeometry(new Rect(0, 0, nSize, nSize)),
 				Brush = Brushes.Transparent,
 			};
-
-			return tTileGeometry;
 		}
 	}
 }
