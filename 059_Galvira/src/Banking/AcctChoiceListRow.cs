@@ -196,11 +196,10 @@ namespace Galvira.Banking
     {
       // Spoken status text with one label per toggle, joined by ", ", e.g. "Savings: <hidden
       // label>, <balance label>, <totals label>, <sync label>".
-      string sStatus = AcctName + ": " + (IsHidden ? Txt.Get("AcctsListEditWindow_HideButtonToolTip") : Txt.Get("AcctsListEditWindow_ShowButtonToolTip") ) + ", "
+      return AcctName + ": " + (IsHidden ? Txt.Get("AcctsListEditWindow_HideButtonToolTip") : Txt.Get("AcctsListEditWindow_ShowButtonToolTip") ) + ", "
                          + (ExcludeFromTotals ? Txt.Get("AcctsListEditWindow_NoBalanceButtonToolTip") : Txt.Get("AcctsListEditWindow_AddBalanceButtonToolTip") ) + ", "
                          + (ExcludeFromCategoryTotals ? Txt.Get("AcctsListEditWindow_NoTotalsButtonToolTip") : Txt.Get("AcctsListEditWindow_TotalsButtonToolTip") ) + ", "
                          + (NoRefresh ? Txt.Get("AcctsListEditWindow_NoSyncButtonToolTip") : Txt.Get("AcctsListEditWindow_SyncButtonToolTip") );
-      return sStatus;
     }
 
   }
