@@ -76,13 +76,12 @@ namespace Galvira.Banking
             {
                 ImageSource aIconSource = FormImageSources.Singleton.GetIconSource(sIconName, nFlagIconSize,
                                             AppTheme.Singleton.ShinyColorTextSecondary);
-                Image aImage = new Image()
+                return new Image()
                 {
                     Source = aIconSource,
                     Width = nFlagIconSize,
                     Height = nFlagIconSize,
                 };
-                return aImage;
             }
             
             g_aFlagRefreshOff = __LoadIcon("ToolRundrufOff");
