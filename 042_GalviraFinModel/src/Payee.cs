@@ -249,7 +249,7 @@ namespace Galvira.FinModel
         /// PayeeTypes.Payee.</summary>
         public PayeeTypes PayeeType
         {
-            get { return m_nPayeeType == PayeeTypes.Null ? PayeeTypes.Payee : (PayeeTypes)m_nPayeeType; }
+            get { return m_nPayeeType == PayeeTypes.Null ? PayeeTypes.Payee : m_nPayeeType; }
             set 
             { 
                 if (value != m_nPayeeType)
