@@ -217,7 +217,7 @@ namespace Galvira.FinModel
 
 				UpdateModel(delegate(Model aModel)
 				{
-					aTrace = (OnlineTrace)m_aModel.Traces.SaveTrace(DateTime.Now, sTraceTitle, sTrace);
+					aTrace = m_aModel.Traces.SaveTrace(DateTime.Now, sTraceTitle, sTrace);
 				});
 			}
 			return aTrace;
