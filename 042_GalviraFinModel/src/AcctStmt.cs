@@ -1094,7 +1094,7 @@ public sealed class AcctStmt : PaymtsCollection
 			if (!(aBookedBalance is null))
 			{
 				if (aBookedBalance.Date >= new SwiftDate(Acct.StmtBalanceDate))
-					Acct.SetStmtBalance(aBookedBalance.DecValue, ((SwiftDate)aBookedBalance.Date).ToDateTime());
+					Acct.SetStmtBalance(aBookedBalance.DecValue, aBookedBalance.Date.ToDateTime());
 			}
 			else if (vNewlyAddedStmtEntries.Count > 0 || nBookingCount > 0)
 			{
