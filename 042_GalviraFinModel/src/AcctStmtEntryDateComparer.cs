@@ -42,9 +42,8 @@ namespace Galvira.FinModel
             if (nResult == 0 
             &&  vX.BatchOID != -1
             &&  vY.BatchOID != -1) {
-                  // Batch OIDs are cast to int before subtracting, so only the sign of the
-                  // difference is used as the order.
-                  nResult = (int)vX.BatchOID - (int)vY.BatchOID;
+                  // Only the sign of the batch OIDs' difference is used as the order.
+                  nResult = vX.BatchOID - vY.BatchOID;
                   if (nResult == 0) {
                       // Within one batch the master is placed first in both directions, since the
                       // sign is chosen against the later negation. If both entries are masters,
@@ -55,7 +54,7 @@ namespace Galvira.FinModel
             }
             // Equal date and batch would otherwise leave the order of equal keys unspecified.
             if (nResult == 0)                           // apply second criterion for unambiguous results
-                nResult = (int)(vX.OID - vY.OID); // ascending: oldest entry first
+                nResult = vX.OID - vY.OID; // ascending: oldest entry first
             return nResult;
         }
         //-----------------------------------------------------------------------
