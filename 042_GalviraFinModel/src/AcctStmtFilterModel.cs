@@ -566,7 +566,7 @@ namespace Galvira.FinModel
 
 				for (int i1 = 0; i1 < 8; ++i1)
 				{
-					if ((((int) 1 << i1) & m_nFlagBits) != 0)
+					if (((1 << i1) & m_nFlagBits) != 0)
 					{
 						aList.Add((AcctStmtEntryFlag) i1);
 					}
@@ -584,7 +584,7 @@ namespace Galvira.FinModel
 					{
 						// Flag value n sets bit 1 << n. A flag listed twice sets the same bit
 						// once.
-						nBits |= (int) 1 << (int) nFlag;
+						nBits |= 1 << (int) nFlag;
 					}
 				}
 
@@ -604,7 +604,7 @@ namespace Galvira.FinModel
 				// When several bits are set, this returns the lowest one.
 				for (int i1 = 0; i1 < 8; ++i1)
 				{
-					if ((((int) 1 << i1) & m_nFlagBits) != 0)
+					if (((1 << i1) & m_nFlagBits) != 0)
 					{
 						return (AcctStmtEntryFlag) i1;
 					}
@@ -618,7 +618,7 @@ namespace Galvira.FinModel
 
 				if (value != AcctStmtEntryFlag._Undefined)
 				{
-					nBits = (int) 1 << (int) value;
+					nBits = 1 << (int) value;
 				}
 
 				this.FlagBits = nBits;
@@ -658,7 +658,7 @@ namespace Galvira.FinModel
 
 					for (int i1 = 0; i1 < 8; ++i1)
 					{
-						if ((((int) 1 << i1) & m_nFlagBits) != 0)
+						if (((1 << i1) & m_nFlagBits) != 0)
 						{
 							AcctStmtEntryFlag nFlag = (AcctStmtEntryFlag) i1;
 
@@ -1025,7 +1025,7 @@ namespace Galvira.FinModel
 			}
 
 			// Flag filter
-			if (m_nFlagBits != 0 && (((int) 1 << (int) aEntry.Flag) & m_nFlagBits) == 0)
+			if (m_nFlagBits != 0 && ((1 << (int) aEntry.Flag) & m_nFlagBits) == 0)
 			{
 				return false;
 			}
