@@ -667,7 +667,7 @@ namespace Galvira.FinModel
 			int nValue = nChunkSize;
 
 			if (fMoreChunks)
-				nValue = unchecked((int)(nChunkSize | MORECHUNKS));
+				nValue = nChunkSize | MORECHUNKS;
 
 			SetInt32(m_vbBuffer, m_nChunkOffset, nValue);
 			m_nGauge += nChunkSize;
