@@ -20,8 +20,7 @@ namespace Galvira.FinModel
 			{
 				sBodyText = Txt.Get("SupportEmail_BodyText");
 			}
-			AppEmail tSupportEmail = AppEmail.CreateSupportEmail(sBodyText, true);
-			return tSupportEmail;
+			return AppEmail.CreateSupportEmail(sBodyText, true);
 		}
 
 
