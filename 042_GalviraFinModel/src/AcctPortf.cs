@@ -67,9 +67,7 @@ public sealed class AcctPortf : ModelCollection
 					sFormat += new string('#', nMaxDecimals - nMinDecimals);
 				}
 
-			string		sString = nValue.ToString(sFormat, ModelAmount.CurrentNumberFormatInfo);
-
-			return sString;
+			return nValue.ToString(sFormat, ModelAmount.CurrentNumberFormatInfo);
 		}
 
 		public static string FormatCurrency (decimal nValue, string sCurrencyCode, bool fChange = false)
@@ -405,9 +403,7 @@ public sealed class AcctPortf : ModelCollection
 
 		protected override ModelObject OnLoadObject (PersistBinData aBinData)
 		{
-			AcctPortfItem		vPortfItem = new AcctPortfItem(this.Model, this.m_aAcct, aBinData);
-
-			return vPortfItem;
+			return new AcctPortfItem(this.Model, this.m_aAcct, aBinData);
 		}
 
 	//	Private instance methods
