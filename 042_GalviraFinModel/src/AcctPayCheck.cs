@@ -230,8 +230,7 @@ namespace Galvira.FinModel
             {
                 string sOrderType = OrderType;
                 // Both null and empty order types fall back to the localized default text.
-                string sOrderTypeDescription = !string.IsNullOrEmpty(sOrderType) ? EbicsUtil.GetOrderTypeDescription(sOrderType) : Txt.Get("AcctPayCheck_OrderTypeDefaultText");
-                return sOrderTypeDescription;
+                return !string.IsNullOrEmpty(sOrderType) ? EbicsUtil.GetOrderTypeDescription(sOrderType) : Txt.Get("AcctPayCheck_OrderTypeDefaultText");
             }
         }
 
