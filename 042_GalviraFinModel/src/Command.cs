@@ -91,8 +91,7 @@ public bool Execute()
 {
 	// Short-circuit evaluation means OnExecute never runs while disabled, and Execute then returns
 	// false.
-	bool fResult = m_fEnabled && OnExecute();
-	return fResult;
+	return m_fEnabled && OnExecute();
 }
 
 protected abstract bool OnExecute();
