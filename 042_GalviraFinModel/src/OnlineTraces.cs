@@ -26,8 +26,7 @@ namespace Galvira.FinModel
 
         public OnlineTrace TraceAt(int nIndex)
         {
-            OnlineTrace aTrace = (OnlineTrace)ObjectAt(nIndex);
-            return aTrace;
+            return (OnlineTrace)ObjectAt(nIndex);
         }
 
         /// <summary>
@@ -123,8 +122,7 @@ namespace Galvira.FinModel
 
         public static string GetDefaultTraceDirectory(bool fCreateIfNotExists)
         {
-            string sPath = App.Singleton.CreateTempDirectory("Traces", fCreateIfNotExists);
-            return sPath;
+            return App.Singleton.CreateTempDirectory("Traces", fCreateIfNotExists);
         }
 
         internal static string GetTracePath(string sFileName, bool fCreateTraceDirIfNotExists)
