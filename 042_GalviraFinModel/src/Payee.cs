@@ -1336,8 +1336,7 @@ namespace Galvira.FinModel
         /// <returns>The report schema for payees.</returns>
         protected override PaymtSchema GetReportSchema(string sAspectName = null)
         {
-            PaymtSchema aSchema = this.Model.PaymtSchemas.GetObjectSchema("Payee");
-            return aSchema;
+            return this.Model.PaymtSchemas.GetObjectSchema("Payee");
         }
 
 
