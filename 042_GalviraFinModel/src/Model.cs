@@ -972,8 +972,7 @@ public partial class Model : IModelSubject
         get
         {
             Categories vCategories = this.Categories;
-            bool fHaveCategories = (vCategories != null) && (!vCategories.IsEmpty);
-            return fHaveCategories;
+            return (vCategories != null) && (!vCategories.IsEmpty);
         }
     }
 
@@ -1646,8 +1645,7 @@ public partial class Model : IModelSubject
 
         try
         {
-            int n = Int32.Parse(s);
-            return n;
+            return Int32.Parse(s);
         }
         catch (Exception)
         {
