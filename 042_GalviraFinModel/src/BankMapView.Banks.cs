@@ -467,9 +467,7 @@ public abstract class BaseBankMapView : IDisposable
 		double x3 = Math.Sqrt(1 - x1);
 		double x4 = 2 * Math.Atan2(x2, x3);
 		// Multiplies the angle by an earth radius in metres; e.g. 0.001 radians is about 6.4 km.
-		double distance = 6376500.0 * x4;
-
-		return distance;
+		return 6376500.0 * x4;
 	}
 
 }
