@@ -1836,7 +1836,7 @@ public partial class Model : IModelSubject
     public static bool IsCommerzbankBankCode(string sBankCode)
     {
         // True for 8-character codes whose fourth character is '4' or '8'.
-        return sBankCode != null && sBankCode.Length == 8 && (sBankCode[3] == '4' || sBankCode[3] == '8');
+        return sBankCode != null && sBankCode.Length == MAXGERMANBANKCODELENGTH && (sBankCode[3] == '4' || sBankCode[3] == '8');
     }
 
     // Validate account no.:
