@@ -519,12 +519,12 @@ namespace Galvira.FinModel
                     // A German BBAN is the 8-digit bank code followed by the account number
                     // left-padded to 10 digits. For example, bank code 12345678 with account 4711
                     // gives 123456780000004711. Longer account numbers skip the BBAN.
-                    if (sCountryCode == "DE" && !string.IsNullOrEmpty(sBankCode) && (sBankCode.Length == 8) && !string.IsNullOrEmpty(sAcctNo) && (sAcctNo.Length <= 10))
+                    if (sCountryCode == "DE" && !string.IsNullOrEmpty(sBankCode) && (sBankCode.Length == Model.MAXGERMANBANKCODELENGTH) && !string.IsNullOrEmpty(sAcctNo) && (sAcctNo.Length <= Model.MAXGERMANACCTNOLENGTH))
                     {
                         xSepaAcct.Servicer.ClearingSystemCode = "DEBLZ";
                         xSepaAcct.Servicer.ClearingSystemMemberIdentification = sBankCode;
                         xSepaAcct.OtherSchemeNameCode = "BBAN";
-                        xSepaAcct.OtherId = sBankCode + sAcctNo.PadLeft(10, '0');
+                        xSepaAcct.OtherId = sBankCode + sAcctNo.PadLeft(Model.MAXGERMANACCTNOLENGTH, '0');
                     }
                     break;
 
