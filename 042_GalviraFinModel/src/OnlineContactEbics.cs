@@ -738,7 +738,7 @@ namespace Galvira.FinModel
 			}
 			else
 			{
-				tFromDate = DateTime.Today.AddDays(-7);
+				tFromDate = DateTime.Today.AddDays(-MAXPROTOCOLHISTORY);
 			}
 
 			// Create the PTK/HAC order.
