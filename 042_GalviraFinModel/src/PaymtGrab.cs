@@ -255,7 +255,7 @@ public class PaymtGrabPhoto
          if(!string.IsNullOrEmpty(sLine) && aPhrase != null)
            {
             // payee name?
-            TextRecogMatch aName = _ExtractCompanyName(aLine, 0);
+            TextRecogMatch aName = _ExtractCompanyName(aLine, PaymtGrabPhotoMatch.CONFIDENCE_NORMAL);
             if(aName != null)
                m_aPayeeNameMatchList.InsertMatch(aName);
 
@@ -384,7 +384,7 @@ public class PaymtGrabPhoto
         {
          // Only the first line of the chosen block is tested, and only a company name with a legal
          // form suffix yields a match, ranked above the default.
-         aMatch = _ExtractCompanyName(aBestBlock.FirstLine, 10);
+         aMatch = _ExtractCompanyName(aBestBlock.FirstLine, PaymtGrabPhotoMatch.CONFIDENCE_HIGH);
         }
       return aMatch;
      }
