@@ -262,7 +262,7 @@ namespace Galvira.FinModel
 		{
 			// The buffer starts at the same size as PersistBinData.DEFAULTCAPACITY and is replaced
 			// only when a chunk is larger.
-			var vbBuffer = new byte[16384];  // large enough for first chunk
+			var vbBuffer = new byte[PersistBinData.DEFAULTCAPACITY];  // large enough for first chunk
 
 			while (true)
 			{
@@ -276,7 +276,7 @@ namespace Galvira.FinModel
 				int cbChunk = PersistBinData.GetInt32(vbBuffer, 0);
 				// A length below 4 cannot hold a header, and anything above 1 GiB
 				// (PersistBinData.MAXCAPACITY) is treated as corruption rather than allocated.
-				if ((cbChunk < 4) || (cbChunk > 1073741824))
+				if ((cbChunk < 4) || (cbChunk > PersistBinData.MAXCAPACITY))
 					throw new PersistException(PersistErrorCode.StreamCorrupted, "Bad PersistBinData capacity: " + cbChunk);
 
 				if (cbChunk > vbBuffer.Length)
