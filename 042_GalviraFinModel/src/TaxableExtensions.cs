@@ -24,7 +24,7 @@ namespace Galvira.FinModel
             // gross of 119 with VAT of 19 gives a net of 100 and a rate of 19.0.
             decimal nVatRate = Math.Round(aThis.VatAmount / nNetAmount * 100, 1, MidpointRounding.AwayFromZero);
             // A rate above 50 % is treated as implausible and reported as no rate.
-            if (nVatRate > 50) return 0;
+            if (nVatRate > ModelRegionVatRate.MAXPERCENT) return 0;
             return nVatRate;
         }
 
