@@ -20,7 +20,7 @@ namespace Galvira.FinModel {
 
 		private DateTime m_tToday = DateTime.Today;
 		private string m_sMonthDays = DEFAULTMONTHDAYS;
-		private int m_nMaxScheduleDays = 365;
+		private int m_nMaxScheduleDays = Paymt.MAXSCHEDULEDAYS;
 		private int m_nMaxPaymtPurposeChars = 140;
 		private int m_nMaxPaymtPurposeLines = 14;
 		private int m_nMaxPayeeNameLength = PaymtLimits.DTAZV_MAXNAMELENGTH;
@@ -57,8 +57,8 @@ namespace Galvira.FinModel {
 						if (nMaxScheduleDays >= 0) {
 							// A negative value is dropped, zero is kept and then limits scheduling
 							// to today only, and anything above 365 is capped at 365.
-							if (nMaxScheduleDays > 365) { // Max legal value
-								nMaxScheduleDays = 365;
+							if (nMaxScheduleDays > Paymt.MAXSCHEDULEDAYS) { // Max legal value
+								nMaxScheduleDays = Paymt.MAXSCHEDULEDAYS;
 							}
 							m_nMaxScheduleDays = nMaxScheduleDays;
 						}
