@@ -519,7 +519,7 @@ namespace Galvira.FinModel {
 					m_nMaxPaymtPurposeLines = 1;
 					m_nMaxPayeeNameLength = PaymtLimits.DTAZV_MAXNAMELENGTH;
 					m_nMaxAddressLineLength = PaymtLimits.DTAZV_MAXADDRESSLINELENGTH;
-					m_nMaxAcctNoLength = 35;
+					m_nMaxAcctNoLength = PaymtLimits.DTAZV_MAXACCTIDLENGTH;
 					m_nMaxBankCodeLength = PaymtLimits.DTAZV_MAXBANKIDLENGTH;
 					break;
 				default:
