@@ -2327,7 +2327,7 @@ namespace Galvira.FinModel
                 aPaymtPurpose = m_aPaymtPurpose.Clone();
                 // The purpose is wrapped to at most 4 lines of 35 characters, working on a clone
                 // so the stored lines stay unchanged.
-                aPaymtPurpose.BreakLines(35, 4);
+                aPaymtPurpose.BreakLines(MAXADDRESSLINELENGTH, 4);
             }
             else
             {
