@@ -3141,7 +3141,7 @@ namespace Galvira.FinModel
         /// </summary>
         internal virtual void Repair()
         {
-            // see #4150
+            // a default country code that the payee IBAN contradicts is cleared
             if (this.m_sPayeeCountryCode == WorldInfo.DefaultCountryCode)
             {
                 SepaIBAN aPayeeIBAN = SepaIBAN.TryCapture(m_sPayeeAcctNo);
