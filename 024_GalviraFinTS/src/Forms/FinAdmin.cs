@@ -1039,4 +1039,4 @@ public class FinAdmin
     #endregion
 
 } // class FinAdmin
-} // namespace Galvira.FinTS.Admin
+} // namespace Galvira.FinTS.Forms
