@@ -39,7 +39,7 @@ namespace Galvira.Scraper
     #region Operations
 
     public ScraperBankomo()
-                          : base(NAME, PRODUCTNAME, "Bankomo", 100)
+                          : base(NAME, PRODUCTNAME, "Bankomo", SCRAPERPRIORITY_NORMAL)
     {
     }
 

@@ -91,7 +91,7 @@ namespace Galvira.Scraper
     #region Operations
 
     public ScraperBoonPlanet()
-                              : base(NAME, PRODUCTNAME, "Boon", 100)
+                              : base(NAME, PRODUCTNAME, "Boon", SCRAPERPRIORITY_NORMAL)
     {
     }
 

@@ -27,7 +27,7 @@ namespace Galvira.Scraper
     #endregion
 
     public ScraperMoneyou()
-                    : base(NAME, PRODUCTNAME, "Moneyou", 100)
+                    : base(NAME, PRODUCTNAME, "Moneyou", SCRAPERPRIORITY_NORMAL)
     {
 
     }

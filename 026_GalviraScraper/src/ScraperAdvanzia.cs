@@ -169,7 +169,7 @@ namespace Galvira.Scraper
 		 * this object to invoke its instance methods.
 		 * </summary>
 		 */
-		public ScraperAdvanzia() : base (NAME, 100)
+		public ScraperAdvanzia() : base (NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// Each product ties a display name and login address to its issuer prefixes. Advanzia
 			// itself owns three prefixes, and all three map to ADVANZIA_DOMAIN in

@@ -59,7 +59,7 @@ namespace Galvira.Scraper
 		 * this object to invoke its instance methods.
 		 * </summary>
 		 */
-		public ScraperAdvanziaTagesgeld() : base (NAME, 10)
+		public ScraperAdvanziaTagesgeld() : base (NAME, SCRAPERPRIORITY_LOW)
 		{
 			// The account is matched by IBAN country and bank code, LU/344.
 			AddBankAccountProduct(PRODUCTNAME, "Advanzia",

@@ -50,7 +50,7 @@ namespace Galvira.Scraper
 		 * <summary>Construct the static object of this class.  Search engines will construct an
 		 * instance of this object to invoke its instance methods.</summary>
 		 */
-		public ScraperAmEx() : base (NAME, 100)
+		public ScraperAmEx() : base (NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// All products share one login address; they differ only in display name and group
 			// label.

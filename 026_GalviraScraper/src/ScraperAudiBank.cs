@@ -35,7 +35,7 @@ namespace Galvira.Scraper
 		 * this object to invoke its instance methods.
 		 * </summary>
 		 */
-		public ScraperAudiBank() : base (SCRAPERNAME, 100)
+		public ScraperAudiBank() : base (SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(Txt.Get("ScraperAudiBank_DisplayName_Acct"), "VWBank",
 				                                            LOGINURL, COUNTRYCODE, BANKCODE);

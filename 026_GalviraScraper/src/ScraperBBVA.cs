@@ -13,7 +13,7 @@ namespace Galvira.Scraper
         internal const string BANKCODE_DE = "50031900";
 
         public ScraperBBVA()
-            : base(NAME, 100)
+            : base(NAME, SCRAPERPRIORITY_NORMAL)
         {
             // One German bank-account product, matched by country code plus bank code.
             AddBankAccountProduct(PRODUCTNAME, "BBVA", INTERNET_LOGIN, COUNTRYCODE_DE, BANKCODE_DE);

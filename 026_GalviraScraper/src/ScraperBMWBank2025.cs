@@ -14,7 +14,7 @@ public class ScraperBMWBank2025 : Scraper
         internal const string COUNTRYCODE = "DE";
         internal const string BANKCODE = "70220300";
 
-        public ScraperBMWBank2025() : base(SCRAPERNAME, 100)
+        public ScraperBMWBank2025() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             // Only the generic product is registered here; the day-money product name is loaded
             // but not added.

@@ -21,7 +21,7 @@ namespace Galvira.Scraper
         //=== CTOR ==============================================================
 
         public ScraperBWBank()
-            : base(NAME, 100)
+            : base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// Each card product is matched by its six-digit BIN prefix; the Payback card uses its
 			// own login page and the others share the bank portal.

@@ -41,7 +41,7 @@ namespace Galvira.Scraper
 		 * this object to invoke its instance methods.
 		 * </summary>
 		 */
-		public ScraperBankNorwegian() : base (SCRAPERNAME, 100)
+		public ScraperBankNorwegian() : base (SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "BankNorwegian",
 				INTERNET, COUNTRYCODE, BANKCODE);

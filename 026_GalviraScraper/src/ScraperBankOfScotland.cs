@@ -27,7 +27,7 @@ namespace Galvira.Scraper
 		//
 
 		/** <summary>Construct an instance of this class.</summary> */
-		public ScraperBankOfScotland() : base (NAME, 100)
+		public ScraperBankOfScotland() : base (NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "BoS", INTERNET, COUNTRYCODE, BANKCODE1);
 		}

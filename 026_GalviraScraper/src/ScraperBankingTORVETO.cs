@@ -20,7 +20,7 @@ namespace Galvira.Scraper
         /// Passes 10 to the base constructor, where ScraperNewTORVETO passes 100 for its credit card
         /// products.
         /// </summary>
-        public ScraperBankingTORVETO() : base(ScraperBankingTORVETO.SCRAPERNAME, 10)
+        public ScraperBankingTORVETO() : base(ScraperBankingTORVETO.SCRAPERNAME, SCRAPERPRIORITY_LOW)
         {
             AddBankAccountProduct(ScraperBankingTORVETO.BANKACCOUNT, "Torveto", ScraperBankingTORVETO.INTERNET, ScraperBankingTORVETO.COUNTRYCODE, new string[] { ScraperBankingTORVETO.BANKCODE });
         }

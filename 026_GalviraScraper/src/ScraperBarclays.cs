@@ -45,7 +45,7 @@ namespace Galvira.Scraper
 		/**
 		 * <summary>Construct the static object of this class.</summary>
 		 */
-		public ScraperBarclays() : base (NAME, 100)
+		public ScraperBarclays() : base (NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// All Barclays products share one login address; only the display name and group label
 			// differ.

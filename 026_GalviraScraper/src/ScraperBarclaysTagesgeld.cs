@@ -33,7 +33,7 @@ namespace Galvira.Scraper
 		 * this object to invoke its instance methods.
 		 * </summary>
 		 */
-		public ScraperBarclaysTagesgeld() : base (NAME, 100)
+		public ScraperBarclaysTagesgeld() : base (NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "EasyBank",
 			                                INTERNET, COUNTRYCODE, BANKCODE);

@@ -19,7 +19,7 @@ namespace Galvira.Scraper
         internal const string BANKCODE_DE = "37019000";
         internal const string BIC_DE = "BUNQDE82";
 
-        public ScraperBunq() : base(SCRAPERNAME, 100)
+        public ScraperBunq() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             // The same product is registered twice, once for the Dutch bank code and once for the
             // German one, so accounts from either country are served.

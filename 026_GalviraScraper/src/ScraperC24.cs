@@ -18,7 +18,7 @@ namespace Galvira.Scraper
 
         //=== CTOR ==============================================================
 
-        public ScraperC24() : base(NAME, 100)
+        public ScraperC24() : base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "C24", INTERNET_LOGIN, COUNTRYCODE, BANKCODE);
 		}

@@ -38,7 +38,7 @@ namespace Galvira.Scraper
         private const string            TUICARD_ISSUERCODE_GOLD             = "479292";
 
         public ScraperCobaBusinessCard()
-            : base(NAME, 100)
+            : base(NAME, SCRAPERPRIORITY_NORMAL)
         {
             AddCreditCardProduct(Txt.Get("ScraperContactCobaBusinessCard_DisplayName_FreeCard"), "MasterCard", FREECARD_INTERNET, new string[] { FREECARD_ISSUERCODE });
             AddCreditCardProduct(Txt.Get("ScraperContactCobaBusinessCard_DisplayName_TchiboCard"), "Tchibo", TCHIBO_INTERNET, new string[] { TCHIBO_ISSUERCODE });

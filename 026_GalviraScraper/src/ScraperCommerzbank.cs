@@ -16,7 +16,7 @@ namespace Galvira.Scraper
 
         //=== CTOR ==============================================================
 
-        public ScraperCommerzbank() : base(SCRAPERNAME, 100)
+        public ScraperCommerzbank() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// BankCode is checked independently
 

@@ -26,7 +26,7 @@ namespace Galvira.Scraper
 
     /// <inheritdoc/>
     public ScraperFirstData()
-      : base(NAME, 100)
+      : base(NAME, SCRAPERPRIORITY_NORMAL)
     {
       // Each string array lists card-number prefixes used to match a card to its product.
       AddCreditCardProduct(Txt.Get("ScraperFirstData_CardNameMarcardSteinCo")

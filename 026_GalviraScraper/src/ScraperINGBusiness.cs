@@ -6,7 +6,7 @@ namespace Galvira.Scraper
 	/// </summary>
 	public class ScraperINGBusiness: Scraper
 	{
-		public ScraperINGBusiness(): base(NAME, 100)
+		public ScraperINGBusiness(): base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// The second argument is the icon name and the last is the bank code list. It
 			// registers one German account product matched by that bank code.

@@ -20,7 +20,7 @@ namespace Galvira.Scraper
 		/// <summary>
 		/// Constructs a Scraper for Kontist.
 		/// </summary>
-		public ScraperKontist(): base(NAME, 100)
+		public ScraperKontist(): base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// The same product covers both Kontist bank codes.
 			AddBankAccountProduct(PRODUCTNAME, "Kontist", INTERNET, COUNTRYCODE, BANKCODES);

@@ -26,7 +26,7 @@ namespace Galvira.Scraper
 		/// <summary>
 		/// Constructs a Scraper for N26.
 		/// </summary>
-		public ScraperN26(): base(NAME, 100)
+		public ScraperN26(): base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			// N26 is registered once per country, because the match needs both the country code
 			// and the bank code.

@@ -35,7 +35,7 @@ namespace Galvira.Scraper
 
     /// <inheritdoc/>
     public ScraperNewLbbCreditCard()
-      : base(NAME, 100)
+      : base(NAME, SCRAPERPRIORITY_NORMAL)
     {
       // Visa and Mastercard share the LBB portal and differ only in their card-number prefixes.
       AddCreditCardProduct(CARDNAME_LBBVISA

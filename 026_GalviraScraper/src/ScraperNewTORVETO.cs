@@ -56,7 +56,7 @@ namespace Galvira.Scraper
         /// Products are added most specific first: Hilton and Porsche, with their longer prefixes,
         /// come before the TORVETO Visa and Miles and More lists whose shorter prefixes they extend.
         /// </summary>
-        public ScraperNewTORVETO() : base(ScraperNewTORVETO.NAME, 100)
+        public ScraperNewTORVETO() : base(ScraperNewTORVETO.NAME, SCRAPERPRIORITY_NORMAL)
         {
             AddCreditCardProduct(Txt.Get("ScraperNewTORVETO_DisplayName_HiltonVisa"), "Hilton", ScraperNewTORVETO.INTERNET_HILTON,
                 new string[] { ScraperNewTORVETO.ISSUERCODE_HILTON_499897070, ScraperNewTORVETO.ISSUERCODE_HILTON_499897071 });

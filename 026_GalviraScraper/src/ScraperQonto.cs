@@ -11,7 +11,7 @@ namespace Galvira.Scraper
 		internal static readonly string NAME = Txt.Get("ScraperQonto_Name");
 		internal static readonly string PRODUCTNAME = Txt.Get("ScraperQonto_ProductName");
 
-		public ScraperQonto(): base(NAME, 100)
+		public ScraperQonto(): base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "Qonto", INTERNET, COUNTRYCODE, new string[] { BANKCODE });
 			// No credit card

@@ -61,7 +61,7 @@ namespace Galvira.Scraper
 		//
 		//----
 
-		public ScraperSantander() : base(NAME, 100)
+		public ScraperSantander() : base(NAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME, "Santander", INTERNET, COUNTRYCODE, BANKCODES);
 			AddCreditCardProduct(Txt.Get("ScraperSantander_DisplayName_Visa"), "Santander", INTERNET, 

@@ -19,7 +19,7 @@ namespace Galvira.Scraper
 		//
 		//----
 
-		public ScraperScalableCapital() : base(SCRAPERNAME, 100)
+		public ScraperScalableCapital() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
 		{
 			AddBankAccountProduct(PRODUCTNAME_GENERIC, "ScalableCapital", LOGINURL, COUNTRYCODE,
 					new string[] { BANKCODE });

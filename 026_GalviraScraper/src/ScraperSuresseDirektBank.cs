@@ -28,7 +28,7 @@ namespace Galvira.Scraper
         /// <summary>
         /// Constructor
         /// </summary>
-        public ScraperSuresseDirektBank() : base(SCRAPERNAME, 100)
+        public ScraperSuresseDirektBank() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             // The savings product is matched by the Belgian country code and bank code 176.
             AddBankAccountProduct(TAGESGELDNAME, "SuresseDirektBank", LOGINURL, COUNTRYCODE, new string[] { BANKCODE });

@@ -37,7 +37,7 @@ namespace Galvira.Scraper
         /// <summary>
         /// Constructor
         /// </summary>
-        public ScraperTFBank() : base(SCRAPERNAME, 100)
+        public ScraperTFBank() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             AddBankAccountProduct(TAGESGELDNAME, "TFBank", INTERNET, _IsTagesgeldAcct);
             // Credit cards are matched by these card issuer number prefixes.

@@ -22,7 +22,7 @@ namespace Galvira.Scraper
         /// <summary>
         /// Constructor
         /// </summary>
-        public ScraperTradeRepublic() : base(SCRAPERNAME, 100)
+        public ScraperTradeRepublic() : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             // The same product is registered twice, once per country and bank code, so accounts
             // from both countries map to this scraper.

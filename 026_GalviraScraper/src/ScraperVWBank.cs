@@ -23,7 +23,7 @@ namespace Galvira.Scraper
         /// Registers one bank-account product and one Visa product under the same login page.
         /// </summary>
         public ScraperVWBank()
-              : base(SCRAPERNAME, 100)
+              : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             this.AddBankAccountProduct(Txt.Get("ScraperVWBank_DisplayName_Acct"),
                                        "VWBank",

@@ -22,7 +22,7 @@ namespace Galvira.Scraper
         internal const string LOGINURL = "https://kunden.openbankpay.com/amazon/login";
 
         public ScraperZinia()
-              : base(SCRAPERNAME, 100)
+              : base(SCRAPERNAME, SCRAPERPRIORITY_NORMAL)
         {
             this.AddCreditCardProduct(Txt.Get("ScraperZinia_ProductName_AmazonVisa"),
                                       "Amazon",

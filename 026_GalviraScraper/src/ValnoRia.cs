@@ -32,7 +32,7 @@ namespace Galvira.Scraper
     #endregion
 
     public ScraperValnoRia()
-                    : base(NAME, PRODUCTNAME, "TellalixBk", 100)
+                    : base(NAME, PRODUCTNAME, "TellalixBk", SCRAPERPRIORITY_NORMAL)
     {
     }
 
