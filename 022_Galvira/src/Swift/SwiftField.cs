@@ -235,22 +235,22 @@ namespace Galvira.Swift
                 throw new ArgumentOutOfRangeException();
 
             StringBuilder aSubfield;
-            int nContentLen;
+            int nEnd;
 
             // int.MaxValue means unbounded; it is special-cased because nIndex + nLength would
             // overflow.
             if (nLength == int.MaxValue)
             {
                 aSubfield = new StringBuilder(m_sContent.Length - nIndex);
-                nContentLen = m_sContent.Length;
+                nEnd = m_sContent.Length;
             }
             else
             {
                 aSubfield = new StringBuilder(nLength);
-                nContentLen = Math.Min(nIndex + nLength, m_sContent.Length);
+                nEnd = Math.Min(nIndex + nLength, m_sContent.Length);
             }
 
-            while (nIndex < nContentLen)
+            while (nIndex < nEnd)
             {
                 char ch = m_sContent[nIndex];
 
@@ -261,7 +261,7 @@ namespace Galvira.Swift
                         break;
                     }
                     else if ((nFlags & SwiftSubfieldFlags.EndsAtDoubleSlash) != 0
-                        && (nIndex + 1) < nContentLen && m_sContent[nIndex + 1] == '/')
+                        && (nIndex + 1) < nEnd && m_sContent[nIndex + 1] == '/')
                     {
                         break;
                     }
