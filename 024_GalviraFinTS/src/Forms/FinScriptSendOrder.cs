@@ -79,7 +79,7 @@ namespace Galvira.FinTS.Forms
 					break;
 
 				// Polls while the bank asks the client to wait. A cancelled docket leaves the loop
-				// with the result still ACTION_REQUIRED, so neither the VoP nor the
+				// with the result still NeedContinue, so neither the VoP nor the
 				// instant-payment branch runs for it.
 				while( tResult.Code == FinDialogResultCode.NeedContinue )
 				{
@@ -110,7 +110,7 @@ namespace Galvira.FinTS.Forms
 				if( tResult.Code == FinDialogResultCode.NeedConfirmationOfPayee )
 				{
 					// If the user declines, the order is skipped and the next one is tried.
-					// tResult keeps the VOP_INFO code, so a decline on the last order is what the
+					// tResult keeps the NeedConfirmationOfPayee code, so a decline on the last order is what the
 					// script returns.
 					if( m_aVopForm.ConfirmVerificationOfPayee(
 														((FinDialog)aBanking).Contact,
