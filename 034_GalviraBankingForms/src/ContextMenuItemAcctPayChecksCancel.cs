@@ -15,7 +15,7 @@ namespace Galvira.BankingForms
     }
 
     /// <summary>
-    /// Cancelling needs an active pay check on an account that supports the AcctPayCheckCancel
+    /// Cancelling needs an active pay check on an account that supports the PayCheckCancel
     /// order.
     /// </summary>
     protected override bool OnGetEnabledState(AcctPayCheck aObject)
