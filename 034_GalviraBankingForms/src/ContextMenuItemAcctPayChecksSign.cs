@@ -15,7 +15,7 @@ namespace Galvira.BankingForms
     }
 
     /// <summary>
-    /// Signing needs an active pay check on an account that supports the AcctPayCheckDetail order.
+    /// Signing needs an active pay check on an account that supports the PayCheckSign order.
     /// </summary>
     protected override bool OnGetEnabledState(AcctPayCheck aObject)
     {
