@@ -50,7 +50,7 @@ namespace Galvira.BankingForms
 
 
         /// <summary>
-        /// Approved and Dubious use stored icons; the colour flags get a drawn filled circle;
+        /// OK and Red use stored icons; the colour flags get a drawn filled circle;
         /// anything else gives null.
         /// </summary>
         public static ImageSource ProduceFlagImageSource( AcctStmtEntryFlag nFlag )
