@@ -86,7 +86,7 @@ namespace Galvira.BankingForms
             if ( ! m_fSelecting )
             {
                 var aItem    = (AcctStmtEntryFlagItem) m_aComboBox.SelectedItem;
-                // An empty combo selection is stored as Dubious, not None.
+                // An empty combo selection is stored as Red, not None.
                 this.SelectedFlag = ( aItem != null ? aItem.Flag : AcctStmtEntryFlag.Red );
             }
         }
