@@ -919,7 +919,7 @@ namespace Galvira.FinTS
 
       byte nStatus = _GetKeyStatus(aKey.KeyState);
       vbKeyLog[0] = nStatus;
-      // BEK counts as 'S' here together with the signing keys.
+      // BankCipheringKey counts as 'S' here together with the signing keys.
       vbKeyLog[1] = (byte)(fIsSignKey ? 'S' : 'V');
       InsertInteger(vbKeyLog, 2, 3, aKey.KeyNumber);    // Numeric NC
       InsertInteger(vbKeyLog, 5, 3, aKey.KeyVersion);		// Numeric NC
