@@ -226,7 +226,7 @@ namespace Galvira.BankingForms
 			_AddDivider();
 
 			// Account payments and standing orders need both the OEM switch off and at least one
-			// BPC account.
+			// OnlineBanking account.
 			bool fHaveAcctPaymts = (!ModelOEM.NoAcctPaymts && aModel.Accts.HaveAccts(AcctTypes.OnlineBanking));
 			bool fHaveAcctStos   = (!ModelOEM.NoAcctStos && aModel.Accts.HaveAccts(AcctTypes.OnlineBanking));
 
@@ -270,7 +270,7 @@ namespace Galvira.BankingForms
 
 			_AddDivider();
 
-			// Unlike the context and outlook menus, this menu does not check for BPC accounts
+			// Unlike the context and outlook menus, this menu does not check for OnlineBanking accounts
 			// before offering account payments.
 			if (!ModelOEM.NoAcctPaymts)
 			{
