@@ -117,7 +117,7 @@ namespace Galvira.FinModel
                 {
                     foreach (FinTaxExemption aFinTaxExemption in vTaxExemptionListOrder.TaxExemptions)
                     {
-                        // Only exemptions of the BankDetails type are converted; the others are
+                        // Only exemptions of the ExemptionAllowanceOrder type are converted; the others are
                         // skipped.
                         if (aFinTaxExemption.ExemptionType == FinTaxExemptionType.ExemptionAllowanceOrder)
                         {
