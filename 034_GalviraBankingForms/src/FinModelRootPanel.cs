@@ -70,7 +70,7 @@ namespace Galvira.BankingForms
                 }
 
                 // The encrypted accessory, which opens the bind-type selection, is offered only
-                // when the types include GroupServices.
+                // when the types include OnlineBanking.
                 FormAccessory nDescriptionAccessory = (m_nAcctTypes & AcctTypes.OnlineBanking) != 0 ? FormAccessory.None : FormAccessory.None;
                 m_aAcctDescriptionTextBox = AddTextComponent(Txt.Get("AcctSettingsSummaryPanel_AcctDescriptionLabel"), 
                     FormTextInputMode.Description,
@@ -195,12 +195,12 @@ namespace Galvira.BankingForms
 
                 aIncludeBalVal.CombineWith(!aAcct.Flags.HasFlag(AcctFlags.ExcludeFromTotals));
 
-                // The content flag is only combined for accounts in GroupAll. Accounts outside
+                // The content flag is only combined for accounts in All. Accounts outside
                 // that group do not push the box to indeterminate.
                 if ((aAcct.AcctType & AcctTypes.All) != 0)
                 {
-                    // The box shows NoContent directly, while the include-balance box shows the
-                    // inverse of NoBalAdjust.
+                    // The box shows ExcludeFromCategoryTotals directly, while the include-balance box shows the
+                    // inverse of ExcludeFromTotals.
                     aContentValue.CombineWith(aAcct.Flags.HasFlag(AcctFlags.ExcludeFromCategoryTotals));
                 }
 
@@ -386,7 +386,7 @@ namespace Galvira.BankingForms
                     if (nIndex == 1)
                     {
                         // The bind-type choice goes only onto the clone. It reaches the real
-                        // account through the BindType merge in OnFormReadOut.
+                        // account through the StatementScheduleMask merge in OnFormReadOut.
                         m_aTempAcct.Flags |= AcctFlags.StatementScheduleMask;
                     }
                     else
@@ -496,7 +496,7 @@ namespace Galvira.BankingForms
 
             foreach (Acct aAcct in vaAccts)
             {
-                // The box shows the inverse of NoTotalsView, so checked means "include in totals".
+                // The box shows the inverse of ExcludeFromTotals, so checked means "include in totals".
                 aVal.CombineWith(!aAcct.Flags.HasFlag(AcctFlags.ExcludeFromTotals));
             }
 
