@@ -265,7 +265,7 @@ namespace Galvira.StartForms
             if( aWalletInfo == null ) { return; }
             if( _EnsureNetworkAvailable() == false ) { return; }
 
-            // Only a BothModified wallet needs confirmation before pushing; other states push
+            // Only a Conflict wallet needs confirmation before pushing; other states push
             // straight away.
             if( aWalletInfo.SyncState == WalletSyncState.Conflict )
             {
@@ -322,7 +322,7 @@ namespace Galvira.StartForms
             if( aWalletInfo == null ) { return; }
             if( _EnsureNetworkAvailable() == false ) { return; }
 
-            // Pulling over LocalModified is the only case that asks first; BothModified pulls
+            // Pulling over RemoteOutdated is the only case that asks first; Conflict pulls
             // without a prompt.
             if( aWalletInfo.SyncState == WalletSyncState.RemoteOutdated )
             {
@@ -673,7 +673,7 @@ namespace Galvira.StartForms
 			}
 			else
 			{
-				// Results other than Started and FailedToStart show nothing; no prompt is left
+				// Results other than ASyncStarted and Failed show nothing; no prompt is left
 				// open that AsyncCompleted would have to hide.
 				switch( m_aWalletManager.CloudStartPushFile(aWalletInfo) )
 				{
