@@ -132,7 +132,7 @@ namespace Galvira.BankingForms
 
 		private void SecretCredentialWindow_Loaded (object sender, RoutedEventArgs e)
 			{
-			// With ChangeRequested set, no input fields are shown, so _GetSecretValue returns null
+			// With PromptOnly set, no input fields are shown, so _GetSecretValue returns null
 			// and submit stores a null secret.
 			if (!m_aCredential.Flags.HasFlag(AuthCredentialFlags.PromptOnly))
 				{
