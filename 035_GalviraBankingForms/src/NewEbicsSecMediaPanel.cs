@@ -34,7 +34,7 @@ namespace Galvira.BankingForms
 			if (m_fSupportsSmartCards)
 			{
 				m_vsSecMediaTypeStrings.Add(Txt.Get("NewEbicsSecMediaPanel_SecMediaTypeSmartCard"));
-				// The smart card entry is only offered when supported, so a stored ChipCardTCOS
+				// The smart card entry is only offered when supported, so a stored SmartCard
 				// value would find no item to select.
 				m_vnSecMediaTypeValues.Add(EbicsSecurityMediumType.SmartCard);
 			}
