@@ -257,7 +257,7 @@ namespace Galvira.Scraper
                 if (jsAcctData.HasOwnProperty("authorized"))
                 {
                     SepaBalance balanceAuthorized = new SepaBalance((decimal)jsAcctData["authorized"], sCurrency, DateTime.Today, SepaBalanceType.ClosingBooked);
-                    // Created with ClaimedBalance and then switched, so this entry reports the
+                    // Created with ClosingBooked and then switched, so this entry reports the
                     // authorized but not yet settled amount as blocked.
                     balanceAuthorized.Type = SepaBalanceType.Information;
                     vBalances.Add(balanceAuthorized);
