@@ -7,7 +7,7 @@ namespace Galvira.BankingForms
 {
 	/// <summary>
 	/// Base for a selector that holds one flag out of AllFlagItems; the selected flag is always one
-	/// present in that list or falls back to Cleared.
+	/// present in that list or falls back to OK.
 	/// </summary>
 	public abstract class FlagSelectorComponent : FormComponentImpl
 	{
@@ -35,7 +35,7 @@ namespace Galvira.BankingForms
 				{
 					m_vAllFlagItems = value;
 					// Replacing the list must not leave a selection that is no longer offered, so
-					// it falls back to Cleared before listeners hear of the new list.
+					// it falls back to OK before listeners hear of the new list.
 					if ( _FindFlagItem(m_nSelectedFlag) == null )
 					{
 						SelectedFlag = AcctStmtEntryFlag.OK;
@@ -56,7 +56,7 @@ namespace Galvira.BankingForms
 			}
 			set
 			{
-				// Matches on the exact description text; an unknown or null text selects Cleared
+				// Matches on the exact description text; an unknown or null text selects OK
 				// rather than leaving the old flag.
 				for ( int a = 0; a < m_vAllFlagItems.Length; a++ )
 				{
@@ -81,7 +81,7 @@ namespace Galvira.BankingForms
 			set
 			{
 				AcctStmtEntryFlag nFlag = value;
-				// Any flag not in the current list is coerced to Cleared, so callers cannot set a
+				// Any flag not in the current list is coerced to OK, so callers cannot set a
 				// flag the user could not pick.
 				if ( _FindFlagItem(nFlag) == null )
 				{
