@@ -17,7 +17,7 @@ namespace Galvira.BankingForms
 
     /// <summary>
     /// Only DTAZV payments qualify. Single payments use ValidateDTAZV, and batches are validated as
-    /// a DtazvBatchSend order. Export goes through the same ExportBatch call as the SEPA item.
+    /// a MultIntRemitt order. Export goes through the same ExportBatch call as the SEPA item.
     /// </summary>
     protected override bool OnGetEnabledState(AcctPaymt aPaymt)
     {
