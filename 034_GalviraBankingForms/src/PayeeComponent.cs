@@ -107,7 +107,7 @@ namespace Galvira.BankingForms
                         vFilteredPayees = m_vPayees;
                     else
                     {
-                        // Every payee type except Emails is matched against the entered text.
+                        // Every payee type except Payee is matched against the entered text.
                         const PayeeTypes PayeeEmailsMask = unchecked((PayeeTypes)(~PayeeTypes.Payee));
                         vFilteredPayees = Galvira.FinModel.Payees.FilterPayees(m_vPayees, PayeeEmailsMask, sIBAN);
                     }
