@@ -6,7 +6,7 @@ namespace Galvira.Swat
 {
     /// <summary>
     /// Outcome of compacting one wallet. It starts as a failure, so a result that is never updated
-    /// reports ErrorDefragFailed.
+    /// reports FileIoError.
     /// </summary>
     public sealed class WalletDefragResult
     {
