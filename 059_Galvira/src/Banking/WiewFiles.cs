@@ -53,7 +53,7 @@ namespace Galvira.Banking
 
       protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
       {
-         // A null object is tolerated. Extracted files open in an external viewer, and all others
+         // A null object is tolerated. Contained files open in an external viewer, and all others
          // open in the file form.
          AcctFile aFile = (AcctFile)aModelObject;
 
