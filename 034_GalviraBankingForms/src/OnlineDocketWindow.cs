@@ -119,7 +119,7 @@ namespace Galvira.BankingForms
 		}
 
 		/// <summary>
-		/// Closing is refused while the script is in any state other than Closed or Faulted; the
+		/// Closing is refused while the script is in any state other than Finished or Aborted; the
 		/// close request is turned into a cancel, so the user must close again once the script
 		/// reaches one of those states.
 		/// </summary>
