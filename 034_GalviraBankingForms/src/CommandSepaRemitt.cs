@@ -16,7 +16,7 @@ namespace Galvira.BankingForms
 		: base( COMMANDID, aFormHost )
 		{
 			IconName = "Remitt";
-			// The caption is taken from the FdlGenCreditXfers order type, the same type the menus
+			// The caption is taken from the SepaSingRemitt order type, the same type the menus
 			// check before adding this command.
 			Name = OutboxOrderTypeConverter.GetOrderTypeText( OutboxOrderType.SepaSingRemitt );
 			ShortcutKeys = CommandShortcutKey.CtrlShift | CommandShortcutKey.U;
