@@ -54,7 +54,7 @@ namespace Galvira.BankingForms
         {
             ModelAmountFormat nFormat = ViewSettings.AmountFormat;
             // A stored format not in the selectable list gives index -1, so nothing is selected.
-            // Reading the form out then falls back to Format2.
+            // Reading the form out then falls back to AltGerman.
             m_aAmountFormatSelector.SelectedIndex = Array.IndexOf( g_vAmountFormats, nFormat );
 
             m_aPrefixCurrencyCheckBox.Checked = ViewSettings.PrefixCurrency;
@@ -109,7 +109,7 @@ namespace Galvira.BankingForms
         private ModelAmountFormat _GetSelectedAmountFormat()
         {
             int nIndex = m_aAmountFormatSelector.SelectedIndex;
-            // Any index outside the list, including -1 for no selection, falls back to Format2.
+            // Any index outside the list, including -1 for no selection, falls back to AltGerman.
             if( nIndex >= 0 && nIndex < g_vAmountFormats.Length )
                 return g_vAmountFormats[nIndex];
             else
