@@ -42,7 +42,7 @@ namespace Galvira.BankingForms
     /// </summary>
     protected override void OnFormCreate()
     {
-      // New orders and the SepaCombine and UkDirect schemes get no banner or status notices, so
+      // New orders and the SepaCreditTransfer and SepaDirectDebitCore schemes get no banner or status notices, so
       // every later use checks the fields for null.
       if (!m_fNewOrder && (SchemeType != PaymtSchemeType.SepaCreditTransfer && SchemeType != PaymtSchemeType.SepaDirectDebitCore))
       {
@@ -71,7 +71,7 @@ namespace Galvira.BankingForms
 
           break;
 
-        // For FrbBackup the scheduled date appears only when the developer setting is on;
+        // For DtausCreditTransfer the scheduled date appears only when the developer setting is on;
         // otherwise the field stays null and validation and readout skip it.
         case PaymtSchemeType.DtausCreditTransfer:
           {
