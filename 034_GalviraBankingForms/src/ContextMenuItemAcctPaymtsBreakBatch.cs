@@ -38,8 +38,8 @@ namespace Galvira.BankingForms
           Acct     aAcct = aMasterPaymt.Acct;
           AcctPaymts vAcctPaymts = aAcct.Paymts;
 
-          // A batch master that has left the Generated state needs confirmation, because breaking
-          // it cannot be undone. A Generated master is broken at once.
+          // A batch master that has left the Local state needs confirmation, because breaking
+          // it cannot be undone. A Local master is broken at once.
           if (aMasterPaymt.State != AcctPaymtState.Local)
           {
             OwnerFormHost.ShowConfirm(string.Empty, Txt.Get("ContextMenuItemAcctPaymtsBreakBatch_IrreversibleBreakBatch"),
