@@ -73,7 +73,7 @@ namespace Galvira.BankingForms {
 			// A file with no Parent is treated as new, and only then may its account be changed.
 			bNew = (aAcctFile.Parent == null);
 			bProtoEntry = (aAcctFile.FileType == AcctFileType.User);
-			// ImportedProtoEntry is grouped with DownloadPending because read-out promotes it to
+			// Contained is grouped with DownloadPending because read-out promotes it to
 			// DownloadPending, so the form already shows the pending layout.
 			bDownloadPending = ((aAcctFile.Status == AcctFileStatus.DownloadPending) ||
 				                (aAcctFile.Status == AcctFileStatus.Contained));
@@ -233,7 +233,7 @@ namespace Galvira.BankingForms {
 				m_aFileTypeInfoComponent.Label = Txt.Get( "AcctFilePanel_DownloadRequestInfo" );
 				m_aFileTypeInfoComponent.Visible = true;
 				break;
-			// ImportedProtoEntry leaves the header and info text as they were.
+			// Contained leaves the header and info text as they were.
 			case AcctFileStatus.Contained:
 				break;
 			case AcctFileStatus.DownloadDiscarded:
