@@ -66,7 +66,7 @@ namespace Galvira.BankingForms
 
             switch (m_nSecMediaType)
             {
-                // The Ini, smart card and memory stick media ask for a password. A wrapped key
+                // The File, smart card and memory stick media ask for a password. A wrapped key
                 // needs neither a password nor a medium field.
                 case EbicsSecurityMediumType.File:
                     AddContactPasswordComponent();
@@ -173,7 +173,7 @@ namespace Galvira.BankingForms
 
             AddSyncTool();
 
-            // Only Ini and memory stick media hold a password that can be changed.
+            // Only File and memory stick media hold a password that can be changed.
             if (m_nSecMediaType == EbicsSecurityMediumType.File || m_nSecMediaType == EbicsSecurityMediumType.File)
             {
                 AddChangePasswordTool();
@@ -398,7 +398,7 @@ namespace Galvira.BankingForms
                 return Txt.Get("ContactEbicsPanel_InvalidHostURL");
             }
 
-            // Only the Ini medium creates the key-file picker, so the check is limited to it.
+            // Only the File medium creates the key-file picker, so the check is limited to it.
             if (m_nSecMediaType == EbicsSecurityMediumType.File)
             {
                 if (!_ValidateKeyFileName(m_aKeyFileComp.FilePath))
@@ -500,7 +500,7 @@ namespace Galvira.BankingForms
 
         private OnlineContactEbicsContainerType _GetContainerType() 
         {
-            // PayCheck builds have no container controls, which counts as NotSet.
+            // PayCheck builds have no container controls, which counts as Plain.
             if (m_aContainerTypeComboBox == null) 
             {
                 return OnlineContactEbicsContainerType.Plain;
