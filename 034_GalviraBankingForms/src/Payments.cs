@@ -1250,7 +1250,7 @@ namespace Galvira.BankingForms
 			if (!BatchOrders.CanBreakBatch(vBatchPaymts))
 				return;
 
-			// Confirmation is needed only when some paymt has left the Instruction state; a batch
+			// Confirmation is needed only when some paymt has left the OutboxRemitt state; a batch
 			// of plain local instructions is broken at once.
 			bool fConfirm = false;
 			foreach (var aPaymt in vBatchPaymts)
