@@ -25,7 +25,7 @@ namespace Galvira.BankingForms
 		{
 			AcctStmtView vStmtView = (AcctStmtView)aContext;
 			SetEnabled( true );
-			// It is checked only in Masters mode, so at most one of the two display modes is
+			// It is checked only in ShowMastersOnly mode, so at most one of the two display modes is
 			// checked.
 			SetChecked( vStmtView.ShowSplits == ViewSettingsShowSplits.ShowMastersOnly );
 		}
