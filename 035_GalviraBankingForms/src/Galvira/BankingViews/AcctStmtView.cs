@@ -371,14 +371,14 @@ namespace Galvira.BankingViews
                   break;
 
                case ViewSettingsShowSplits.ShowMastersOnly:
-                  // NoSplits keeps only master rows, so each split payment shows once as its
+                  // ShowMastersOnly keeps only master rows, so each split payment shows once as its
                   // total.
                   if ((nSplit & (AcctStmtEntrySplit.Slave | AcctStmtEntrySplit.Slave)) != AcctStmtEntrySplit.None)
                      return false;
                   break;
 
                case ViewSettingsShowSplits.ShowSlavesOnly:
-                  // OnlySplits drops master rows, so the parts are shown without their total.
+                  // ShowSlavesOnly drops master rows, so the parts are shown without their total.
                   if ((nSplit & (AcctStmtEntrySplit.Master | AcctStmtEntrySplit.Master)) != AcctStmtEntrySplit.None)
                      return false;
                   break;
