@@ -422,7 +422,7 @@ public class FinAdminMainForm : Form
 			}
 
 			Boolean bChangePin = false;
-			// RSA accesses change the PIN on the medium, which must report the Modify flag.
+			// RSA accesses change the PIN on the medium, which must report the CanChange flag.
 			// PIN/TAN accesses ask the bank parameter data, so without BPD the option stays off.
 			if (m_aSelectedContact.IsRSA)
 			{
