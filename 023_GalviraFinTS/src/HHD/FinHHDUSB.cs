@@ -114,7 +114,7 @@ namespace Galvira.FinTS.HHD
             try
             {
                 // A failure to list readers is treated like an empty list and reported as
-                // NO_DEVICE.
+                // NotConnected.
                 m_aCardResourceManager.ListReaders(aReaderNameList);
             }
             catch { }
