@@ -320,7 +320,7 @@ namespace Galvira.Banking
         protected void AddFilterButton()
         {
             // When the view has a filter panel a plain toggle button is built; the else branch
-            // only runs when called with NoFilter, which Initialize does not do.
+            // only runs when called with None, which Initialize does not do.
             if ( m_aModelObjectView.FilterPanelState != ModelObjectFilterPanelState.None )
             {
                 m_aFilterButton = new ToggleButton();
