@@ -297,7 +297,7 @@ public sealed class ExportPanel : BankingPanelImpl {
 		Galvira.Swift.SwiftBalance hBalance =
 			lgAcct.Stmt.Export(vStmtEntrys, dtmFrom, dtmUntil, nSplits,
 			dtmUntil == DateTime.MinValue);
-		// An empty selection is reported as NoOperation with its own message rather than writing
+		// An empty selection is reported as Uninitialized with its own message rather than writing
 		// an empty file; IsSuccess then decides whether the choices get remembered.
 		if (vStmtEntrys.Count == 0) {
 			return new ImportExportResult(ImportExportResultCode.Uninitialized,
