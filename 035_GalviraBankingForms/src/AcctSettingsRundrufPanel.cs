@@ -216,7 +216,7 @@ namespace Galvira.BankingForms
             foreach (Acct oAcct in rAccts)
             {
                 AcctFlags nAcctFlags = oAcct.Flags;
-                // A null CheckedState is the mixed state, so NoProcessing stays as each account
+                // A null CheckedState is the mixed state, so ExcludeFromGeneralSendRecv stays as each account
                 // had it.
                 if (m_aSendRecvCheckBox.CheckedState != null)
                 {
