@@ -1885,7 +1885,7 @@ namespace Galvira.FinModel
 			get
 				{
 				EbicsAuthorisationLevel nAuthLevel = m_aEbicsContact.DefaultAuthorisationLevel;
-				// The out-of-band flag only applies when the bank level is NotAuthorised. Setting
+				// The out-of-band flag only applies when the bank level is Transport. Setting
 				// a level removes the flag, so a user's explicit choice wins.
 				if (nAuthLevel == EbicsAuthorisationLevel.Transport)
 				{
