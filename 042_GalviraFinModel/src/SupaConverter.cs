@@ -1006,7 +1006,7 @@ namespace Galvira.FinModel
 
 			aFile.FileType       = fileType;
 			// An Empty file needs no processing and is marked Processed straight away. Every other
-			// type starts as NotProcessed.
+			// type starts as Contained.
 			aFile.Status         = ((fileType == AcctFileType.Empty) ? AcctFileStatus.Empty : AcctFileStatus.Contained);
 			aFile.FileDate       = JsonDate.Parse (aRecord.GetValue ("CreDtTm")); // local time
 
