@@ -469,7 +469,7 @@ namespace Galvira.FinTS.Forms
 
 		/// <summary>
 		/// SCA can only be chosen for PIN/TAN contacts from FinTS 3.0 up. Dropping below that
-		/// clears and disables the checkbox, so _ReadOut saves SCA as NotSet. For other contacts
+		/// clears and disables the checkbox, so _ReadOut saves SCA as Default. For other contacts
 		/// this handler changes nothing.
 		/// </summary>
 		private void VersionComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -524,7 +524,7 @@ namespace Galvira.FinTS.Forms
 					aProtocolHeader = "FinTS PIN/TAN";
 
 					// The tri-state checkbox maps SCA three ways. Any value other than Enabled or
-					// Disabled shows as indeterminate, which _ReadOut saves back as NotSet.
+					// Disabled shows as indeterminate, which _ReadOut saves back as Default.
 					switch (aContact.StrongCustomerAuthentication)
 					{
 						case FinContactSCA.RequestSCA:
@@ -843,7 +843,7 @@ namespace Galvira.FinTS.Forms
 			m_aContact.DefaultCustID = (sCustID == "") ? null : sCustID;
 			m_aContact.FinTSVersion = _GetFinTSVersion();
 
-			// A disabled checkbox always means NotSet, whatever state it displays.
+			// A disabled checkbox always means Default, whatever state it displays.
 			if (m_aScaCheckBox.Enabled)
 			{
 				switch (m_aScaCheckBox.CheckState)
