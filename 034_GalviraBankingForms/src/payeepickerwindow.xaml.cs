@@ -156,7 +156,7 @@ namespace Galvira.BankingForms
 			if (aPayeePickerItem != null)
 			{
 				// Create opens the payee form; the picker closes only when that form calls back.
-				// The new payee is made as Organization, not as the picker's own nPayeeType.
+				// The new payee is made as Payee, not as the picker's own nPayeeType.
 				if (aPayeePickerItem.ItemType == PayeePickerItemType.ActionAddPayee)
 				{
 					BankingFormHost aHost = new BankingFormHost(this);
