@@ -142,7 +142,7 @@ namespace Galvira.Supa
 
         /// <summary>
         /// Reports today through three days ahead, so entries dated from today on come out as
-        /// POSTED rather than Booked.
+        /// Pending rather than Booked.
         /// </summary>
         public SepaDocument ProduceBankToCustomerAccountReport(bool fExpandBatches, SepaMessageInfo aMessageInfo = null)
         {
