@@ -257,7 +257,7 @@ namespace Galvira.BankingForms
 				aContact.SecurityMediaID = m_aKeyFileSelectorComp.FilePath;
 			}
 
-			// Only File, SmartCard and PinVoid panels enable the profile selector in OnFormFillIn.
+			// Only KeyFile, SmartCard and None panels enable the profile selector in OnFormFillIn.
 			// Pin and unknown types keep the stored profile untouched.
 			if (m_aKeyProfileSelectorComp.Enabled)
 			{
