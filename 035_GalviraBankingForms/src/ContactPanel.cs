@@ -237,8 +237,8 @@ namespace Galvira.BankingForms
 				{
 					if (m_aSyncTool != null)
 					{
-						// File and PinVoid contacts can sync only once they are past the
-						// Unprepared status.
+						// KeyFile and None contacts can sync only once they are past the
+						// New status.
 						m_aSyncTool.Enabled = (aContact.Status != OnlineContactStatus.New);
 					}
 					break;
