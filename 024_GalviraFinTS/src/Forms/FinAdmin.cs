@@ -797,7 +797,7 @@ public class FinAdmin
             MessageBox.Show("Die eingegebene Internetadresse ist keine gültige Adressangabe.", g_sCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             return false;
         }
-        // A mismatch is rejected only for Pintan and Rdh. Any other requested service accepts
+        // A mismatch is rejected only for Https and TcpIp. Any other requested service accepts
         // whatever address type was detected.
         if (nCommService != nCommServiceDetect)
         {
