@@ -8,7 +8,7 @@ namespace Galvira.BankingForms
 {
     /// <summary>
     /// Read-only view of a queued order with its execution details and log; the order can be sent
-    /// from here only while it is still Prepared.
+    /// from here only while it is still Active.
     /// </summary>
     internal sealed class OutboxOrderPanel : BankingPanelImpl
     {
@@ -138,7 +138,7 @@ namespace Galvira.BankingForms
             // Viewing the order marks its log entries as seen.
             aOutboxOrder.NewProtocolEntries = false;
 
-            // The send button is shown and enabled only for Prepared orders.
+            // The send button is shown and enabled only for Active orders.
             m_aSendToolbarComponent.Enabled = m_aSendToolbarComponent.Visible = (aOutboxOrder.State == OutboxOrderState.Active);
         }
 
