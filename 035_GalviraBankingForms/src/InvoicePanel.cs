@@ -113,7 +113,7 @@ namespace Galvira.BankingForms
 
                 m_aDunningLevelSelector = AddSelectorComponent(Txt.Get("InvoicePanel_DunningLevel"));
                 m_aDunningLevelSelector.SelectedIndexChanged += DunningLevelSelector_SelectedIndexChanged;
-                // The order follows the enum from Reminder to Collection. The level comparisons in
+                // The order follows the enum from DemandNote to Collection. The level comparisons in
                 // _UpdateDunning and the date handler depend on that enum order.
                 __AddDunningLevel(InvoiceDunningLevel.DemandNote);
                 __AddDunningLevel(InvoiceDunningLevel.FirstDunning);
@@ -413,7 +413,7 @@ namespace Galvira.BankingForms
 
             string sCurrencyCode = m_aInvoiceAmountCalcPad.PrefixChoice;
 
-            // A Reminder carries no charge or interest. Only First and higher levels add to the
+            // A DemandNote carries no charge or interest. Only First and higher levels add to the
             // amount owed.
             if (nDunningLevel >= InvoiceDunningLevel.FirstDunning)
             {
