@@ -323,7 +323,7 @@ namespace Galvira.FinTS
 		{
 			ZkaAlgRef nAlgRef;
 			CryDigestAlgorithm nDigestAlg;
-			// SHA256SHA256 uses the same card algorithm reference as SHA256.
+			// Sha256Sha256 uses the same card algorithm reference as SHA256.
 			switch (nHash)
 			{
 			case FinHash.Sha1:
