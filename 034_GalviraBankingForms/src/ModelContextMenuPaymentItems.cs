@@ -104,7 +104,7 @@ namespace Galvira.BankingForms
 
         public override void OnExecute(Payments aPayments, IPaymtTemplate aPaymt)
         {
-            // The new payee is saved as PayeeTypes.Saved and opened in insert mode before it is
+            // The new payee is saved as PayeeTypes.Payee and opened in insert mode before it is
             // stored.
             Payee aPayee = new Payee(aPayments.Model, aPaymt, PayeeTypes.Payee);
             PayeePanel.ShowForm((IBankingFormHost)this.OwnerFormHost, aPayee, FormMode.Insert, null);
