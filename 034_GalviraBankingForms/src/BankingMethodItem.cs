@@ -20,7 +20,7 @@ namespace Galvira.BankingForms
 		}
 
 		/// <summary>
-		/// Item for a scraper-based connection: the method is always Scraping and the scraper's
+		/// Item for a scraper-based connection: the method is always Scraper and the scraper's
 		/// display name is the title.
 		/// </summary>
 		public BankingMethodItem(ScraperProductInfo aScraperInfo)
