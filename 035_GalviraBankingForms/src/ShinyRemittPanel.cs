@@ -238,7 +238,7 @@ namespace Galvira.BankingForms
 				m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.SepaSingRemitt);
 			} else if (aPayeeAcct != null) {
 				OutboxOrderType vRealOrderType = OrderReclass.GetRealOrderType(m_aAcctSelectorComp.SelectedAcct, aPayeeAcct);
-				// No derived type for this account pair, so the ShinyRemitt limits of the selected
+				// No derived type for this account pair, so the SepaSingRemitt limits of the selected
 				// account are used.
 				if (vRealOrderType == OutboxOrderType.None) {
 					m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.SepaSingRemitt);
