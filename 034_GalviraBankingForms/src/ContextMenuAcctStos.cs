@@ -263,7 +263,7 @@ namespace Galvira.BankingForms
 	}
 
 	/// <summary>
-	/// The Context Menu Item to perform the OP Order of type <see cref="OutboxOrderType.SoModify"/>.
+	/// The Context Menu Item to perform the OP Order of type <see cref="OutboxOrderType.SepaModifyStandingOrder"/>.
 	/// 
 	/// The <see cref="ContextMenuItemAcctStoModify"/> is a cached context menu item!<br/>
 	/// </summary>
