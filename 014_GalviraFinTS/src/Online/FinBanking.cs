@@ -371,7 +371,7 @@ namespace Galvira.FinTS.Online
 				throw new ObjectDisposedException("FinBanking");
 
 			// The reference can be empty but not null. An empty TAN makes SendTan take the
-			// decoupled Step1b path.
+			// decoupled Status path.
 			if (sOrderRef == null)  //Can't be null, but empty is OK.
 				throw new ArgumentNullException();
 
@@ -1498,7 +1498,7 @@ namespace Galvira.FinTS.Online
 					nStep = FinTanProcessStep.Step1;
 					break;
 				case 2:
-					// An empty TAN selects Step1b, the decoupled path. A non-empty TAN selects
+					// An empty TAN selects Status, the decoupled path. A non-empty TAN selects
 					// Step2.
 					nStep = (String.IsNullOrEmpty(sTan)) ? FinTanProcessStep.Status : FinTanProcessStep.Step2;
 					break;
@@ -1557,7 +1557,7 @@ namespace Galvira.FinTS.Online
 					FinTanInfo TanInfo = new FinTanInfo();
 					TanInfo.OrderRef = sOrderRef;
 					TanInfo.ResponseHHDUC = aResponseHHDUC;
-					// An empty TAN selects Step1b, which is the path SendDecoupled takes. A
+					// An empty TAN selects Status, which is the path SendDecoupled takes. A
 					// non-empty TAN selects Step2.
 					FinTanProcessStep nStep = (String.IsNullOrEmpty(sTan)) ? FinTanProcessStep.Status : FinTanProcessStep.Step2;
 					aTanSegment = Contact.TanBuilder.Build(aTanProc, aOrder, nStep, TanInfo, fMoreTanSegments);
