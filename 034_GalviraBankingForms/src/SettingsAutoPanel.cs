@@ -214,7 +214,7 @@ namespace Galvira.BankingForms
 				if (vSettings.DoNotAutoAddStos != vDoNotAutoAddStos) {
 					vSettings.DoNotAutoAddStos = vDoNotAutoAddStos;
 					
-					// Applies to giro accounts with the StmtHolderOwned flag. Turning off removes
+					// Applies to giro accounts with the ShowAcctHolderName flag. Turning off removes
 					// entries in state App from each account, while turning on produces them again
 					// from the account data.
 					foreach (Acct vAcct in Model.Accts.GetAccts(AcctTypes.Bank, true, true, AcctFlags.ShowAcctHolderName)) {
