@@ -24,7 +24,7 @@ namespace Galvira.FinModel
         {
             AuthCredential aAuthCredential = ConvertCredential(aContact, aCredential);
             bool fResult;
-            // Under StrongMatch both fields must hold the same text, so the prompt repeats with a
+            // Under RepeatInput both fields must hold the same text, so the prompt repeats with a
             // mismatch notice until they agree or the user cancels.
             for (;;)
             {
@@ -103,7 +103,7 @@ namespace Galvira.FinModel
             aAuthCredential.Prompt = sPrompt;
             aAuthCredential.TanMediaName = sTanMediaName;
 
-            // Without UserInput the dialog is only a modal notice. Labels, lengths and flags for
+            // Without Input or Secret the dialog is only a modal notice. Labels, lengths and flags for
             // the input fields are never set.
             if ((aCredential.Options & (FinCredentialFlags.Input | FinCredentialFlags.Secret)) == 0)
             {
