@@ -14,7 +14,7 @@ public abstract class VopConfirmationPanel : BankingPanelImpl
 	public static string CAPTION = Txt.Get("VopConfirmationPanel_FormTitle");
 
 	/// <summary>
-	/// Picks the panel by opt-out status first, then by order type, and reports Submit or Cancel to
+	/// Picks the panel by opt-out status first, then by order type, and reports Confirmed or Cancelled to
 	/// the callback when the form is destroyed.
 	/// </summary>
 	public static void ShowVopConfirmation(IFormHost aFormHost, Model aModel, OutboxOrder aOutboxOrder,
@@ -50,7 +50,7 @@ public abstract class VopConfirmationPanel : BankingPanelImpl
 			return;
 		}
 
-		// Closing by any route destroys the form, so the callback always gets a value; Submit only
+		// Closing by any route destroys the form, so the callback always gets a value; Confirmed only
 		// when OnFormSubmit ran.
 		aPanel.FormDestroyed += delegate
 		{
