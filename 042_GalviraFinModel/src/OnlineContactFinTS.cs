@@ -592,7 +592,7 @@ namespace Galvira.FinModel
                 IFinSecurityMedia aSecurityMedia = m_aFinContact.SecurityMedia;
                 if (aSecurityMedia != null)
                     {
-                    // Only media that report SupportsChange may change the passphrase. Without a
+                    // Only media that report CanChange may change the passphrase. Without a
                     // security medium it is false.
                     if (aSecurityMedia.PassphraseFlags.HasFlag(FinSecurityMediaPassphraseFlags.CanChange))
                         return true;
