@@ -22,7 +22,7 @@ namespace Galvira.BankingForms
 
 		public override void Execute()
 		{
-			// Blocks the wizard during banking; uses the T006 medium type, where the key-file
+			// Blocks the wizard during banking; uses the File medium type, where the key-file
 			// import uses X002.
 			if( Banking.InProgress(OwnerFormHost) )
 				return;
