@@ -226,7 +226,7 @@ namespace Galvira.BankingForms
 			// All property writes are batched between BeginUpdate and EndUpdate.
 			aPayee.BeginUpdate();
 			{
-				// Own and TopRecent types are only given to payees not yet saved as normal ones;
+				// Acct and Auto types are only given to payees not yet saved as normal ones;
 				// read-out always leaves the payee as Normal.
 				if (aPayee.PayeeType == PayeeTypes.Acct || aPayee.PayeeType == PayeeTypes.Auto)
 				{
