@@ -490,7 +490,7 @@ namespace Galvira.BankingViews
 
 			foreach (CategoryTotalsItem aItem in vObjects) {
 				if (aItem.ItemType == CategoryTotalsItemType.Profit) {
-					// Only the first Total item is used for the status. If there is none, the
+					// Only the first Profit item is used for the status. If there is none, the
 					// label and currency stay null and the value stays 0.
 					sStatusLabel = aItem.Label + " " + CurrentSelection.Title;
 					nStatusValue = aItem.DecValue;
