@@ -72,7 +72,7 @@ namespace Galvira.BankingForms
 			m_aDisplayFileTextComponent.MinMultipleLines = 10;
 			m_aDisplayFileTextComponent.MaxMultipleLines = 20;
 
-			// Sign and cancel buttons exist only for UploadNew. Elsewhere m_aSignTool and
+			// Sign and cancel buttons exist only for PayCheckSign. Elsewhere m_aSignTool and
 			// m_aCancelTool stay null, and OnFormFillIn skips them.
 			if (m_nOrderType == OutboxOrderType.PayCheckSign)
 			{
