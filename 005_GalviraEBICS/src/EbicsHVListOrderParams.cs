@@ -42,7 +42,7 @@ namespace Galvira.EBICS
 
 		XmlElement xmlElement = xmlDocument.CreateElement(this.OrderParamsTag, sEbicsNamespace);
 
-			// From Version30 on, only ServiceFilter children are written and OrderTypes is
+			// From H005 on, only ServiceFilter children are written and OrderTypes is
 			// ignored; before that the reverse holds, so only one of the two properties takes
 			// effect.
 			if( nVersion >= EbicsVersion.H005 )
