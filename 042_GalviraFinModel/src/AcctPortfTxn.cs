@@ -488,7 +488,7 @@ namespace Galvira.FinModel
             // unchanged.
             TransactionState = aOtherTxn.TransactionState;
 
-            // A quantity currency is only adopted while the stored quantity type is UnitOnly, and
+            // A quantity currency is only adopted while the stored quantity type is UNIT, and
             // never replaced with an empty one.
             if (QuantityType == SwiftQuantityType.UNIT &&
                     !String.IsNullOrEmpty(aOtherTxn.QuantityCurrency))
