@@ -69,7 +69,7 @@ namespace Galvira.Banking
 
         protected override void OnShowObject(Payments aPayments, ModelObject aModelObject)
         {
-            // Cast through AcctPaymt to the Paymt type that ShowPaymt expects.
+            // The object is an AcctPaymt, a Paymt as ShowPaymt expects.
             aPayments.ShowPaymt((AcctPaymt)aModelObject);
         }
 
