@@ -69,7 +69,7 @@ namespace Galvira.FinTS
 		/// </summary>
 		/// <remarks>
 		/// 	The customer system ID can only be obtained with synchronisation mode
-		/// 	<see cref="FinSyncMode.NewID"/>.
+		/// 	<see cref="FinSyncMode.SyncCustSysID"/>.
 		/// </remarks>
 
 		public string CustSysID
@@ -82,7 +82,7 @@ namespace Galvira.FinTS
 		/// Return the last number of succesfully executed message returned from the FinTS server.
 		/// </summary>
 		/// <remarks>
-		/// 	Synchronisation mode <see cref="FinSyncMode.LastMessage"/> applies.
+		/// 	Synchronisation mode <see cref="FinSyncMode.SyncMsgNo"/> applies.
 		/// </remarks>
 
 		public int LastMsgNo
@@ -95,7 +95,7 @@ namespace Galvira.FinTS
 		/// Return the last number signature control returned from the FinTS server.
 		/// </summary>
 		/// <remarks>
-		/// 	Synchronisation mode <see cref="FinSyncMode.SignatureID"/> applies.
+		/// 	Synchronisation mode <see cref="FinSyncMode.SyncSigID"/> applies.
 		/// </remarks>
 
 		public long LastSigNo
