@@ -81,7 +81,7 @@ namespace Galvira.EBICS
         /// </param>
         /// <exception cref="ArgumentNullException">If aOrderInfo is null.</exception>
         /// <exception cref="ArgumentException">If sCloseMatchName is not null
-        /// and nStateCode is not CloseMatch.</exception>
+        /// and nStatusCode is not CloseMatch.</exception>
 
         public static void SetVopStatusCode(this EbicsOrderInfo aOrderInfo, VopStatusCode nStatusCode, string sCloseMatchName = null)
         {
