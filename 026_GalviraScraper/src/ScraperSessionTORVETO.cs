@@ -203,7 +203,7 @@ namespace Galvira.Scraper
                 string sChallengeImageUrl = htmlNextData.ScrapeAttribute("img", "QR-Code", "alt", "src");
                 if (!string.IsNullOrEmpty(sChallengeImageUrl))
                     {
-                    // Do this before testing for sChallengeCode: both the image url and the challenge code
+                    // Do this before testing for sCode: both the image url and the challenge code
                     // appear in HTML source after the "QR-Code" alt text.
                     //
                     ScraperDataUrl data = ScraperDataUrl.Parse(sChallengeImageUrl);
