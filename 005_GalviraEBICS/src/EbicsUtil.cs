@@ -299,7 +299,7 @@ namespace Galvira.EBICS
 		/// <summary>Checks whether a string contains only upper ASCII or digits.
 		/// </summary>
 		/// <param name="s">A string.</param>
-		/// <returns>True if string only contains uppercase ASCII characters (or is 
+		/// <returns>True if string only contains uppercase ASCII characters or digits (or is 
 		/// empty), false otherwise.</returns>
 		public static bool IsDigitsOrUpperAscii(string s)
 		{
