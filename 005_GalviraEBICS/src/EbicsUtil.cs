@@ -637,7 +637,7 @@ namespace Galvira.EBICS
 			}
 		}
 
-		/// <summary>Converts an XML document to a byte buffer.
+		/// <summary>Writes an XML document to a stream.
 		/// </summary>
 		public static void XmlToStream(XmlDocument xmlDocument, Stream aStream)
 		{
@@ -693,7 +693,7 @@ namespace Galvira.EBICS
 			return EbicsUtil.StreamToXml(new MemoryStream(vb));
 		}
 
-		/// <summary>Converts a byte buffer to an XML document.
+		/// <summary>Reads an XML document from a stream.
 		/// </summary>
 		public static XmlDocument StreamToXml(Stream aStream)
 		{
