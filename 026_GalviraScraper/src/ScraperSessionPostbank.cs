@@ -1054,21 +1054,21 @@ namespace Galvira.Scraper
                 HttpRequest aTransactionRequest = _ApiGetRequest(sNextBatchUrl);
                 HttpSendRequest(aTransactionRequest);
 
-                var vbLoginResponse = aTransactionRequest.ResponseData;
+                var vbResponse = aTransactionRequest.ResponseData;
                 var sError = (aTransactionRequest.HttpStatus).ToString();
-                if (vbLoginResponse == null)
+                if (vbResponse == null)
                 {
                     return new ScraperResult(ScraperResultCode.ScraperFailure,
                                              Txt.Get("ScraperSessionPostbank_ErrorImport") + sError,
                                              "_DownloadTransactions failed, HTTP status = " + sError);
                 }
 
-                var sLoginResponse = Encoding.UTF8.GetString(vbLoginResponse);
+                var sResponse = Encoding.UTF8.GetString(vbResponse);
 
                 var jsTransactionsResponse = new JsonObject();
 
 
-                jsTransactionsResponse = JsonObject.Parse(sLoginResponse);
+                jsTransactionsResponse = JsonObject.Parse(sResponse);
 
 
                 SepaStatement aSepaStmt;
@@ -1212,9 +1212,9 @@ namespace Galvira.Scraper
 
             HttpSendRequest(aTransactionRequest);
 
-            var vbLoginResponse = aTransactionRequest.ResponseData;
+            var vbResponse = aTransactionRequest.ResponseData;
             var sError = (aTransactionRequest.HttpStatus).ToString();
-            if (vbLoginResponse == null)
+            if (vbResponse == null)
             {
                 return new ScraperResult(ScraperResultCode.ScraperFailure,
                                          Txt.Get("ScraperSessionPostbank_ErrorImport") + sError,
@@ -1223,12 +1223,12 @@ namespace Galvira.Scraper
 
             // This response is decoded with the session's content encoding, while every other
             // response here is decoded as UTF-8.
-            var sLoginResponse = base.ContentEncoding.GetString( vbLoginResponse);
+            var sResponse = base.ContentEncoding.GetString( vbResponse);
 
             // tails on the statement
             var jsTransactionsResponse = new JsonObject();
 
-            jsTransactionsResponse = JsonObject.Parse(sLoginResponse);
+            jsTransactionsResponse = JsonObject.Parse(sResponse);
             SepaStatement aSepaStmt;
             // The first request returns the not-yet-invoiced transactions. It seeds aStmt, and
             // entries from each invoice in range are merged into it afterwards.
@@ -1242,27 +1242,27 @@ namespace Galvira.Scraper
 
             HttpSendRequest(aTransactionRequest);
 
-            vbLoginResponse = aTransactionRequest.ResponseData;
+            vbResponse = aTransactionRequest.ResponseData;
             sError = (aTransactionRequest.HttpStatus).ToString();
-            if (vbLoginResponse == null)
+            if (vbResponse == null)
             {
                 return new ScraperResult(ScraperResultCode.ScraperFailure,
                                          Txt.Get("ScraperSessionPostbank_ErrorImport") + sError,
                                          "_DownloadCreditCardTransactions failed to get invoicedates from " + sStatementUrl);
             }
 
-            sLoginResponse = Encoding.UTF8.GetString(vbLoginResponse);
+            sResponse = Encoding.UTF8.GetString(vbResponse);
 
             // invoice dates
             jsTransactionsResponse = new JsonObject();
 
-            jsTransactionsResponse = JsonObject.Parse(sLoginResponse);
+            jsTransactionsResponse = JsonObject.Parse(sResponse);
 
             var a = jsTransactionsResponse["_embedded.invoiceDateDTOList"] as JsonArray;
             if (a == null)
                 return new ScraperResult(ScraperResultCode.ScraperFailure,
                                          Txt.Get("ScraperSessionPostbank_ErrorImport") + sError,
-                                         "_DownloadCreditCardTransactions failed to get invoiceDateDTOList" + "\n" + sLoginResponse);
+                                         "_DownloadCreditCardTransactions failed to get invoiceDateDTOList" + "\n" + sResponse);
 
             // This relies on invoices being listed newest first: the loop stops at the first
             // invoice dated before tFromDate and does not look at any later entries.
@@ -1276,27 +1276,27 @@ namespace Galvira.Scraper
                 if(string.IsNullOrEmpty(sStatementUrl))
                     return new ScraperResult(ScraperResultCode.ScraperFailure,
                                              Txt.Get("ScraperSessionPostbank_ErrorImport"),
-                                             "_DownloadCreditCardTransactions failed to get link to transactions" + "\n" + sLoginResponse);
+                                             "_DownloadCreditCardTransactions failed to get link to transactions" + "\n" + sResponse);
 
                 aTransactionRequest = _ApiGetRequest(sStatementUrl);
 
                 HttpSendRequest(aTransactionRequest);
 
-                vbLoginResponse = aTransactionRequest.ResponseData;
+                vbResponse = aTransactionRequest.ResponseData;
                 sError = (aTransactionRequest.HttpStatus).ToString();
-                if (vbLoginResponse == null)
+                if (vbResponse == null)
                 {
                     return new ScraperResult(ScraperResultCode.ScraperFailure,
                                              Txt.Get("ScraperSessionPostbank_ErrorImport") + sError,
                                              "_DownloadCreditCardTransactions failed, HTTP status = " + sError);
                 }
 
-                sLoginResponse = Encoding.UTF8.GetString(vbLoginResponse);
+                sResponse = Encoding.UTF8.GetString(vbResponse);
 
                 // the statement
                 jsTransactionsResponse = new JsonObject();
 
-                jsTransactionsResponse = JsonObject.Parse(sLoginResponse);
+                jsTransactionsResponse = JsonObject.Parse(sResponse);
 
                 _ReadCreditCardJsonValues(out aSepaStmt, jsTransactionsResponse);
 
