@@ -303,8 +303,8 @@ namespace Galvira.Scraper
                 return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionZinia_ErrorNoInternalId"), "OnDownloadStatement: no matching internalId:\n" + m_jsAcctDataArray.ToString());
 
             // get the transactions and import them
-            string sCardsUrl = TRANSACTIONS_URL + "?cardId=" + sInternalId + "&limit=99&epp=true&fromDate=" + tFromDate.ToString("yyyy-MM-dd") + "&toDate=" + DateTime.Today.ToString("yyyy-MM-dd");
-            string sUrl = sCardsUrl;
+            string sTransactionsUrl = TRANSACTIONS_URL + "?cardId=" + sInternalId + "&limit=99&epp=true&fromDate=" + tFromDate.ToString("yyyy-MM-dd") + "&toDate=" + DateTime.Today.ToString("yyyy-MM-dd");
+            string sUrl = sTransactionsUrl;
             string sNextCursor = null;
 
             aStmt = new SepaStatement("Rpt");
@@ -356,7 +356,7 @@ namespace Galvira.Scraper
                 }
 
                 // restart
-                sUrl = sCardsUrl + "&cursor=" + sNextCursor;
+                sUrl = sTransactionsUrl + "&cursor=" + sNextCursor;
 
             } while (!string.IsNullOrEmpty(sNextCursor));
 
