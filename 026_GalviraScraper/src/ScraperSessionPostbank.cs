@@ -876,9 +876,9 @@ namespace Galvira.Scraper
             return req;
         }
 
-        private JsonObject _ByteToJson(byte[] vbAuthResponse)
+        private JsonObject _ByteToJson(byte[] vbResponse)
         {
-            return JsonObject.Parse(Encoding.UTF8.GetString(vbAuthResponse));
+            return JsonObject.Parse(Encoding.UTF8.GetString(vbResponse));
         }
 
         private bool _GetPBAccounts(out IDictionary<string, PBAccount> vPBAccount,
