@@ -1409,12 +1409,12 @@ namespace Galvira.Scraper
         /// </summary>
         private HttpRequest _ApiGetRequest(string sURL)
         {
-            HttpRequest aLoginRequest1 = CreateRequest(sURL, "GET");
+            HttpRequest aRequest = CreateRequest(sURL, "GET");
 
-            aLoginRequest1.SetRequestHeader("Accept", "application/hal+json");
-            aLoginRequest1.SetRequestHeader("api-key", API_KEY);
-            aLoginRequest1.SetRequestHeader("device-signature", API_KEY);
-            return aLoginRequest1;
+            aRequest.SetRequestHeader("Accept", "application/hal+json");
+            aRequest.SetRequestHeader("api-key", API_KEY);
+            aRequest.SetRequestHeader("device-signature", API_KEY);
+            return aRequest;
         }
 
         private static void _InsertAllEntries(SepaStatement aStmt, SepaStatementEntries aStmtEntries)
