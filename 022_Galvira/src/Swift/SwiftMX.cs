@@ -526,7 +526,7 @@ namespace Galvira.Swift
 
       var aPayeePayerBIC = SepaBIC.NullBIC;
       string sPayeeBankCode = null;
-      string sPayeeBankAgentBIC = null;
+      string sPayeeBankAgentOtherId = null;
       // The bank code is read as a BIC if valid, else as an 8-digit domestic bank code, else kept
       // as a plain identification.
       if (aSwiftLine.PayeePayerBankCode is not null)
@@ -541,7 +541,7 @@ namespace Galvira.Swift
         }
         else
         {
-          sPayeeBankAgentBIC = SepaUtil.EnforceIdentification(aSwiftLine.PayeePayerBankCode);
+          sPayeeBankAgentOtherId = SepaUtil.EnforceIdentification(aSwiftLine.PayeePayerBankCode);
         }
       }
 
@@ -575,7 +575,7 @@ namespace Galvira.Swift
           aTxn.CreditorAgent.ClearingSystemMemberIdentification = sPayeeBankCode;
           aTxn.CreditorAgent.ClearingSystemCode = "DEBLZ";
         }
-        aTxn.CreditorAgent.OtherId = sPayeeBankAgentBIC;
+        aTxn.CreditorAgent.OtherId = sPayeeBankAgentOtherId;
 
         aTxn.CreditorAccount.IBAN = aPayeePayerIBAN;
         aTxn.CreditorAccount.OtherId = sPayeePayerAccountBBAN;
@@ -592,7 +592,7 @@ namespace Galvira.Swift
           aTxn.DebtorAgent.ClearingSystemMemberIdentification = sPayeeBankCode;
           aTxn.DebtorAgent.ClearingSystemCode = "DEBLZ";
         }
-        aTxn.DebtorAgent.OtherId = sPayeeBankAgentBIC;
+        aTxn.DebtorAgent.OtherId = sPayeeBankAgentOtherId;
 
         aTxn.DebtorAccount.IBAN = aPayeePayerIBAN;
         aTxn.DebtorAccount.OtherId = sPayeePayerAccountBBAN;
