@@ -39,10 +39,10 @@ public abstract class BaseBankMapView : IDisposable
 	/// Ids already stored, one list per kind, so repeated or overlapping searches add each location
 	/// only once.
 	/// </summary>
-	private List<int> m_vFoundATMCodes = new List<int>();
+	private List<int> m_vFoundATMIDs = new List<int>();
 	private List<BankMapLocation> m_vFoundATMLocations = new List<BankMapLocation>();
 
-	private List<int> m_vFoundBankCodes = new List<int>();
+	private List<int> m_vFoundBankIDs = new List<int>();
 	private List<BankMapLocation> m_vFoundBankLocations = new List<BankMapLocation>();
 
 	private List<string> m_vsExcludedBankCodes = new List<string>();
@@ -352,11 +352,11 @@ public abstract class BaseBankMapView : IDisposable
 				{
 					// nothin ...
 				}
-				else if ( ! m_vFoundBankCodes.Contains(aLocation.ID) )
+				else if ( ! m_vFoundBankIDs.Contains(aLocation.ID) )
 				{
 					aLocation.Distance = _GetDistance(aLocation);
 
-					m_vFoundBankCodes.Add(aLocation.ID);
+					m_vFoundBankIDs.Add(aLocation.ID);
 					m_vFoundBankLocations.Add(aLocation);
 
 					// Branches are always stored, but only reported to listeners while the view
@@ -396,11 +396,11 @@ public abstract class BaseBankMapView : IDisposable
 				{
 					// nothin ...
 				}
-				else if ( ! m_vFoundATMCodes.Contains(aLocation.ID) )
+				else if ( ! m_vFoundATMIDs.Contains(aLocation.ID) )
 				{
 					aLocation.Distance = _GetDistance(aLocation);
 
-					m_vFoundATMCodes.Add(aLocation.ID);
+					m_vFoundATMIDs.Add(aLocation.ID);
 					m_vFoundATMLocations.Add(aLocation);
 
 					// Cash machines are always stored, but only reported to listeners while the
