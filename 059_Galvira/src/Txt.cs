@@ -59,7 +59,7 @@ namespace Galvira
 
 		/// <summary>
 		/// Retrieves the named string from the catalogs, with culture override.
-		/// If not found, returns the resource name as display sString.
+		/// If not found, returns the resource name as display string.
 		/// </summary>
 		/// <param name="sResName">Name of the string resource.</param>
 		/// <returns>String corresponding to the resource name.</returns>
@@ -70,7 +70,7 @@ namespace Galvira
 
 		/// <summary>
 		/// Retrieves the named string from the catalogs, with culture override.
-		/// If not found, returns the resource name as display sString.
+		/// If not found, returns the resource name as display string.
 		/// </summary>
 		/// <param name="sResName">Name of the string resource.</param>
 		/// <returns>String corresponding to the resource name.</returns>
@@ -87,7 +87,7 @@ namespace Galvira
 		
 		/// <summary>
 		/// Retrieves the named string from the catalogs, with culture override.
-		/// If not found, returns null as display sString.
+		/// If not found, returns null as display string.
 		/// </summary>
 		/// <param name="sResName">Name of the string resource.</param>
 		/// <returns>String corresponding to the resource name.</returns>
@@ -98,7 +98,7 @@ namespace Galvira
 		
 		/// <summary>
 		/// Retrieves the named string from the catalogs, with culture override.
-		/// If not found, returns null as display sString.
+		/// If not found, returns null as display string.
 		/// </summary>
 		/// <param name="sResName">Name of the string resource.</param>
 		/// <returns>String corresponding to the resource name.</returns>
