@@ -1447,7 +1447,7 @@ namespace Galvira.FinModel
             m_sCreditorId = Galvira.FinModel.Model.Trim(aStmtLine.CreditorId);
 
             string sUltimatePayeeName = null;
-            // sDebitCredit of official account vs MT940 item
+            // Debit/credit of official account vs MT940 item
             bool fIsDebit = aStmtLine.IsDebit;
 
             // For debits and card payments the ultimate parties are swapped relative to the
