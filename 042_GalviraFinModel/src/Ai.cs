@@ -509,10 +509,10 @@ namespace Galvira.FinModel
 
             // Check whether the beginning of the pattern is 'recent'.
             //
-            DateTime tLastYear = DateTime.Today.AddMonths(-nMonthPeriodMatch); // Beginning of period.						
+            DateTime tPeriodStart = DateTime.Today.AddMonths(-nMonthPeriodMatch); // Beginning of period.						
             // The newest entry must lie no earlier than one period plus a week before today, else
             // the order counts as finished. When the period is 0 the limit is just last week.
-            DateTime tMinDate = tLastYear.AddDays(-7); // It's sufficient to have a past transaction at the beginning of the period (subtract 1 week).
+            DateTime tMinDate = tPeriodStart.AddDays(-7); // It's sufficient to have a past transaction at the beginning of the period (subtract 1 week).
             
             if (vEntries[0].Date < tMinDate)
                 return 0;
