@@ -319,12 +319,12 @@ namespace Galvira.FinModel
             DateTime    tHistoryBase = DateTime.Today;
                         tHistoryBase = tHistoryBase.AddYears(-3);
 
-            DateTime    tIntervalStartDate = tHistoryBase.AddDays(1.0);
-            DateTime    tIntervalEndDate = tFromDate;
+            DateTime    tEarliestStartDate = tHistoryBase.AddDays(1.0);
+            DateTime    tSearchStartDate = tFromDate;
 
-            if (tIntervalEndDate < tIntervalStartDate)
+            if (tSearchStartDate < tEarliestStartDate)
             {
-                tIntervalEndDate = tIntervalStartDate;
+                tSearchStartDate = tEarliestStartDate;
             }
 
             DateTime    tToPlusOne;
@@ -344,7 +344,7 @@ namespace Galvira.FinModel
             List<AcctStmtEntry> vAllEntries = new List<AcctStmtEntry>();
 
             // Get all statement entries from PayPal
-            OnlineContactResult     eResult = _DownloadStmtEntries(tIntervalEndDate, tToPlusOne, aAcct.CurrencyCode, vAllEntries);
+            OnlineContactResult     eResult = _DownloadStmtEntries(tSearchStartDate, tToPlusOne, aAcct.CurrencyCode, vAllEntries);
 
             if (eResult != OnlineContactResult.SuccessContinue)
             {
