@@ -529,9 +529,9 @@ namespace Galvira.FinModel
 				aModelPayees.BeginUpdate();
 				aModelPayers.BeginUpdate();
 				int nNewItems = 0, nSkippedItems = 0;
-				foreach (var aPayee in vPayers)
+				foreach (var aPayer in vPayers)
 				{
-					if (aModelPayers.InternalImportPayer(aPayee))
+					if (aModelPayers.InternalImportPayer(aPayer))
 					{
 						nNewItems += 1;
 					}
