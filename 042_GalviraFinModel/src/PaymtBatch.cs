@@ -337,8 +337,8 @@ namespace Galvira.FinModel
 				{
 					if (x.IsBatchMaster)
 					{
-						// The master sorts before its slaves ascending. After the final negation
-						// below, it sorts after them descending.
+						// The master sorts before its slaves in both directions: descending sets 1,
+						// which the final negation below turns into -1.
 						nCompare = m_fDescending ? 1 : -1;
 					}
 					else if (y.IsBatchMaster)
