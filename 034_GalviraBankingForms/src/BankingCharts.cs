@@ -502,12 +502,12 @@ namespace Galvira.BankingForms
 		{
 			DateTime tEndDate = tStartDate.AddDays(nTotalDays);
 
-			Dictionary<DateTime, decimal> m_vDailyTotals = new Dictionary<DateTime, decimal>();
+			Dictionary<DateTime, decimal> vDailyTotals = new Dictionary<DateTime, decimal>();
 			void __AddToDailyTotal(DateTime tDate, decimal nValue)
 			{
-				m_vDailyTotals.TryGetValue(tDate, out decimal nCurrentDayValue);
+				vDailyTotals.TryGetValue(tDate, out decimal nCurrentDayValue);
 				nCurrentDayValue += nValue;
-				m_vDailyTotals[tDate] = nCurrentDayValue;
+				vDailyTotals[tDate] = nCurrentDayValue;
 			}
 			foreach (Acct aAcct in vAccts)
 			{
@@ -551,7 +551,7 @@ namespace Galvira.BankingForms
 			for (int i = 0; i < nTotalDays; i++)
 			{
 				// NOTE: Main cost of this function probably occurs here with this TryGetValue lookup.
-				if (m_vDailyTotals.TryGetValue(tStartDate, out decimal nDailyTotal))
+				if (vDailyTotals.TryGetValue(tStartDate, out decimal nDailyTotal))
 					nBalance += nDailyTotal;
 
 				avValues[i] = nBalance;
