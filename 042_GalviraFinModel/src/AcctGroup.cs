@@ -173,15 +173,15 @@ namespace Galvira.FinModel
 			get { return (m_nFlags & AcctGroupFlags.ShowFirstAcctIcon) != 0 && (m_nFlags & AcctGroupFlags.AnonymousGroup) == 0; }
 			set
 			{
-				// Here fChanged holds the current flag state; the setter only writes and marks
+				// Here fIsSet holds the current flag state; the setter only writes and marks
 				// dirty when the value actually differs.
-				bool fChanged = (m_nFlags & AcctGroupFlags.ShowFirstAcctIcon) != 0;
-				if (value && !fChanged)
+				bool fIsSet = (m_nFlags & AcctGroupFlags.ShowFirstAcctIcon) != 0;
+				if (value && !fIsSet)
 				{
 					m_nFlags |= AcctGroupFlags.ShowFirstAcctIcon;
 					SetDirty(false);
 				}
-				else if (!value && fChanged)
+				else if (!value && fIsSet)
 				{
 					m_nFlags &= ~AcctGroupFlags.ShowFirstAcctIcon;
 					SetDirty(false);
@@ -198,13 +198,13 @@ namespace Galvira.FinModel
 			get { return (m_nFlags & AcctGroupFlags.AnonymousGroup) != 0; }
 			set
 			{
-				bool fChanged = (m_nFlags & AcctGroupFlags.AnonymousGroup) != 0;
-				if (value && !fChanged)
+				bool fIsSet = (m_nFlags & AcctGroupFlags.AnonymousGroup) != 0;
+				if (value && !fIsSet)
 				{
 					m_nFlags |= AcctGroupFlags.AnonymousGroup;
 					SetDirty(false);
 				}
-				else if (!value && fChanged)
+				else if (!value && fIsSet)
 				{
 					m_nFlags &= ~AcctGroupFlags.AnonymousGroup;
 					SetDirty(false);
@@ -222,13 +222,13 @@ namespace Galvira.FinModel
 			get { return (m_nFlags & AcctGroupFlags.ExcludeFromTotals) != 0; }
 			set
 			{
-				bool fChanged = (m_nFlags & AcctGroupFlags.ExcludeFromTotals) != 0;
-				if (value && !fChanged)
+				bool fIsSet = (m_nFlags & AcctGroupFlags.ExcludeFromTotals) != 0;
+				if (value && !fIsSet)
 				{
 					m_nFlags |= AcctGroupFlags.ExcludeFromTotals;
 					SetDirty(false);
 				}
-				else if (!value && fChanged)
+				else if (!value && fIsSet)
 				{
 					m_nFlags &= ~AcctGroupFlags.ExcludeFromTotals;
 					SetDirty(false);
