@@ -2572,7 +2572,7 @@ namespace Galvira.FinModel
 		/// </summary>
 		/// <param name="aStream">The stream to load the data from.</param>
 		/// <returns>
-		/// 	<c>true</c> if the contact was successfully saved to the stream;
+		/// 	<c>true</c> if the contact was successfully loaded from the stream;
 		/// 	<c>false</c> otherwise.	
 		/// </returns>
 		public bool LoadFromStream(Stream aStream)
