@@ -797,8 +797,6 @@ namespace Galvira.Swat
 		// The file is presumed to be open already with the current password from SubFileSystem.
 		// Change the password inside the file from the old password to the new password.
 		// Even if the operation fails, the file might wind up in a transient state.
-		// Set to no iterations to make the transition faster. We don't use PBKDF that much, so
-		// the security tradeoff is acceptable.
 
 		public bool ChangePasswordAndClose (string sNewPassword)
 		{
