@@ -79,7 +79,7 @@ namespace Galvira.Scraper
             jsData["originalUrl"] = "/startpage/startpage";
             var jsRequest = new Json.JsonObject();
             jsRequest["data"] = jsData;
-            TraceOptions = HttpClientTraceOptions.RequestBody;
+            TraceOptions = HttpClientTraceOptions.NoBody;
             // The throwing overload is used, so an error object or a missing "result.data" ends
             // the login with a ScraperException rather than a result.
             var jsResult = (JsonObject)_PostJson(LPURL + "v1/login-first-factor", jsRequest);
