@@ -276,7 +276,7 @@ namespace Galvira.Scraper
             aStmt.Account = aAcct;
             aStmt.Balances.Add(oBalance);
             // Up to 1000 transactions are requested, with no end date.
-            var jsTransactions = _DownloadTransactions(scAcct, tFromDate, DateTime.MinValue, 1000)["transactions"] as JsonArray;
+            var jsTransactions = _DownloadTransactions(scAcct, tDateFrom, DateTime.MinValue, 1000)["transactions"] as JsonArray;
             // The loop walks the array from its end, so the transactions are added in the reverse
             // of the order in which they arrive. A missing "transactions" array gives zero
             // iterations.
