@@ -153,6 +153,8 @@ namespace Galvira.Scraper
 
             m_vScraperAccounts = vScraperAccts;
 
+            var vSepaAccts = new List<SepaAccount>();
+
             // Card details are registered only when at least one of name or masked number is
             // known.
             foreach(var a in m_vScraperAccounts)
@@ -161,7 +163,20 @@ namespace Galvira.Scraper
                 {
                     AddCardDetails(a.CardAccountId, a.CardHolderName, a.MaskedCardNumber);
                 }
+
+                // Each card is handed out with its nulled number as OtherId, the form
+                // _GetScraperAcct matches back to the card.
+                var aSepaAcct = new SepaAccount();
+
+                aSepaAcct.AccountType = SepaAccountType.SUPA_CreditCard;
+                aSepaAcct.OtherId     = a.NulledCardNumber;
+                aSepaAcct.Currency    = a.Balance.Amount.Currency;
+                aSepaAcct.Owner.Name  = a.CardHolderName;
+
+                vSepaAccts.Add(aSepaAcct);
             }
+
+            vAccts = vSepaAccts.ToArray();
 
             return ScraperResult.Success;
         }
