@@ -203,9 +203,9 @@ namespace Galvira.FinTS.Forms
 				m_aIniLetterSubLabel.Visible = false;
 
 				m_aInfoLabel.Text = null;
-				// [Next] stays enabled with New (never valid) keys as long as both exist; OnPanelNext
-				// then raises them to Active.
-				wiz.NextEnabled = (m_aCipKey != null && m_aAuthKey != null);
+				// [Next] stays disabled until the keys have been submitted; OnPanelNext would
+				// otherwise raise keys the bank never received to Active.
+				wiz.NextEnabled = false;
 			}
 			else if(m_aCipKey.KeyState == FinSecureKeyState.Passive
 				|| m_aAuthKey.KeyState == FinSecureKeyState.Passive)

@@ -125,6 +125,46 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void UserKeysPageOffersNextOnlyAfterTheKeysWereSubmitted()
+		{
+			string sFolder = NewFolder();
+			try
+			{
+				// a new key file: both user keys generated, never sent to the bank (New)
+				FinSecurityMediaRDH2 aMedia = new FinSecurityMediaRDH2(new FinSecurityProfile("RDH", 10));
+				aMedia.Create(Path.Combine(sFolder, "keys.rdh"), null, "geheim123");
+				FinContact aContact = aMedia.ObtainContact(0);
+				FinSecureKey aCipKey = aMedia.GenerateKey(aContact, FinSecureKeyType.UserCipheringKey, 128, 10, 1);
+				FinSecureKey aSigKey = aMedia.GenerateKey(aContact, FinSecureKeyType.UserSignatureKey, 128, 10, 1);
+
+				FinAdmin aAdmin = new FinAdmin(new FinContactFolder(sFolder, null), null);
+				using (FinWizardNewContactForm aWizard = new FinWizardNewContactForm(aAdmin))
+				{
+					aWizard.Show();
+					Application.DoEvents();
+
+					aWizard.SecMediaType = FinSecurityMediaType.KeyFile;
+					aWizard.SecMedia = aMedia;
+					aWizard.Contact = aContact;
+					aWizard.NavigateTo((int)FinWizardState.InitUserKeys, false);
+					Assert.IsType<FinWizardInitUserKeys>(aWizard.Controls.OfType<FinWizardPanel>().Single(p => p.Visible));
+
+					// only the submit link leads on; the keys stay New
+					Assert.False(aWizard.NextEnabled);
+					Assert.Equal(FinSecureKeyState.New, aCipKey.KeyState);
+					Assert.Equal(FinSecureKeyState.New, aSigKey.KeyState);
+
+					aWizard.Close();
+				}
+				aMedia.Release();
+			}
+			finally
+			{
+				Directory.Delete(sFolder, true);
+			}
+		}
+
+		[Fact]
 		public void PinTanAddressIsHttpsOrThisMachine()
 		{
 			// PIN and TANs travel in the requests: a plain http bank address is no PIN/TAN address
