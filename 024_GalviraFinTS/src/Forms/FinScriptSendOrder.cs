@@ -80,7 +80,7 @@ namespace Galvira.FinTS.Forms
 
 				// Polls while the bank asks the client to wait. A cancelled docket leaves the loop
 				// with the result still NeedContinue, so neither the VoP nor the
-				// instant-payment branch runs for it.
+				// instant-payment branch runs for it, and no further order is sent.
 				while( tResult.Code == FinDialogResultCode.NeedContinue )
 				{
 					if( DocketState == FinDocketState.Cancelled )
@@ -107,6 +107,8 @@ namespace Galvira.FinTS.Forms
 					System.Threading.Thread.Sleep( tResult.ContinueWaitSeconds * 1000 ); // use the delay suggested by the bank
 					tResult = aBanking.SendContinue();
 				}
+				if( tResult.Code == FinDialogResultCode.NeedContinue )
+					break;
 				if( tResult.Code == FinDialogResultCode.NeedConfirmationOfPayee )
 				{
 					// If the user declines, the order is skipped and the next one is tried.
