@@ -238,6 +238,7 @@ namespace Galvira.EBICS
                 throw new ArgumentNullException(nameof(sPassword));
             }
 
+            byte[] vbMasterKeyHIA = m_vbMasterKeyHIA, vbMasterKeyINI = m_vbMasterKeyINI;   // kept on a wrong password
             m_vbMasterKeyHIA = _ObtainMasterKey("HIA", sPassword);
             m_vbMasterKeyINI = null;
             if (m_vbMasterKeyHIA == null)
@@ -254,6 +255,8 @@ namespace Galvira.EBICS
                 m_nLastError = EbicsSecurityMediumErrorCode.Success;
                 return true;
             }
+            m_vbMasterKeyHIA = vbMasterKeyHIA;
+            m_vbMasterKeyINI = vbMasterKeyINI;
             m_nLastError = EbicsSecurityMediumErrorCode.WrongPIN;
             return false;
         }

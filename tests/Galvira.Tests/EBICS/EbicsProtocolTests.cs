@@ -81,6 +81,21 @@ namespace Galvira.Tests
 			Assert.Equal("%PDF", Encoding.ASCII.GetString(vbPdf, 0, 4));
 		}
 
+		// A medium kept in the contact's parameters (EbicsSecurityMediumContact), open: a wrong old password
+		// refuses the password change and leaves the medium open, its signature password still changeable.
+		[Fact]
+		public void ContactMedium_WrongOldPassword_LeavesTheOpenMediumUsable()
+		{
+			EbicsContact aContact = new EbicsContact();
+			EbicsSecurityMediumContact aMedium = new EbicsSecurityMediumContact(aContact);
+			Assert.True(aMedium.Create(null, "old-pin"));
+
+			Assert.False(aMedium.ChangePIN("wrong", "new-pin"));
+			Assert.Equal(EbicsSecurityMediumErrorCode.WrongPIN, aMedium.LastError);
+			Assert.Equal(EbicsSecurityMediumState.Authenticated, aMedium.State);
+			Assert.True(aMedium.ChangeSignaturePassword(string.Empty, "sig-pin"));
+		}
+
 		//---------------------------------------------------------------------------------------
 		// HPB: the bank's keys fetched and checked against the hash the bank publishes.
 
