@@ -97,9 +97,9 @@ namespace Galvira.EBICS
       bOK = aSecurityMedium.Authenticate(sPassword);
       if (!bOK)
       {
-        // The medium is released before the error box reads its last error.
-        aSecurityMedium.Release();
+        // The error box reads the medium's last error before the medium is released.
         EbicsMessageBox.ShowSecurityError(aOwnerWindow, aContact, aSecurityMedium);
+        aSecurityMedium.Release();
         return null;
       }
 
