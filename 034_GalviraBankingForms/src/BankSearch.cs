@@ -110,9 +110,9 @@ namespace Galvira.BankingForms
       case "AT":
         vsDefaults = AUSTRIADEFAULT; break;
       default:
-        // Countries without their own list fall back to the German defaults, looked up under the
-        // current country code.
-        vsDefaults = GERMANDEFAULT; break;
+        // Countries without their own list get no defaults beyond the OEM banks (the German codes
+        // would find other banks or none under another country code).
+        vsDefaults = null; break;
         }
 
       if (vsDefaults != null)

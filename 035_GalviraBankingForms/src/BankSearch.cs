@@ -122,14 +122,14 @@ public class BankSearch
 		
 		// Next add the default banks:
 		string[] vDefaultBankCodes = null;
-		// Countries without a list of their own get the German list, whose codes then mostly find
-		// nothing.
+		// Countries without a list of their own get no defaults beyond the OEM banks (the German
+		// codes would find other banks or none under another country code).
 		switch(sCountryCode)
 		{
 		case "DE" : vDefaultBankCodes = GERMANDEFAULT; break;
 		case "CH" : vDefaultBankCodes = SWISSDEFAULT; break;
 		case "AT" : vDefaultBankCodes = AUSTRIADEFAULT; break;
-		default : vDefaultBankCodes = GERMANDEFAULT; break;
+		default : vDefaultBankCodes = null; break;
 		}
 
 		if (vDefaultBankCodes != null)

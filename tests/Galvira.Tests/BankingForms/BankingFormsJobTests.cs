@@ -164,6 +164,34 @@ namespace Galvira.Tests
 			Assert.True(aIban.Validate());
 		}
 
+		[Fact]
+		public void DefaultBanksOfACountryWithoutItsOwnListAreOnlyTheOemBanks()
+		{
+			// a bank list with Polish banks, one of them under a code that is also in the German default list
+			string sFile = System.IO.Path.Combine(m_sFolder, Galvira.FinBanks.BankInfoService.FILENAME);
+			using (var aSubFile = new SubFile())
+			{
+				Assert.Equal(SubFileResult.Success, aSubFile.Create(sFile, 0, Galvira.FinBanks.BankInfoService.FILENAME, Guid.NewGuid(), SubFileSecurityFlags.None, SubFileCipher.AES256));
+				using (var aWriter = new System.IO.StreamWriter(aSubFile.RootDir.OpenWrite("PL", true)))
+					aWriter.Write("BankCode;BIC;BankName\r\n10010010;PLBKPLPW;Bank Polski\r\n");
+			}
+
+			// the OEM's default country is Poland, which has no default list of its own: no bank is offered
+			var aDefaultCountry = typeof(Galvira.World.WorldInfo).GetField("g_aDefaultCountry", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+			object aOldCountry = aDefaultCountry.GetValue(null);
+			aDefaultCountry.SetValue(null, Galvira.World.WorldInfo.FindCountry("PL"));
+			try
+			{
+				var aSearch = new BankSearch(new Galvira.FinBanks.BankInfoService(sFile), BankSearchMode.EBICS, null);
+				aSearch.Search(string.Empty, true);
+				Assert.Equal(0, aSearch.Count);
+			}
+			finally
+			{
+				aDefaultCountry.SetValue(null, aOldCountry);
+			}
+		}
+
 		private sealed class EmptyPanel : Galvira.Forms.FormPanelImpl
 		{
 			protected override void OnFormCreate() { }
