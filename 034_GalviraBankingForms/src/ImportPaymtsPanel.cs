@@ -103,6 +103,8 @@ namespace Galvira.BankingForms
             SepaMessageType            nMessageType = 0;  // invalid
             string sServiceLevelCode = null;
             m_fHaveAnyAcct = false;
+            m_aStaticText.Visible = false;
+            m_aCreateAcctsCheckBox.Visible = false;
 
             // All documents must share one message type and one service level code. The first
             // mismatch switches the whole panel to the error view and leaves the batch list
@@ -135,8 +137,6 @@ namespace Galvira.BankingForms
                 case SepaMessageType.CreditTransferPaymentInitiation:
                 {
                     m_aHeader.Label = Txt.Get("ImportPaymtsPanel_CreditTransferPaymentInitiation");
-                    m_aStaticText.Visible = false;
-                    m_aCreateAcctsCheckBox.Visible = false;
                     m_aBatchListBox.Visible = true;
                     SepaCreditTransferPaymentInitiation aPain =
                                                 (SepaCreditTransferPaymentInitiation)aDocument.Message;
@@ -146,8 +146,6 @@ namespace Galvira.BankingForms
                 case SepaMessageType.DirectDebitPaymentInitiation:
                 {
                     m_aHeader.Label = Txt.Get("ImportPaymtsPanel_DirectDebitPaymentInitiation");
-                    m_aStaticText.Visible = false;
-                    m_aCreateAcctsCheckBox.Visible = false;
                     m_aBatchListBox.Visible = true;
                     SepaDirectDebitPaymentInitiation aPain =
                                                 (SepaDirectDebitPaymentInitiation)aDocument.Message;
