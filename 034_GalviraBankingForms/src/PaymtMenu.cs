@@ -335,7 +335,7 @@ namespace Galvira.BankingForms
 			// Send batch?
 			//
 			if (BatchOrders.CanCreateBatchOrder(m_vSelectedPaymts) != OutboxOrderType.None)
-				_AddMenuItem(PaymtMenuItemType.SENDBATCH, OutboxOrderTypeConverter.GetOrderTypeText(aFirstPaymt.Debit ? OutboxOrderType.SepaMultDirDeb : OutboxOrderType.SepaMultRemitt));
+				_AddMenuItem(PaymtMenuItemType.SENDBATCH, OutboxOrderTypeConverter.GetOrderTypeText(aFirstPaymt.Debit ? OutboxOrderType.SepaMultRemitt : OutboxOrderType.SepaMultDirDeb));
 
 			// The divider is only requested here; it appears only if bulk submit is added after
 			// it, so no trailing divider is left behind.

@@ -128,6 +128,42 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void BatchMenuOfSelectedTransfersOffersATransferBatch()
+		{
+			m_aConsole.Close();
+			var aSubFile = new SubFile();
+			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
+			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
+			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			try
+			{
+				ModelSession.Create(aModel);
+				var aAcct = new Acct(aModel, AcctTypes.Bank) { IBAN = "DE89370400440532013000", CountryCode = "DE", BankCode = "37040044", AcctNo = "532013000", CurrencyCode = "EUR", AcctHolderName = "Max Muster" };
+				aModel.Accts.Add(aAcct);
+
+				// two local SEPA transfers from that account, selected together
+				var vSelected = new ModelObjectList();
+				foreach (string sPurpose in new[] { "Miete", "Strom" })
+				{
+					var aGrab = new PaymtGrab(PaymtGrabSource.Text) { Name = "Vermieter GmbH", IBAN = "DE02120300000000202051", Amount = 100m, PaymtPurpose = new Galvira.Swift.SwiftTextLines(sPurpose) };
+					var aPaymt = new AcctPaymt(aModel, aGrab, PaymtSchemeType.SepaCreditTransfer) { Acct = aAcct, CurrencyCode = "EUR" };
+					aAcct.Paymts.Add(aPaymt);
+					vSelected.Add(aPaymt);
+				}
+
+				// the menu offers to send them as a batch of transfers, not of direct debits
+				PaymtMenu aMenu = PaymtMenu.CreateBatchPaymtsMenu(new Payments(new BankingTestHost()), null, vSelected);
+				PaymtMenuItem aSendBatch = System.Linq.Enumerable.Single(aMenu.Items, i => i.ItemType == PaymtMenuItemType.SENDBATCH);
+				Assert.Equal(OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.SepaMultRemitt), aSendBatch.Name);
+			}
+			finally
+			{
+				aModel.KillEvents();
+				aModel.WalletFile.Dispose();
+			}
+		}
+
+		[Fact]
 		public void NewAssetAndPortfolioItemAreOffOnAnotherView()
 		{
 			// the shared new-item commands are refreshed while some other view is the context
