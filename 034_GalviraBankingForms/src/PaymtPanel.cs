@@ -89,8 +89,8 @@ namespace Galvira.BankingForms
 
       AddPaymtExtraFields();
 
-      // Cancelling is offered only on Create orders and when the ModelOEM flags allow orders;
-      // visibility is then set per payment during fill-in.
+      // Cancelling is offered only on registered orders (no order type) and when the ModelOEM flags
+      // allow orders; visibility is then set per payment during fill-in.
       if (OrderType == OutboxOrderType.None && !ModelOEM.NoOrders && !ModelOEM.PayCheck)
       {
         m_aCancelToolbarComponent = AddToolbarComponent(FormButtonKind.Cancel);
@@ -270,7 +270,7 @@ namespace Galvira.BankingForms
       AcctPaymt aPaymt = (AcctPaymt)FormObject;
 
       // m_aCreatorPayments is set only by the registered-order constructor; the button is likewise
-      // limited to OrderType Create.
+      // limited to its panels (OrderType None).
       m_aCreatorPayments.CancelPostdatedOrder(aPaymt);
     }
 
