@@ -913,13 +913,13 @@ namespace Galvira.FinTS
     private void _UpdateKeyLog(FinSecureKey aKey)
     {
       byte[] vbKeyLog = new byte[8];
-      bool fIsSignKey = (aKey.KeyType == FinSecureKeyType.BankCipheringKey) 
+      bool fIsSignKey = (aKey.KeyType == FinSecureKeyType.BankAuthenticationKey) 
         || (aKey.KeyType == FinSecureKeyType.UserSignatureKey) 
         || (aKey.KeyType == FinSecureKeyType.UserAuthenticationKey);
 
       byte nStatus = _GetKeyStatus(aKey.KeyState);
       vbKeyLog[0] = nStatus;
-      // BankCipheringKey counts as 'S' here together with the signing keys.
+      // BankAuthenticationKey counts as 'S' here together with the user's signing keys.
       vbKeyLog[1] = (byte)(fIsSignKey ? 'S' : 'V');
       InsertInteger(vbKeyLog, 2, 3, aKey.KeyNumber);    // Numeric NC
       InsertInteger(vbKeyLog, 5, 3, aKey.KeyVersion);		// Numeric NC
