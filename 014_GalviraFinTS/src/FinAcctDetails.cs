@@ -57,9 +57,9 @@ namespace Galvira.FinTS
 				// overdraft interest
 
 				nMaxGD = aHIKIF.MaxGD(nDEG);
-				// Each overdraft entry takes 6 data elements: rate type, amount, currency, rate
-				// and two more summed when the rate is 0.
-				for (nGD = 1; nGD <= nMaxGD; nGD += 6)
+				// Each overdraft entry takes 4 data elements: rate type, amount, currency, rate;
+				// from version 6 on two more, summed when the rate is 0.
+				for (nGD = 1; nGD <= nMaxGD; nGD += (aHIKIF.Version > 5) ? 6 : 4)
 				{
 					FinAcctDetailsInterestRate aRate = new FinAcctDetailsInterestRate(
 						FinAcctDetailsInterestType.OverdraftInterest, aHIKIF, nDEG, nGD);

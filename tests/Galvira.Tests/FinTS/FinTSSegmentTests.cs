@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using Galvira.FinTS;
@@ -67,6 +68,21 @@ namespace Galvira.Tests
 			Assert.Null(aInfo.AcctNo);
 			Assert.Equal("DE47120300000001234567", aInfo.IBAN);
 			Assert.Equal((int)FinAcctType.Giro, aInfo.AcctType);
+		}
+
+		[Fact]
+		public void AcctDetailsReadEveryOverdraftRateOfVersion5()
+		{
+			// Version 5 overdraft entries are 4 elements each (rate type, amount, currency, rate).
+			FinSegment aHIKIF = new FinSegment();
+			byte[] vb = Encoding.ASCII.GetBytes("HIKIF:5:5:3+DE47120300000001234567+1+Erika Mustermann++Girokonto+EUR+20200101"
+				+ "+1:5000,:EUR:9,5:1:10000,:EUR:12,+1,5+1:0,:EUR:4,'");
+			aHIKIF.ParseBytes(vb, 0, vb.Length);
+			FinAcctDetailsInterestRate[] vRates = new FinAcctDetails(aHIKIF).InterestRates;
+			Assert.Equal(new[] { FinAcctDetailsInterestType.OverdraftInterest, FinAcctDetailsInterestType.OverdraftInterest,
+				FinAcctDetailsInterestType.CreditInterest, FinAcctDetailsInterestType.LoanInterest }, vRates.Select(r => r.InterestType).ToArray());
+			Assert.Equal(new[] { 5000m, 10000m }, vRates.Take(2).Select(r => r.InterestBearingAmount).ToArray());
+			Assert.Equal(new[] { 9.5m, 12m, 1.5m, 4m }, vRates.Select(r => r.InterestRate).ToArray());
 		}
 
 		[Fact]
