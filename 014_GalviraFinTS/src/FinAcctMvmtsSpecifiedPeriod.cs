@@ -74,7 +74,7 @@ namespace Galvira.FinTS
 				return new SwiftStatementReader(
 					new SwiftReader(new System.IO.MemoryStream(m_aBookedTransBuffer.Bytes,
 					m_aBookedTransBuffer.Offset, m_aBookedTransBuffer.Length, false), SwiftOptions.MaxTolerance),
-					0);
+					940);
 			}
 		}
 

@@ -127,6 +127,12 @@ namespace Galvira.Tests
 			Assert.Equal("1234567", vStmts[0].AccountNumber);
 			Assert.Equal(new[] { -42.50m, 2500m }, vStmts[0].StatementLines.Select(l => l.IsDebit ? -l.Amount.Value : l.Amount.Value).ToArray());
 			Assert.Equal(3457.50m, vStmts[0].ClosingBalance.DecValue);
+
+			// The same statement read through the booked reader is an MT940 statement.
+			SwiftStatement aRead = new SwiftStatement();
+			Assert.True(aRead.ReadMessage(aOrder.BookedTrans));
+			Assert.Equal(940, aRead.MT);
+			Assert.Equal(3457.50m, aRead.ClosingBalance.DecValue);
 		}
 
 		[Fact]
