@@ -39,6 +39,13 @@ namespace Galvira.EBICS
         // maximum password length in bytes
         private const int PASSWORDMAXLENGTH = 256;
 
+        // length of the random salt in front of the password-verifying hash; a hash no longer than
+        // that (20 bytes, RIPEMD-160) is of the older form, made with the fixed salt
+        private const int SALTLENGTH = 32;
+
+        // iterations of PBKDF2 (HMAC-SHA-256) that derive the encryption key from password and salt
+        private const int ITERATIONS = 100000;
+
         // parameter name for the password-verifying hash value
         private const string PASSWORDVERIFYHASHNAME = "_EbicsSecurityMediumVoid_PasswordVerifyHash";
 
@@ -177,7 +184,7 @@ namespace Galvira.EBICS
                 foreach (EbicsSecurityCode nCode in _GetSupportedSecurityCodes())
                     _GetPrivKey(nCode);
 
-                m_aContact.Parameters[PASSWORDVERIFYHASHNAME] = _ComputePasswordVerifyHash(sNewPassword);
+                m_aContact.Parameters[PASSWORDVERIFYHASHNAME] = _ComputePasswordVerifyHash(sNewPassword, null);
                 m_vbPassKey = _DerivePassKey(sNewPassword);
 
                 // and re-save all keys
@@ -207,7 +214,7 @@ namespace Galvira.EBICS
             if (m_nState != EbicsSecurityMediumState.Null)
                 throw new InvalidOperationException();
 
-            m_aContact.Parameters[PASSWORDVERIFYHASHNAME] = _ComputePasswordVerifyHash(sPassword);
+            m_aContact.Parameters[PASSWORDVERIFYHASHNAME] = _ComputePasswordVerifyHash(sPassword, null);
             m_vbPassKey = _DerivePassKey(sPassword);
 
             m_vPrivKeys.Clear();
@@ -277,7 +284,7 @@ namespace Galvira.EBICS
                 m_nLastError = EbicsSecurityMediumErrorCode.BadSecurityMedia;
                 return false;
             }
-            string sPasswordHash = _ComputePasswordVerifyHash(sPassword);
+            string sPasswordHash = _ComputePasswordVerifyHash(sPassword, sPasswordVerifyHash);
             if (sPasswordVerifyHash != sPasswordHash)
             {
                 m_nLastError = EbicsSecurityMediumErrorCode.WrongPIN;
@@ -417,10 +424,22 @@ namespace Galvira.EBICS
             m_aContact.Parameters[sParameterName] = null;
         }
 
-        // compute password verifying hash for storing in the contact
-        private static string _ComputePasswordVerifyHash(string sPassword)
+        // compute password verifying hash for storing in the contact: a salt (that of sStoredHash, or a
+        // new one) followed by the SHA-256 of the key derived with it; a stored hash of the older form
+        // is computed in that form
+        private static string _ComputePasswordVerifyHash(string sPassword, string sStoredHash)
         {
-            // placeholder for the 32-byte salt
+            byte[] vbSalt = _GetSalt(sStoredHash);
+            if (vbSalt != null)
+            {
+                byte[] vbKeyHash = new CrySHA256().Hash(_DeriveSaltedKey(sPassword, vbSalt));
+                byte[] vbSaltedHash = new byte[SALTLENGTH + vbKeyHash.Length];
+                Buffer.BlockCopy(vbSalt, 0, vbSaltedHash, 0, SALTLENGTH);
+                Buffer.BlockCopy(vbKeyHash, 0, vbSaltedHash, SALTLENGTH, vbKeyHash.Length);
+                return Convert.ToBase64String(vbSaltedHash, 0, vbSaltedHash.Length);
+            }
+
+            // older form: placeholder for the 32-byte salt
             byte[] vbConstSalt = new byte[32];
 
             byte[] vbHash = _ComputeHash(sPassword, vbConstSalt);
@@ -430,7 +449,11 @@ namespace Galvira.EBICS
         // derive 32-byte AES encryption key to encrypt decrypt EBICS private keys
         private byte[] _DerivePassKey(string sPassword)
         {
-            // placeholder for the 32-byte salt
+            byte[] vbStoredSalt = _GetSalt((string)m_aContact.Parameters[PASSWORDVERIFYHASHNAME]);
+            if (vbStoredSalt != null)
+                return _DeriveSaltedKey(sPassword, vbStoredSalt);
+
+            // older form: placeholder for the 32-byte salt
             byte[] vbSalt = new byte[32];
 
             byte[] vbHash = _ComputeHash(sPassword, vbSalt);
@@ -444,6 +467,28 @@ namespace Galvira.EBICS
             }
 
             return vbKey;
+        }
+
+        // the salt in front of a stored password-verifying hash, a new random one where there is no
+        // hash (null), or null for a hash of the older form
+        private static byte[] _GetSalt(string sStoredHash)
+        {
+            if (sStoredHash == null)
+                return CryRandom.GetRandomBytes(SALTLENGTH);
+            byte[] vbStoredHash = Convert.FromBase64String(sStoredHash);
+            if (vbStoredHash.Length <= SALTLENGTH)
+                return null;
+            byte[] vbSalt = new byte[SALTLENGTH];
+            Buffer.BlockCopy(vbStoredHash, 0, vbSalt, 0, SALTLENGTH);
+            return vbSalt;
+        }
+
+        // derive the 32-byte AES key from password and salt (PBKDF2 with HMAC-SHA-256)
+        private static byte[] _DeriveSaltedKey(string sPassword, byte[] vbSalt)
+        {
+            CryPasswordPKCS aPDF = new CryPasswordPKCS();
+            aPDF.PasswordEncoding = System.Text.Encoding.Unicode;
+            return aPDF.DeriveKey(sPassword, vbSalt, ITERATIONS, CryDigestAlgorithm.SHA256, 32);
         }
 
         private static byte[] _ComputeHash(string sPassword, byte[] vbSalt)

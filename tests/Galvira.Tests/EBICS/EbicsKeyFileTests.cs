@@ -47,5 +47,32 @@ namespace Galvira.Tests
 				aMedium.Release();
 			}
 		}
+
+		// The contact's own medium keeps a salted hash of its password: two contacts made with the same password
+		// store different ones, and each opens with it. A contact made before, with the RIPEMD-160 of 32 zero
+		// bytes and the UTF-16 password, opens as before.
+		[Fact]
+		public void VoidMedium_SaltsItsPasswordHash_AndStillOpensAnOlderOne()
+		{
+			const string HASH = "_EbicsSecurityMediumVoid_PasswordVerifyHash";
+			EbicsContact aFirst = new EbicsContact();
+			EbicsContact aSecond = new EbicsContact();
+			Assert.True(new EbicsSecurityMediumVoid(aFirst).Create(null, "same-pin"));
+			Assert.True(new EbicsSecurityMediumVoid(aSecond).Create(null, "same-pin"));
+			Assert.NotEqual(aFirst.Parameters[HASH], aSecond.Parameters[HASH]);
+
+			EbicsContact aOlder = new EbicsContact();
+			Galvira.Crypto.CryDigest aRipeMD = new Galvira.Crypto.CryRipeMD160();
+			aRipeMD.HashCore(new byte[32]);
+			aRipeMD.HashCore(System.Text.Encoding.Unicode.GetBytes("same-pin"));
+			aOlder.Parameters[HASH] = Convert.ToBase64String(aRipeMD.HashFinal());
+			foreach (EbicsContact aContact in new[] { aSecond, aOlder })
+			{
+				EbicsSecurityMediumVoid aMedium = new EbicsSecurityMediumVoid(aContact);
+				Assert.True(aMedium.Select(null));
+				Assert.False(aMedium.Authenticate("other-pin"));
+				Assert.True(aMedium.Authenticate("same-pin"));
+			}
+		}
 	}
 }
