@@ -14,6 +14,13 @@ namespace Galvira.EBICS {
 		private byte[] m_vbPasswordHash;
 		private byte[] m_vbKeyData;
 
+		// length of the random salt in front of the password hash; a hash no longer than that (32 bytes,
+		// the bare SHA-256 of the password) is of the older form, whose key data is encrypted with the password
+		private const int SALTLENGTH = 32;
+
+		// iterations of PBKDF2 (HMAC-SHA-256) that derive the key from password and salt
+		private const int ITERATIONS = 100000;
+
 		/// <summary>
 		/// Default constructor primarily for serialization.
 		/// </summary>
@@ -80,8 +87,8 @@ namespace Galvira.EBICS {
 			}
 
 			m_sUserName      = aUserCredentials.UserName;
-			m_vbPasswordHash = _HashPassword( aUserCredentials.Password );
-			m_vbKeyData      = _EncryptFolderKey( vbFolderKey, aUserCredentials.Password );
+			m_vbPasswordHash = _HashPassword( aUserCredentials.Password, null );
+			m_vbKeyData      = _EncryptFolderKey( vbFolderKey, aUserCredentials.Password, _GetSalt( m_vbPasswordHash ) );
 		}
 
 		/// <summary>
@@ -108,7 +115,7 @@ namespace Galvira.EBICS {
 				throw new ArgumentNullException( "sPassword" );
 			}
 
-			return Galvira.Crypto.CryUtil.CompareBytes( EbicsFileSpoolerAccessControlEntry._HashPassword( sPassword ), m_vbPasswordHash );
+			return Galvira.Crypto.CryUtil.CompareBytes( EbicsFileSpoolerAccessControlEntry._HashPassword( sPassword, m_vbPasswordHash ), m_vbPasswordHash );
 		}
 
 		/// <summary>
@@ -144,7 +151,7 @@ namespace Galvira.EBICS {
 				return null;
 			}
 
-			return _DecryptFolderKey( m_vbKeyData, aUserCredentials.Password );
+			return _DecryptFolderKey( m_vbKeyData, aUserCredentials.Password, _GetSalt( m_vbPasswordHash ) );
 		}
 
 		/// <summary>
@@ -202,17 +209,53 @@ namespace Galvira.EBICS {
 		// Utility methods
 
 		/// <summary>
-		/// Hashes a password to return a byte array that can be authenticated.
+		/// Hashes a password to return a byte array that can be authenticated: a salt followed by the
+		/// SHA-256 of the key derived with it, or for a stored hash of the older form the SHA-256 of the password.
 		/// </summary>
 		/// <param name="sPassword">The password string.</param>
+		/// <param name="vbStoredHash">The stored hash whose salt and form are taken, or <c>null</c> for a new salt.</param>
 		/// <returns>The hashed bytes.</returns>
-		private static byte[] _HashPassword( string sPassword ) {
+		private static byte[] _HashPassword( string sPassword, byte[] vbStoredHash ) {
 
 			CryDigest digest = new CrySHA256();
 
 			digest.Initialize();
+			byte[] vbSalt = _GetSalt( vbStoredHash );
+			if ( vbSalt != null ) {
+				byte[] vbHash = new byte[SALTLENGTH + digest.DigestSize];
+				Buffer.BlockCopy( vbSalt, 0, vbHash, 0, SALTLENGTH );
+				Buffer.BlockCopy( digest.Hash( _DeriveKey( sPassword, vbSalt ) ), 0, vbHash, SALTLENGTH, digest.DigestSize );
+				return vbHash;
+			}
 			digest.HashCore( System.Text.Encoding.UTF8.GetBytes( sPassword ) );
 			return digest.HashFinal();
+		}
+
+		/// <summary>
+		/// Returns the salt in front of a stored password hash, a new random salt for none (<c>null</c>),
+		/// or <c>null</c> for a hash of the older form.
+		/// </summary>
+		private static byte[] _GetSalt( byte[] vbStoredHash ) {
+
+			if ( vbStoredHash == null ) {
+				return CryRandom.GetRandomBytes( SALTLENGTH );
+			}
+			if ( vbStoredHash.Length <= SALTLENGTH ) {
+				return null;
+			}
+			byte[] vbSalt = new byte[SALTLENGTH];
+			Buffer.BlockCopy( vbStoredHash, 0, vbSalt, 0, SALTLENGTH );
+			return vbSalt;
+		}
+
+		/// <summary>
+		/// Derives the 32-byte key from a password and salt (PBKDF2 with HMAC-SHA-256).
+		/// </summary>
+		private static byte[] _DeriveKey( string sPassword, byte[] vbSalt ) {
+
+			CryPasswordPKCS pdf = new CryPasswordPKCS();
+			pdf.PasswordEncoding = System.Text.Encoding.UTF8;
+			return pdf.DeriveKey( sPassword, vbSalt, ITERATIONS, CryDigestAlgorithm.SHA256, 32 );
 		}
 
 		/// <summary>
@@ -220,12 +263,13 @@ namespace Galvira.EBICS {
 		/// </summary>
 		/// <param name="vbFolderKey">The spooler folder key.</param>
 		/// <param name="sPassword">The encryption password.</param>
+		/// <param name="vbSalt">The salt of the password hash.</param>
 		/// <returns>The encrypted key.</returns>
-		private static byte[] _EncryptFolderKey( byte[] vbFolderKey, string sPassword ) {
+		private static byte[] _EncryptFolderKey( byte[] vbFolderKey, string sPassword, byte[] vbSalt ) {
 
 			var crypt = new CrySimpleCrypt();
 
-			crypt.SetPassword( sPassword );
+			crypt.SetKey( _DeriveKey( sPassword, vbSalt ) );
 			return crypt.Encrypt( vbFolderKey );
 		}
 
@@ -234,12 +278,13 @@ namespace Galvira.EBICS {
 		/// </summary>
 		/// <param name="vbKeyData">The encrypted key bytes.</param>
 		/// <param name="sPassword">The decryption password.</param>
+		/// <param name="vbSalt">The salt of the password hash, or <c>null</c> for the older form.</param>
 		/// <returns>The decrypted key.</returns>
-		private static byte[] _DecryptFolderKey( byte[] vbKeyData, string sPassword ) {
+		private static byte[] _DecryptFolderKey( byte[] vbKeyData, string sPassword, byte[] vbSalt ) {
 
 			var crypt = new CrySimpleCrypt();
 
-			crypt.SetPassword( sPassword );
+			if ( vbSalt != null ) crypt.SetKey( _DeriveKey( sPassword, vbSalt ) ); else crypt.SetPassword( sPassword );
 
 			return crypt.Decrypt( vbKeyData );
 		}

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
+using Galvira.Crypto;
 using Galvira.EBICS;
 using Galvira.Sepa;
 using Xunit;
@@ -52,6 +54,29 @@ namespace Galvira.Tests
 			{
 				Directory.Delete(sSpool, true);
 			}
+		}
+
+		// Each access entry has its own salt: two users with the same password and folder key get different
+		// password hashes and key data. An entry written before, with the SHA-256 of the password and the key
+		// encrypted with the password itself, still gives its key.
+		[Fact]
+		public void AccessEntries_AreSalted_AndAnOlderEntryStillGivesItsKey()
+		{
+			byte[] vbFolderKey = new CrySimpleCrypt().GenerateKey();
+			EbicsFileSpoolerCredentials aClerk = new EbicsFileSpoolerCredentials("clerk", "same-pass");
+			XmlElement xmlFirst = new EbicsFileSpoolerAccessControlEntry(aClerk, vbFolderKey).BuildXml(new XmlDocument(), EbicsVersion.H005);
+			XmlElement xmlSecond = new EbicsFileSpoolerAccessControlEntry(aClerk, vbFolderKey).BuildXml(new XmlDocument(), EbicsVersion.H005);
+			foreach (string sName in new[] { "PasswordHash", "KeyData" })
+			{
+				Assert.NotEqual(xmlFirst.GetElementsByTagName(sName)[0].InnerText, xmlSecond.GetElementsByTagName(sName)[0].InnerText);
+			}
+
+			CrySimpleCrypt aCrypt = new CrySimpleCrypt();
+			aCrypt.SetPassword("same-pass");
+			EbicsFileSpoolerAccessControlEntry aOlder = new EbicsFileSpoolerAccessControlEntry("clerk",
+				new CrySHA256().Hash(Encoding.UTF8.GetBytes("same-pass")), aCrypt.Encrypt(vbFolderKey));
+			Assert.Null(aOlder.ObtainFolderKey(new EbicsFileSpoolerCredentials("clerk", "guess")));
+			Assert.Equal(vbFolderKey, aOlder.ObtainFolderKey(aClerk));
 		}
 
 		// A SEPA message ID may hold "/", which a file name cannot: the file still lands in the outbox.
