@@ -284,7 +284,11 @@ namespace Galvira.EBICS {
 
 			var crypt = new CrySimpleCrypt();
 
-			if ( vbSalt != null ) crypt.SetKey( _DeriveKey( sPassword, vbSalt ) ); else crypt.SetPassword( sPassword );
+			if ( vbSalt != null ) {
+				crypt.SetKey( _DeriveKey( sPassword, vbSalt ) );
+			} else {
+				crypt.SetPassword( sPassword );
+			}
 
 			return crypt.Decrypt( vbKeyData );
 		}

@@ -49,11 +49,7 @@ namespace Galvira.Tests
 		public void TransferFromAScannedCodeThatIsNoPaymentIsReported()
 		{
 			// the wallet as the main window opens it: a model of the wallet file, prepared by the session
-			m_aConsole.Close();
-			var aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
-			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
-			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			var aModel = _OpenWallet();
 			try
 			{
 				ModelSession.Create(aModel);
@@ -77,11 +73,7 @@ namespace Galvira.Tests
 		public void RemittanceLinkWithoutAPaymentOpensNoOrder()
 		{
 			// a supa remittance link whose payment method the converter refuses: the payment cannot be built
-			m_aConsole.Close();
-			var aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
-			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
-			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			var aModel = _OpenWallet();
 			try
 			{
 				ModelSession.Create(aModel);
@@ -103,11 +95,7 @@ namespace Galvira.Tests
 		public void DeletingOnePayeeCallsBack()
 		{
 			// the wallet as the main window opens it, with one payee
-			m_aConsole.Close();
-			var aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
-			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
-			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			var aModel = _OpenWallet();
 			try
 			{
 				ModelSession.Create(aModel);
@@ -130,11 +118,7 @@ namespace Galvira.Tests
 		[Fact]
 		public void BatchMenuOfSelectedTransfersOffersATransferBatch()
 		{
-			m_aConsole.Close();
-			var aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
-			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
-			var aModel = new Model(aSubFile, null, ModelFlags.None, false);
+			var aModel = _OpenWallet();
 			try
 			{
 				ModelSession.Create(aModel);
@@ -243,6 +227,16 @@ namespace Galvira.Tests
 		{
 			public TestAcctSelectorComponent(Galvira.Forms.FormPanelImpl aPanel) : base(aPanel) { }
 			protected override void OnRefresh() { }
+		}
+
+		// closes the console's wallet and opens the wallet file again as a model, as the main window does
+		private Model _OpenWallet()
+		{
+			m_aConsole.Close();
+			var aSubFile = new SubFile();
+			Assert.Equal(SubFileResult.Success, aSubFile.Select(System.IO.Path.Combine(m_sFolder, "Test.wallet"), false));
+			Assert.Equal(SubFileResult.Success, aSubFile.Open(FinModelTestConsole.PASSWORD));
+			return new Model(aSubFile, null, ModelFlags.None, false);
 		}
 
 		private static object _Field(object aObject, string sName)
