@@ -56,7 +56,7 @@ namespace Galvira.BankingForms
 
         void NewKeysButton_Click(object sender, EventArgs e)
         {
-            _StartWith(EbicsSecurityMediumType.Undefined);
+            _StartWith(EbicsSecurityMediumType.Void);
         }
 
         void ImportKeysButton_Click(object sender, EventArgs e)
