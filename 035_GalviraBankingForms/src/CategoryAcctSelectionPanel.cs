@@ -145,7 +145,7 @@ namespace Galvira.BankingForms
 		{
 			if (m_fDenyEvents || FormFillingIn) return;
 			m_fDenyEvents = true;
-			_RefreshAcctsFromGroupsSelection();
+			_RefreshAcctsFromGroupsSelection((FormCheckBoxComponent)sender);
 			m_fDenyEvents = false;
 		}
 
@@ -243,10 +243,10 @@ namespace Galvira.BankingForms
 		}
 
 		/// <summary>
-		/// Copies each group box's state onto the accounts following it. Accounts before the first
-		/// group stay unchanged.
+		/// Copies the toggled group box's state onto the accounts following it. Accounts of the
+		/// other groups and before the first group stay unchanged.
 		/// </summary>
-		private void _RefreshAcctsFromGroupsSelection()
+		private void _RefreshAcctsFromGroupsSelection(FormCheckBoxComponent aGroupCheckBox)
 		{
 			FormCheckBoxComponent aCurrentGroupCheckBox = null;
 			foreach (FormCheckBoxComponent aCheckBox in m_vAcctCheckBoxes) {
@@ -256,7 +256,7 @@ namespace Galvira.BankingForms
 						aCheckBox.Checked = aCurrentGroupCheckBox.Checked;
 					}
 				} else if (aChoice.ChoiceType == AcctChoiceType.AcctGroup) {
-					aCurrentGroupCheckBox = aCheckBox;
+					aCurrentGroupCheckBox = (aCheckBox == aGroupCheckBox) ? aCheckBox : null;
 				}
 			}
 		}
