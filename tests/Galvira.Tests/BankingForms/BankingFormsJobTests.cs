@@ -148,6 +148,32 @@ namespace Galvira.Tests
 		}
 
 		[Fact]
+		public void AccountsTotalOfAQuickSearchIsThatOfTheListedAccounts()
+		{
+			var aModel = _OpenWallet();
+			try
+			{
+				ModelSession.Create(aModel);
+				string sCurrency = Galvira.World.WorldInfo.DefaultCurrencyCode;
+				aModel.Accts.Add(new Acct(aModel, AcctTypes.Bank) { AcctName = "Giro", CurrencyCode = sCurrency, OnlineBalanceValue = 100m });
+				aModel.Accts.Add(new Acct(aModel, AcctTypes.Bank) { AcctName = "Tagesgeld", CurrencyCode = sCurrency, OnlineBalanceValue = 50m });
+
+				// the accounts view searched for one account: the total is that account's balance
+				using (var aView = new Galvira.BankingViews.AcctsView(aModel))
+				{
+					aView.QuickSearch("Giro", true);
+					Assert.Single(aView.GetObjects());
+					Assert.Equal(100m, aView.StatusValue);
+				}
+			}
+			finally
+			{
+				aModel.KillEvents();
+				aModel.WalletFile.Dispose();
+			}
+		}
+
+		[Fact]
 		public void NewAssetAndPortfolioItemAreOffOnAnotherView()
 		{
 			// the shared new-item commands are refreshed while some other view is the context

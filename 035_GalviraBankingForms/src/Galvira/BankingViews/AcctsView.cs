@@ -95,9 +95,14 @@ namespace Galvira.BankingViews
       {
          string sCurrency = WorldInfo.DefaultCurrencyCode;
          sStatusLabel = Txt.Get("AcctsView_StatusLabel");
-         // The total comes from the whole account collection, not from vObjects. Hidden or
-         // filtered-out accounts are therefore still included in the total.
-         nStatusValue = m_vAccts.TotalBalance( sCurrency );
+         // The total is taken over the listed accounts (vObjects), leaving out those excluded
+         // from totals as Accts.TotalBalance does, so it matches the list.
+         nStatusValue = 0;
+         foreach (Acct aAcct in vObjects)
+         {
+            if (!aAcct.ExcludeFromTotals && (aAcct.Group == null || !aAcct.Group.ExcludeFromTotals))
+               nStatusValue += aAcct.BookBalanceValueInCurrency( sCurrency );
+         }
          sStatusCurrency = sCurrency;
       }
 
