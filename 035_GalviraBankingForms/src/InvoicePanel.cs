@@ -56,9 +56,9 @@ namespace Galvira.BankingForms
             // The items are added in this order, and each one stores the state's code as its
             // selected object. The PAID check in the state handler compares against that code.
             __AddInvoiceState(Galvira.FinModel.InvoiceState.Open);
-            __AddInvoiceState(Galvira.FinModel.InvoiceState.Open);
             __AddInvoiceState(Galvira.FinModel.InvoiceState.Paid);
             __AddInvoiceState(Galvira.FinModel.InvoiceState.Reversed);
+            __AddInvoiceState(Galvira.FinModel.InvoiceState.Uncollectable);
             // This is subscribed after the items are added, so building the list does not trigger
             // the paid-amount autofill.
             m_aInvoiceStateSelector.SelectedIndexChanged += InvoiceStateSelector_SelectedIndexChanged;
