@@ -88,6 +88,7 @@ namespace Galvira.BankingForms
                 m_aStaticText.Text = Txt.Get("ImportPaymtsPanel_ErrorNoSepaPainFile");
                 m_aStaticText.Visible = true;
                 m_aCreateAcctsCheckBox.Visible = false;
+                m_fHaveAnyAcct = false;
 
                 m_aBatchListBox.Visible = false;
             }
