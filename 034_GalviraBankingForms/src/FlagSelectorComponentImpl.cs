@@ -86,8 +86,8 @@ namespace Galvira.BankingForms
             if ( ! m_fSelecting )
             {
                 var aItem    = (AcctStmtEntryFlagItem) m_aComboBox.SelectedItem;
-                // An empty combo selection is stored as Red, not None.
-                this.SelectedFlag = ( aItem != null ? aItem.Flag : AcctStmtEntryFlag.Red );
+                // An empty combo selection falls back to OK, as a flag not in the list does.
+                this.SelectedFlag = ( aItem != null ? aItem.Flag : AcctStmtEntryFlag.OK );
             }
         }
 
