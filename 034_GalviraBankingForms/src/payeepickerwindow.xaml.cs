@@ -156,11 +156,11 @@ namespace Galvira.BankingForms
 			if (aPayeePickerItem != null)
 			{
 				// Create opens the payee form; the picker closes only when that form calls back.
-				// The new payee is made as Payee, not as the picker's own nPayeeType.
+				// The new payee is made with the type the Create item carries, the picker's nPayeeType.
 				if (aPayeePickerItem.ItemType == PayeePickerItemType.ActionAddPayee)
 				{
 					BankingFormHost aHost = new BankingFormHost(this);
-					Payee aPayee = new Payee(ModelSession.Singleton.Model, PayeeTypes.Payee);
+					Payee aPayee = new Payee(ModelSession.Singleton.Model, aPayeePickerItem.Payee.PayeeType);
 
 					PayeePanel.ShowForm(aHost, aPayee, FormMode.New, () =>
 					{
