@@ -69,11 +69,11 @@ namespace Galvira.FinModel
                 // entries are added after the loop, so two equal records in one download are both
                 // added.
                 AcctPortfTxn aOldPortfTxn = AcctPortfTxn.FindBestMatch(ToTypedEnumerable<AcctPortfTxn>(), aNewPortfTxn, nMinScore: 1);
-                // When fUpdateExisting is false, even matched records are added as new, which
-                // duplicates them.
+                // When fUpdateExisting is false, matched records are skipped and the stored entry
+                // is left as it is.
                 if (aOldPortfTxn != null && fUpdateExisting)
                     aOldPortfTxn.UpdateFrom(aNewPortfTxn);
-                else
+                else if (aOldPortfTxn == null)
                     vNewTxns.Add(aNewPortfTxn);
             }
 

@@ -419,5 +419,20 @@ namespace Galvira.Tests
 			AcctStmtEntryList vEntries = aPayee.CollectStmtEntries();
 			Assert.Equal("Miete Dezember", Assert.Single(vEntries.Entries).PaymtPurposeText);
 		}
+
+		[Fact]
+		public void PortfolioTransactionsImportedAgainWithoutUpdatingAreSkipped()
+		{
+			Acct aAcct = new Acct(Model, AcctTypes.Portfolio);
+			aAcct.AcctName = "Depot";
+			Model.Accts.Add(aAcct);
+			AcctPortfTxns aTxns = new AcctPortfTxns(Model, aAcct);
+			Func<AcctPortfTxn[]> vDownload = () => new[] { new AcctPortfTxn(aAcct) { TransactionID = "TX-1", ISIN = "DE0005140008", Quantity = 10m } };
+
+			// As ImportExport.ImportPortfTxns imports a file: a record already kept is skipped, not added again.
+			Assert.Equal(1, aTxns.ImportDownload(vDownload(), false));
+			Assert.Equal(0, aTxns.ImportDownload(vDownload(), false));
+			Assert.Single(aTxns);
+		}
 	}
 }
