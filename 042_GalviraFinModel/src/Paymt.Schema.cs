@@ -35,12 +35,12 @@ namespace Galvira.FinModel {
 		}
 
 		/// <summary>
-		/// The Type attribute is read after ReadStartElement, which has already moved past the
-		/// PaymtSchema element, so it comes from the following node.
+		/// The Type attribute is read before ReadStartElement, while the reader still stands on the
+		/// PaymtSchema element.
 		/// </summary>
 		internal void ReadXml (XmlReader aXmlReader) {
-			aXmlReader.ReadStartElement ("PaymtSchema");
 			string sType = aXmlReader.GetAttribute ("Type");
+			aXmlReader.ReadStartElement ("PaymtSchema");
 			m_sSchemaName = aXmlReader.ReadElementString ("SchemaName");
 			switch (sType) {
 				case "StmtEntry":

@@ -434,5 +434,16 @@ namespace Galvira.Tests
 			Assert.Equal(0, aTxns.ImportDownload(vDownload(), false));
 			Assert.Single(aTxns);
 		}
+
+		[Fact]
+		public void PaymentSchemaOfAStatementEntryIsReadAsOne()
+		{
+			var aReader = System.Xml.XmlReader.Create(new StringReader(
+				"<PaymtSchema Type='StmtEntry'><SchemaName>GiroOnline</SchemaName><Fields></Fields></PaymtSchema>"));
+			aReader.MoveToContent();
+			PaymtSchema aSchema = new PaymtSchema();
+			aSchema.ReadXml(aReader);
+			Assert.Equal(PaymtSchemaType.StmtEntry, aSchema.SchemaType);
+		}
 	}
 }
