@@ -1636,11 +1636,12 @@ namespace Galvira.FinModel
 
 				Script.DocketAppend(OnlineDocketIcon.Fatal, Txt.GetExceptionText(ex));
 
-				// If the exception came after a segment was completed, the order may already be on
-				// the bank side. The order is then reported with the private error class 101,
-				// which OnSendOrder maps back to Active so that it can be sent again. Any earlier
-				// failure counts as NoConnection, which leaves the order Indeterminate.
-				if ((aOrder.TransactionState & EbicsTransactionState.TransactionMask) != 0)
+				// If the exception came in the initialisation phase, no order data has been
+				// transferred yet. The order is then reported with the private error class 101,
+				// which OnSendOrder maps back to Active so that it can be sent again. Any other
+				// failure, after a segment was transferred or with no transaction state, may have
+				// left the order on the bank side and leaves it Indeterminate.
+				if (aOrder.TransactionState == EbicsTransactionState.InitialisationRequest)
 					nError = EBICSERRORCLASS_INITIALISATIONERROR;
 				else
 					nError = EbicsErrorClass.Undefined;
