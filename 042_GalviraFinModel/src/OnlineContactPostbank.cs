@@ -18,9 +18,8 @@ namespace Galvira.FinModel {
             // Without user parameter data no account list can be checked, so scraping is refused.
             if (lFinContact.UPD == null) return false;
 
-            // If the user parameter data holds an account for this contact's user ID, scraping is
-            // not offered.
-            var lAcct = lFinContact.UPD.FindAccount(aContactFinTS.UserID);
+            // If the user parameter data holds this account's number, scraping is not offered.
+            var lAcct = string.IsNullOrEmpty(aAcct.AcctNo) ? null : lFinContact.UPD.FindAccount(aAcct.AcctNo);
             if (lAcct != null) return false;
 
             bool lIsOnlineAccount = false;
