@@ -105,8 +105,8 @@ namespace Galvira.Scraper
             }
             // second login factor: get authentication method
             // js: window.context = {"shouldForceApproval" : false ,authenticationMethod : 'PHOTO_TAN', cardStatus : null , metaData : { "processContextId" : "c24a05e1-33e7-4d42-89e4-528a7a51d130" } };
-            var sAuthenticationMethod = oPage.ScrapeValue(@"""authenticationMethod""\s*:\s*""([A-Z_]+)""");
-            var sMetaData = oPage.ScrapeValue(@"""metaData""\s*:\s*({[^}]*})");
+            var sAuthenticationMethod = oPage.ScrapeValue(@"[""']?authenticationMethod[""']?\s*:\s*[""']([A-Z_]+)[""']");
+            var sMetaData = oPage.ScrapeValue(@"[""']?metaData[""']?\s*:\s*({[^}]*})");
             if (sAuthenticationMethod == null || sMetaData == null)
             {
                 return new ScraperResult(ScraperResultCode.ScraperFailure, null, sPage);
