@@ -172,9 +172,12 @@ namespace Galvira.Scraper
 				string sShortName = (string) jsAcct [ "shortName" ];
 				string sTpan = (string) jsAcct [ "tpan" ];
 				// The card number is masked by replacing characters 6 to 11, e.g.
-				// "1234567890123456" becomes "123456******3456". Strings shorter than 12
-				// characters throw.
-				sTpan = sTpan.Remove ( 6, 6 ).Insert ( 6, "******" );
+				// "1234567890123456" becomes "123456******3456". A missing number, or one shorter
+				// than 12 characters, is kept as it is.
+				if ( sTpan != null && sTpan.Length >= 12 )
+				{
+					sTpan = sTpan.Remove ( 6, 6 ).Insert ( 6, "******" );
+				}
 
 				aAcct.IBAN = aIBAN;
 				aAcct.Owner.Name = sShortName;
