@@ -326,7 +326,11 @@ namespace Galvira.Scraper
             vHeaders.Add(new HttpHeader("uniquekey", sNewUniqueKey));
             m_sUniqueKey = sNewUniqueKey;
 
-            return AfterSuccessfulAuthentication(sUserName, sPassword, sNewUniqueKey, null, null, sNewBrowserTrackingToken, vHeaders);
+            var aLoginResult = AfterSuccessfulAuthentication(sUserName, sPassword, sNewUniqueKey, null, null, sNewBrowserTrackingToken, vHeaders);
+            // The card accounts read from RetailLanding are handed out; the caller keeps them
+            // only on success.
+            vAccts = _GetSepaAccounts(m_jsAccountList);
+            return aLoginResult;
         }
 
         /// <summary>
@@ -512,6 +516,7 @@ namespace Galvira.Scraper
                 // The password is empty on purpose. After the code has been checked, AfterLogin
                 // authenticates with OTPPassword instead.
                 ScraperResult aDownloadResult = AfterSuccessfulAuthentication(sUserName, "", sNewUniqueKey, sMaskedSelectedMobileNumber, jsOTPPassword, jsNewBrowserTrackingToken, vHeaders);
+                vAccts = _GetSepaAccounts(m_jsAccountList);
                 return aDownloadResult;
             }
 
@@ -525,6 +530,7 @@ namespace Galvira.Scraper
             }
 
             m_sPendingAccountNumber = sPendingAccountNumber;
+            vAccts = _GetSepaAccounts(m_jsAccountList);
 
             return aResult;
         }
