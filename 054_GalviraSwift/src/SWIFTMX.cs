@@ -151,7 +151,7 @@ namespace Galvira.Swift
 
 			foreach (SepaBalance aSepaBalance in aSepaStatement.Balances)
 			{
-				decimal nAmount = aSepaBalance.Amount.Amount;
+				decimal nAmount = aSepaBalance.Amount.Value;
 				string sCurrencyCode = aSepaBalance.Amount.Currency;
 				SwiftDate aDate = new SwiftDate(aSepaBalance.Date);
 				SwiftBalance aSwiftBalance = new SwiftBalance(nAmount, sCurrencyCode, aDate);
