@@ -369,12 +369,12 @@ namespace Galvira.SuperWallet
 				aCloudIcon = m_aStartActivity.GetIconDrawable(Resource.Drawable.cloudok);
 				break;
 
-			case WalletSyncState.UseLocal:
+			case WalletSyncState.NewRemote:
 			case WalletSyncState.UseRemote:
 				aCloudIcon = m_aStartActivity.GetIconDrawable(Resource.Drawable.clouddownload);
 				break;
 
-			case WalletSyncState.NewRemote:
+			case WalletSyncState.UseLocal:
 				aCloudIcon = m_aStartActivity.GetIconDrawable(Resource.Drawable.cloudupload);
 				break;
 
