@@ -123,9 +123,9 @@ namespace Galvira.Supa
 				}
 				else
 				{
-					// _BatchID without a resolved batch is rejected, also when batches are
+					// _BatchID without a _Batch is rejected, also when batches are
 					// ignored.
-					if (jsonEntry.HasOwnProperty("_BatchID")) // invalid batch id
+					if (jsonBatch == null && jsonEntry.HasOwnProperty("_BatchID")) // invalid batch id
 					{
 						throw new ArgumentException("entry with invalid _BatchID (or missing _Batch)", nameof(jsonEntries));
 					}

@@ -101,9 +101,9 @@ namespace Galvira.Supa
 				}
 				else
 				{
-					// Reached for unbatched entries and for every entry in Ignore mode, so a
-					// "_BatchID" there fails even when "_Batch" is present.
-					if (jsonEntry.HasOwnProperty("_BatchID")) throw new ArgumentException("entry with invalid _BatchID (or missing _Batch)", nameof(jsonEntries));
+					// Reached for unbatched entries and for every entry in Ignore mode; a
+					// "_BatchID" there fails only when "_Batch" is missing.
+					if (jsonBatchRef == null && jsonEntry.HasOwnProperty("_BatchID")) throw new ArgumentException("entry with invalid _BatchID (or missing _Batch)", nameof(jsonEntries));
 					schema.Add(jsonEntry);
 				}
 			}

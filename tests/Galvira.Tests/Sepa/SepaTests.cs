@@ -279,5 +279,15 @@ namespace Galvira.Tests
 			Assert.Equal("Erika Beispiel", aTx.Creditor.Name);
 			Assert.Equal("DE02120300000000202051", aTx.CreditorAccountIBAN.IBAN);
 		}
+
+		[Fact]
+		public void CardDummyDataWithNamedBatchLoadsWhenBatchesAreIgnored()
+		{
+			string sJson =
+				"{\"entries\":[{\"_Day\":3,\"_Batch\":\"b1\",\"_BatchID\":\"B-1\",\"Amt\":\"10.00\",\"AmtCcy\":\"EUR\",\"CdtDbtInd\":\"DBIT\"}]," +
+				"\"batches\":{\"b1\":[{\"Amt\":\"10.00\",\"AmtCcy\":\"EUR\",\"CdtDbtInd\":\"DBIT\"}]}}";
+			var aDataSet = new Galvira.Supa.SupaDummyCCDataSet(Galvira.Json.JsonValue.Parse(sJson), Galvira.Supa.SupaDummyCCDataSet.BatchMode.Ignore);
+			Assert.Equal(3, aDataSet.Entries.Single().GetNumber("_Day"));
+		}
 	}
 }
