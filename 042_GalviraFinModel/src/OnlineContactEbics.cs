@@ -30,8 +30,8 @@ namespace Galvira.FinModel
 
 		private const string EXTERNAL = "(extern)";
 		/// <summary>
-		/// Private error class outside the library's named values. _SendOrder produces it when a
-		/// transfer broke off after a completed segment. OnSendOrder maps it to the Active state.
+		/// Private error class outside the library's named values. _SendOrder produces it when an
+		/// order broke off in its initialisation phase. OnSendOrder maps it to the Active state.
 		/// </summary>
 		private const EbicsErrorClass EBICSERRORCLASS_INITIALISATIONERROR = (EbicsErrorClass)101;
 
