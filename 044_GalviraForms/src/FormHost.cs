@@ -40,9 +40,7 @@ namespace Galvira.Forms
 		public void ShowPrompt(string sCaption, string sDescription, string sCancel, Action aOnCancel)
 		//************************************************
 		{	
-			// The cancel label and callback are accepted but not passed on, so this overload shows
-			// the same prompt as the two-argument one.
-			FormHostImpl.ShowPrompt(m_aParentWindow, sCaption, sDescription);
+			FormHostImpl.ShowPrompt(m_aParentWindow, sCaption, sDescription, sCancel, aOnCancel);
 		}
 
 		//********************

@@ -56,13 +56,18 @@ namespace Galvira.Forms
 		}
 		
 		//****************************************
-		public static void ShowPrompt(Window aParentWindow, string sCaption, string sDescription)
+		public static void ShowPrompt(Window aParentWindow, string sCaption, string sDescription, string sCancel = null, Action fnOnCancel = null)
 		//****************************************
 		{
 			// Only one prompt is kept; closing the previous one first keeps it from staying open
 			// once the field is overwritten.
 			HidePrompt();
-			g_aPromptWindow = ShinyProgressWindow.Show(aParentWindow, sCaption, sDescription);
+			// The cancel button (shown only with a label) closes the prompt, then runs fnOnCancel.
+			g_aPromptWindow = ShinyProgressWindow.Show(aParentWindow, sCaption, sDescription, sCancel, delegate
+			{
+				HidePrompt();
+				if (fnOnCancel != null) fnOnCancel();
+			});
 		}
 		
 		//****************************************

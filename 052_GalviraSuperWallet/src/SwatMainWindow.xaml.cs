@@ -134,7 +134,7 @@ namespace Galvira.SuperWallet
 
 		public void ShowPrompt(string sCaption, string sDescription, string sCancel, Action aOnCancel)
 		{
-			FormHostImpl.ShowPrompt(this, sCaption, sDescription);
+			FormHostImpl.ShowPrompt(this, sCaption, sDescription, sCancel, aOnCancel);
 		}
 
 		public void HidePrompt()

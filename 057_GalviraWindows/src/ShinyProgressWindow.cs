@@ -12,9 +12,10 @@ namespace Galvira.Windows
     {
         /// <summary>
         /// Returns the already visible window; the caller must Close it to re-enable the owner.
+        /// With a cancel label the window shows a button of that label that calls fnCancel.
         /// </summary>
         public static ShinyProgressWindow Show(
-            Window aOwner, string sHeading, string sBodyText)
+            Window aOwner, string sHeading, string sBodyText, string sCancel = null, Action fnCancel = null)
         {
             var aWindow = new ShinyProgressWindow()
             {
@@ -23,11 +24,20 @@ namespace Galvira.Windows
                 BodyText = sBodyText
             };
 
+            if (!string.IsNullOrEmpty(sCancel))
+            {
+                aWindow.m_aCancelButton.Content    = sCancel;
+                aWindow.m_aCancelButton.Visibility = Visibility.Visible;
+                aWindow.m_fnCancel                 = fnCancel;
+            }
+
             aWindow.ShowProgress();
             return aWindow;
         }
 
         //--------------------------------------------------------------------------------
+
+        private Action m_fnCancel;
 
         public ShinyProgressWindow()
         {
@@ -61,6 +71,11 @@ namespace Galvira.Windows
 
             // Show as non-modal window.
             Show();
+        }
+
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_fnCancel != null) m_fnCancel();
         }
 
         protected override void OnClosed(EventArgs e)

@@ -502,7 +502,7 @@ namespace Galvira.Banking
 
       public void ShowPrompt(string sCaption, string sDescription, string sCancel, Action aOnCancel)
       {
-         FormHostImpl.ShowPrompt(this, sCaption, sDescription);
+         FormHostImpl.ShowPrompt(this, sCaption, sDescription, sCancel, aOnCancel);
       }
 
       public void HidePrompt()
