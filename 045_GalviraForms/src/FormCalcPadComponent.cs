@@ -373,9 +373,9 @@ public abstract class FormCalcPadComponent : FormComponentImpl
 		if (!string.IsNullOrEmpty(sAmount))
 		{
 			rresult = FormAmount.Evaluate(sAmount, m_nMaxDecimals);
-			// A negative expression result, including the parse-failure marker, becomes 0. Amount
-			// therefore holds no negative value when it comes through Text.
-			if (rresult < 0)
+			// A negative expression result becomes 0; the parse-failure marker decimal.MinValue is
+			// kept, so Validate rejects text that is no amount.
+			if (rresult < 0 && rresult != decimal.MinValue)
 			{
 				rresult = 0;
 			}

@@ -189,5 +189,27 @@ namespace Galvira.Tests
 				CultureInfo.CurrentCulture = aOld;
 			}
 		}
+
+		private sealed class TestCalcPadComponent : FormCalcPadComponent
+		{
+			public TestCalcPadComponent(FormPanelImpl aPanel) : base(aPanel) { }
+		}
+
+		private sealed class CalcPadPanel : FormPanelImpl
+		{
+			public FormCalcPadComponent CalcPadComponent;
+			protected override void OnFormCreate() { CalcPadComponent = new TestCalcPadComponent(this); AddComponent(CalcPadComponent); }
+		}
+
+		[Fact]
+		public void CalcPadRejectsTextThatIsNoAmount()
+		{
+			var aPanel = new CalcPadPanel();
+			new FormTestHost().ShowForm(aPanel, null, FormMode.Edit);
+
+			// an optional field: the typed text is no number, so it must not pass as a zero amount
+			aPanel.CalcPadComponent.Text = "abc";
+			Assert.False(aPanel.CalcPadComponent.Validate());
+		}
 	}
 }
