@@ -3001,9 +3001,8 @@ namespace Galvira.FinModel
 				//       security ID and PIN before trying to connect, so we still need
 				//       to ask for a potential signature PIN here.
 				OnlineContactResult nPinResult = _AuthenticateSignaturePIN();
-				// Key management needs a signature. Even NotSupportedContinue stops here, although
-				// OnSendOrder would accept it.
-				if (nPinResult != OnlineContactResult.SuccessContinue)
+				// As in OnSendOrder, NotSupportedContinue (no separate signature PIN) goes on too.
+				if ((nPinResult != OnlineContactResult.SuccessContinue) && (nPinResult != OnlineContactResult.NotSupportedContinue))
 					return false;
 
 				switch (nAction)
