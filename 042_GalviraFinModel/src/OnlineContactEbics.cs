@@ -3008,17 +3008,17 @@ namespace Galvira.FinModel
 				switch (nAction)
 					{
 					case OnlineKeyManagementAction.KeyBlock:
-						_EbicsKeyBlock();
+						fSuccess = _EbicsKeyBlock().Success;
 						SetChanged();
 						break;
 
 					case OnlineKeyManagementAction.KeyChange:
-						_EbicsKeyChange();
+						fSuccess = _EbicsKeyChange().Success;
 						SetChanged();
 						break;
 
 					case OnlineKeyManagementAction.KeyUpgrade:
-						_EbicsKeyUpgrade();
+						fSuccess = _EbicsKeyUpgrade().Success;
 						SetChanged();
 						break;
 
