@@ -45,7 +45,7 @@ public class ImportExportMT5xx : ImportExport
 		aModelTxn.QuantityType = aOrderDetails.Quantity.QuantityType;
 		aModelTxn.QuantityCurrency = aOrderDetails.FinancialInstrumentAttributes.DenominationCurrencyCode;
 
-		aModelTxn.TradingDate = aOrderDetails.TradeDate.Date.ToLocalTime();
+		aModelTxn.TradingDate = aOrderDetails.TradeDate.Date;
 		aModelTxn.TradingPrice = aOrderDetails.DealPrice.Amount;
 		aModelTxn.TradingCurrency = aOrderDetails.DealPrice.CurrencyCode;
 
