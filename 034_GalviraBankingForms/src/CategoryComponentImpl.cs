@@ -330,6 +330,14 @@ public class CategoryComponentImpl : CategoryComponent
     }
 
     //------------------------------------------------------------------------
+    protected override void OnEditableChanged(EventArgs e)
+    {
+        m_aCategoryTextBox.IsReadOnly = !Editable;
+
+        base.OnEditableChanged(e);
+    }
+
+    //------------------------------------------------------------------------
     protected override void OnCategoriesChanged(EventArgs e)
     {
         m_aCategoryTreeView.Categories = Categories;

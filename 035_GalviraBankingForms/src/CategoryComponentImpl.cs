@@ -139,6 +139,14 @@ namespace Galvira.BankingForms
         }
         /// <summary>
         /// </summary>
+        protected override void OnEditableChanged(EventArgs e)
+        {
+            _RefreshTextField();
+
+            base.OnEditableChanged(e);
+        }
+        /// <summary>
+        /// </summary>
         protected override void OnCategorySelected(CategoryEventArgs e)
         {
             base.OnCategorySelected(e);
@@ -149,7 +157,7 @@ namespace Galvira.BankingForms
         /// </summary>
         private void _RefreshTextField()
         {
-            bool fEditable = EffectiveEnabled;
+            bool fEditable = EffectiveEnabled && Editable;
             // Editable is written only when it changes; Selectable stays true so read-only text
             // can still be copied.
             if (fEditable != m_aTextField.Editable)
