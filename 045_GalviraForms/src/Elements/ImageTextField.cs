@@ -217,9 +217,8 @@ namespace Galvira.Forms.Elements
 			{
 				if ( Border )
 				{
-					// BorderColor must be set before Border is turned on here, since a null colour
-					// is dereferenced.
-					Layer.BorderColor = this.BorderColor.CGColor;
+					// A null BorderColor draws no border, as in DrawRect on older systems.
+					Layer.BorderColor = (this.BorderColor ?? NSColor.Clear).CGColor;
 					Layer.BorderWidth = 1;
 				}
 				else
