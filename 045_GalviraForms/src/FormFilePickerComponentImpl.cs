@@ -54,6 +54,7 @@ namespace Galvira.Forms
 		private void OnPickerButton_Clicked (object sender, EventArgs e)
 		{
 			var aSavePanel = new NSOpenPanel ();
+			aSavePanel.AllowedFileTypes = AllowedFileTypes;
 			if (!string.IsNullOrEmpty(m_aPathField.StringValue)) {
 				string sPath = m_aPathField.StringValue;
 				// The panel starts in the folder of the current path only if that file exists;

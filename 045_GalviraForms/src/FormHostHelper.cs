@@ -26,11 +26,12 @@ namespace Galvira.Forms
 		/// <summary>
 		/// Starts in the folder of sFilePath only when that path names an existing file; a
 		/// directory path or a missing file leaves the panel's default location. sCaption,
-		/// sFileTypeName and the file type lists are not applied to the panel.
+		/// sFileTypeName and the excluded file types are not applied to the panel.
 		/// </summary>
 		public static void SelectFile(string sFilePath, string sCaption, string sFileTypeName, string[] vsAllowedFileTypes, string[] vsExcludeFileTypes, Action<string> fnFileSelected, Action fnCancel)
 		{
 			var oDialog = new NSOpenPanel();
+			oDialog.AllowedFileTypes = vsAllowedFileTypes;
 
 			if (!string.IsNullOrEmpty(sFilePath))
 			{
