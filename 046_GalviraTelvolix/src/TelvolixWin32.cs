@@ -374,8 +374,8 @@ namespace Galvira.Telvolix
       }
 
       /// <summary>
-      /// Only the key-down flag set is sent, with no matching key-up; the virtual key is cut to a
-      /// byte, so modifier bits in Keys are dropped.
+      /// Sends a key-down and then its key-up; the virtual key is cut to a byte, so modifier bits
+      /// in Keys are dropped.
       /// </summary>
       public static void SendKey( Keys nKey, bool fSilent )
       {
@@ -383,6 +383,11 @@ namespace Galvira.Telvolix
             (byte)nKey,
             0, // Setting this parameter to zero causes the driver to substitute its own scan code or virtual key information, as necessary.
             (uint)(fSilent ? KEYEVENTF_SILENT : 0),
+            0 );
+         TelvolixWin32.keybd_event(
+            (byte)nKey,
+            0,
+            (uint)(KEYEVENTF_KEYUP | (fSilent ? KEYEVENTF_SILENT : 0)),
             0 );
       }
 
