@@ -65,7 +65,12 @@ public partial class DocketBarControl : UserControl, IOnlineDocket, IOnlineDecou
     {
       m_aMainForm!.CommandNavigate(ViewID.Traces);
     }
-    _Close();
+    // Closes only when the script asks; otherwise the compact outcome stays until the user
+    // closes the bar with its button.
+    if (fClose)
+    {
+      _Close();
+    }
   }
   public void GetCredential(AuthCredential aCredential)
   {
@@ -162,7 +167,8 @@ public partial class DocketBarControl : UserControl, IOnlineDocket, IOnlineDecou
         m_aProgressBar.Visibility = Visibility.Hidden;
         m_aIcon.Visibility = Visibility.Visible;
         m_aIcon.Source = _GetDocketIconImageSource(m_aScript.WorstDocketIcon);
-        m_aCancelButton.IsEnabled = false;
+        // Once finished the button closes the bar (CancelButton_Click).
+        m_aCancelButton.IsEnabled = m_aScript.DocketState == OnlineDocketState.Finished;
         m_aText.Text = OnlineScript.GetWorstIconText(m_aScript.WorstDocketIcon);
         break;
     }
