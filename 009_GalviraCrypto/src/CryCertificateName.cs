@@ -49,7 +49,7 @@ namespace Galvira.Crypto
    if (!String.IsNullOrEmpty(m_sCommonName))
    {
     CryDataObjectList aNameEnt = new CryDataObjectList();
-    CryDataObject aNameList = _CreateAttributeTypeAndValue(OID_COMMONNAME, CryDataObject.CreateAsnString(CryDataObject.ASNTYPE_PRINTABLESTRING, m_sCommonName));
+    CryDataObject aNameList = _CreateAttributeTypeAndValue(OID_COMMONNAME, CryDataObject.CreateAsnString(CryDataObject.ASNTYPE_UTF8STRING, m_sCommonName));
     aNameEnt.Add(aNameList);
 
     aNamesRDN.Add(CryDataObject.CreateAsnSet(aNameEnt));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Galvira.Crypto;
 using Xunit;
@@ -133,6 +134,24 @@ namespace Galvira.Tests
 			{
 				File.Delete(sFile);
 			}
+		}
+
+		/// <summary>
+		/// A self-issued certificate whose common name has a non-ASCII letter and an underscore
+		/// reads back with that name in .NET.
+		/// </summary>
+		[Fact]
+		public void CertificateKeepsItsCommonName()
+		{
+			var aCert = new CryCertificate
+			{
+				PublicKey = _PublicKey(),
+				SubjectName = new CryCertificateName { CommonName = "J\u00fcrgen_M\u00fcller" },
+				KeyUsage = CryKeyUsage.DigitalSignature
+			};
+			aCert.SelfIssue();
+			var aNet = new X509Certificate2(aCert.Produce(_PrivateKey()).Generate(CryDataObjectEncoding.BER));
+			Assert.Equal("J\u00fcrgen_M\u00fcller", aNet.GetNameInfo(X509NameType.SimpleName, false));
 		}
 	}
 }
