@@ -947,9 +947,9 @@ namespace Galvira.Scraper
 					// Collect unquoted value.
 
 					case State.COLLECTVALUE:
-						// A "/" ends an unquoted value, so a URL without quotes is cut at its
-						// first slash.
-						if (c == '/')
+						// Only a "/" that closes the tag ends an unquoted value; any other belongs
+						// to it, as in a URL without quotes.
+						if (c == '/' && i == sAttrs.TrimEnd().Length - 1)
 						{
 							// Closing slash.
 							nState = State.DONE;

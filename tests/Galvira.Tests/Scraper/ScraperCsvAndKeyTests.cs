@@ -136,6 +136,19 @@ namespace Galvira.Tests
 		}
 
 		/// <summary>
+		/// An unquoted relative link keeps its slashes, and the attribute after it is still found;
+		/// a closing "/" of the tag is not part of the value.
+		/// </summary>
+		[Fact]
+		public void RangeReadsUnquotedValueWithSlashes()
+		{
+			var aPage = new ScraperRange("<p><a href=konto/umsaetze.html id=umsatz>Ums\u00e4tze</a><input name=agb value=ja/></p>");
+			Assert.Equal("konto/umsaetze.html", aPage.ScrapeLink("umsatz"));
+			Assert.Equal("umsatz", aPage.ScrapeAttribute("a", "id"));
+			Assert.Equal("ja", aPage.ScrapeInputValue("agb"));
+		}
+
+		/// <summary>
 		/// Scraping "b" elements does not take a "br" tag inside one for a nested "b", so each
 		/// element ends at its own end tag.
 		/// </summary>
