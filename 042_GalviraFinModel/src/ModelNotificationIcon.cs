@@ -8,6 +8,10 @@ namespace Galvira.FinModel
     {
         None,
         SendOrders,
-        PurchaseLicense
+        PurchaseLicense,
+        Calendar,
+        Welcome,
+        Import,
+        Remitt
     }
 }
